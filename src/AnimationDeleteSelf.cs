@@ -1,0 +1,11 @@
+using JetBrains.Annotations;
+using UnityEngine;
+
+public class AnimationDeleteSelf : MonoBehaviour
+{
+    [PublicAPI]
+    public void DestroySelf()
+    {
+        Destroy(gameObject);
+    }
+}

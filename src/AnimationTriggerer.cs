@@ -1,0 +1,10 @@
+using UnityEngine;
+
+[RequireComponent(typeof(Animator))]
+public class AnimationTriggerer:MonoBehaviour
+{
+	public void SetTrigger (string triggerName)
+	{
+		GetComponent<Animator>().SetTrigger(triggerName);
+	}
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+public class ChestUI : MonoBehaviour
+	{
+		public virtual void Init (ChestCardDefinition chestDef)
+		{
+		}
+	}

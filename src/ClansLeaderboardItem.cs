@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class ClansLeaderboardItem : MonoBehaviour
+{
+    void Start()
+    {
+        
+    }
+
+    void Update()
+    {
+        
+    }
+}

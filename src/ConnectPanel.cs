@@ -1,0 +1,13 @@
+using UnityEngine;
+
+public class ConnectPanel : MonoBehaviour
+{
+	public void ConnectToFacebook()
+	{
+		UI.Screens.SocialUI socialUI = Object.FindObjectOfType<UI.Screens.SocialUI>();
+		if (socialUI != null)
+		{
+			socialUI.OnFacebookLogin(fromAFriendInvite: true);
+		}
+	}
+}

@@ -1,0 +1,27 @@
+using Zeus.Math;
+using Zeus.Messaging;
+using Zeus.Simulation;
+
+namespace Dravetor.Simulation
+{
+    public class PlayTroopCardAction : ActionCommand
+    {
+        public readonly CardData cardData;
+        public readonly GridVector position;
+        public readonly bool drawCard;
+        public readonly int level;
+
+        public PlayTroopCardAction(Faction faction, int delay, CardData cardData, GridVector position, bool drawCard, int level) : base(faction, delay)
+        {
+            this.cardData = cardData;
+            this.position = position;
+            this.drawCard = drawCard;
+            this.level = level;
+        }
+
+        public override Type GetActionType()
+        {
+            return Type.SpawnTroop;
+        }
+    }
+}

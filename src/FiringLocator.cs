@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class FiringLocator : MonoBehaviour
+{
+    public Transform firingLocator;
+}

@@ -1,0 +1,6 @@
+public class GachaCardDefinition : CardDefinition
+{
+	public string gachaDeck;
+
+	public string type;
+}

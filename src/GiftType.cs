@@ -1,0 +1,7 @@
+public enum GiftType
+{
+    COINS,
+    CHEST,
+    GEMS,
+    OTHER_CARDS
+}

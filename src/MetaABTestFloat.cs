@@ -1,0 +1,71 @@
+using EData;
+
+public class MetaABTestFloat : MetaABTest
+{
+	private Efloat value;
+
+	private Efloat[] data;
+
+	public MetaABTestFloat(string val)
+	{
+		string[] array = val.Split('?');
+		data = new Efloat[array.Length];
+		for (int i = 0; i < array.Length; i++)
+		{
+			data[i] = float.Parse(array[i]);
+		}
+	}
+
+	public MetaABTestFloat(int val)
+	{
+		data = new Efloat[1] { val };
+	}
+
+	public MetaABTestFloat(float val)
+	{
+		data = new Efloat[1] { val };
+	}
+
+	public MetaABTestFloat(double val)
+	{
+		data = new Efloat[1] { (float)val };
+	}
+
+	public static implicit operator MetaABTestFloat(string val)
+	{
+		return new MetaABTestFloat(val);
+	}
+
+	public static implicit operator MetaABTestFloat(int val)
+	{
+		return new MetaABTestFloat(val);
+	}
+
+	public static implicit operator MetaABTestFloat(float val)
+	{
+		return new MetaABTestFloat(val);
+	}
+
+	public static implicit operator MetaABTestFloat(double val)
+	{
+		return new MetaABTestFloat(val);
+	}
+
+	public static implicit operator float(MetaABTestFloat obj)
+	{
+		return obj.value;
+	}
+
+	public override string ToString()
+	{
+		return ((float)this).ToString();
+	}
+
+	public override void Init(float rand)
+	{
+		if (data.Length != 0)
+		{
+			value = data[GetIndex(data.Length, rand)];
+		}
+	}
+}

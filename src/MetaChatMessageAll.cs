@@ -1,0 +1,7 @@
+using System.Collections.Generic;
+
+public class MetaChatMessageAll
+{
+    public string Hash;
+    public List<MetaChatMessage> Messages;
+}

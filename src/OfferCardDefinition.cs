@@ -1,0 +1,9 @@
+using System;
+
+[Serializable]
+public class OfferCardDefinition : CardDefinition
+{
+	public string offerType;
+
+	public string offerDuration;
+}

@@ -1,0 +1,6 @@
+using System;
+
+[Serializable]
+public class PlayerCardDefinition : CardDefinition {
+	public int level;
+}

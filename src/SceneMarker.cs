@@ -1,0 +1,5 @@
+using UnityEngine;
+public class SceneMarker : MonoBehaviour {
+
+    public static implicit operator Transform(SceneMarker b) => b.transform;
+}

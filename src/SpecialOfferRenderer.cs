@@ -1,0 +1,17 @@
+using TMPro;
+using Tweening;
+using Zeus.Presentation;
+using UnityEngine;
+using UnityEngine.UI;
+using WyrmTale;
+
+public class SpecialOfferRenderer : ItemRenderer
+{
+    [SerializeField] private LocalisationDesc SmallPrint;
+    
+    public override void ProcessData(StoreContentItem data)
+    {
+        base.ProcessData(data);
+        SmallPrint.apply(1);
+    }
+}

@@ -1,0 +1,11 @@
+using TMPro;
+using UnityEngine;
+
+public class TowerUpgradePathButton : MonoBehaviour {
+    [SerializeField]
+    TextMeshProUGUI elixirCostLabel = null;
+
+    public int Cost {
+        set { elixirCostLabel.text = value.ToString(); }
+    }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+using System;
+
+
+[AttributeUsage(AttributeTargets.Method)] public sealed class TriggerFunctionAttribute : Attribute
+{
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class TutorialPointerMarker : MonoBehaviour 
+{
+    public TutorialPointer.States PointerState;
+}

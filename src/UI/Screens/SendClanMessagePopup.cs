@@ -1,0 +1,46 @@
+using System;
+using UnityEngine;
+using UnityEngine.UI;
+using TMPro;
+using UI.Screens;
+namespace UI.Screens {
+	public class SendClanMessagePopup: AbstractPopupController {
+		[SerializeField]
+		private TextMeshProUGUI MessageText;
+		[SerializeField]
+		private TMP_InputField FocusGameObject;
+		private const string prefabPath = "UIScreensTemp/Popup/SendClanMessagePopup";
+		private Action<string> callback;
+		public static SendClanMessagePopup Create(Action<string> callback) {
+			SendClanMessagePopup prefab = Resources.Load<SendClanMessagePopup>(prefabPath);
+			SendClanMessagePopup popup = GameObject.Instantiate(prefab);
+			popup.Init(callback);
+			return popup;
+		}
+		public void Init(Action<string> callback) {
+			this.callback = callback;
+		}
+		void Update() {
+
+			if (Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter))
+			{
+				SendButtonPressed();
+			}
+		} 
+		public void SendButtonPressed() {
+			if (MessageText.text.Trim().Length != 0) {
+				string trimmedMessage = MessageText.text.Substring(0,
+				                                                   Math.Min(MessageText.text.Length,
+				                                                            FriendsManager.Instance.
+				                                                                GetSocialSettings().maxChatMessageLength));
+				callback(trimmedMessage);
+				CloseButtonPressed();
+			}
+		}
+		public override void Close() {
+			Destroy(this.gameObject);
+		}
+		public override void SetInteractive(bool isInteractive) {
+		}
+	}
+}

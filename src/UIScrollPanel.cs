@@ -1,0 +1,5 @@
+using UnityEngine;
+
+internal sealed class UIScrollPanel
+{
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace ZALVATIA
+{
+	public sealed class DestroyOnSave : MonoBehaviour
+	{
+	}
+}

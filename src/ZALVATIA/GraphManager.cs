@@ -1,0 +1,5 @@
+using UnityEngine;
+namespace ZALVATIA {
+    public class GraphManager : MonoSingletonAuto<GraphManager> {
+    }
+}

@@ -1,0 +1,11 @@
+namespace ZALVATIA
+{
+    [GraphNodeAttribute("Get/Bool")]
+    public class GraphNodeGetBool : GraphNodeGet<bool>
+    {
+        public GraphNodeGetBool()
+        {
+            
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using UnityEngine;
+
+namespace ZALVATIA
+{
+    [GraphNodeAttribute("Get/Colour")]
+    public class GraphNodeGetColour : GraphNodeGet<Color>
+    {
+        public GraphNodeGetColour()
+        {
+            
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace ZALVATIA
+{
+    [GraphNodeAttribute("Get/float")]
+    public class GraphNodeGetFloat : GraphNodeGet<float>
+    {
+        public GraphNodeGetFloat()
+        {
+            
+        }
+    }
+}

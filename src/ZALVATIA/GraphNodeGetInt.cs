@@ -1,0 +1,11 @@
+namespace ZALVATIA
+{
+    [GraphNodeAttribute("Get/Int")]
+    public class GraphNodeGetInt : GraphNodeGet<int>
+    {
+        public GraphNodeGetInt()
+        {
+            
+        }
+    }
+}

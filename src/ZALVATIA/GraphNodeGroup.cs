@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace ZALVATIA
+{
+    public class GraphNodeGroup
+    {
+        public GraphNodeGroup()
+        { }
+    }
+}

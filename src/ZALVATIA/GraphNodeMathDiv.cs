@@ -1,0 +1,40 @@
+using UnityEngine;
+
+namespace ZALVATIA
+{
+    public class GraphNodeMathDiv<T> : GraphNodeMathDualInput<T>
+    {
+        public GraphNodeMathDiv()
+            : base()
+        {
+        }
+    }
+
+    [GraphNode("Math/Basic/Div <float>")]
+    public class GraphNodeMathDivFloat : GraphNodeMathDiv<float>
+    {
+        public GraphNodeMathDivFloat()
+            : base()
+        {
+        }
+
+        public override void Process()
+        {
+            outputConnectorResult.Value = inputConnectorValue1.Value / inputConnectorValue2.Value;
+        }
+    }
+
+    [GraphNode("Math/Basic/Div <int>")]
+    public class GraphNodeMathDivInt : GraphNodeMathDiv<int>
+    {
+        public GraphNodeMathDivInt()
+            : base()
+        {
+        }
+
+        public override void Process()
+        {
+            outputConnectorResult.Value = inputConnectorValue1.Value / inputConnectorValue2.Value;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Zeus.Simulation
+{
+    public class SimpleBlastData : BlastData
+    {
+        public SimpleBlastData() {  }
+    }
+}

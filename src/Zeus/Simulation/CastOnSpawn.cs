@@ -1,0 +1,9 @@
+namespace Zeus.Simulation
+{
+    public class CastOnSpawn
+    {
+        public CastOnSpawn()
+        {
+        }
+    }
+}

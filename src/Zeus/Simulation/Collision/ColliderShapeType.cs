@@ -1,0 +1,9 @@
+namespace Zeus.Simulation.Collision
+{
+    public enum ColliderShapeType
+    {
+        Circle,
+        Ellipse,
+        Rectangle
+    }
+}

@@ -1,0 +1,9 @@
+namespace Zeus.Simulation
+{
+    public class SpellAura
+    {
+        public SpellAura()
+        {
+        }
+    }
+}

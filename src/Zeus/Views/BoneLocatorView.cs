@@ -1,0 +1,15 @@
+using UnityEngine;
+using Zeus.Controls;
+
+namespace Zeus.Views {
+
+    public class BoneLocatorView : MonoBehaviour {
+
+        [SerializeField]
+        private string locatorId;
+        
+        public string LocatorId {
+            get { return locatorId; }
+        }
+    }
+}

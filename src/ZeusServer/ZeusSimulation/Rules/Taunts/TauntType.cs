@@ -1,0 +1,16 @@
+using Zeus.Views;
+
+namespace ZeusServer.ZeusSimulation.Rules.Taunts
+{
+    public enum TauntType
+    {
+        ErrorInternal = -3,
+        ErrorLimit = -2,
+        ErrorThrottled = -1,
+        Angry = 0,
+        BringIt,
+        Cry,
+        Laugh,
+    }
+
+}
