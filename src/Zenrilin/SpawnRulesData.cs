@@ -1,6 +1,6 @@
-using Zenrilin.Simulation;
+using Zeus.Simulation;
 
-namespace Zenrilin
+namespace Zeus
 {
 	public class SpawnRulesData
 	{

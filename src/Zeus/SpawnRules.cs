@@ -2,6 +2,7 @@ using System;
 using Zeus.Gameplay;
 using Zeus.Messaging;
 using Zeus.Simulation;
+using GridVector = Zeus.Simulation.GridVector;
 
 namespace Zeus
 {
@@ -46,11 +47,11 @@ namespace Zeus
         {
             if (faction == Faction.Player1)
             {
-                return !player2TowerState[(int) ObstacleData.Type.ForwardLaneB];
+                return !player2TowerState[(int) ObstacleData.Type.TowerPlotFrontBottom];
             }
             if (faction == Faction.Player2)
             {
-                return !player1TowerState[(int) ObstacleData.Type.ForwardLaneB];
+                return !player1TowerState[(int) ObstacleData.Type.TowerPlotFrontBottom];
             }
             return false;
         }
@@ -59,11 +60,11 @@ namespace Zeus
         {
             if (faction == Faction.Player1)
             {
-                return !player2TowerState[(int) ObstacleData.Type.ForwardLaneA];
+                return !player2TowerState[(int) ObstacleData.Type.TowerPlotFrontTop];
             }
             if (faction == Faction.Player2)
             {
-                return !player1TowerState[(int)ObstacleData.Type.ForwardLaneA];
+                return !player1TowerState[(int)ObstacleData.Type.TowerPlotFrontTop];
             }
             return false;
         }
@@ -72,11 +73,11 @@ namespace Zeus
         {
             if (faction == Faction.Player1)
             {
-                return player1TowerState[(int) ObstacleData.Type.ForwardLaneA];
+                return player1TowerState[(int) ObstacleData.Type.TowerPlotFrontTop];
             }
             if (faction == Faction.Player2)
             {
-                return player2TowerState[(int) ObstacleData.Type.ForwardLaneA];
+                return player2TowerState[(int) ObstacleData.Type.TowerPlotFrontTop];
             }
             return false;
         }
@@ -85,11 +86,11 @@ namespace Zeus
         {
             if (faction == Faction.Player1)
             {
-                return player1TowerState[(int) ObstacleData.Type.ForwardLaneB];
+                return player1TowerState[(int) ObstacleData.Type.TowerPlotFrontBottom];
             }
             if (faction == Faction.Player2)
             {
-                return player2TowerState[(int) ObstacleData.Type.ForwardLaneB];
+                return player2TowerState[(int) ObstacleData.Type.TowerPlotFrontBottom];
             }
             return false;
         }
@@ -99,9 +100,9 @@ namespace Zeus
             switch (faction)
             {
                 case Faction.Player1:
-                    return player1TowerState[(int) ObstacleData.Type.BackLaneC];
+                    return player1TowerState[(int) ObstacleData.Type.TowerPlotBackTop];
                 case Faction.Player2:
-                    return player2TowerState[(int) ObstacleData.Type.BackLaneC];
+                    return player2TowerState[(int) ObstacleData.Type.TowerPlotBackTop];
                 case Faction.Unassigned:
                     break;
                 default:
@@ -115,9 +116,9 @@ namespace Zeus
             switch (faction)
             {
                 case Faction.Player1:
-                    return player1TowerState[(int) ObstacleData.Type.BackLaneD];
+                    return player1TowerState[(int) ObstacleData.Type.TowerPlotBackBottom];
                 case Faction.Player2:
-                    return player2TowerState[(int) ObstacleData.Type.BackLaneD];
+                    return player2TowerState[(int) ObstacleData.Type.TowerPlotBackBottom];
                 case Faction.Unassigned:
                     break;
                 default:

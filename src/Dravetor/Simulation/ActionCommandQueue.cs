@@ -2,7 +2,6 @@ using log4net;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Zeus.Simulation.AsyncQueues;
 
 namespace Dravetor.Simulation
 {

@@ -1,5 +1,7 @@
 using Zeus.Messaging;
 using Zeus.Simulation;
+using CardData = Zeus.Simulation.CardData;
+using GridVector = Zeus.Simulation.GridVector;
 
 namespace Dravetor.Simulation
 {

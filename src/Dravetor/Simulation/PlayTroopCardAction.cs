@@ -1,6 +1,7 @@
-using Zeus.Math;
 using Zeus.Messaging;
 using Zeus.Simulation;
+using CardData = Zeus.Simulation.CardData;
+using GridVector = Zeus.Simulation.GridVector;
 
 namespace Dravetor.Simulation
 {

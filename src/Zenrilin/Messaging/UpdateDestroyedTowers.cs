@@ -1,4 +1,4 @@
-namespace Zenrilin.Messaging
+namespace Zeus.Messaging
 {
 
 using FlatBuffers;

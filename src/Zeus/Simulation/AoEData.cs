@@ -1,4 +1,3 @@
-using Zeus.Core;
 using Zeus.Messaging;
 
 namespace Zeus.Simulation

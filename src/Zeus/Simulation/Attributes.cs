@@ -32,11 +32,11 @@ namespace Zeus.Simulation
         public object defaultValue;
         private static readonly log4net.ILog logger = log4net.LogManager.GetLogger(typeof(ShowUnityPropertyAttribute));
 
-        public ShowUnityPropertyAttribute(string jsonKey, Object defaultValue, string comment = null)
+        public ShowUnityPropertyAttribute(string jsonKey, Object defaultValue = null, string description = null)
         {
             this.jsonKey = jsonKey;
             this.defaultValue = defaultValue;
-            this.comment = comment;
+            this.comment = description;
         }
 
         public virtual Object GetDefaultValue(PropertyInfo property, Type contextType)
@@ -269,8 +269,8 @@ namespace Zeus.Simulation
     {
         public Type baseInterface;
 
-        public ShowComponentAttribute(Type baseInterface, string jsonKey, string defaultValue, string comment)
-            : base(jsonKey, defaultValue, comment)
+        public ShowComponentAttribute(Type baseInterface, string jsonKey, string defaultValue = null, string description = null)
+            : base(jsonKey, defaultValue, description)
         {
             this.baseInterface = baseInterface;
         }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using log4net;
 using Zeus.Messaging;
+using Dravetor.Simulation;
 
 namespace Zeus.Simulation
 {

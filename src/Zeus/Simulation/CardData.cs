@@ -1,8 +1,5 @@
-using CompressedText;
 using System.Collections.Generic;
 using UnityEngine;
-using Zeus.Core;
-using Zeus.Simulation.UI;
 
 namespace Zeus.Simulation
 {

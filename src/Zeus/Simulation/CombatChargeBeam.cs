@@ -1,6 +1,6 @@
 using System;
 using Dravetor.Simulation;
-using Zeus.Gameplay.TowerUpgrade;
+using static Zeus.Gameplay.TowerUpgrade;
 
 namespace Zeus.Simulation
 {

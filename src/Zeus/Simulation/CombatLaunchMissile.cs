@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Dravetor.Simulation;
-using Zeus.Gameplay.TowerUpgrade;
+using static Zeus.Gameplay.TowerUpgrade;
 
 namespace Zeus.Simulation
 {

@@ -1,8 +1,6 @@
 using log4net;
 
-using Zeus.Core;
 using Zeus.Simulation.Components.Collision;
-using Zeus.Simulation.Types;
 
 namespace Zeus.Simulation
 {

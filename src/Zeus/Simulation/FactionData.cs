@@ -4,7 +4,6 @@ using System.Linq;
 using Zeus.Messaging;
 using Zeus.Gameplay;
 using Zeus.Simulation.Navigation;
-using Zeus.Core;
 
 namespace Zeus.Simulation
 {

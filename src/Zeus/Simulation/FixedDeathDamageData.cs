@@ -1,4 +1,3 @@
-using RTLTools;
 
 namespace Zeus.Simulation
 {

@@ -1,4 +1,3 @@
-using ZeusData;
 
 namespace Zeus.Simulation
 {

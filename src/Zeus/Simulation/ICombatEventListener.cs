@@ -1,4 +1,3 @@
-using Zeus.Core;
 using Zeus.Messaging;
 using Zeus.Simulation;
 using ZeusServer.ZeusSimulation.Rules;

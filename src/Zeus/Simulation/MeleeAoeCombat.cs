@@ -1,4 +1,3 @@
-using Log4NetExtensions;
 using System;
 using System.Collections.Generic;
 using Dravetor.Simulation;

@@ -1,5 +1,4 @@
 using log4net;
-using Log4NetExtensions;
 using System;
 using Dravetor.Simulation;
 using Zeus.Simulation.Collision;

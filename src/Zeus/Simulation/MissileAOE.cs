@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using log4net;
-using Log4NetExtensions;
 using Zeus.Messaging;
 using Dravetor.Simulation;
 

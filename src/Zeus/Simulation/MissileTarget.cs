@@ -1,5 +1,4 @@
 using log4net;
-using Log4NetExtensions;
 using Zeus.Messaging;
 using Dravetor.Simulation;
 

@@ -1,6 +1,5 @@
 using System;
 using log4net;
-using Log4NetExtensions;
 using Dravetor.Simulation;
 using Zeus.Simulation.Collision;
 using static Zeus.Simulation.Collision.CollisionResolver;

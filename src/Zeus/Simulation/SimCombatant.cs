@@ -1,16 +1,8 @@
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Events;
 using Zeus.Gameplay;
 using Zeus.Messaging;
-using Zeus.Simulation.Combat;
 using Zeus.Simulation.Components.Collision;
-using Zeus.Simulation.ComponentWrappers;
-using Zeus.Simulation.Listeners;
-using Zeus.Simulation.Physics;
-using Zeus.Simulation.RulesWrappers;
-using Zeus.Simulation.RulesWrappers.Decorators;
-using Zeus.Simulation.Spells;
 
 namespace Zeus.Simulation
 {
@@ -86,9 +78,9 @@ namespace Zeus.Simulation
                     TickableComponents.Add(this.Bonus);
                 }
 
-                if (data[level].Hitpoints == typeof(Combat.Hitpoints))
+                if (data[level].Hitpoints == typeof(Zeus.Simulation.Hitpoints))
                 {
-                    this.Hitpoints = new Combat.Hitpoints(this, data[level].HitpointsData, listeners);
+                    this.Hitpoints = new Zeus.Simulation.Hitpoints(this, data[level].HitpointsData, listeners);
                     TickableComponents.Add(this.Hitpoints);
                 }
                 else if (data[level].Hitpoints == typeof(HitpointsDecaying))

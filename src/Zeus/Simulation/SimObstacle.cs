@@ -1,11 +1,8 @@
 using System;
 using log4net;
 using UnityEngine;
-using Zeus.Core;
-using Zeus.Core.Logging;
 using Zeus.Gameplay;
 using Zeus.Messaging;
-using Zeus.Simulation.Components.Movement;
 using Random = System.Random;
 
 namespace Zeus.Simulation

@@ -1,5 +1,5 @@
 using System;
-using Zeus.Gameplay.TowerUpgrade;
+using static Zeus.Gameplay.TowerUpgrade;
 using Zeus.Messaging;
 using Dravetor.Simulation;
 

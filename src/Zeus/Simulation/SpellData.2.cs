@@ -1,5 +1,4 @@
 using System;
-using Dravetor.Utils;
 
 namespace Zeus.Simulation
 {

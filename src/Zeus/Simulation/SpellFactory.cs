@@ -1,4 +1,3 @@
-using Zeus.Core.FlatBuffers;
 using Zeus.Messaging;
 using System;
 

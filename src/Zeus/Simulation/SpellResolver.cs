@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Zeus.Messaging;
-using Zeus.Simulation.Spells;
 
 namespace Zeus.Simulation
 {

@@ -2,7 +2,6 @@ namespace Zeus.Simulation
 {
 	using Simulation;
 	using UnityEngine;
-	using TowerDefence.Gameplay;
 
 	public class SummonSpellData : JsonData
 	{

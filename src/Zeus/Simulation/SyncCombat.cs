@@ -1,6 +1,5 @@
 using log4net;
 using log4net.Core;
-using Log4NetExtensions;
 
 namespace Zeus.Simulation
 {

@@ -1,5 +1,3 @@
-using RTLSupport;
-using Zeus.Simulation.Data.Validators;
 using static Zeus.Simulation.GameData;
 
 namespace Zeus.Simulation

@@ -1,11 +1,9 @@
 using FlatBuffers;
 using System;
 using System.Collections.Generic;
-using Zeus.Game;
 using Zeus.Messaging;
 using Zeus.Simulation;
 using Zeus.Simulation.Collision;
-using Zeus.UI;
 using ZeusServer.ZeusSimulation.Rules;
 using UnityEngine;
 

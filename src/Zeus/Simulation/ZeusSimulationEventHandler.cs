@@ -52,7 +52,7 @@ namespace Zeus.Simulation
         private void CompileComponentMessages(ZeusGameState state)
         {
             var combatants =
-                state.AllTroops.Select(x => x.Value)
+                state.AllTroops.Select(x => (SimCombatant)x.Value)
                 .Concat(state.AllTowers.Select(x => x.Value))
                 .Concat(state.AllCastles.Select(x => x.Value));
 
@@ -98,7 +98,7 @@ namespace Zeus.Simulation
                 CardCurrencyChanged.FinishCardCurrencyChangedBuffer(bufferBuilder, message);
                 var buffer = bufferBuilder.SizedByteArray();
                 if (onSerialisedData != null)
-                    onSerialisedData((byte)EventCode.CurrencyChanged, buffer);
+                    onSerialisedData((byte)EventCode.CardCurrencyChanged, buffer);
             }
         }
 
@@ -122,7 +122,7 @@ namespace Zeus.Simulation
             CombatantAttack.FinishCombatantAttackBuffer(bufferBuilder, message);
             var buffer = bufferBuilder.SizedByteArray();
             if (onSerialisedData != null)
-                onSerialisedData((byte)EventCode.CombatantAttack, buffer);
+                onSerialisedData((byte)EventCode.UpdateCombatantAttack, buffer);
         }
 
         public void OnCombatantUpdateTarget(int id, GridVector currentPosition, int victimId)
@@ -146,20 +146,20 @@ namespace Zeus.Simulation
             UpdatePlayerHealth.FinishUpdatePlayerHealthBuffer(bufferBuilder, message);
             var buffer = bufferBuilder.SizedByteArray();
             if (onSerialisedData != null)
-                onSerialisedData((byte)EventCode.WallHealthChanged, buffer);
+                onSerialisedData((byte)EventCode.UpdatePlayerHealth, buffer);
         }
 
         public void OnInteractiveCardChargeUpdate(int spellChargeAccumlated, int maxSpellCharge, Faction faction, HeroPowerState heroPowerState)
         {
             if (onSerialisedData != null)
-                onSerialisedData((byte)Zeus.Messaging.EventCode.UpdateHeroPowerCharge_v2, ZeusMessageSerializer.GetUpdateHeroPowerChargeMessage_v2(spellChargeAccumlated, maxSpellCharge, faction, heroPowerState));
+                onSerialisedData((byte)EventCode.UpdateHeroPowerCharge_v2, ZeusMessageSerializer.GetUpdateHeroPowerChargeMessage_v2(spellChargeAccumlated, maxSpellCharge, faction, heroPowerState));
         }
 
         public void OnInteractiveCardSpawned(Faction combatantFaction, int targetedSpellCardDataId, int level)
         {
             var buffer = ZeusMessageSerializer.GetSpawnHeroPowerMessage(combatantFaction, targetedSpellCardDataId, level);
             if (onSerialisedData != null)
-                onSerialisedData((byte)Zeus.Messaging.EventCode.SpawnHeroPower, buffer);
+                onSerialisedData((byte)EventCode.SpawnHeroPower, buffer);
         }
 
         public void OnMissilePrelaunch(int combatantId, GridVector initialPosition, GridVector targetPosition, int targetId)
@@ -246,7 +246,7 @@ namespace Zeus.Simulation
             Zeus.Messaging.PounceStarted.FinishPounceStartedBuffer(bufferBuilder, message);
             var buffer = bufferBuilder.SizedByteArray();
             if (onSerialisedData != null)
-                onSerialisedData((byte)EventCode.UpdatePounceTargetPosition, buffer);
+                onSerialisedData((byte)EventCode.UpdatePounceTarget, buffer);
         }
 
         public void OnBonusUpdated(int combatantId, Zeus.Messaging.BonusType bonusType, float value)
@@ -345,7 +345,7 @@ namespace Zeus.Simulation
             FreezeSpellMessage.FinishFreezeSpellMessageBuffer(bufferBuilder, message);
             var buffer = bufferBuilder.SizedByteArray();
             if (onSerialisedData != null)
-                onSerialisedData((byte)EventCode.FreezeSpell, buffer);
+                onSerialisedData((byte)EventCode.FreezeSpellMessage, buffer);
         }
 
         public void ShowHealSpell(int[] victimIds, GridVector origin, GridVector radius)
@@ -361,7 +361,7 @@ namespace Zeus.Simulation
             HealSpellMessage.FinishHealSpellMessageBuffer(bufferBuilder, message);
             var buffer = bufferBuilder.SizedByteArray();
             if (onSerialisedData != null)
-                onSerialisedData((byte)EventCode.HealSpell, buffer);
+                onSerialisedData((byte)EventCode.HealSpellMessage, buffer);
         }
 
         public void OnSpawnedTroop(SimTroop troop, int sourceId)
@@ -369,7 +369,7 @@ namespace Zeus.Simulation
             if (onSerialisedData != null)
             {
                 matchProps.UsedCard(troop.Faction, "T" + troop.unitData.Id, ticksElapsed);
-                onSerialisedData((byte)EventCode.TroopSpawned, ZeusMessageSerializer.GetSpawnTroopMessage(troop, sourceId));
+                onSerialisedData((byte)EventCode.SpawnTroop, ZeusMessageSerializer.GetSpawnTroopMessage(troop, sourceId));
             }
         }
 
@@ -610,7 +610,7 @@ namespace Zeus.Simulation
             PlayHeroAnimation.FinishPlayHeroAnimationBuffer(bufferBuilder, message);
             var buffer = bufferBuilder.SizedByteArray();
             if (onSerialisedData != null)
-                onSerialisedData((byte)EventCode.PlayHeroAnimation, buffer);
+                onSerialisedData((byte)EventCode.ShowHeroAnimation, buffer);
         }
 
         public void OnCastSummonSpell(int id, Faction faction, int ticks, GridVector position)
@@ -628,7 +628,7 @@ namespace Zeus.Simulation
             if (onSerialisedData != null)
             {
                 matchProps.UsedCard(faction, "S" + id, ticksElapsed);
-                onSerialisedData((byte)EventCode.SpellCast_Summon, buffer);
+                onSerialisedData((byte)EventCode.SummonSpellCast, buffer);
             }
         }
 

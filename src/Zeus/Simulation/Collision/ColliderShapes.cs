@@ -1,5 +1,4 @@
 using System;
-using Zeus.Core;
 
 namespace Zeus.Simulation.Collision
 {

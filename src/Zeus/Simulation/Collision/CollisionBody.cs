@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Zeus.Core.FileFormats;
 
 namespace Zeus.Simulation.Collision
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 using log4net;
 
-using Zeus.Core;
 
 namespace Zeus.Simulation.Collision
 {

@@ -1,6 +1,5 @@
 using System;
 
-using Zeus.Core;
 
 namespace Zeus.Simulation.Collision
 {

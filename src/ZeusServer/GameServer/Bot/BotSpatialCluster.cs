@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Text;
 using Zeus.Simulation;
-using Zeus.Simulation.Behaviour;
 
 namespace ZeusServer.GameServer.Bot
 {
@@ -141,9 +140,9 @@ namespace ZeusServer.GameServer.Bot
             return count;
         }
 
-        public ZeusSimulation.Zone GetZone()
+        public Zeus.Simulation.ZeusSimulation.Zone GetZone()
         {
-            return ZeusSimulation.GetZone(centroid);
+            return Zeus.Simulation.ZeusSimulation.GetZone(centroid);
         }
 
         public float MatchTagFactor(TagSet tagSet)

@@ -3,6 +3,8 @@ using System.Linq;
 using System.Collections.Generic;
 using Zeus.Messaging;
 using Zeus.Simulation;
+using CardData = Zeus.Simulation.CardData;
+using GridVector = Zeus.Simulation.GridVector;
 using Zeus.Simulation.Data;
 using log4net;
 

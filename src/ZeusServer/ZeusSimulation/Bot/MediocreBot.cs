@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Zeus.Messaging;
 using Zeus.Simulation;
+using CardData = Zeus.Simulation.CardData;
+using GridVector = Zeus.Simulation.GridVector;
 using Zeus.Simulation.Data;
 using ZeusServer.GameServer.Bot;
 

@@ -1,4 +1,3 @@
-using Zeus.Views;
 
 namespace ZeusServer.ZeusSimulation.Rules.Taunts
 {
