@@ -6,6 +6,8 @@ using Zeus.Simulation;
 using Zeus.Simulation.Data;
 using ZeusServer.GameServer.Sockets;
 
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Game.Tests
 {
     /// <summary>

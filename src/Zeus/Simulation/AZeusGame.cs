@@ -339,7 +339,7 @@ namespace Zeus.Simulation
                 default:
                     break;
             }
-            ReturnCardToDeck(cardId, faction);
+            ReturnCardToDeck(cardId, faction, elixirSpentResult.DelayTicks);
         }
 
         public void SetPlayerDeck(Faction faction, int[] cardIds, int[] deckLevels, int heroCardId, int heroLevel, int frontTowerID, int frontTowerLevel, int backTowerID, int backTowerLevel)
@@ -439,9 +439,9 @@ namespace Zeus.Simulation
             AddActionCommand(action);
         }
 
-        private void ReturnCardToDeck(int cardId, Faction faction)
+        private void ReturnCardToDeck(int cardId, Faction faction, int delayTicks)
         {
-            ReturnCardToDeckAction returnCardToDeckAction = new ReturnCardToDeckAction(faction, 0, cardId);
+            ReturnCardToDeckAction returnCardToDeckAction = new ReturnCardToDeckAction(faction, delayTicks, cardId);
             AddActionCommand(returnCardToDeckAction);
         }
         

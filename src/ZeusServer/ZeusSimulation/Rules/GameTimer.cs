@@ -197,7 +197,7 @@ namespace ZeusServer.ZeusSimulation.Rules
                 return this.gameData.CardCurrencyGrowth;
             }
 
-            if (this.GetSecondsRunning() > this.gameData.IncreaseElixirAfter)
+            if (this.GetSecondsRunning() >= this.gameData.IncreaseElixirAfter)
             {
                 return this.gameData.IncreasedCardCurrencyGrowth;
             }

@@ -46,6 +46,7 @@ namespace ZeusServer.ZeusSimulation.Rules.Taunts
             }
 
             this.tauntsLeft[(sbyte)faction]--;
+            this.lastTaunt[(sbyte)faction] = DateTime.UtcNow;
             this.matchProps.UsedTaunt(faction);
 
             return (TauntType)id;
