@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.Advertisements;
 using Random = UnityEngine.Random;
 
-public class AdvertManager : MonoBehaviour
+public partial class AdvertManager : MonoBehaviour
 {
     private static readonly ILog Logger = LogManager.GetLogger(typeof(AdvertManager));
 

@@ -7,7 +7,6 @@ using LitJson;
 using System;
 using System.Collections;
 using log4net;
-using InAppProducts;
 
 public class Analytics : MonoSingletonAuto<Analytics>
 {

@@ -172,7 +172,7 @@ public class AnalyticsEvents
 			
 			UserProperties["aaid"] = UserAcquisition.getGoogleAdId();
 			
-			EventParameters["in_app_time"] = Analytics.Instance.GetInAppTime(resetCounter: true).TotalSeconds;
+			EventParameters["in_app_time"] = Analytics.Instance.GetInAppTime(cache: true).TotalSeconds;
 			EventParameters["sampling_rate"] = SampleRate;
 
 			UserProperties["current_trophies"] = ProfileManager.Instance.Trophies();
@@ -356,7 +356,7 @@ public class AnalyticsEvents
 		new SocialInteractionTypes[] {
 			SocialInteractionTypes.InviteSentFb, SocialInteractionTypes.InviteSentGame, SocialInteractionTypes.InviteAcceptedFb, SocialInteractionTypes.InviteAcceptedGame
 		};
-		public static Standard SocialEvent(SocialInteractionTypes interaction_type, string context, int num_invites_sent, string target_player_id, string[] gifts_sent, string[] gifts_received) {
+		public static Standard SocialEvent(SocialInteractionTypes interaction_type, string context, int num_invites_sent, string target_player_id = null, string[] gifts_sent = null, string[] gifts_received = null) {
 			_SocialEvent.EventParameters["interaction_type"] = interaction_type.ToString();
 			if (SocialContextTypes.Contains(interaction_type)) {
 				_SocialEvent.EventParameters["context"] = context;

@@ -1,8 +1,6 @@
 using System;
-using EPSLowLevel.ServerDataManagement;
 using FlatBuffers;
 using Dravetor.AssetManagement;
-using Dravetor.Immortan.Blockly;
 using Dravetor.Patterns;
 using Dravetor.Patterns.Promises;
 using System.Collections;
@@ -13,7 +11,7 @@ using log4net;
 using Dravetor;
 using UnityEngine;
 using UnityEngine.Networking;
-using Zeus.AssetLoader;
+using static Zeus.AssetLoader;
 
 public class AssetBundleManager : UnitySingleton<AssetBundleManager>
 {

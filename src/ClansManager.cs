@@ -3,8 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using E1.UI;
-using Meta;
 using TMPro;
 using UnityEngine;
 using UI.Screens;
@@ -66,15 +64,15 @@ public class ClansManager
     {
         try
         {
-            if(E1.MonoSingletonAuto<ProfileManager>.Instance.CartelData != null)
+            if(MonoSingletonAuto<ProfileManager>.Instance.CartelData != null)
             {
                 
-                if (!string.IsNullOrEmpty(E1.MonoSingletonAuto<ProfileManager>.Instance.CartelData.Name))
+                if (!string.IsNullOrEmpty(MonoSingletonAuto<ProfileManager>.Instance.CartelData.Name))
                 {
-                    OldClanName = E1.MonoSingletonAuto<ProfileManager>.Instance.CartelData.Name;
+                    OldClanName = MonoSingletonAuto<ProfileManager>.Instance.CartelData.Name;
                 }
                 
-                RequestClanMembers(E1.MonoSingletonAuto<ProfileManager>.Instance.CartelData.InternalID);
+                RequestClanMembers(MonoSingletonAuto<ProfileManager>.Instance.CartelData.InternalID);
             }
 
             permissionMaps = new Dictionary<MetaCartelRank, bool[]>();
@@ -116,8 +114,8 @@ public class ClansManager
                 {
                     if (!error)
                     {
-                        E1.MonoSingletonAuto<Analytics>.Instance.Send(AnalyticsEvents.ClanEvent.ClanAccountCreate());
-                        E1.MonoSingletonAuto<Analytics>.Instance.Send(AnalyticsEvents.Standard.CurrencySpent("create_clan",
+                        MonoSingletonAuto<Analytics>.Instance.Send(AnalyticsEvents.ClanEvent.ClanAccountCreate());
+                        MonoSingletonAuto<Analytics>.Instance.Send(AnalyticsEvents.Standard.CurrencySpent("create_clan",
                             0, MetaConstsManager.metaConsts.cartelCostToCreate, 1, "create_clan_popup"));
                     }
                 };
@@ -127,13 +125,13 @@ public class ClansManager
                 {
                     if (!error)
                     {
-                        E1.MonoSingletonAuto<Analytics>.Instance.Send(AnalyticsEvents.ClanEvent.ClanAccountCreate());
-                        E1.MonoSingletonAuto<Analytics>.Instance.Send(AnalyticsEvents.Standard.CurrencySpent("create_clan",
+                        MonoSingletonAuto<Analytics>.Instance.Send(AnalyticsEvents.ClanEvent.ClanAccountCreate());
+                        MonoSingletonAuto<Analytics>.Instance.Send(AnalyticsEvents.Standard.CurrencySpent("create_clan",
                             0, MetaConstsManager.metaConsts.cartelCostToCreate, 1, "create_clan_popup"));
                     }
                 };
 
-        E1.MonoSingletonAuto<ProfileManager>.Instance.RequestCreateCartel2(
+        MonoSingletonAuto<ProfileManager>.Instance.RequestCreateCartel2(
             data.Name,
             data.Description,
             data.Icon,
@@ -147,10 +145,10 @@ public class ClansManager
     public void RequestClanLeave(ServerDataManager.ServerResponseDel del = null, bool wasKicked = false)
     {
         //Capture pre leave values for analytics pre-leave
-        MetaCartel preLeaveCartelInfo = E1.MonoSingletonAuto<ProfileManager>.Instance.GetCartelInfo();
-        List<MetaCartelMember> preLeaveCartelMembers = E1.MonoSingletonAuto<ProfileManager>.Instance.GetCartelMembers();
+        MetaCartel preLeaveCartelInfo = MonoSingletonAuto<ProfileManager>.Instance.GetCartelInfo();
+        List<MetaCartelMember> preLeaveCartelMembers = MonoSingletonAuto<ProfileManager>.Instance.GetCartelMembers();
         MetaCartelMember preLeaveMyMemberInfo =
-            preLeaveCartelMembers.Where(x => x.AnalID == E1.MonoSingletonAuto<ProfileManager>.Instance.GetAnalID())
+            preLeaveCartelMembers.Where(x => x.AnalID == MonoSingletonAuto<ProfileManager>.Instance.GetAnalID())
                 .FirstOrDefault();
 
         string context = wasKicked ? "kicked" : "leave";
@@ -162,8 +160,8 @@ public class ClansManager
                     if (!error)
                     {
                         var analytic = AnalyticsEvents.ClanEvent.ClanAccount(context, preLeaveCartelInfo, preLeaveMyMemberInfo);
-                        E1.MonoSingletonAuto<UserAcquisition>.Instance.trackEvent(UserAcquisitionEvent.ClanAccount);
-                        E1.MonoSingletonAuto<Analytics>.Instance.Send(analytic);
+                        MonoSingletonAuto<UserAcquisition>.Instance.trackEvent(UserAcquisitionEvent.ClanAccount);
+                        MonoSingletonAuto<Analytics>.Instance.Send(analytic);
                     }
                         
                 };
@@ -174,36 +172,36 @@ public class ClansManager
                     if (!error)
                     {
                         var analytic = AnalyticsEvents.ClanEvent.ClanAccount(context, preLeaveCartelInfo, preLeaveMyMemberInfo);
-                        E1.MonoSingletonAuto<UserAcquisition>.Instance.trackEvent(UserAcquisitionEvent.ClanAccount);
-                        E1.MonoSingletonAuto<Analytics>.Instance.Send(analytic);
+                        MonoSingletonAuto<UserAcquisition>.Instance.trackEvent(UserAcquisitionEvent.ClanAccount);
+                        MonoSingletonAuto<Analytics>.Instance.Send(analytic);
                     }
                 };
 
-        E1.MonoSingletonAuto<ProfileManager>.Instance.RequestLeaveCartel(del);
+        MonoSingletonAuto<ProfileManager>.Instance.RequestLeaveCartel(del);
     }
 
     //v1.40 - E1 Clans
     public void RequestRandomClans(int numberOfClans, ServerDataManager.ServerResponseDel del = null)
     {
-        E1.MonoSingletonAuto<ProfileManager>.Instance.RequestFindRandomCartels(numberOfClans, del);
+        MonoSingletonAuto<ProfileManager>.Instance.RequestFindRandomCartels(numberOfClans, del);
     }
 
     //v1.40 - E1 Clans
     public void RequestJoinClan(MetaID internalID, ServerDataManager.ServerResponseDel del = null)
     {
-        E1.MonoSingletonAuto<ProfileManager>.Instance.RequestJoinCartel(internalID, del);
+        MonoSingletonAuto<ProfileManager>.Instance.RequestJoinCartel(internalID, del);
     }
 
     //v1.40 - E1 Clans
     public void RequestClanMembers(MetaID internalID, ServerDataManager.ServerResponseDel del = null)
     {
-        E1.MonoSingletonAuto<ProfileManager>.Instance.RequestCartelMembers(internalID, del);
+        MonoSingletonAuto<ProfileManager>.Instance.RequestCartelMembers(internalID, del);
     }
 
     //v1.40 - E1 Clans
     public void RequestEditClan(ClanCreationStruct data, ServerDataManager.ServerResponseDel del = null)
     {
-        E1.MonoSingletonAuto<ProfileManager>.Instance.RequestChangeCartelDetails2(
+        MonoSingletonAuto<ProfileManager>.Instance.RequestChangeCartelDetails2(
             data.Description,
             data.Icon,
             data.Name,
@@ -217,34 +215,34 @@ public class ClansManager
     //v1.40 - E1 Clans
     public void RequestClanDetails(MetaID internalID, ServerDataManager.ServerResponseDel del = null)
     {
-        E1.MonoSingletonAuto<ProfileManager>.Instance.RequestCartelData(internalID, del);
+        MonoSingletonAuto<ProfileManager>.Instance.RequestCartelData(internalID, del);
     }
 
     //v1.40 - E1 Clans
     public void RequestOwnData(ServerDataManager.ServerResponseDel del = null)
     {
-        E1.MonoSingletonAuto<ProfileManager>.Instance.RequestCartelMember(del);
+        MonoSingletonAuto<ProfileManager>.Instance.RequestCartelMember(del);
     }
 
     //v1.40 - E1 Clans
     public void RequestClanInvite(MetaID id, ServerDataManager.ServerResponseDel del = null)
     {
-        E1.MonoSingletonAuto<ProfileManager>.Instance.RequestCartelInvite(id, del);
+        MonoSingletonAuto<ProfileManager>.Instance.RequestCartelInvite(id, del);
     }
 
     //v1.40 - E1 Clans
     public void UpdateCartelApplicant(MetaID id, MetaID applicantID, bool response,
         ServerDataManager.ServerResponseDel del = null)
     {
-        E1.MonoSingletonAuto<ProfileManager>.Instance.AcceptCartelApplicant(id, applicantID, response, del);
+        MonoSingletonAuto<ProfileManager>.Instance.AcceptCartelApplicant(id, applicantID, response, del);
     }
 
     //v1.40 - E1 Clans
     public void FetchAndCheckForApplicationUpdate()
     {
-        if (!string.IsNullOrEmpty(E1.MonoSingletonAuto<ProfileManager>.Instance.GetProfile().PendingApplication))
+        if (!string.IsNullOrEmpty(MonoSingletonAuto<ProfileManager>.Instance.GetProfile().PendingApplication))
         {
-            E1.MonoSingletonAuto<ProfileManager>.Instance.RequestPostBox(
+            MonoSingletonAuto<ProfileManager>.Instance.RequestPostBox(
                 delegate(bool error)
                 {
                     if (!error)
@@ -259,18 +257,18 @@ public class ClansManager
     public void ChangeClanMemberRank(MetaID memberId, MetaCartelRank newRank,
         ServerDataManager.ServerResponseDel del = null)
     {
-        E1.MonoSingletonAuto<ProfileManager>.Instance.RequestChangeCartelMemberRank(memberId, newRank, del);
+        MonoSingletonAuto<ProfileManager>.Instance.RequestChangeCartelMemberRank(memberId, newRank, del);
     }
 
     public bool IsClanMember(MetaID analID)
     {
-        List<MetaCartelMember> members = E1.MonoSingletonAuto<ProfileManager>.Instance.GetCartelMembers();
+        List<MetaCartelMember> members = MonoSingletonAuto<ProfileManager>.Instance.GetCartelMembers();
         return members.Exists(m => m.AnalID.Equals(analID));
     }
 
     public void CheckForApplicationUpdate()
     {
-        var messages = E1.MonoSingletonAuto<ProfileManager>.Instance.GetMessages(MetaMessage.InBoxGroup.InboxGroupCartelMessages);
+        var messages = MonoSingletonAuto<ProfileManager>.Instance.GetMessages(MetaMessage.InBoxGroup.InboxGroupCartelMessages);
         var ids = new List<MetaID>();
         var applicationExists = false;
         foreach (var message in messages)
@@ -302,7 +300,7 @@ public class ClansManager
             ids.Add(message.InternalID);
         }
 
-        E1.MonoSingletonAuto<ProfileManager>.Instance.RequestDismissPost(ids.ToArray());
+        MonoSingletonAuto<ProfileManager>.Instance.RequestDismissPost(ids.ToArray());
 
         if (applicationExists == false)
             CheckApplicationIsActive();
@@ -317,14 +315,14 @@ public class ClansManager
             LocalisationManager.Instance.LookupString("social.clans.application.expired.title"),
             LocalisationManager.Instance.LookupString("social.clans.application.timedout.body"), "Ok");
         PopupManager.LaunchPopup(popup);
-        E1.MonoSingletonAuto<ServerDataManager>.Instance.RollBackNonce();
-        E1.MonoSingletonAuto<ServerDataManager>.Instance.ClearServerError();
+        MonoSingletonAuto<ServerDataManager>.Instance.RollBackNonce();
+        MonoSingletonAuto<ServerDataManager>.Instance.ClearServerError();
     }
 
     public void CheckApplicationIsActive()
     {
-        if (!string.IsNullOrEmpty(E1.MonoSingletonAuto<ProfileManager>.Instance.GetProfile().PendingApplication))
-            E1.MonoSingletonAuto<ServerDataManager>.Instance.AddMessage(
+        if (!string.IsNullOrEmpty(MonoSingletonAuto<ProfileManager>.Instance.GetProfile().PendingApplication))
+            MonoSingletonAuto<ServerDataManager>.Instance.AddMessage(
                 "CheckApplicationStatus",
                 new CardMessageMulti(),
                 delegate
@@ -374,7 +372,7 @@ public class ClansManager
                     LocalisationManager.Instance.LookupString("social.clans.application.timedout.title"),
                     LocalisationManager.Instance.LookupString("social.clans.application.timedout.body"), "Ok");
                 PopupManager.LaunchPopup(popup);
-                E1.MonoSingletonAuto<ProfileManager>.Instance.RequestProfile();
+                MonoSingletonAuto<ProfileManager>.Instance.RequestProfile();
                 break;
             case ClanAppOutcome.Accepted:
                 popup = GenericPopup.LaunchOneButtonPopup(
@@ -382,7 +380,7 @@ public class ClansManager
                     LocalisationManager.Instance.LookupString("social.clans.accepted.body", ApplicationClanCache), "Ok");
                 PopupManager.LaunchPopup(popup);
 
-                    E1.MonoSingletonAuto<ProfileManager>.Instance.RequestProfile(
+                    MonoSingletonAuto<ProfileManager>.Instance.RequestProfile(
                     delegate
                     {
                         ClansUI ui = GameObject.FindObjectOfType<ClansUI>();
@@ -395,7 +393,7 @@ public class ClansManager
                     LocalisationManager.Instance.LookupString("social.clans.refused.title"),
                     LocalisationManager.Instance.LookupString("social.clans.refused.body", ApplicationClanCache), "Ok");
                 PopupManager.LaunchPopup(popup);
-                E1.MonoSingletonAuto<ProfileManager>.Instance.RequestProfile(
+                MonoSingletonAuto<ProfileManager>.Instance.RequestProfile(
                     delegate
                     {
                         //ProfileReload happens to update the cartel uid
@@ -408,7 +406,7 @@ public class ClansManager
 
     private void KickMessageRecieved()
     {
-        if (E1.MonoSingletonAuto<ProfileManager>.Instance.GetProfile().CartelUID != null)
+        if (MonoSingletonAuto<ProfileManager>.Instance.GetProfile().CartelUID != null)
             RequestClanLeave(delegate { }, true);
     }
 
@@ -425,12 +423,12 @@ public class ClansManager
 
     public void HandelKicked(string clanName = null)
     {
-        E1.MonoSingletonAuto<ServerDataManager>.Instance.RollBackNonce();
-        E1.MonoSingletonAuto<ServerDataManager>.Instance.ClearServerError();
+        MonoSingletonAuto<ServerDataManager>.Instance.RollBackNonce();
+        MonoSingletonAuto<ServerDataManager>.Instance.ClearServerError();
         bool wasFromClanUI = GameObject.FindObjectOfType<UI.Screens.ClansUI>() != null;
         if (wasFromClanUI)
         {
-            E1.MonoSingletonAuto<ProfileManager>.Instance.RequestProfile(
+            MonoSingletonAuto<ProfileManager>.Instance.RequestProfile(
 
                delegate (bool error2)
                {
@@ -440,7 +438,7 @@ public class ClansManager
         }
         else
         {
-            E1.MonoSingletonAuto<ProfileManager>.Instance.RequestProfile(delegate (bool e)
+            MonoSingletonAuto<ProfileManager>.Instance.RequestProfile(delegate (bool e)
             {
 
             });
@@ -471,10 +469,10 @@ public class ClansManager
 
     public MetaCartelRank GetClanRank(MetaCartel cartel)
     {
-        if (E1.MonoSingletonAuto<ProfileManager>.Instance.CartelData == null)
+        if (MonoSingletonAuto<ProfileManager>.Instance.CartelData == null)
             return MetaCartelRank.Unknown;
-        return cartel.InternalID == E1.MonoSingletonAuto<ProfileManager>.Instance.CartelData.InternalID
-            ? E1.MonoSingletonAuto<ProfileManager>.Instance.CartelMember.Rank
+        return cartel.InternalID == MonoSingletonAuto<ProfileManager>.Instance.CartelData.InternalID
+            ? MonoSingletonAuto<ProfileManager>.Instance.CartelMember.Rank
             : MetaCartelRank.Unknown;
     }
 
@@ -517,7 +515,7 @@ public class ClansManager
 
     public static bool IsInAClan()
     {
-        return !(E1.MonoSingletonAuto<ProfileManager>.Instance.CartelMember == null);
+        return !(MonoSingletonAuto<ProfileManager>.Instance.CartelMember == null);
     }
 
     public static string LookupRankLocalisation(MetaCartelRank rank)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using ZALVATIA;
+using Math = System.Math;
 using UnityEngine;
 
 public sealed class DeviceSettings : MonoSingletonAuto<DeviceSettings>

@@ -11,7 +11,7 @@ public abstract class EventBase : System.EventArgs
 
     public void Broadcast()
     {
-        EventManager.BroadcastEvent(eventID, null, this);
+        ZALVATIA.EventManager.BroadcastEvent(eventID, null, this);
     }
 
     /// <summary>
@@ -21,7 +21,7 @@ public abstract class EventBase : System.EventArgs
     /// <param name="src">Send</param>
     public void BroadcastFrom(object src)
     {
-        EventManager.BroadcastEvent(eventID, src, this);
+        ZALVATIA.EventManager.BroadcastEvent(eventID, src, this);
     }
     /// <summary>
     /// Broadcast this event to another event set

@@ -1,17 +1,10 @@
 using UnityEngine.UI;
-using Motherboard;
 using I2.Loc;
 using System.Linq;
 using UnityEngine;
 using Data;
 using Zeus.Simulation;
-using Zeus.MetaCards;
-using Zeus.Core;
-using Zeus.BackendCommunication;
-using Zeus.MetaData;
 using System;
-using Metaplay.Core.Player;
-using Cloud.Logic;
 
 /// <summary>
 /// The FrontendCardReference is a simple, easily editable list of data pertaining

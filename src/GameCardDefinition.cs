@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 
-public class GameCardDefinition : CardDefinition, ISerializationCallbackReceiver
+public partial class GameCardDefinition : CardDefinition, ISerializationCallbackReceiver
 {
 	public int id;
 

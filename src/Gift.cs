@@ -1,4 +1,3 @@
-using Zeus.Core.Extensions;
 
 internal static class CardTypeExt
 {

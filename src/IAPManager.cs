@@ -1,4 +1,3 @@
-using Lang;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -52,6 +51,7 @@ public sealed class IAPManager : MonoSingletonAuto<IAPManager>, IStoreListener {
 
     public enum ErrorCodes {
         Ok,
+        OK = Ok,
         Exception,
         NotInitialised,
         AddingIaps,

@@ -4,5 +4,6 @@ public enum IngameNotifType
     // Token: 0x040039F1 RID: 14833
     CardsReceived,
     // Token: 0x040039F2 RID: 14834
-    QuestsUpdated
+    QuestsUpdated,
+    ChatMessage = CardsReceived
 }

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Zeus.Core;
 using Zeus.UI;
 
 public class IngameNotificationsManager : MonoSingletonAuto<IngameNotificationsManager>

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using ZALVATIA;
-using EPS.Utils;
+using static ZALVATIA.Utils;
 using System.Linq;
 using System.Text;
 

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Boot;
-using CI.QuickSave;
-using Stability;
 using UnityEngine;
 
 public class LocalNotificationsManager : MonoSingleton<LocalNotificationsManager>, EPSNotificationManager.INotificationTask

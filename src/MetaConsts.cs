@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 
 using EData;
-using EPSLowLevel;
 
 public class MetaConsts
 {

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Linq;
 using EData;
-using EPSLowLevel;
 
 public static class MetaConstsManager
 {

@@ -1,7 +1,6 @@
 using System;
 using TMPro;
 using UnityEngine;
-using GameAnalyticsSDK;
 using WyrmTale;
 
 public class OfferTimer:MonoBehaviour

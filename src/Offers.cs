@@ -1,9 +1,5 @@
 using System;
-using GameAnalyticsSDK;
-using Zeus.BlackMarket;
 using WyrmTale;
-using Zeus.Core;
-using Zeus.Server;
 using Zeus.UI;
 
 public class BlackMarketBonusItem
@@ -29,7 +25,7 @@ public class BlackMarketBonusItem
     public CurrencyType GetCurrencyType()
     {
         bool isGold = CardFID.StartsWith("commodityGold");
-        return isGold ? CurrencyType.Soft : CurrencyType.Hard;
+        return isGold ? CurrencyType.GOLD : CurrencyType.GEMS;
     }
 }
 
@@ -57,7 +53,7 @@ public class BlackMarketOffer
         {
             return LocalisationManager.Instance.LookupString("matchmaking.arena.free");
         }
-        string currencySprite = CurrencyType == CurrencyType.Soft? "<sprite name=\"IconCurrencySoft\"> ":"<sprite name=\"IconCurrencyHard\"> ";
+        string currencySprite = CurrencyType == CurrencyType.GOLD? "<sprite name=\"IconCurrencySoft\"> ":"<sprite name=\"IconCurrencyHard\"> ";
         return $"{currencySprite}{LocalisationManager.Instance.FormatIntToString(Cost)}";
     }
     

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using ZALVATIA;
-using SceneManager = EPS.SceneManager;
+using SceneManager = ZALVATIA.SceneManager;
 
 
 [ObsoleteAttribute]

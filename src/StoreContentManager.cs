@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using WyrmTale;
-using Zeus.Core;
 
 public class StoreContentCategory
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using Zeus.Core;
 using Zeus.Views;
 using UnityEngine;
 
@@ -41,7 +40,7 @@ public class StoreCurrencyStream : MonoBehaviour
             currencyStream.OnAnimationFinished += OnAnimationFinished;
         }
         
-        currencyStream.Initialise(StartPosition, TheCardType == CardType.Gold ? MonoSingleton<GlobalMenuController>.Instance.CoinTargetTransform : MonoSingleton<GlobalMenuController>.Instance.GemTargetTransform, TheCardType == CardType.Gold ? coinObject : gemObject, StartingCurrency, TheCardType == CardType.Gold ? MonoSingleton<GlobalMenuController>.Instance.GoldValue : MonoSingleton<GlobalMenuController>.Instance.GemValue, coinNumberAll, true);
+        currencyStream.Initialise(StartPosition, TheCardType == CardType.COINS ? MonoSingleton<GlobalMenuController>.Instance.CoinTargetTransform : MonoSingleton<GlobalMenuController>.Instance.GemTargetTransform, TheCardType == CardType.COINS ? coinObject : gemObject, StartingCurrency, TheCardType == CardType.COINS ? MonoSingleton<GlobalMenuController>.Instance.GoldValue : MonoSingleton<GlobalMenuController>.Instance.GemValue, coinNumberAll, true);
         currencyStream.StartAnimation(Quantity, currencyStreamTimeAll, currencyTravelTimeAll, null, null, null, true);
 
         yield return null;

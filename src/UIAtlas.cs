@@ -196,7 +196,7 @@ public sealed partial class UIAtlas : ScriptableObject
 
     public UILOD GetActiveLOD()
     {
-        return (UIManager.Definition == ZALVATIAProduct.GameDef.SD) ? GetLODInfoSD() : GetLODInfoHD();
+        return (UIManager.Definition == UIDefinition.SD) ? GetLODInfoSD() : GetLODInfoHD();
     }
 
     public UILOD GetLODInfoSD()

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using ZALVATIA;
-using EPSLowLevel;
 using UnityEngine;
 using UnityEngine.Rendering;
 

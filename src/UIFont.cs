@@ -86,7 +86,8 @@ public sealed class UIFont
 	{
 		Native,
 		ForcedProportional,
-		ForcedProportionalNumericOnly
+		ForcedProportionalNumericOnly,
+		Proportional
 	}
 
 	[SerializeField]

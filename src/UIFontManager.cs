@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Assertions;
 
 public sealed class UIFontManager : MonoSingletonAuto<UIFontManager>
 {
@@ -38,7 +37,7 @@ public sealed class UIFontManager : MonoSingletonAuto<UIFontManager>
 			else
 			{
 				ClearFontAtlas();
-				EventManager.BroadcastEvent("FontChanged");
+				ZALVATIA.EventManager.BroadcastEvent("FontChanged");
 				return PackRect(width, height);
 			}
 		}

@@ -22,7 +22,7 @@ public class UIMesh : UIDecorator
 	{
 		bool visible = false;
 
-		if (visibility == Visibility.Visible)
+		if (visibility == VisibilityType.Visible)
 		{
 			visible = true;
 		}

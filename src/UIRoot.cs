@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 
 using ZALVATIA;
+using ScrollBarVisibility = UIScrollViewer.ScrollBarVisibilityType;
 
 public class UIRoot : UIDecorator
 {

@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Text;
 
 using ZALVATIA;
+using Math = System.Math;
 
 using UnityEngine;
 

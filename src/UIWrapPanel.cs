@@ -1,5 +1,6 @@
 using ZALVATIA;
 using System;
+using Math = System.Math;
 using UnityEngine;
 
 public sealed class UIWrapPanel : UIPanel

@@ -4,7 +4,7 @@ using LitJson;
 using MiniJSON;
 using UnityEngine;
 
-public class ZALVATIAJson {
+public class EPSJson {
     public enum JsonLib
     {
         LitJson,

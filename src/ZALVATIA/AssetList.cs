@@ -135,7 +135,7 @@ namespace ZALVATIA
          */
         public static string Serialize(AssetList assetList)
 		{
-			return ZALVATIAJson.ToJson(assetList, ZALVATIAJson.JsonLib.LitJson);
+			return EPSJson.ToJson(assetList, EPSJson.JsonLib.LitJson);
 		}
 
         /**
@@ -146,7 +146,7 @@ namespace ZALVATIA
         public static AssetList DeSerialize(string jsonString)
 		{
 
-			AssetList ret =  ZALVATIAJson.ToObject<AssetList>(jsonString, ZALVATIAJson.JsonLib.FastJson);
+			AssetList ret =  EPSJson.ToObject<AssetList>(jsonString, EPSJson.JsonLib.FastJson);
 			return ret;
 		}
 

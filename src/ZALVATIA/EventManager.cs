@@ -1,6 +1,7 @@
 using System;
 
 
+namespace ZALVATIA {
 public sealed class EventManager : MonoSingletonAuto<EventManager>
 {
     private static ZALVATIA.EventSet eventSet = new ZALVATIA.EventSet();
@@ -15,10 +16,11 @@ public sealed class EventManager : MonoSingletonAuto<EventManager>
         eventSet.RemoveListener(eventID, eventHandler);
     }
 
-    public static void BroadcastEvent(string eventID, object eventSource, EventArgs eventArgs)
+    public static void BroadcastEvent(string eventID, object eventSource = null, EventArgs eventArgs = null)
     {
         eventSet.BroadcastEvent(eventID, eventSource, eventArgs);
     }
+}
 }
 
 namespace ZALVATIA

@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;
-using EPSLowLevel;
-using EPSLowLevel.JSON;
 
 namespace ZALVATIA {
     public class GraphJSON {
@@ -162,7 +160,7 @@ namespace ZALVATIA {
         public static Graph ConstructGraphFromJSON(string json) {
             Graph _graph = null;
 
-            var graphJSON = ZALVATIA.EPSJson.ToObject<GraphJSON>(json, EPSJson.JsonLib.UnityJson);
+            var graphJSON = EPSJson.ToObject<GraphJSON>(json, EPSJson.JsonLib.UnityJson);
             if (graphJSON != null) {
                 _graph = new Graph();
                 if (_graph != null) {

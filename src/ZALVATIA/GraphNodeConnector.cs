@@ -188,7 +188,7 @@ namespace ZALVATIA
 				}
 			}
 
-			public void BroadcastEvent(string e, object[] data)
+			public void BroadcastEvent(string e, params object[] data)
 			{
 				BroadcastEvent(new GraphEventPacket(e, this.connector, data));
 			}

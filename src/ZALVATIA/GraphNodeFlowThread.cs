@@ -137,7 +137,7 @@ namespace ZALVATIA
         public bool Execute(float timeStep, out IGraphNodeExecution nextNode)
         {
             if (inputConnectorComplete.Value)
-                Destroy(graph.Controller.gameObject);
+                UnityEngine.Object.Destroy(graph.Controller.gameObject);
             nextNode = null;
             return true;
         }

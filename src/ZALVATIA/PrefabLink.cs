@@ -1,6 +1,6 @@
 using UnityEngine;
-using EPS.PrefabLinkInternals;
-using EPS.Reflection.Emit;
+using ZALVATIA.PrefabLinkInternals;
+using Component = UnityEngine.Component;
 using System;
 using System.ComponentModel;
 using System.Collections.Generic;
@@ -732,7 +732,7 @@ namespace ZALVATIA
 			int componentFieldIndex = 0;
 			int propertyModificationIndex = 0;
 
-			for (int componentHashIndex = 0, size = prefabComponentInfo.Length; componentHashIndex < size; componentHashIndex++)
+			for (int componentHashIndex = 0, componentCount = prefabComponentInfo.Length; componentHashIndex < componentCount; componentHashIndex++)
 			{
 				PrefabComponentInfo componentInfo = prefabComponentInfo[componentHashIndex];
 				

@@ -576,7 +576,7 @@ namespace Zeus.UI
 			{
 			case PurchaseManager.PurchaseErrorCodes.Completed:
 			{
-				EventManager.BroadcastEvent("OnShopPurchase", null, null);
+				ZALVATIA.EventManager.BroadcastEvent("OnShopPurchase", null, null);
 				Action action = (Action)this.state.FetchHandler(UIState.EventKeys.UpdateBackendData);
 				if (action != null)
 				{

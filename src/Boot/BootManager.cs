@@ -1,0 +1,119 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Data;
+using log4net;
+using UnityEngine;
+
+namespace Boot
+{
+	/// <summary>
+	/// The Boot scene's manager: brings the game up. It starts the engine layer and the managers, logs in to the
+	/// backend, has every data loader fetch its files, and reports what was loaded and who the player is.
+	/// </summary>
+	public class BootManager : MonoBehaviour
+	{
+		private static readonly ILog logger = LogManager.GetLogger(typeof(BootManager));
+
+		/// <summary>The support desk, for feedback and reports.</summary>
+		public static Helpshift.HelpshiftSdk help;
+
+		/// <summary>True once the player is logged in and every data file is loaded.</summary>
+		public static bool IsBooted { get; private set; }
+
+		/// <summary>The properties a support conversation is opened with: who the player is, and what it is about.</summary>
+		public static Dictionary<string, object> GatherGenericProperties(string conversationTag, string reason, string title, string description, string[] tags)
+		{
+			var customFields = new Dictionary<string, object>
+			{
+				{ "uid", MonoSingletonAuto<ProfileManager>.Instance.GetUID() },
+				{ "name", MonoSingletonAuto<ProfileManager>.Instance.GetName() },
+				{ "version", Application.version },
+				{ "platform", Application.platform.ToString() },
+				{ "reason", reason ?? string.Empty }
+			};
+			var properties = new Dictionary<string, object>
+			{
+				{ "conversationTag", conversationTag },
+				{ "customIssueFields", customFields },
+				{ "tags", tags ?? new string[0] }
+			};
+			if (title != null)
+			{
+				properties["title"] = title;
+			}
+			if (description != null)
+			{
+				properties["conversationPrefillText"] = description;
+			}
+			return properties;
+		}
+
+		private IEnumerator Start()
+		{
+			Core.Init();
+			help = Helpshift.HelpshiftSdk.getInstance();
+
+			bool answered = false;
+			bool failed = false;
+			MonoSingletonAuto<ProfileManager>.Instance.RequestLogin(delegate(bool error)
+			{
+				failed = error;
+				answered = true;
+			});
+			while (!answered)
+			{
+				yield return null;
+			}
+			if (failed)
+			{
+				logger.Error("[Boot] Login failed: " + MonoSingletonAuto<ServerDataManager>.Instance.GetErrorString());
+				yield break;
+			}
+
+			List<LoadTask> tasks = LoadTasks();
+			foreach (LoadTask task in tasks)
+			{
+				task.Start();
+			}
+			answered = false;
+			MonoSingletonAuto<ServerDataManager>.Instance.DrainRequestedDataFiles(null, delegate(bool error)
+			{
+				failed = error;
+				answered = true;
+			});
+			while (!answered)
+			{
+				yield return null;
+			}
+			if (failed)
+			{
+				logger.Error("[Boot] Loading the data files failed: " + MonoSingletonAuto<ServerDataManager>.Instance.GetErrorString());
+				yield break;
+			}
+
+			MetaConstsManager.ConcreteABTests();
+			logger.InfoFormat("[Boot] loaded: {0}", string.Join(", ", tasks.Select(t => t.Name).ToArray()));
+			IsBooted = true;
+		}
+
+		/// <summary>The data sources the game loads at start-up.</summary>
+		private static List<LoadTask> LoadTasks()
+		{
+			CardDefinitionManager cards = MonoSingletonAuto<CardDefinitionManager>.Instance;
+			LocalisationManager texts = MonoSingletonAuto<LocalisationManager>.Instance;
+			DataStore design = MonoSingletonAuto<DataStore>.Instance;
+			OfferContentManager offerContent = MonoSingletonAuto<OfferContentManager>.Instance;
+			return new List<LoadTask>
+			{
+				new LoadTask("card catalogue", cards.EnumerateData, cards.LoadData),
+				new LoadTask("tweaks", MetaConstsManager.EnumerateData, MetaConstsManager.LoadData),
+				new LoadTask("texts", texts.EnumerateData, texts.LoadData),
+				new LoadTask("design data", design.EnumerateData, design.LoadData),
+				new LoadTask("offer content", offerContent.EnumerateData, offerContent.LoadData),
+				new LoadTask("store layout", () => 1, StoreContentManager.Instance.LoadData),
+				new LoadTask("loading tips", () => 1, LoadingTipsManager.Instance.LoadData)
+			};
+		}
+	}
+}

@@ -1,0 +1,143 @@
+// Stand-in for the Amplitude analytics SDK (class Amplitude) as Analytics and GameplayUI call it. Nothing is sent
+// anywhere: the stand-in keeps what it is given (key, user id, user properties, events, revenues, sessions) for a
+// test to read. Event and property dictionaries are copied when logged, since the game reuses its event objects.
+using System;
+using System.Collections.Generic;
+
+public class Amplitude
+{
+    public sealed class LoggedEvent
+    {
+        public string Name;
+        public Dictionary<string, object> Properties;
+    }
+
+    public sealed class LoggedRevenue
+    {
+        public string ProductId;
+        public int Quantity;
+        public float Price;
+        public string Receipt;
+        public string ReceiptSignature;
+        public string CurrencyCode;
+        public Dictionary<string, object> Properties;
+    }
+
+    private static Amplitude instance;
+
+    private readonly object gate = new object();
+    private readonly List<LoggedEvent> events = new List<LoggedEvent>();
+    private readonly List<LoggedRevenue> revenues = new List<LoggedRevenue>();
+    private readonly Dictionary<string, object> userProperties = new Dictionary<string, object>();
+
+    public static Amplitude Instance
+    {
+        get { return instance ?? (instance = new Amplitude()); }
+    }
+
+    /// <summary>Drops the instance and all it kept (for tests).</summary>
+    public static void ResetInstance()
+    {
+        instance = null;
+    }
+
+    public string ApiKey { get; private set; }
+    public string UserId { get; private set; }
+    public string DeviceId { get; private set; }
+    public int SessionsStarted { get; private set; }
+    public int SessionsEnded { get; private set; }
+    public bool InSession { get; private set; }
+
+    public List<LoggedEvent> Events
+    {
+        get { lock (gate) { return new List<LoggedEvent>(events); } }
+    }
+
+    public List<LoggedRevenue> Revenues
+    {
+        get { lock (gate) { return new List<LoggedRevenue>(revenues); } }
+    }
+
+    public Dictionary<string, object> UserProperties
+    {
+        get { lock (gate) { return new Dictionary<string, object>(userProperties); } }
+    }
+
+    public void init(string apiKey)
+    {
+        ApiKey = apiKey;
+        if (DeviceId == null)
+        {
+            DeviceId = Guid.NewGuid().ToString();
+        }
+    }
+
+    /// <summary>The id this install got at init (null before init).</summary>
+    public string getDeviceId()
+    {
+        return DeviceId;
+    }
+
+    public void setUserId(string userId)
+    {
+        UserId = userId;
+    }
+
+    public void setUserProperties(IDictionary<string, object> properties)
+    {
+        if (properties == null)
+        {
+            return;
+        }
+        lock (gate)
+        {
+            foreach (KeyValuePair<string, object> pair in properties)
+            {
+                userProperties[pair.Key] = pair.Value;
+            }
+        }
+    }
+
+    public void startSession()
+    {
+        SessionsStarted++;
+        InSession = true;
+    }
+
+    public void endSession()
+    {
+        SessionsEnded++;
+        InSession = false;
+    }
+
+    public void logEvent(string eventName, IDictionary<string, object> eventProperties)
+    {
+        lock (gate)
+        {
+            events.Add(new LoggedEvent { Name = eventName, Properties = Copy(eventProperties) });
+        }
+    }
+
+    public void logRevenue(string productId, int quantity, float price, string receipt, string receiptSignature, string currencyCode,
+        IDictionary<string, object> eventProperties)
+    {
+        lock (gate)
+        {
+            revenues.Add(new LoggedRevenue
+            {
+                ProductId = productId,
+                Quantity = quantity,
+                Price = price,
+                Receipt = receipt,
+                ReceiptSignature = receiptSignature,
+                CurrencyCode = currencyCode,
+                Properties = Copy(eventProperties)
+            });
+        }
+    }
+
+    private static Dictionary<string, object> Copy(IDictionary<string, object> source)
+    {
+        return source == null ? new Dictionary<string, object>() : new Dictionary<string, object>(source);
+    }
+}

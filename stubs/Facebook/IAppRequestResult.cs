@@ -1,0 +1,14 @@
+// Stand-in for the Facebook SDK for Unity (Facebook.Unity) as the game's files use it: QuestRefreshPopup and InviteUI
+// have `using Facebook.Unity;`, and InviteUI reads the IAppRequestResult that EPSFacebookManager.PostInvite hands
+// back (RequestID, To). EPSFacebookManager itself reports not signed in and calls nothing else of the SDK.
+using System.Collections.Generic;
+
+namespace Facebook.Unity
+{
+    /// <summary>The answer to an app request (an invite): its id and the ids of the friends it went to.</summary>
+    public interface IAppRequestResult
+    {
+        string RequestID { get; }
+        IEnumerable<string> To { get; }
+    }
+}

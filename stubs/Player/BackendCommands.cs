@@ -1,0 +1,615 @@
+// Stand-in for the game's backend, not this project's: the commands it answers, each computed from the request and
+// the stored profile. A command it does not know is refused with a LinkError "unknownCommand".
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json.Nodes;
+
+namespace Player
+{
+    public sealed partial class Backend
+    {
+        // The payload of a command: CardMessageMulti's Strs, Ints and IDs.
+        private sealed class Message
+        {
+            public readonly string[] Strs;
+            public readonly long[] Ints;
+            public readonly string[] IDs;
+
+            public Message(JsonObject msg)
+            {
+                Strs = Read(msg, "Strs", n => n == null ? null : n.GetValueKind() == System.Text.Json.JsonValueKind.String ? (string)n : n.ToJsonString());
+                Ints = Read(msg, "Ints", n => n == null ? 0L : (long)n.AsValue().GetValue<double>());
+                IDs = Read(msg, "IDs", n => n == null ? null : n is JsonObject o ? (string)o.First().Value : (string)n);
+            }
+
+            private static T[] Read<T>(JsonObject msg, string key, Func<JsonNode, T> item)
+            {
+                return msg != null && msg[key] is JsonArray array ? array.Select(item).ToArray() : new T[0];
+            }
+
+            public string Str(int i) { return i < Strs.Length ? Strs[i] : null; }
+            public long Int(int i) { return i < Ints.Length ? Ints[i] : 0; }
+            public string ID(int i) { return i < IDs.Length ? IDs[i] : null; }
+        }
+
+        private sealed class Refusal : Exception
+        {
+            public readonly string Type;
+            public readonly string Key;
+            public readonly string Text;
+
+            public Refusal(string type, string key, string text = null) : base(key)
+            {
+                Type = type;
+                Key = key;
+                Text = text;
+            }
+        }
+
+        // What a command answers besides the profile: the lines of the reply.
+        private sealed class Result
+        {
+            private readonly JsonObject reply;
+            private readonly List<string> summary = new List<string>();
+
+            public Result(JsonObject reply) { this.reply = reply; }
+
+            public Refusal Error;
+
+            public string Summary { get { return string.Join(", ", summary); } }
+
+            public void Note(string text) { summary.Add(text); }
+
+            public void Line(string key, JsonNode value) { reply[key] = value; }
+
+            public void Response(params string[] strs) { reply["Response"] = Backend.Response(strs); }
+
+            public void NewCard(JsonObject card)
+            {
+                if (!(reply["NewCards"] is JsonArray list))
+                {
+                    reply["NewCards"] = list = new JsonArray();
+                }
+                list.Add((string)card["IID"]);
+            }
+
+            public void Reward(string friendlyID)
+            {
+                if (!(reply["Rewards"] is JsonObject rewards))
+                {
+                    reply["Rewards"] = rewards = new JsonObject { ["FriendlyIDs"] = new JsonArray() };
+                }
+                rewards["FriendlyIDs"].AsArray().Add(friendlyID);
+                summary.Add("+" + friendlyID);
+            }
+        }
+
+        //==================================================================================
+        private void Run(string cmd, Message msg, Account player, Result result)
+        {
+            JsonObject profile = player.Profile;
+            switch (cmd)
+            {
+                case "getProfile":
+                case "rewardPoll":
+                case "personalLeague":
+                case "tosConfirm":
+                case "purchasePreValidate":
+                case "blackMarketLogin":
+                case "debugBMresetTime":
+                    return;
+
+                case "updateTutorialStage":
+                    profile["TutorialStage"] = (int)msg.Int(0);
+                    result.Note("tutorial stage " + msg.Int(0));
+                    return;
+
+                case "profileRename":
+                    if (string.IsNullOrEmpty(msg.Str(0)) || Uri.UnescapeDataString(msg.Str(0)).Trim().Length == 0)
+                    {
+                        throw new Refusal("GracefulFail", "invalidName");
+                    }
+                    profile["Name"] = msg.Str(0);
+                    result.Note("name " + Uri.UnescapeDataString(msg.Str(0)));
+                    return;
+
+                case "registerNotifications":
+                    profile["PushNotifs"] = (int)msg.Int(0);
+                    return;
+
+                case "purchaseItem":
+                    PurchaseItem(player, msg.Str(0), result);
+                    return;
+
+                case "purchaseValidateGoogle2":
+                    // no store receipt can be checked here: the purchase is not granted
+                    throw new Refusal("GracefulFail", "receiptNotValid");
+
+                case "pullFreeGacha":
+                    PullFreeGacha(player, msg.Str(0), result);
+                    return;
+
+                case "pullRegularGacha":
+                    PullRegularGacha(player, msg.ID(0), msg.Int(0) != 0, result);
+                    return;
+
+                case "levelUp":
+                    LevelUp(player, msg.ID(0), result);
+                    return;
+
+                case "sellCards":
+                    SellCards(player, msg.IDs, result);
+                    return;
+
+                case "validateAchievement":
+                    ValidateAchievement(player, msg.Str(0), msg.Str(1), result);
+                    return;
+
+                case "seasonCashIn":
+                {
+                    long chips = Amount(player, "commodityBattleChip");
+                    if (chips > 0)
+                    {
+                        Take(player, "commodityBattleChip:" + chips);
+                        Give(player, "commodityGold:" + chips, result);
+                    }
+                    return;
+                }
+
+                case "Advert":
+                    Advert(player, msg, result);
+                    return;
+
+                case "fetchQuests":
+                    result.Line("Quests", QuestsLine(player, true));
+                    return;
+
+                case "claimQuests2":
+                    ClaimQuest(player, msg.Str(0), result);
+                    result.Line("Quests", QuestsLine(player, false));
+                    return;
+
+                case "refreshQuest":
+                    RefreshQuest(player, msg.Str(0), result);
+                    result.Line("Quests", QuestsLine(player, false));
+                    return;
+
+                case "debugUpdateQuests":
+                {
+                    JsonObject quest = Quest(player, msg.Str(0));
+                    quest["Progress"] = (int)msg.Int(0);
+                    quest["Claimed"] = msg.Int(1) != 0;
+                    result.Line("Quests", QuestsLine(player, false));
+                    return;
+                }
+
+                case "debugDeleteQuests":
+                    player.State["Quests"] = new JsonArray();
+                    return;
+
+                case "debugFakeRefreshTime":
+                {
+                    long at = NowSeconds() + msg.Int(0) * 3600 + msg.Int(1) * 60 + msg.Int(2);
+                    foreach (JsonNode quest in Quests(player))
+                    {
+                        quest["RefreshTime"] = at;
+                    }
+                    result.Line("Quests", QuestsLine(player, false));
+                    return;
+                }
+
+                case "blackMarketItems":
+                    result.Line("BlackMarket", BlackMarket(player, false));
+                    return;
+
+                case "refreshBlackMarketItems":
+                case "debugResetBM":
+                    profile["LastNaturalBMReset"] = NowSeconds();
+                    result.Line("BlackMarket", BlackMarket(player, true));
+                    return;
+
+                case "purchaseBlackMarketItem":
+                    PurchaseBlackMarketItem(player, (int)msg.Int(0), result);
+                    return;
+
+                case "claimBonusMarketItem":
+                    throw new Refusal("GracefulFail", "noBonusItem");
+
+                case "globalPost":
+                case "postBox":
+                    result.Line("Messages", new JsonArray());
+                    return;
+
+                case "actionPost":
+                case "dismissPost":
+                case "consumeIngameNotifications":
+                    return;
+
+                case "ingameNotifications":
+                    result.Line("IngameNotifications", new JsonObject { ["Hash"] = 0, ["Notifications"] = new JsonArray() });
+                    return;
+
+                case "CheckApplicationStatus":
+                    result.Response(string.IsNullOrEmpty((string)profile["PendingApplication"]) ? "false" : "true");
+                    return;
+
+                case "generateCode":
+                {
+                    const string letters = "ABCDEFGHJKLMNPQRSTUVWXYZ23456789";
+                    string code = new string(Enumerable.Range(0, 6).Select(i => letters[random.Next(letters.Length)]).ToArray());
+                    var transfer = new JsonObject { ["Code"] = code, ["ValidTill"] = NowSeconds() + Int(starting["TransferCodeSeconds"], 600) };
+                    player.State["TransferCode"] = transfer;
+                    result.Line("TransferCode", transfer.DeepClone());
+                    result.Note("code " + code);
+                    return;
+                }
+
+                case "transferProfile":
+                    TransferProfile(player, msg.Str(0), msg.Str(3), result);
+                    return;
+
+                case "cartelAcceptReward":
+                case "leaveCartel":
+                case "cartelMember":
+                case "cartelInvite":
+                case "acceptCartelApplicant":
+                case "changeCartelMemberRank":
+                    throw new Refusal("GracefulFail", "notClanMember");
+
+                // no clans live on this backend
+                case "findRandomCartels":
+                    result.Line("CartelOverviews", new JsonArray());
+                    return;
+
+                case "joinCartel":
+                case "cartelData":
+                case "cartelMembers":
+                    throw new Refusal("GracefulFail", "clan_not_found", msg.ID(0));
+
+                case "sendGold":
+                case "removeFriend":
+                case "respondToFriendRequest":
+                    // no other players live on this backend
+                    throw new Refusal("SocialError", "SocialError", "No such player");
+
+                default:
+                    throw new Refusal("LinkError", "unknownCommand", cmd);
+            }
+        }
+
+        //==================================================================================
+        private void PurchaseItem(Account player, string id, Result result)
+        {
+            JsonObject item = DataItems("Purchase.JSON").OfType<JsonObject>().FirstOrDefault(i => (string)i["id"] == id);
+            if (item == null)
+            {
+                throw new Refusal("GracefulFail", "noSuchItem", id);
+            }
+            foreach (string cost in Strings(item["costs"]))
+            {
+                Take(player, cost);
+            }
+            foreach (string good in Strings(item["items"]))
+            {
+                Give(player, good, result);
+            }
+            result.Note("bought " + id + " for " + string.Join(" ", Strings(item["costs"])));
+        }
+
+        // A free or keyed chest: the misc card says when it is free again (LevelUpTime) and what it costs (keys).
+        private void PullFreeGacha(Account player, string fid, Result result)
+        {
+            JsonObject def = Definition(fid);
+            JsonObject card = FindByFriendlyID(player, fid);
+            if (card == null)
+            {
+                card = NewCard(player, fid, 1);
+                CardList(player, CardType(fid)).Add(card);
+            }
+            if (card["LevelUpTime"] != null && (long)card["LevelUpTime"] > NowSeconds())
+            {
+                throw new Refusal("GracefulFail", "notReady", fid);
+            }
+            foreach (string cost in def == null ? new string[0] : Strings(def["levelUpCost"]))
+            {
+                Take(player, cost);
+            }
+            string[] data = def == null ? new string[0] : Strings(def["stringData"]);
+            string chest = data.FirstOrDefault(s => CardType(s) == "chest") ?? Catalogue().Values.Where(d => (string)d["cardType"] == "chest").Select(d => (string)d["friendlyID"]).FirstOrDefault();
+            if (chest != null)
+            {
+                OpenChest(player, chest, result);
+            }
+            int wait = def == null ? 0 : Int(def["levelUpTime"]);
+            card["LevelUpTime"] = NowSeconds() + wait;
+            result.Note("opened " + fid);
+        }
+
+        // Opening a held chest: when it has unlocked, or at once for gems (skip).
+        private void PullRegularGacha(Account player, string iid, bool skip, Result result)
+        {
+            JsonObject chest = FindCard(player, iid);
+            if (chest == null || CardType((string)chest["FID"]) != "chest")
+            {
+                throw new Refusal("GracefulFail", "noSuchChest", iid);
+            }
+            long now = NowSeconds();
+            JsonObject def = Definition((string)chest["FID"]);
+            // a chest whose kind takes no time to unlock opens at once; another once its unlocking is over
+            bool ready = chest["LevelUpTime"] != null ? (long)chest["LevelUpTime"] <= now : Int(def?["levelUpTime"], 3600) == 0;
+            if (!ready)
+            {
+                if (!skip)
+                {
+                    throw new Refusal("GracefulFail", "chestLocked", iid);
+                }
+                long seconds = chest["LevelUpTime"] != null ? (long)chest["LevelUpTime"] - now : Int(def?["levelUpTime"], 3600);
+                long gems = Math.Max(1, (seconds + 599) / 600);
+                Take(player, "commodityGem:" + gems);
+                result.Note("skipped for " + gems + " gems");
+            }
+            RemoveCard(player, chest);
+            OpenChest(player, (string)chest["FID"], result);
+        }
+
+        private void OpenChest(Account player, string chestFID, Result result)
+        {
+            JsonObject def = Definition(chestFID);
+            int minGold = Int(def?["minGold"], 10);
+            int maxGold = Math.Max(minGold, Int(def?["maxGold"], 20));
+            int cards = Int(def?["totalCards"], 3);
+            Give(player, "commodityGold:" + random.Next(minGold, maxGold + 1), result);
+
+            List<string> pool = Catalogue().Values
+                .Where(d => (string)d["cardType"] == "creep")
+                .Select(d => (string)d["friendlyID"])
+                .Where(f => f.EndsWith("_0", StringComparison.Ordinal))
+                .ToList();
+            for (int i = 0; i < cards && pool.Count > 0; i++)
+            {
+                Give(player, pool[random.Next(pool.Count)], result);
+            }
+        }
+
+        // A chest starts unlocking; another card pays its levelUpCost and becomes its levelUpID.
+        private void LevelUp(Account player, string iid, Result result)
+        {
+            JsonObject card = FindCard(player, iid);
+            if (card == null)
+            {
+                throw new Refusal("GracefulFail", "noSuchCard", iid);
+            }
+            string fid = (string)card["FID"];
+            JsonObject def = Definition(fid);
+            if (CardType(fid) == "chest")
+            {
+                if (card["LevelUpTime"] != null || Int(def?["levelUpTime"], 3600) == 0)
+                {
+                    throw new Refusal("GracefulFail", "alreadyUnlocking", iid);
+                }
+                card["LevelUpTime"] = NowSeconds() + Int(def?["levelUpTime"], 3600);
+                if (!string.IsNullOrEmpty((string)def?["levelUpID"]))
+                {
+                    // the unlocking chest is its unlocked kind, ready at LevelUpTime
+                    card["FID"] = (string)def["levelUpID"];
+                }
+                result.Note(fid + " unlocking");
+                return;
+            }
+            string next = def == null ? null : (string)def["levelUpID"];
+            if (string.IsNullOrEmpty(next))
+            {
+                throw new Refusal("GracefulFail", "maxLevel", fid);
+            }
+            foreach (string cost in Strings(def["levelUpCost"]))
+            {
+                Take(player, cost);
+            }
+            card["FID"] = next;
+            result.Note(fid + " -> " + next);
+        }
+
+        // Sold cards (arena rewards, misc cards) pay out their rewards and are gone.
+        private void SellCards(Account player, string[] iids, Result result)
+        {
+            foreach (string iid in iids)
+            {
+                JsonObject card = FindCard(player, iid);
+                if (card == null)
+                {
+                    throw new Refusal("GracefulFail", "noSuchCard", iid);
+                }
+                JsonObject def = Definition((string)card["FID"]);
+                RemoveCard(player, card);
+                foreach (string reward in def == null ? new string[0] : Strings(def["rewards"] ?? def["sellReward"]))
+                {
+                    Give(player, reward, result);
+                }
+            }
+        }
+
+        private void ValidateAchievement(Account player, string id, string cardID, Result result)
+        {
+            JsonObject template = DataItems("AchievementTemplates.JSON").OfType<JsonObject>().FirstOrDefault(t => (string)t["ID"] == id);
+            if (template == null || string.IsNullOrEmpty(cardID) || FindByFriendlyID(player, cardID) != null)
+            {
+                result.Response("false");
+                return;
+            }
+            Give(player, cardID, result);
+            string reward = (string)template["RewardCard"];
+            if (!string.IsNullOrEmpty(reward))
+            {
+                Give(player, reward, result);
+            }
+            result.Response("true");
+        }
+
+        private void Advert(Account player, Message msg, Result result)
+        {
+            switch (msg.Str(0))
+            {
+                case "FreeGold":
+                    Give(player, "commodityGold:" + Int(starting["AdvertGold"], 20), result);
+                    return;
+                case "TimeOffChest":
+                {
+                    JsonObject chest = FindCard(player, msg.ID(0));
+                    if (chest == null || chest["LevelUpTime"] == null)
+                    {
+                        throw new Refusal("GracefulFail", "noSuchChest", msg.ID(0));
+                    }
+                    chest["LevelUpTime"] = (long)chest["LevelUpTime"] - Int(starting["AdvertChestSeconds"], 1800);
+                    return;
+                }
+                case "FreeChest":
+                    PullFreeGacha(player, "miscFreeGacha_0", result);
+                    return;
+                default:
+                    throw new Refusal("GracefulFail", "unknownAdvert", msg.Str(0));
+            }
+        }
+
+        // This device moves to the player whose transfer code it gives: its next login without a uid finds that
+        // player. LinkError "2": no valid code of that text; "3": the code is this player's own.
+        private void TransferProfile(Account player, string code, string device, Result result)
+        {
+            long now = NowSeconds();
+            Account owner = AllAccounts().FirstOrDefault(a =>
+                a.State["TransferCode"] is JsonObject t && (string)t["Code"] == (code ?? string.Empty).Trim().ToUpperInvariant() && (long)t["ValidTill"] > now);
+            if (owner == null)
+            {
+                throw new Refusal("LinkError", "LinkError", "2");
+            }
+            if (owner.Uid == player.Uid)
+            {
+                throw new Refusal("LinkError", "LinkError", "3");
+            }
+            LinkDevice(device, owner.Uid);
+            result.Note("device moves to " + owner.Uid);
+        }
+
+        //==================================================================================
+        // Black market: the offers of data/Backend.json, each bought at most PurchaseLimit times until a refresh
+        //==================================================================================
+        private JsonObject BlackMarket(Account player, bool reset)
+        {
+            if (reset || !(player.State["BlackMarket"] is JsonArray))
+            {
+                var offers = new JsonArray();
+                foreach (JsonObject offer in starting["BlackMarketOffers"].AsArray().OfType<JsonObject>())
+                {
+                    var copy = (JsonObject)offer.DeepClone();
+                    copy["PurchasedCount"] = 0;
+                    offers.Add(copy);
+                }
+                player.State["BlackMarket"] = offers;
+            }
+            return new JsonObject { ["BonusItem"] = null, ["Offers"] = player.State["BlackMarket"].DeepClone() };
+        }
+
+        private void PurchaseBlackMarketItem(Account player, int slot, Result result)
+        {
+            BlackMarket(player, false);
+            JsonObject offer = player.State["BlackMarket"].AsArray().OfType<JsonObject>().FirstOrDefault(o => Int(o["SlotId"], -1) == slot);
+            if (offer == null)
+            {
+                throw new Refusal("GracefulFail", "noSuchOffer", slot.ToString());
+            }
+            if (Int(offer["PurchasedCount"]) >= Int(offer["PurchaseLimit"], 1))
+            {
+                throw new Refusal("GracefulFail", "soldOut", slot.ToString());
+            }
+            // CurrencyType: 0 gold, 1 gems
+            string currency = Int(offer["CurrencyType"]) == 1 ? "commodityGem" : "commodityGold";
+            int cost = Int(offer["Cost"]);
+            if (cost > 0)
+            {
+                Take(player, currency + ":" + cost);
+            }
+            Give(player, (string)offer["CardFID"] + ":" + Math.Max(1, Int(offer["Qty"], 1)), result);
+            offer["PurchasedCount"] = Int(offer["PurchasedCount"]) + 1;
+            result.Line("BlackMarketUpdate", new JsonObject { ["UpdatedOffer"] = offer.DeepClone(), ["BonusItem"] = null });
+            result.Note("black market slot " + slot + " for " + currency + ":" + cost);
+        }
+
+        //==================================================================================
+        // Daily quests: drawn from data/Backend.json's Quests, renewed at the next midnight (UTC)
+        //==================================================================================
+        private JsonArray Quests(Account player)
+        {
+            if (!(player.State["Quests"] is JsonArray quests))
+            {
+                player.State["Quests"] = quests = new JsonArray();
+            }
+            return quests;
+        }
+
+        private JsonObject Quest(Account player, string uid)
+        {
+            JsonObject quest = Quests(player).OfType<JsonObject>().FirstOrDefault(q => (string)q["UID"] == uid);
+            if (quest == null)
+            {
+                throw new Refusal("GracefulFail", "noSuchQuest", uid);
+            }
+            return quest;
+        }
+
+        private JsonObject QuestsLine(Account player, bool renew)
+        {
+            JsonArray quests = Quests(player);
+            long now = NowSeconds();
+            if (renew && (quests.Count == 0 || quests.OfType<JsonObject>().Any(q => (long)q["RefreshTime"] <= now)))
+            {
+                quests.Clear();
+                foreach (JsonObject template in starting["Quests"].AsArray().OfType<JsonObject>().Take(Int(starting["QuestsPerDay"], 3)))
+                {
+                    quests.Add(NewQuest(template));
+                }
+            }
+            return new JsonObject { ["Quests"] = quests.DeepClone(), ["SwapQuestCost"] = Int(starting["SwapQuestCost"], 20) };
+        }
+
+        private static JsonObject NewQuest(JsonObject template)
+        {
+            var quest = (JsonObject)template.DeepClone();
+            quest["Progress"] = 0;
+            quest["Claimed"] = false;
+            quest["RefreshTime"] = new DateTimeOffset(DateTime.UtcNow.Date.AddDays(1)).ToUnixTimeSeconds();
+            return quest;
+        }
+
+        // A quest claim pays its Reward ("commodityGold:50"; a chest's id may name the player's arena as {0}).
+        private void ClaimQuest(Account player, string uid, Result result)
+        {
+            JsonObject quest = Quest(player, uid);
+            if ((bool)quest["Claimed"])
+            {
+                throw new Refusal("GracefulFail", "questClaimed", uid);
+            }
+            if ((int)quest["Progress"] < (int)quest["TargetAmount"])
+            {
+                throw new Refusal("GracefulFail", "questNotComplete", uid);
+            }
+            quest["Claimed"] = true;
+            string reward = string.Format((string)quest["Reward"], (int)player.Profile["PlayerRank"]);
+            Give(player, reward, result);
+        }
+
+        private void RefreshQuest(Account player, string uid, Result result)
+        {
+            JsonObject quest = Quest(player, uid);
+            JsonArray quests = Quests(player);
+            var held = new HashSet<string>(quests.OfType<JsonObject>().Select(q => (string)q["UID"]));
+            JsonObject other = starting["Quests"].AsArray().OfType<JsonObject>().FirstOrDefault(t => !held.Contains((string)t["UID"]));
+            if (other == null)
+            {
+                throw new Refusal("GracefulFail", "noOtherQuest", uid);
+            }
+            Take(player, "commodityGem:" + Int(starting["SwapQuestCost"], 20));
+            quests[quests.IndexOf(quest)] = NewQuest(other);
+            result.Note("quest " + uid + " -> " + (string)other["UID"]);
+        }
+    }
+}

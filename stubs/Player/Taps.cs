@@ -1,0 +1,156 @@
+// The typed commands, one a line, that stand in for a player's taps: tree [path] (active objects under path, with
+// their texts), click <path> (what a tap does: the Button's onClick, IPointerClickHandler), call <path>
+// <Component>.<Method> [args] (what a button's wiring in a prefab would call), wait <seconds>, quit.
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+
+namespace Player
+{
+    public class Taps
+    {
+        /// <summary>Runs one command; returns how many seconds to let the game run before the next one.</summary>
+        public float Run(string line)
+        {
+            string[] words = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0)
+            {
+                return 0;
+            }
+            Console.WriteLine("> " + line.Trim());
+            try
+            {
+                switch (words[0])
+                {
+                    case "tree":
+                        Tree(words.Length > 1 ? Find(words[1]) : null);
+                        return 0;
+                    case "click":
+                        Click(Need(words, 1));
+                        return 0;
+                    case "call":
+                        Call(Need(words, 1), Need(words, 2), words.Skip(3).ToArray());
+                        return 0;
+                    case "wait":
+                        return float.Parse(Need(words, 1), System.Globalization.CultureInfo.InvariantCulture);
+                    case "quit":
+                        Application.Quit();
+                        return 0;
+                    default:
+                        Console.WriteLine("unknown command: " + words[0]);
+                        return 0;
+                }
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("error: " + e.Message);
+                return 0;
+            }
+        }
+
+        private static string Need(string[] words, int index)
+        {
+            if (words.Length <= index)
+            {
+                throw new ArgumentException("missing argument");
+            }
+            return words[index];
+        }
+
+        /// <summary>The active object at a path of names from a root object, e.g. "UIRoot/Home/PlayButton".</summary>
+        private static GameObject Find(string path)
+        {
+            string[] names = path.Split('/');
+            foreach (GameObject root in SceneManager.GetAllRootGameObjects())
+            {
+                if (root.name != names[0] || !root.activeInHierarchy)
+                {
+                    continue;
+                }
+                Transform found = root.transform;
+                for (int i = 1; i < names.Length && found != null; i++)
+                {
+                    found = found.Find(names[i]);
+                }
+                if (found != null && found.gameObject.activeInHierarchy)
+                {
+                    return found.gameObject;
+                }
+            }
+            throw new ArgumentException("no active object at " + path);
+        }
+
+        private static void Tree(GameObject from)
+        {
+            if (from != null)
+            {
+                Print(from.transform, 0);
+                return;
+            }
+            foreach (GameObject root in SceneManager.GetAllRootGameObjects())
+            {
+                if (root.activeInHierarchy)
+                {
+                    Print(root.transform, 0);
+                }
+            }
+        }
+
+        private static void Print(Transform node, int depth)
+        {
+            var line = new StringBuilder(new string(' ', depth * 2)).Append(node.name);
+            foreach (Component component in node.GetComponents<Component>())
+            {
+                PropertyInfo text = component.GetType().GetProperty("text", typeof(string));
+                if (text != null && component is Behaviour)
+                {
+                    line.Append(" \"").Append(text.GetValue(component)).Append('"');
+                }
+            }
+            Console.WriteLine(line);
+            foreach (Transform child in node)
+            {
+                if (child.gameObject.activeSelf)
+                {
+                    Print(child, depth + 1);
+                }
+            }
+        }
+
+        private static void Click(string path)
+        {
+            GameObject target = Find(path);
+            var data = new PointerEventData(EventSystem.current);
+            foreach (IPointerClickHandler handler in target.GetComponents<IPointerClickHandler>())
+            {
+                handler.OnPointerClick(data);
+            }
+        }
+
+        private static void Call(string path, string method, string[] args)
+        {
+            GameObject target = Find(path);
+            string[] parts = method.Split('.');
+            Component component = target.GetComponents<Component>().FirstOrDefault(c => c.GetType().Name == parts[0]);
+            if (component == null)
+            {
+                throw new ArgumentException("no " + parts[0] + " on " + path);
+            }
+            MethodInfo info = component.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                .FirstOrDefault(m => m.Name == parts[1] && m.GetParameters().Length == args.Length);
+            if (info == null)
+            {
+                throw new ArgumentException("no " + method + " taking " + args.Length + " arguments");
+            }
+            object[] values = info.GetParameters()
+                .Select((p, i) => p.ParameterType.IsEnum ? Enum.Parse(p.ParameterType, args[i])
+                    : Convert.ChangeType(args[i], p.ParameterType, System.Globalization.CultureInfo.InvariantCulture))
+                .ToArray();
+            info.Invoke(component, values);
+        }
+    }
+}

@@ -1,0 +1,244 @@
+// Stand-in for UnityEngine animation (Animator, its state and parameter types, RuntimeAnimatorController,
+// AnimationClip, AnimationCurve, Keyframe). There is no controller asset: an Animator
+// holds the parameter values it is given; Play(name) or SetTrigger(name) puts it in the state of that name, whose
+// clip has no length, so the state shows for the frame it starts in and ends at the next frame.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
+    public enum AnimatorCullingMode { AlwaysAnimate = 0, CullUpdateTransforms = 1, CullCompletely = 2 }
+    public enum AnimatorUpdateMode { Normal = 0, AnimatePhysics = 1, UnscaledTime = 2 }
+    public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8, Clamp = 1 }
+
+    public class AnimatorControllerParameter
+    {
+        public string name { get; set; } = "";
+        public AnimatorControllerParameterType type { get; set; }
+        public float defaultFloat { get; set; }
+        public int defaultInt { get; set; }
+        public bool defaultBool { get; set; }
+        public int nameHash => Animator.StringToHash(name);
+    }
+
+    public class AnimationClip : Object
+    {
+        public float length { get; set; }
+        public float frameRate { get; set; } = 60f;
+        public WrapMode wrapMode { get; set; }
+        public bool isLooping => wrapMode == WrapMode.Loop;
+        public bool legacy { get; set; }
+        public void SampleAnimation(GameObject go, float time) { }
+    }
+
+    public class RuntimeAnimatorController : Object
+    {
+        public AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
+    }
+
+    public struct AnimatorStateInfo
+    {
+        private readonly string stateName;
+
+        internal AnimatorStateInfo(string name, float normalizedTime)
+        {
+            stateName = name ?? "";
+            this.normalizedTime = normalizedTime;
+        }
+
+        public float normalizedTime { get; }
+        public float length => 0f;
+        public float speed => 1f;
+        public float speedMultiplier => 1f;
+        public bool loop => false;
+        public int fullPathHash => Animator.StringToHash("Base Layer." + stateName);
+        public int shortNameHash => Animator.StringToHash(stateName);
+        public int nameHash => fullPathHash;
+        public int tagHash => 0;
+
+        public bool IsName(string name) { return name == stateName || name == "Base Layer." + stateName; }
+        public bool IsTag(string tag) { return false; }
+    }
+
+    public struct AnimatorClipInfo
+    {
+        public AnimationClip clip { get; internal set; }
+        public float weight { get; internal set; }
+    }
+
+    public class Animator : Behaviour
+    {
+        private readonly Dictionary<int, object> values = new Dictionary<int, object>();
+        private readonly Dictionary<int, float> layerWeights = new Dictionary<int, float>();
+        private string state = "";
+        private int stateFrame = -1;
+
+        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+        public float speed { get; set; } = 1f;
+        public bool applyRootMotion { get; set; }
+        public AnimatorCullingMode cullingMode { get; set; }
+        public AnimatorUpdateMode updateMode { get; set; }
+        public bool keepAnimatorControllerStateOnDisable { get; set; }
+        public bool isInitialized => true;
+        public bool hasBoundPlayables => false;
+        public bool isHuman => false;
+        public int layerCount => 1;
+        public int parameterCount => 0;
+        public bool fireEvents { get; set; } = true;
+
+        // The controller's parameters: there is no controller asset, so none.
+        public AnimatorControllerParameter[] parameters => new AnimatorControllerParameter[0];
+
+        public static int StringToHash(string name)
+        {
+            unchecked
+            {
+                int h = (int)2166136261;
+                foreach (char c in name ?? "") h = (h ^ c) * 16777619;
+                return h;
+            }
+        }
+
+        private string CurrentState => stateFrame >= 0 && Time.frameCount <= stateFrame ? state : "";
+
+        private void Enter(string name) { state = name ?? ""; stateFrame = Time.frameCount; }
+
+        public void SetTrigger(string name) { values[StringToHash(name)] = true; Enter(name); }
+        public void SetTrigger(int id) { values[id] = true; }
+        public void ResetTrigger(string name) { values[StringToHash(name)] = false; }
+        public void ResetTrigger(int id) { values[id] = false; }
+        public void SetBool(string name, bool value) { values[StringToHash(name)] = value; }
+        public void SetBool(int id, bool value) { values[id] = value; }
+        public bool GetBool(string name) { return GetBool(StringToHash(name)); }
+        public bool GetBool(int id) { return values.TryGetValue(id, out object v) && v is bool b && b; }
+        public void SetInteger(string name, int value) { values[StringToHash(name)] = value; }
+        public void SetInteger(int id, int value) { values[id] = value; }
+        public int GetInteger(string name) { return GetInteger(StringToHash(name)); }
+        public int GetInteger(int id) { return values.TryGetValue(id, out object v) && v is int i ? i : 0; }
+        public void SetFloat(string name, float value) { values[StringToHash(name)] = value; }
+        public void SetFloat(int id, float value) { values[id] = value; }
+        public void SetFloat(string name, float value, float dampTime, float deltaTime) { SetFloat(name, value); }
+        public float GetFloat(string name) { return GetFloat(StringToHash(name)); }
+        public float GetFloat(int id) { return values.TryGetValue(id, out object v) && v is float f ? f : 0f; }
+
+        public void Play(string stateName) { Enter(StripLayer(stateName)); }
+        public void Play(string stateName, int layer) { Enter(StripLayer(stateName)); }
+        public void Play(string stateName, int layer, float normalizedTime) { Enter(StripLayer(stateName)); }
+        public void Play(int stateNameHash) { }
+        public void Play(int stateNameHash, int layer) { }
+        public void Play(int stateNameHash, int layer, float normalizedTime) { }
+        public void PlayInFixedTime(string stateName, int layer, float fixedTime) { Enter(StripLayer(stateName)); }
+        public void CrossFade(string stateName, float normalizedTransitionDuration) { Enter(StripLayer(stateName)); }
+        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer) { Enter(StripLayer(stateName)); }
+        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer, float normalizedTimeOffset) { Enter(StripLayer(stateName)); }
+        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration) { Enter(StripLayer(stateName)); }
+
+        private static string StripLayer(string s)
+        {
+            if (s == null) return "";
+            int i = s.LastIndexOf('.');
+            return i >= 0 ? s.Substring(i + 1) : s;
+        }
+
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo(CurrentState, 1f); }
+        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo("", 0f); }
+        public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex) { return new AnimatorClipInfo[0]; }
+        public AnimatorClipInfo[] GetNextAnimatorClipInfo(int layerIndex) { return new AnimatorClipInfo[0]; }
+        public int GetCurrentAnimatorClipInfoCount(int layerIndex) { return 0; }
+        public bool IsInTransition(int layerIndex) { return false; }
+        public bool HasState(int layerIndex, int stateID) { return false; }
+        public float GetLayerWeight(int layerIndex) { return layerWeights.TryGetValue(layerIndex, out float w) ? w : (layerIndex == 0 ? 1f : 0f); }
+        public void SetLayerWeight(int layerIndex, float weight) { layerWeights[layerIndex] = weight; }
+        public string GetLayerName(int layerIndex) { return layerIndex == 0 ? "Base Layer" : ""; }
+        public int GetLayerIndex(string layerName) { return layerName == "Base Layer" ? 0 : -1; }
+        public AnimatorControllerParameter GetParameter(int index) { throw new IndexOutOfRangeException("Index must be between 0 and 0"); }
+        public void Rebind() { values.Clear(); state = ""; stateFrame = -1; }
+        public void Update(float deltaTime) { }
+        public void StopPlayback() { }
+        public void StartPlayback() { }
+    }
+
+    public struct Keyframe
+    {
+        public Keyframe(float time, float value) { this.time = time; this.value = value; inTangent = 0; outTangent = 0; }
+        public Keyframe(float time, float value, float inTangent, float outTangent) { this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent; }
+
+        public float time { get; set; }
+        public float value { get; set; }
+        public float inTangent { get; set; }
+        public float outTangent { get; set; }
+    }
+
+    // Evaluate is linear between keys and clamps outside them.
+    [Serializable]
+    public class AnimationCurve
+    {
+        private List<Keyframe> keyList = new List<Keyframe>();
+
+        public AnimationCurve() { }
+        public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
+
+        public Keyframe[] keys
+        {
+            get { return keyList.ToArray(); }
+            set { keyList = new List<Keyframe>(value ?? new Keyframe[0]); keyList.Sort((a, b) => a.time.CompareTo(b.time)); }
+        }
+
+        public int length => keyList.Count;
+        public Keyframe this[int index] => keyList[index];
+        public WrapMode preWrapMode { get; set; }
+        public WrapMode postWrapMode { get; set; }
+
+        public float Evaluate(float time)
+        {
+            if (keyList.Count == 0) return 0f;
+            if (time <= keyList[0].time) return keyList[0].value;
+            Keyframe last = keyList[keyList.Count - 1];
+            if (time >= last.time) return last.value;
+            for (int i = 1; i < keyList.Count; i++)
+            {
+                Keyframe a = keyList[i - 1], b = keyList[i];
+                if (time <= b.time)
+                {
+                    float span = b.time - a.time;
+                    return span <= 0f ? b.value : a.value + (b.value - a.value) * ((time - a.time) / span);
+                }
+            }
+            return last.value;
+        }
+
+        public int AddKey(float time, float value) { return AddKey(new Keyframe(time, value)); }
+
+        public int AddKey(Keyframe key)
+        {
+            for (int i = 0; i < keyList.Count; i++)
+            {
+                if (keyList[i].time == key.time) return -1;
+                if (keyList[i].time > key.time) { keyList.Insert(i, key); return i; }
+            }
+            keyList.Add(key);
+            return keyList.Count - 1;
+        }
+
+        public int MoveKey(int index, Keyframe key) { keyList.RemoveAt(index); return AddKey(key); }
+        public void RemoveKey(int index) { keyList.RemoveAt(index); }
+        public void SmoothTangents(int index, float weight) { }
+
+        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
+        {
+            return new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
+        }
+
+        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
+        {
+            return new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
+        }
+
+        public static AnimationCurve Constant(float timeStart, float timeEnd, float value)
+        {
+            return new AnimationCurve(new Keyframe(timeStart, value), new Keyframe(timeEnd, value));
+        }
+    }
+}
