@@ -4,6 +4,7 @@ using Zeus.Messaging;
 using Zeus.Simulation;
 using UnityEngine;
 using System;
+using GridVector = Zeus.Simulation.GridVector;
 
 public class FreezeSpellView : TargetedSpellView
 {

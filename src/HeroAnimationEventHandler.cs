@@ -2,7 +2,6 @@ using Fabric;
 using log4net;
 using UnityEngine;
 using Zeus.Particles;
-using Dravetor.Patterns;
 
 public class HeroAnimationEventHandler : MonoBehaviour
 {

@@ -1,11 +1,11 @@
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Analytics;
-using Assets.Scripts.Ui.Helpers;
 using Zeus;
 using Zeus.Messaging;
 using Zeus.Simulation;
 using Zeus.Simulation.Data;
+using CardData = Zeus.Simulation.CardData;
 
 public class MatchAccountData
 {

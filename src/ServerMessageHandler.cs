@@ -4,21 +4,16 @@ using log4net;
 using System;
 using WyrmTale;
 using Dravetor.Simulation;
-using Dravetor.Simulation.Commands;
 using TowerId = System.Int32;
 using DataCardId = System.Int32;
 using Zeus;
-using Zeus.Meta;
-using Zeus.Core;
-using Zeus.Core.Model;
-using Zeus.Core.Commands;
 using Zeus.Simulation;
-using Zeus.Linking.Messages;
-using Samples;
 using Zeus.Messaging;
 using ZeusServer.ZeusSimulation.Rules.Taunts;
+using GridVector = Zeus.Simulation.GridVector;
+using CardData = Zeus.Messaging.CardData;
 
-public abstract class ServerMessageHandler {
+public abstract partial class ServerMessageHandler {
     private static readonly ILog logger = LogManager.GetLogger(typeof(ServerMessageHandler));
 
     protected struct PendingMessage {
@@ -889,7 +884,7 @@ public abstract class ServerMessageHandler {
 
         var message = CardCurrencyChanged.GetRootAsCardCurrencyChanged(buffer);
         Faction faction = message.Faction;
-        int currentAmmount = message.CurrentAmount;
+        float currentAmmount = message.CurrentAmount;
         SimulationEventHandler.OnCardCurrencyChanged(faction, currentAmmount);
     }
 

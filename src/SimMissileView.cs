@@ -1,10 +1,7 @@
 using log4net;
 using UnityEngine;
-using Zeus.Core.Models;
 using Zeus.Gameplay;
-using Zeus.Math;
 using Zeus.Simulation;
-using Dravetor.Patterns;
 using Zeus.Particles;
 using Fabric;
 

@@ -9,7 +9,7 @@ using Tutorial;
 using Zeus.Messaging;
 using Zeus.Simulation;
 using Zeus.Simulation.Data;
-using Zeus.SpawnRulesData;
+using static Zeus.SpawnRulesData;
 using ZeusServer.GameServer.Sockets;
 using ZeusServer.ZeusSimulation.Rules;
 using Faction = Zeus.Messaging.Faction;
@@ -37,7 +37,7 @@ public class ZeusTutorialGame : AZeusGame
 		{
 			this.SetNoTimeLimit();
 		}
-		SimulationHandler.onSerialisedData = (Action<byte, byte[]>)Delegate.Combine(SimulationHandler.onSerialisedData, new Action<byte, byte[]>(OnSerializedData));
+		SimulationHandler.onSerialisedData += OnSerializedData;
 	}
 
 	protected override void NotifyGameOver(GameTimer timer, GameOverState result, int player1Towers, int player2Towers)

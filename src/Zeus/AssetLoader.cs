@@ -1,20 +1,14 @@
-using MultiplayerDataContracts;
 using Dravetor.AssetManagement;
-using Dravetor.Assets;
-using Dravetor.Assets.Download;
-using Dravetor.Patterns;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Tutorial;
 using Zeus.Gameplay;
-using Zeus.Gameplay.Asset;
-using Zeus.Gameplay.Simulation;
 using Zeus.Messaging;
 using Zeus.Simulation;
 using Zeus.Simulation.Data;
-using Logger = RTLNetLog4NetAdapter.Logger;
+using CardData = Zeus.Simulation.CardData;
 
 namespace Zeus
 {
@@ -444,7 +438,7 @@ namespace Zeus
                     continue;
                 }
 
-                if (cardData.CardType == CardData.Type.Spawn)
+                if (cardData.CardType == CardData.Type.Troop)
                 {
                     UnitData unit = designData.GetDatabaseEntry<UnitData>(cardData.CardId);
                     PreloadTroop(designData, unit, cardToLoad.Level, isBlueDeck);

@@ -4,6 +4,7 @@ using Zeus.Gameplay;
 using log4net;
 using Zeus.Simulation;
 using FlatBuffers;
+using GridVector = Zeus.Simulation.GridVector;
 
 namespace Zeus
 {

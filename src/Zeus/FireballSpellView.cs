@@ -2,7 +2,6 @@ using UnityEngine;
 using log4net;
 using Zeus.Messaging;
 using Zeus.Simulation;
-using Zeus.Utils;
 
 namespace Zeus
 {

@@ -1,16 +1,10 @@
 using UnityEngine;
 using Zeus.Simulation;
 using Zeus.Simulation.Debugging;
-using Zeus.Simulation.Card;
-using Zeus.Simulation.Missile;
 using Zeus.Messaging;
 using Zeus.UI;
-using Zeus.UI.Shared;
-using Zeus.Simulation.UpgradesAndSpells;
-using Zeus.Simulation.Towers;
 using Zeus.Simulation.Data;
 using System.Collections;
-using Zeus.Simulation.Spells;
 using System.Collections.Generic;
 using Zeus.Simulation.Collision;
 using Zeus.Simulation.Navigation;
@@ -18,15 +12,15 @@ using System.Linq;
 using System;
 using Zeus.Gameplay;
 using UnityEngine.SceneManagement;
-using Zeus.UI.Card;
 using ZeusServer.ZeusSimulation.Rules.Taunts;
 using Assets.Scripts.Analytics;
-using Assets.Scripts.Shared;
 using Random = System.Random;
 using Assets.Scripts.Simulator.Network;
 using Dravetor.Simulation;
 using Tutorial;
 using UI.Screens;
+using GridVector = Zeus.Simulation.GridVector;
+using CardData = Zeus.Simulation.CardData;
 
 namespace Zeus {
 	[RequireComponent(typeof(ViewManager))]
@@ -1122,7 +1116,7 @@ namespace Zeus {
 		private void RequestNewTargetedSpell(CardData card, Vector3 worldPosition, UnitSelectionButton.AbilityType playableAbilityType, SpawnRulesData.PlacementType placementType) {
 			var requestedGridVector = MapHelper.WorldToGridPosition(worldPosition, playersFaction == Faction.Player2);
 			var targetPosition = state.SpawnRules.GetValidPosition(requestedGridVector, placementType, playersFaction);
-			if (playableAbilityType == UnitSelectionButton.AbilityType.NORMAL) {
+			if (playableAbilityType == UnitSelectionButton.AbilityType.CardAbility) {
 				gameplayUI.UpdateAvailableCards(card.Id);
 				serverConnection.RequestPlayCard(card.Id, targetPosition);
 			} else {
@@ -1207,7 +1201,7 @@ namespace Zeus {
 		
 		private void OnLaneSelected(Vector3 worldPosition) {
 			// the eventData is only needed for the touch-dragging, do not pass-in here
-			var abilityType = currentlySelectedCard == -1 ? UnitSelectionButton.AbilityType.HERO : UnitSelectionButton.AbilityType.NORMAL;
+			var abilityType = currentlySelectedCard == -1 ? UnitSelectionButton.AbilityType.HeroSpellAbility : UnitSelectionButton.AbilityType.CardAbility;
 			OnLaneDraggedOnto(worldPosition, currentlySelectedCard, abilityType);
 		}
 

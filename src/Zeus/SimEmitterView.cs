@@ -1,22 +1,11 @@
-using Assets.Scripts.Gameplay.UI.Storybook;
 using Assets.Scripts.Simulator.Views;
 using Fabric;
 using log4net;
-using Dravetor.Patterns;
 using System;
 using UnityEngine;
-using Zeus.Core;
-using Zeus.Core.Models;
 using Zeus.Gameplay;
-using Zeus.Gameplay.Commands;
-using Zeus.Gameplay.Visuals;
-using Zeus.Gameplay.Visuals.VisualEvents;
-using Zeus.MapLogic;
-using Zeus.Math;
-using Zeus.Modding;
 using Zeus.Particles;
 using Zeus.Simulation;
-using Zeus.UserInterface.Storybook;
 
 namespace Zeus
 {

@@ -1,8 +1,5 @@
-using Assets.Scripts.UI.EmoteSystem;
 using Zeus.Simulation;
 using UnityEngine;
-using Zeus.Gameplay.RandomNumberGeneratorTool;
-using Dravetor.Patterns;
 using Zeus.Gameplay;
 
 namespace Zeus

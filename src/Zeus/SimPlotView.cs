@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Zeus.Simulation;
-using Zeus.Simulation.Common;
 
 namespace Zeus
 {

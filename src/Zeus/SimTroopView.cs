@@ -1,6 +1,5 @@
 using Dravetor.Animation2D;
 using DG.Tweening;
-using Log4NetExtensions;
 using System;
 using System.Collections;
 using System.Collections.Generic;

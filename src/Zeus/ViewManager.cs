@@ -6,7 +6,6 @@ using Assets.Scripts.Simulator.Views;
 using DG.Tweening;
 using Fabric;
 using log4net;
-using Dravetor.Patterns;
 using Dravetor.Simulation;
 using Tutorial;
 using UnityEngine;
@@ -18,6 +17,7 @@ using Zeus.Simulation;
 using Zeus.Simulation.Data;
 using Zeus.Views;
 using Random = UnityEngine.Random;
+using GridVector = Zeus.Simulation.GridVector;
 
 namespace Zeus {
     public class ViewManager : MonoBehaviour, ViewGetter {
@@ -147,14 +147,14 @@ namespace Zeus {
 		public void Update() {
 			if (Application.isEditor && showGrid) {
 				for (var i = 0; i <= 480; i += 20) {
-					var v1 = MapHelper.GridToWorldPosition(new GridVector(50, i));
-					var v2 = MapHelper.GridToWorldPosition(new GridVector(950, i));
+					var v1 = MapHelper.GridToWorldPosition(new GridVector(50, i), false);
+					var v2 = MapHelper.GridToWorldPosition(new GridVector(950, i), false);
 					Debug.DrawLine(v1, v2, Color.red);
 				}
 
 				for (var i = 50; i <= 950; i+= 25) {
-					var v1 = MapHelper.GridToWorldPosition(new GridVector(i, 0));
-					var v2 = MapHelper.GridToWorldPosition(new GridVector(i, 480));
+					var v1 = MapHelper.GridToWorldPosition(new GridVector(i, 0), false);
+					var v2 = MapHelper.GridToWorldPosition(new GridVector(i, 480), false);
 					Debug.DrawLine(v1, v2, Color.red);
 				}
 			}
@@ -699,12 +699,12 @@ namespace Zeus {
 					// The Move() request is handled first-come-first-serve.
 					// If the troop was logically moved to SimState.WALK during the intro animation,
 
-					if (troopData.SpawnAction == TroopSpawnAction.WALK) {
+					if (troopData.SpawnAction == CombatantData.ActionType.Move) {
 						view.Move(false, true);
 					}
 				});
 			} else {
-				if (troopData.SpawnAction == TroopSpawnAction.WALK) {
+				if (troopData.SpawnAction == CombatantData.ActionType.Move) {
 					view.Spawn();
 				}
 			}

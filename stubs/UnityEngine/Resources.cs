@@ -13,6 +13,25 @@ namespace UnityEngine
     public static class Resources
     {
         private static readonly Dictionary<string, Object> cache = new Dictionary<string, Object>();
+        private static readonly List<KeyValuePair<string, Type[]>> prefabTable = new List<KeyValuePair<string, Type[]>>();
+
+        /// <summary>Stand-in only, the prefab data the engine would hold: a GameObject loaded from a path that starts
+        /// with pathPrefix is a blank placeholder holding these components (fields wired as for any placeholder).
+        /// For the Player's scene table and tests; the last registration of a prefix wins.</summary>
+        public static void RegisterPrefab(string pathPrefix, params Type[] components)
+        {
+            prefabTable.Insert(0, new KeyValuePair<string, Type[]>(pathPrefix, components ?? new Type[0]));
+            cache.Clear();
+        }
+
+        /// <summary>Stand-in only: the components registered for a prefab path (null: none).</summary>
+        public static Type[] PrefabComponents(string path)
+        {
+            if (path == null) return null;
+            foreach (KeyValuePair<string, Type[]> entry in prefabTable)
+                if (path.StartsWith(entry.Key, StringComparison.Ordinal)) return entry.Value;
+            return null;
+        }
 
         public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
 
@@ -35,6 +54,18 @@ namespace UnityEngine
                 string file = FindDataFile(path);
                 if (file != null) return new TextAsset(File.ReadAllBytes(file)) { name = name };
                 if (type == typeof(TextAsset)) return null;
+            }
+            Type[] registered = type == typeof(GameObject) ? PrefabComponents(path) : null;
+            if (registered != null && registered.Length > 0)
+            {
+                Component first = Cloner.CreatePlaceholder(registered[0], name) as Component;
+                if (first == null) return null;
+                for (int i = 1; i < registered.Length; i++)
+                {
+                    Component more = first.gameObject.AddComponent(registered[i]);
+                    if (more != null) WireBlankFields(more);
+                }
+                return first.gameObject;
             }
             if (type == typeof(GameObject) || type == typeof(Object) || typeof(Component).IsAssignableFrom(type))
                 return type.IsAbstract && type != typeof(Object) ? null : Cloner.CreatePlaceholder(type, name);

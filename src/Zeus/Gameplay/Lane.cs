@@ -143,7 +143,7 @@ namespace Zeus.Gameplay
                 return;
             }
 
-			if ( button.Card.CardType == CardData.Type.Unit )
+			if ( button.Card.CardType == CardData.Type.Troop )
 			{
 				CreateMarkersForSelectedCard ( parentTransform, button, button.Card.SpawnAmount, playerFaction );
 			}

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using log4net;
-using Dravetor.Patterns;
 using UnityEngine;
 using Zeus.Gameplay;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Dravetor.Patterns;
 
 namespace Zeus.Particles
 {

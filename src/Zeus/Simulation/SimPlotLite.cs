@@ -1,6 +1,5 @@
 using log4net;
 using UnityEngine;
-using Zeus.Core.Logging;
 using Zeus.Messaging;
 using Zeus.Simulation.Collision;
 using Zeus.Simulation.Components;

@@ -1,6 +1,5 @@
 using log4net;
 using UnityEngine;
-using Zeus.Core.Logging;
 using Zeus.Gameplay;
 using Zeus.Messaging;
 using Zeus.Simulation.Collision;
@@ -10,7 +9,7 @@ using Random = UnityEngine.Random;
 
 namespace Zeus.Simulation
 {
-    public class SimTowerLite : ISimTowerLite, ICollisionEntity
+    public class SimTowerLite : ISimTowerLite, ISimCombatant, ICollisionEntity
     {
         private readonly ClientState state;
         private readonly TowerData towerData;
@@ -98,7 +97,7 @@ namespace Zeus.Simulation
 
             if (towerData.LevelData[level].Targeting != null)
             {
-                if (towerData.LevelData[level].TargetingData.MovementFilter != TargetMovementFilter.None)
+                if (towerData.LevelData[level].TargetingData.MovementFilter != Targeting.TargetingFilterType.None)
                 {
                     var awarenessRangeRaw = towerData.LevelData[level].TargetingData.AwarenessRange;
                     DrawCircle(GetWorldPosition(), MapHelper.GridToWorld(new Vector3(awarenessRangeRaw.x + x, awarenessRangeRaw.y + y, 0)), Color.yellow, true);  
@@ -106,7 +105,7 @@ namespace Zeus.Simulation
                     var awarenessRangeStickyRaw = towerData.LevelData[level].TargetingData.AwarenessRangeSticky;
                     DrawCircle(GetWorldPosition(), MapHelper.GridToWorld(new Vector3(awarenessRangeStickyRaw.x + x, awarenessRangeStickyRaw.y + y, 0)), Color.white, true);  
                 }
-                if (towerData.LevelData[level].TargetingData.RangedFilter != TargetRangedFilter.None)
+                if (towerData.LevelData[level].TargetingData.RangedFilter != Targeting.TargetingFilterType.None)
                 {
                     var combatRangeRaw = towerData.LevelData[level].TargetingData.CombatRange;
                     DrawCircle(GetWorldPosition(), MapHelper.GridToWorld(new Vector3(combatRangeRaw.x + x, combatRangeRaw.y + y, 0)), Color.red,true);     

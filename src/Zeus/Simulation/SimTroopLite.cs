@@ -332,7 +332,7 @@ namespace Zeus.Simulation {
 			if (targetingClass == null) {
 				return;
 			}
-			if (unitData.LevelData[level].TargetingData.MovementFilter != TroopFilter.None) {
+			if (unitData.LevelData[level].TargetingData.MovementFilter != Targeting.TargetingFilterType.None) {
 				{
 					var range = unitData.LevelData[level].TargetingData.AwarenessRange;
 					var radiusWithOffset = new Vector3(range.x + tRadiusX, range.y + tRadiusY, 0);
@@ -344,7 +344,7 @@ namespace Zeus.Simulation {
 					DrawCircle(GetWorldPosition(), MapHelper.GridToWorld(radiusWithOffset), Color.white, dotted: true);
 				}
 			}
-			if (unitData.LevelData[level].TargetingData.RangedFilter != TroopFilter.None) {
+			if (unitData.LevelData[level].TargetingData.RangedFilter != Targeting.TargetingFilterType.None) {
 				{
 					var range = unitData.LevelData[level].TargetingData.CombatRange;
 					var radiusWithOffset = new Vector3(range.x + tRadiusX, range.y + tRadiusY, 0);

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Zeus.Controls;
 
 namespace Zeus.Views {
 

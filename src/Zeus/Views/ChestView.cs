@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using log4net;
-using Dravetor.Patterns;
 using UnityEngine;
 using Zeus.Particles;
 

@@ -1,5 +1,4 @@
 using System;
-using Assets.Scripts.Ui.Helpers;
 using UnityEngine;
 
 namespace Assets.Scripts.Analytics

@@ -1,0 +1,320 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using log4net;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Zeus;
+using Zeus.Messaging;
+using Zeus.Simulation;
+using Zeus.Simulation.Data;
+using CardData = Zeus.Simulation.CardData;
+
+/// <summary>
+/// Takes the player from the frontend into a battle and back. It lives in the additive "GameLauncher" scene, which
+/// the frontend loads before calling JoinTutorialGame, JoinGame or JoinMatchmaking: it loads the battle scene
+/// ("Gameplay", holding the GameManager), makes the connection (the local tutorial game, or the realtime game
+/// server), asks for a seat with the player's deck, initialises the GameManager once the match's decks are known, and
+/// tells the game the preload is done. LeaveGame unloads the battle and returns to the frontend.
+/// </summary>
+public class GameLaunchFlowController : MonoBehaviour
+{
+	private static readonly ILog logger = LogManager.GetLogger(typeof(GameLaunchFlowController));
+
+	public const string LauncherSceneName = "GameLauncher";
+	public const string GameplaySceneName = "Gameplay";
+	public const string FrontendSceneName = "Frontend";
+
+	/// <summary>Who the player meets, as the matchmaker (or the tutorial) names them.</summary>
+	[Serializable]
+	public class OpponentDetails
+	{
+		public string Name;
+		public string Avatar;
+		public string AnalyticsID;
+		public int DeckScore;
+		public int Rank;
+	}
+
+	/// <summary>What the GameManager needs to know of the match before it starts: both decks and heroes, and the player's side.</summary>
+	public class GameManagerInfo
+	{
+		public CardReference[] player1Deck;
+		public CardReference[] player2Deck;
+		public int player1HeroId;
+		public int player2HeroId;
+		public int player1HeroLevel;
+		public int player2HeroLevel;
+		public Faction playerFaction;
+		public bool isRejoining;
+	}
+
+	/// <summary>The matchmaker's average wait in seconds (0 when not known).</summary>
+	public int WaitSeconds;
+
+	private ServerConnection connection;
+	private GameManager gameManager;
+	private Faction playerFaction = Faction.Player1;
+	private bool gameManagerInitialised;
+	private bool isJoining;
+	private bool isTutorial;
+	private bool isPreloadComplete;
+	private int arenaIndex;
+	private float joinStartTime;
+
+	public ServerConnection Connection { get { return connection; } }
+
+	public GameManager GameManager { get { return gameManager; } }
+
+	#region Joining
+	/// <summary>The tutorial's battle: the game runs in the client (ZeusTutorialGame) against the current step's bot.</summary>
+	public void JoinTutorialGame()
+	{
+		if (isJoining)
+		{
+			return;
+		}
+		isTutorial = true;
+		StartCoroutine(LaunchGame(() => new TutorialServerConnection(Data.DataStore.Instance.GameData), null, 0));
+	}
+
+	/// <summary>A battle on the realtime game server at the debug settings' address (host:port).</summary>
+	public void JoinGame(int arenaIndex)
+	{
+		if (isJoining)
+		{
+			return;
+		}
+		isTutorial = false;
+		this.arenaIndex = arenaIndex;
+		StartCoroutine(LaunchGame(() => new ServerConnection(), Data.DataStore.Instance.DebugSettings.RealtimeServerAddress, arenaIndex));
+	}
+
+	/// <summary>A battle found by the matchmaker; the stand-in servers have no matchmaker: the game server is joined directly.</summary>
+	public void JoinMatchmaking(int arenaIndex)
+	{
+		JoinGame(arenaIndex);
+	}
+
+	/// <summary>The player gave up waiting for a match.</summary>
+	public void CancelMatchmaking()
+	{
+		if (gameManagerInitialised)
+		{
+			return;
+		}
+		StopAllCoroutines();
+		isJoining = false;
+		if (connection != null)
+		{
+			connection.Disconnect();
+			connection = null;
+		}
+		StartCoroutine(UnloadBattle());
+	}
+
+	/// <summary>The matchmaking screen has gone: the battle can come in.</summary>
+	public void UIExited()
+	{
+		if (gameManager != null && gameManagerInitialised)
+		{
+			gameManager.BringInIntro(!isTutorial);
+		}
+	}
+
+	/// <summary>Back to the frontend after a battle (or a lost connection).</summary>
+	public void LeaveGame(bool disconnected)
+	{
+		logger.InfoFormat("Leaving the game (disconnected: {0})", disconnected);
+		StopAllCoroutines();
+		if (connection != null)
+		{
+			connection.Disconnect();
+			connection = null;
+		}
+		gameManagerInitialised = false;
+		isJoining = false;
+		StartCoroutine(UnloadBattle());
+	}
+
+	private IEnumerator LaunchGame(Func<ServerConnection> makeConnection, string address, int arena)
+	{
+		isJoining = true;
+		joinStartTime = Time.realtimeSinceStartup;
+		gameManagerInitialised = false;
+
+		if (!SceneManager.GetSceneByName(GameplaySceneName).isLoaded)
+		{
+			yield return SceneManager.LoadSceneAsync(GameplaySceneName, LoadSceneMode.Additive);
+		}
+
+		gameManager = FindObjectOfType<GameManager>();
+		if (gameManager == null)
+		{
+			logger.ErrorFormat("The battle scene {0} holds no GameManager", GameplaySceneName);
+			isJoining = false;
+			yield break;
+		}
+
+		connection = makeConnection();
+		connection.OnFactionAssigned += faction => playerFaction = faction;
+		connection.OnPreloadAssetsStart += OnPreloadAssetsStart;
+		connection.OnJoinedGame += OnJoinedGame;
+		connection.OnDisconnected += OnDisconnected;
+
+		string host = "127.0.0.1";
+		int port = 0;
+		if (!string.IsNullOrEmpty(address))
+		{
+			string[] parts = address.Split(':');
+			host = parts[0];
+			if (parts.Length > 1)
+			{
+				int.TryParse(parts[1], out port);
+			}
+		}
+		connection.TryConnect(host, port);
+	}
+
+	private void OnJoinedGame()
+	{
+		PlayerDeck deck = GetPlayerDeck();
+		connection.RequestAssignPlayer(deck.Cards, deck.HeroCardId, deck.HeroLevel, deck.FrontTowerId, deck.FrontTowerLevel, deck.BackTowerId, deck.BackTowerLevel, MonoSingletonAuto<ProfileManager>.Instance.GetUID());
+	}
+
+	private void OnDisconnected(string reason)
+	{
+		logger.WarnFormat("Connection to the game lost: {0}", reason);
+		if (!gameManagerInitialised)
+		{
+			LeaveGame(true);
+		}
+	}
+
+	/// <summary>The game told both decks: the GameManager takes over the connection and loads the battle's assets.</summary>
+	private void OnPreloadAssetsStart(ServerMessageHandler.PreloadAssetsArguments args)
+	{
+		var info = new GameManagerInfo
+		{
+			player1Deck = args.Player1Deck,
+			player2Deck = args.Player2Deck,
+			player1HeroId = args.Player1HeroId,
+			player2HeroId = args.Player2HeroId,
+			player1HeroLevel = args.Player1HeroLevel,
+			player2HeroLevel = args.Player2HeroLevel,
+			playerFaction = playerFaction,
+			isRejoining = args.IsRejoining,
+		};
+
+		var status = new AssetBundleLoadingStatus();
+
+		gameManagerInitialised = true;
+		isJoining = false;
+		gameManager.SetMatchMakingData(0, Time.realtimeSinceStartup - joinStartTime);
+		gameManager.Initialise(info, status, connection);
+		gameManager.SetOpponentDetails(GetOpponentDetails(), GetArena());
+		gameManager.BringInIntro(!isTutorial);
+
+		// The GameManager sets its level up on the same signal (registered first); the game is told on the next
+		// frame, out of the message being handled now (the tutorial's game answers at once, in the same call).
+		status.RegisterOnSuccess(loaded =>
+		{
+			gameManager.NotifyPreloadTimes(0f, (Time.realtimeSinceStartup - joinStartTime) * 1000f);
+			isPreloadComplete = true;
+		});
+	}
+	#endregion
+
+	private void Update()
+	{
+		// Until the GameManager has the connection, the launcher keeps it running.
+		if (connection != null && !gameManagerInitialised)
+		{
+			connection.Update();
+		}
+
+		if (isPreloadComplete && connection != null)
+		{
+			isPreloadComplete = false;
+			connection.InformPreloadComplete();
+		}
+	}
+
+	private IEnumerator UnloadBattle()
+	{
+		if (SceneManager.GetSceneByName(GameplaySceneName).isLoaded)
+		{
+			yield return SceneManager.UnloadSceneAsync(GameplaySceneName);
+		}
+		gameManager = null;
+
+		if (SceneManager.GetSceneByName(LauncherSceneName).isLoaded)
+		{
+			yield return SceneManager.UnloadSceneAsync(LauncherSceneName);
+		}
+	}
+
+	#region Decks
+	private struct PlayerDeck
+	{
+		public CardReference[] Cards;
+		public int HeroCardId;
+		public int HeroLevel;
+		public int FrontTowerId;
+		public int FrontTowerLevel;
+		public int BackTowerId;
+		public int BackTowerLevel;
+	}
+
+	/// <summary>
+	/// The player's battle deck, from the design data: its hero card, the hero's two tower cards, and the troop and
+	/// spell cards (the hero's own troop comes with the hero), at level 0.
+	/// </summary>
+	private PlayerDeck GetPlayerDeck()
+	{
+		IDesignDataLite design = Data.DataStore.Instance.GameData;
+		var deck = new PlayerDeck();
+
+		CardData heroCard = design.AllCards.FirstOrDefault(card => card.CardType == CardData.Type.Hero);
+		HeroData hero = heroCard == null ? null : design.GetDatabaseEntry<HeroData>(heroCard.CardId);
+		deck.HeroCardId = heroCard == null ? 0 : heroCard.Id;
+
+		List<CardData> towerCards = design.AllCards.Where(card => card.CardType == CardData.Type.Tower).ToList();
+		CardData frontTower = towerCards.FirstOrDefault(card => hero != null && card.CardId == hero.FrontTowerId) ?? towerCards.FirstOrDefault();
+		CardData backTower = towerCards.FirstOrDefault(card => hero != null && card.CardId == hero.BackTowerId) ?? towerCards.LastOrDefault();
+		deck.FrontTowerId = frontTower == null ? 0 : frontTower.Id;
+		deck.BackTowerId = backTower == null ? 0 : backTower.Id;
+
+		int heroTroopCard = hero == null ? -1 : hero.SpawnHeroCardId;
+		deck.Cards = design.AllCards
+			.Where(card => (card.CardType == CardData.Type.Troop || card.CardType == CardData.Type.TargetedSpell) && card.Id != heroTroopCard)
+			.Take(8)
+			.Select(card => new CardReference { Id = card.Id, Level = 0, Qty = 1, data = card })
+			.ToArray();
+
+		return deck;
+	}
+
+	private ArenaDefinition GetArena()
+	{
+		var arena = ScriptableObject.CreateInstance<ArenaDefinition>();
+		arena.name = "Arena" + arenaIndex;
+		arena.index = arenaIndex;
+		arena.isVisible = true;
+		return arena;
+	}
+
+	private OpponentDetails GetOpponentDetails()
+	{
+		return new OpponentDetails
+		{
+			Name = isTutorial ? "Tutorial Bot" : "Opponent",
+			Avatar = string.Empty,
+			AnalyticsID = isTutorial ? "tutorial_bot" : "unknown",
+			DeckScore = -1,
+			Rank = -1,
+		};
+	}
+	#endregion
+}
