@@ -6,10 +6,7 @@ using TMPro;
 using System.Collections.Generic;
 using Zeus.Gameplay;
 using Zeus.Simulation;
-using Zeus.Simulation.Commands;
-using Zeus.Core;
 using Zeus.UI;
-using Zeus.Localisation;
 
 public class GameplayTutorialUI : MonoBehaviour
 {
@@ -80,8 +77,12 @@ public class GameplayTutorialUI : MonoBehaviour
 		ShowCharacterText(text, defaultDialogueName, playIntro, dialogueType, lowSpeech, displayTapToContinue);
 	}
 
-	public void ShowCharacterText(TutorialDialogueDesc desc, bool playIntro, bool displayTapToContinue = true) {
+	public void ShowCharacterText(TutorialDialogueDesc desc, bool playIntro = true, bool displayTapToContinue = true) {
 		ShowCharacterText(desc.dialogueText, defaultDialogueName, playIntro, desc.dialogueType, desc.lowSpeech, displayTapToContinue);
+	}
+
+	public void ShowCharacterText(string text, string name, bool inDialogueShape = true, DialogueContainer.DialogueType inDialogueType = DialogueContainer.DialogueType.EnterFromRight) {
+		ShowCharacterText(text, name, inDialogueShape, inDialogueType, false, true);
 	}
 
 	public void ShowCharacterText(string text, string name, bool playIntro, DialogueContainer.DialogueType dialogueType, bool lowSpeech, bool displayTapToContinue = true) {

@@ -63,6 +63,11 @@ public class ProfileManager : MonoSingletonAuto<ProfileManager>
         server.RegisterResponseHandler("Rewards", ApplyRewards);
         server.RegisterResponseHandler("Messages", ApplyMessages);
         server.RegisterResponseHandler("TransferCode", ApplyTransferCode);
+        server.RegisterResponseHandler("CartelData", ApplyCartelData);
+        server.RegisterResponseHandler("CartelMembers", ApplyCartelMembers);
+        server.RegisterResponseHandler("CartelMember", ApplyCartelMember);
+        server.RegisterResponseHandler("LBGlobal", ApplyGlobalLeaderboard);
+        server.RegisterResponseHandler("LBClans", ApplyClanLeaderboard);
     }
 
     //==================================================================================
@@ -710,6 +715,40 @@ public class ProfileManager : MonoSingletonAuto<ProfileManager>
         Send("changeCartelMemberRank", new CardMessageMulti(null, new int[] { (int)rank }, new MetaID[] { memberID }), del);
     }
 
+    //==================================================================================
+    // The clan and the leaderboards, as the backend last sent them
+    //==================================================================================
+    // The player's own clan and membership (null while in no clan); the last clan looked at and its members.
+    private MetaCartel viewedCartel;
+    private List<MetaCartelMember> ownCartelMembers = new List<MetaCartelMember>();
+    private List<MetaCartelMember> viewedCartelMembers = new List<MetaCartelMember>();
+
+    public MetaCartel CartelData { get; set; }
+
+    public MetaCartelMember CartelMember { get; set; }
+
+    public GlobalLeaderboard LBGlobal { get; private set; }
+
+    public ClanLeaderboard LBClans { get; private set; }
+
+    // The own clan, or the last clan looked at (RequestCartelData) when ownClan is false and one was.
+    public MetaCartel GetCartelInfo(bool ownClan = true)
+    {
+        return ownClan || viewedCartel == null ? CartelData : viewedCartel;
+    }
+
+    // The own clan's members, or those of the last clan looked at.
+    public List<MetaCartelMember> GetCartelMembers(bool ownClan = true)
+    {
+        return ownClan ? ownCartelMembers : viewedCartelMembers;
+    }
+
+    private bool IsOwnCartel(MetaID cartelID)
+    {
+        MetaID own = profile == null ? null : profile.CartelUID;
+        return !ReferenceEquals(own, null) && own.Valid() && own == cartelID;
+    }
+
     // Friends
 
     public void SendGold(string[] adminIDs, ServerDataManager.ServerResponseDel del = null)
@@ -748,6 +787,13 @@ public class ProfileManager : MonoSingletonAuto<ProfileManager>
         analID = line.ContainsKey("AnalID") ? new MetaID((string)line["AnalID"]) : analID;
         adminID = profile.AdminID;
         inviteID = profile.InviteID;
+        if (ReferenceEquals(profile.CartelUID, null) || !profile.CartelUID.Valid())
+        {
+            // in no clan (any more)
+            CartelData = null;
+            CartelMember = null;
+            ownCartelMembers = new List<MetaCartelMember>();
+        }
 
         var all = new List<MetaCard>();
         var byType = new Dictionary<string, List<MetaCard>>(StringComparer.Ordinal);
@@ -802,6 +848,47 @@ public class ProfileManager : MonoSingletonAuto<ProfileManager>
     private void ApplyRewards(JsonData line)
     {
         VeryRawRewards = line == null ? null : JsonMapper.ToObject<RawRewards>(line.ToJson());
+    }
+
+    private void ApplyCartelData(JsonData line)
+    {
+        MetaCartel cartel = line == null || !line.IsObject ? null : JsonMapper.ToObject<MetaCartel>(line.ToJson());
+        viewedCartel = cartel;
+        if (cartel != null && IsOwnCartel(cartel.InternalID))
+        {
+            CartelData = cartel;
+        }
+    }
+
+    private void ApplyCartelMembers(JsonData line)
+    {
+        var members = line == null || !line.IsArray ? new List<MetaCartelMember>() : new List<MetaCartelMember>(JsonMapper.ToObject<MetaCartelMember[]>(line.ToJson()));
+        viewedCartelMembers = members;
+        // the members of the own clan: the player is among them
+        if (CartelData != null && (viewedCartel == null || viewedCartel.InternalID == CartelData.InternalID || members.Exists(m => m.AnalID == analID)))
+        {
+            ownCartelMembers = members;
+        }
+    }
+
+    private void ApplyCartelMember(JsonData line)
+    {
+        CartelMember = line == null || !line.IsObject ? null : JsonMapper.ToObject<MetaCartelMember>(line.ToJson());
+        if (CartelMember == null)
+        {
+            CartelData = null;
+            ownCartelMembers = new List<MetaCartelMember>();
+        }
+    }
+
+    private void ApplyGlobalLeaderboard(JsonData line)
+    {
+        LBGlobal = line == null || !line.IsObject ? null : JsonMapper.ToObject<GlobalLeaderboard>(line.ToJson());
+    }
+
+    private void ApplyClanLeaderboard(JsonData line)
+    {
+        LBClans = line == null || !line.IsObject ? null : JsonMapper.ToObject<ClanLeaderboard>(line.ToJson());
     }
 
     //==================================================================================

@@ -493,6 +493,10 @@ public class ServerDataManager : MonoSingletonAuto<ServerDataManager>
             }
         }
 
+        if (dataFileFailures == request.FailuresBefore)
+        {
+            ClearServerError();
+        }
         Report(request.Del, dataFileFailures > request.FailuresBefore);
     }
 

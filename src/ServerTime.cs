@@ -37,6 +37,24 @@ public class ServerTime
         return time > Now();
     }
 
+    /// <summary>How long from the backend's clock now until this time (negative once past).</summary>
+    public TimeSpan SpanToServer()
+    {
+        return time - Now();
+    }
+
+    /// <summary>How long since this time by the backend's clock (negative while still to come).</summary>
+    public TimeSpan SpanFromServer()
+    {
+        return Now() - time;
+    }
+
+    /// <summary>The length of time between this time and the backend's clock now, either way.</summary>
+    public TimeSpan AbsSpanFromServer()
+    {
+        return SpanFromServer().Duration();
+    }
+
     /// <summary>The backend's clock now, UTC.</summary>
     internal static DateTime Now()
     {

@@ -5,9 +5,10 @@ using UnityEngine;
 using UnityEngine.UI;
 using Zeus;
 using Zeus.Messaging;
-using Zeus.SpawnRulesData;
+using static Zeus.SpawnRulesData;
 using Zeus.Simulation;
 using Zeus.Simulation.Data;
+using CardData = Zeus.Simulation.CardData;
 
 [RequireComponent( typeof(Image) )]
 [RequireComponent( typeof(Button) )]

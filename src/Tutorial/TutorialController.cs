@@ -14,7 +14,7 @@ namespace Tutorial
         public delegate void OnTutorialCompleteDelegate();
 
         [FlagsAttribute]
-        public enum StateFlags
+        public enum StateFlags : long
         {
             HideFrontEndUI = 1 << 0,
             DeactivateBattleButton = 1 << 1,
@@ -46,6 +46,12 @@ namespace Tutorial
             ShuffleDeck = 1 << 27,
             SpawnTaunters = 1 << 28,
             InjectCard = 1 << 29,
+            TutorialCritical = 1L << 30,
+            TutorialCriticalCore = 1L << 31,
+            DisableInput = 1L << 32,
+            DisableObjectives = 1L << 33,
+            DisableHighlighNavBarDeck = 1L << 34,
+            HighlightNavBarExceptDeckAndHome = 1L << 35,
         }
 
         public enum StepResult

@@ -267,6 +267,29 @@ namespace Player
                 case "cartelMembers":
                     throw new Refusal("GracefulFail", "clan_not_found", msg.ID(0));
 
+                // the season runs by calendar month (UTC); its high score is the battle chips held
+                case "seasonInfo":
+                {
+                    var now = DateTimeOffset.UtcNow;
+                    var start = new DateTimeOffset(now.Year, now.Month, 1, 0, 0, 0, TimeSpan.Zero);
+                    var end = start.AddMonths(1);
+                    result.Line("SeasonInfo", new JsonObject
+                    {
+                        ["SeasonIndex"] = (now.Year - 2017) * 12 + now.Month - 1,
+                        ["SeasonStartDate"] = start.ToUnixTimeSeconds(),
+                        ["SeasonEndDate"] = end.ToUnixTimeSeconds(),
+                        ["SeasonExpiry"] = end.ToUnixTimeSeconds(),
+                        ["CurrentHighScore"] = Amount(player, "commodityBattleChip"),
+                        ["CurrentTier"] = 0
+                    });
+                    return;
+                }
+
+                // no other players live on this backend: no friends
+                case "getFriends":
+                    result.Line("Friends", new JsonArray());
+                    return;
+
                 case "sendGold":
                 case "removeFriend":
                 case "respondToFriendRequest":

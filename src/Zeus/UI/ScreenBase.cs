@@ -8,7 +8,6 @@ using UI;
 using UI.Screens;
 using UnityEngine;
 using Tutorial;
-using UI.Store;
 
 namespace Zeus.UI
 {

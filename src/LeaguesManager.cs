@@ -1,0 +1,107 @@
+using System;
+using System.Collections.Generic;
+using LitJson;
+
+/// <summary>
+/// The player's league (the weekly gold race among a group of players): the active league as the backend last sent
+/// it in answer to ProfileManager.RequestPersonalLeague (its "PersonalLeague" line: the players' rankings, this
+/// player's rank, when it ends and the reward expected), and how many leagues this player has taken part in.
+/// </summary>
+public class LeaguesManager
+{
+    private static readonly log4net.ILog Logger = log4net.LogManager.GetLogger(typeof(LeaguesManager));
+
+    /// <summary>One player's row of a league.</summary>
+    public class Ranking
+    {
+        public string AdminID;
+
+        /// <summary>The player's name as the backend stores it (MetaUTF8String encoded).</summary>
+        public string Name;
+
+        public string AvatarName;
+
+        public long GoldCollected;
+    }
+
+    /// <summary>A league as the backend sends it.</summary>
+    public class LeagueData
+    {
+        public string LeagueID;
+
+        /// <summary>The league's tier (the profile's LeagueRank while it runs).</summary>
+        public int LeagueRank;
+
+        /// <summary>This player's place, from 1; 0 when not ranked.</summary>
+        public int PlayerRank;
+
+        public Ranking[] Rankings = new Ranking[0];
+
+        /// <summary>The chest this player would get at the current place (a friendly id), or empty.</summary>
+        public string ExpectedRewards;
+
+        public ServerTime Expires;
+
+        /// <summary>When the league ends, UTC by the backend's clock.</summary>
+        public DateTime ExpireTime
+        {
+            get { return Expires == null ? DateTime.MinValue : Expires.Time(); }
+        }
+    }
+
+    private static LeaguesManager m_inst;
+
+    public static LeaguesManager Instance
+    {
+        get
+        {
+            if (m_inst == null)
+            {
+                m_inst = new LeaguesManager();
+            }
+            return m_inst;
+        }
+    }
+
+    /// <summary>Raised whenever a league reply has been taken in.</summary>
+    public event Action LeaguesUpdated;
+
+    /// <summary>The league running now, or null when there is none (or none has come yet).</summary>
+    public LeagueData ActiveLeague { get; private set; }
+
+    /// <summary>How many leagues this player has been in, counting the active one.</summary>
+    public int LeagueOrdinal { get; private set; }
+
+    private LeaguesManager()
+    {
+        MonoSingletonAuto<ServerDataManager>.Instance.RegisterResponseHandler("PersonalLeague", ApplyLeague);
+        MonoSingletonAuto<ServerDataManager>.Instance.RegisterResponseHandler("LeagueOrdinal", line => LeagueOrdinal = line == null || !line.IsInt ? LeagueOrdinal : (int)line);
+    }
+
+    private void ApplyLeague(JsonData line)
+    {
+        try
+        {
+            LeagueData league = line == null || !line.IsObject ? null : JsonMapper.ToObject<LeagueData>(line.ToJson());
+            if (league != null && ActiveLeague != null && league.LeagueID != ActiveLeague.LeagueID && !line.ContainsKey("LeagueOrdinal"))
+            {
+                LeagueOrdinal++;
+            }
+            if (league != null && line.ContainsKey("LeagueOrdinal"))
+            {
+                LeagueOrdinal = (int)line["LeagueOrdinal"];
+            }
+            ActiveLeague = league;
+        }
+        catch (Exception e)
+        {
+            Logger.Error("Failed to read the league", e);
+            ActiveLeague = null;
+        }
+
+        if (LeaguesUpdated != null)
+        {
+            LeaguesUpdated();
+        }
+    }
+}

@@ -1,0 +1,116 @@
+using System;
+using LitJson;
+
+/// <summary>
+/// The season (the battle-chip race that the season cash-in ends): the season as the backend last sent it (its
+/// "SeasonInfo" line, asked for by UpdateSeasons): its index, start, end and expiry, and the player's highest
+/// battle-chip total in it and the tier that reached; and whether the events unlock ceremony waits to be shown.
+/// </summary>
+public class SeasonsManager
+{
+    private static readonly log4net.ILog Logger = log4net.LogManager.GetLogger(typeof(SeasonsManager));
+
+    /// <summary>A season as the backend sends it.</summary>
+    public class SeasonInfo
+    {
+        public int SeasonIndex;
+
+        public ServerTime SeasonStartDate;
+
+        public ServerTime SeasonEndDate;
+
+        /// <summary>When the season's results are gone; null before the first reply.</summary>
+        public ServerTime SeasonExpiry;
+
+        /// <summary>The player's highest battle-chip total in this season.</summary>
+        public long CurrentHighScore;
+
+        /// <summary>The season tier the player has reached.</summary>
+        public int CurrentTier;
+    }
+
+    private static SeasonsManager m_inst;
+
+    public static SeasonsManager Instance
+    {
+        get
+        {
+            if (m_inst == null)
+            {
+                m_inst = new SeasonsManager();
+            }
+            return m_inst;
+        }
+    }
+
+    private bool needToShowCeremony;
+
+    /// <summary>The season, blank until the backend has sent one.</summary>
+    public SeasonInfo seasonInfo { get; private set; }
+
+    /// <summary>The tier the player has reached in this season.</summary>
+    public int currentTier
+    {
+        get { return seasonInfo.CurrentTier; }
+    }
+
+    /// <summary>When the current season ends (its end date, else its expiry, else now).</summary>
+    public ServerTime CurrentSeasonEndTime
+    {
+        get
+        {
+            if (seasonInfo.SeasonEndDate != null)
+            {
+                return seasonInfo.SeasonEndDate;
+            }
+            return seasonInfo.SeasonExpiry ?? new ServerTime(MonoSingletonAuto<ProfileManager>.Instance.GetServerTime());
+        }
+    }
+
+    private SeasonsManager()
+    {
+        seasonInfo = new SeasonInfo();
+        MonoSingletonAuto<ServerDataManager>.Instance.RegisterResponseHandler("SeasonInfo", ApplySeasonInfo);
+    }
+
+    /// <summary>Asks the backend for the current season.</summary>
+    public void UpdateSeasons()
+    {
+        MonoSingletonAuto<ServerDataManager>.Instance.AddMessage("seasonInfo", new CardMessageMulti(), null, null);
+    }
+
+    private void ApplySeasonInfo(JsonData line)
+    {
+        if (line == null || !line.IsObject)
+        {
+            return;
+        }
+        try
+        {
+            seasonInfo = JsonMapper.ToObject<SeasonInfo>(line.ToJson()) ?? new SeasonInfo();
+        }
+        catch (Exception e)
+        {
+            Logger.Error("Failed to read the season", e);
+        }
+    }
+
+    //==================================================================================
+    // The events unlock ceremony, shown once the player's rank reaches the events
+    //==================================================================================
+    public void QueueUnlockCeremony()
+    {
+        needToShowCeremony = true;
+    }
+
+    public void UnqueueUnlockCeremony()
+    {
+        needToShowCeremony = false;
+    }
+
+    /// <summary>Whether the ceremony waits to be shown.</summary>
+    public bool UnlockCeremonyQueued
+    {
+        get { return needToShowCeremony; }
+    }
+}
