@@ -7,7 +7,6 @@ using JetBrains.Annotations;
 using log4net;
 using TMPro;
 using UnityEngine.Rendering;
-using Zeus.Core;
 using Zeus.Messaging;
 using Zeus.Views;
 using Zeus.Simulation;
@@ -586,5 +585,5 @@ public class GameOverUIController : MonoBehaviour
     {
         gameFinished = true;
     }
-    private static readonly ILog logger = LogManager.GetLogger(typeof(GameOverController));
+    private static readonly ILog logger = LogManager.GetLogger(typeof(GameOverUIController));
 }

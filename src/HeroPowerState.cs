@@ -10,5 +10,7 @@ public enum HeroPowerState
     // Token: 0x04000EA1 RID: 3745
     ChangeToAvailable,
     // Token: 0x04000EA2 RID: 3746
-    ChangeToUnavailable
+    ChangeToUnavailable,
+    // The name the source-style callers use for NotAvailable.
+    Unavailable = NotAvailable
 }

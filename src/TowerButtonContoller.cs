@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Lorlanex.Battle;
 using UnityEngine;
 using static UnityEngine.Debug;
 

@@ -2,9 +2,9 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Zeus;
-using Zeus.Core;
 using Zeus.Simulation;
 using Zeus.Messaging;
+using GridVector = Zeus.Simulation.GridVector;
 using UnityEngine.UI;
 using Tutorial;
 using Zeus.Gameplay;
@@ -378,7 +378,7 @@ public class TutorialStepGameplay1 : GameplayTutorialStep, IBotInjectorStep, IUn
         Vector3 sourcePosition = donorCardMarker.transform.position;
 
         // The target is assumed to be on the map so we need to convert to world space
-        Vector3 destPosition = MapHelper.GridToWorldPosition(targetPosition);
+        Vector3 destPosition = MapHelper.GridToWorldPosition(targetPosition, false);
 
         GameObject draggedCard = Instantiate(cardDraggedMarkerPrefab, donorCardMarker.transform.position, Quaternion.identity, donorCardMarker.transform);
         draggedCard.transform.localScale = Vector3.one;

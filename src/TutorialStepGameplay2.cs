@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using Tutorial;
 using Zeus;
-using Zeus.Core;
 using Zeus.UI;
 using UI;
 using UI.Screens;
@@ -11,7 +10,6 @@ using UnityEngine.UI;
 using UnityEngine.Serialization;
 
 using log4net;
-using Zeus.UI.CrownAndUpgrade;
 
 public class TutorialStepGameplay2 : GameplayTutorialStep
 {

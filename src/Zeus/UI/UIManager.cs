@@ -60,7 +60,10 @@ namespace Zeus.UI
 			{ "SocialTabs/FriendsScreenRoot", "Social" },
 		};
 
+		private const int ScreenHistoryLength = 10;
+
 		private readonly List<string> history = new List<string>();
+		private readonly Queue<string> screenHistory = new Queue<string>();
 		private ScreenBase currentScreenObject;
 		private bool loadingScreen;
 		private bool moveLocked;
@@ -70,6 +73,12 @@ namespace Zeus.UI
 		private Action<string> updateNavbar;
 		private Action<string, OnScreenLoaded> navigateToScreen;
 		private Action<OnScreenLoaded> navigateBack;
+
+		/// <summary>The last screens shown, oldest first (for analytics).</summary>
+		public Queue<string> ScreenHistory
+		{
+			get { return screenHistory; }
+		}
 
 		public ScreenBase CurrentScreenObject
 		{
@@ -271,6 +280,11 @@ namespace Zeus.UI
 		{
 			loadingScreen = true;
 			currentScreen = screenName;
+			screenHistory.Enqueue(screenName);
+			while (screenHistory.Count > ScreenHistoryLength)
+			{
+				screenHistory.Dequeue();
+			}
 			StartCoroutine(LoadScreen(screenName, onScreenLoaded));
 		}
 
