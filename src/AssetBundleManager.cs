@@ -29,7 +29,7 @@ public class AssetBundleManager : UnitySingleton<AssetBundleManager>
 
     private static readonly WaitForEndOfFrame WaitForEndOfFrame = new WaitForEndOfFrame();
     private static readonly ILog logger = LogManager.GetLogger(typeof(AssetBundleManager));
-    public static string cdnBaseURL = "https://cdn.game-assets.example/";
+    public static string cdnBaseURL = string.Empty; // from the DLC file (ServerDataManager.GetDLCFile)
     public static string cdnLocalURL = string.Empty;
 
     private DLCInfo dlcData;
@@ -88,6 +88,7 @@ public class AssetBundleManager : UnitySingleton<AssetBundleManager>
         cdnLocalURL = Path.Combine(Application.streamingAssetsPath, "AssetBundles");
 
         cdnVersion = dlcData.Version;
+        cdnBaseURL = dlcData.Url;
         cdnBaseURL += cdnVersion;
         cdnBaseURL += "/Android";
 

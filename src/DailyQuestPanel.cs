@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using EventTypes = AnalyticsEvents.EventTypes;
-using MessageCards;
 using MiniJSON;
-using Zeus.Core;
 using Zeus.UI;
 using log4net;
 using TMPro;
@@ -12,22 +9,10 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using UnityEngine.Events;
-using Zeus.Core.FSM;
 using Zeus.Gameplay;
-using Zeus.Gameplay.AI;
-using Zeus.Gameplay.Asset;
-using Zeus.Gameplay.Ability;
-using Types = Zeus.Gameplay.Asset.Types;
-using Zeus.Gameplay.Data;
 using Zeus.Views;
 using UnityEngine.Analytics;
-using Zeus.Gameplay.Mana;
-using Zeus.Gameplay.Logic;
 using DG.Tweening;
-using Zeus.UI.CardSelection;
-using Zeus.Gameplay.Sim;
-using Zeus.Quests;
-using Zeus.Utils;
 
 public class DailyQuestPanel : MonoBehaviour
 {

@@ -2,9 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using TMPro;
-using Coffee.UIEffects;
-using ServerShared;
-using Zeus.Core;
 
 /// <summary>
 /// Class with all the relevant code for the Tutorial.

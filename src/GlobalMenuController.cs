@@ -4,12 +4,8 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Data;
-using Zeus.BackendCommunication;
-using Zeus.BackendCommunication.Payload;
 using Zeus.Simulation;
 using Zeus.UI;
-using Zeus.UI.Deck;
-using Motherboard;
 using DG.Tweening;
 using Tutorial;
 

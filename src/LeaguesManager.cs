@@ -72,6 +72,11 @@ public class LeaguesManager
     /// <summary>How many leagues this player has been in, counting the active one.</summary>
     public int LeagueOrdinal { get; private set; }
 
+    private const string LeagueEntrySeenKey = "HasSeenLeagueEntry";
+
+    /// <summary>League popups held back until a screen can show them (the league entry popup), oldest first.</summary>
+    private readonly List<Func<AbstractPopupController>> delayedPopups = new List<Func<AbstractPopupController>>();
+
     private LeaguesManager()
     {
         MonoSingletonAuto<ServerDataManager>.Instance.RegisterResponseHandler("PersonalLeague", ApplyLeague);
@@ -91,6 +96,12 @@ public class LeaguesManager
             {
                 LeagueOrdinal = (int)line["LeagueOrdinal"];
             }
+            if (league != null && ActiveLeague == null && !PlayerPrefsHelper.ReadBool(LeagueEntrySeenKey, false))
+            {
+                // the player's first league: its entry popup waits for the next screen
+                delayedPopups.Add(LeaguesUnlockedPopup.Create);
+                PlayerPrefsHelper.WriteBool(LeagueEntrySeenKey, true);
+            }
             ActiveLeague = league;
         }
         catch (Exception e)
@@ -103,5 +114,23 @@ public class LeaguesManager
         {
             LeaguesUpdated();
         }
+    }
+
+    /// <summary>Queues the league popups held back (ex: the league entry popup); true when there was one.</summary>
+    public bool InvokeDelayedPopups()
+    {
+        bool launched = false;
+        while (delayedPopups.Count > 0)
+        {
+            Func<AbstractPopupController> createPopup = delayedPopups[0];
+            delayedPopups.RemoveAt(0);
+            AbstractPopupController popup = createPopup();
+            if (popup != null)
+            {
+                PopupManager.LaunchPopup(popup);
+                launched = true;
+            }
+        }
+        return launched;
     }
 }

@@ -1,4 +1,3 @@
-using DeepLink;
 using System;
 using System.Collections;
 using System.Linq;

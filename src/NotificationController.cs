@@ -4,7 +4,7 @@ using Fabric;
 using log4net;
 using TMPro;
 using UnityEngine;
-using Zenrilin.UI;
+using Zeus.UI;
 
 public class NotificationController : MonoBehaviour
 {

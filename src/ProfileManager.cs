@@ -206,6 +206,12 @@ public class ProfileManager : MonoSingletonAuto<ProfileManager>
         return Commodity("commodityGem");
     }
 
+    /// <summary>The player's gold and gems, as the top bar shows them.</summary>
+    public CurrencyStats FetchCurrencyStats()
+    {
+        return new CurrencyStats { Gold = Gold(), Gems = Gems() };
+    }
+
     public long BattleChips()
     {
         return Commodity("commodityBattleChip");

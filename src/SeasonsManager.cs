@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using LitJson;
 
 /// <summary>
@@ -44,6 +45,9 @@ public class SeasonsManager
     }
 
     private bool needToShowCeremony;
+
+    /// <summary>Season popups that came due while they could not be shown, oldest first.</summary>
+    private readonly List<Func<AbstractPopupController>> missedPopups = new List<Func<AbstractPopupController>>();
 
     /// <summary>The season, blank until the backend has sent one.</summary>
     public SeasonInfo seasonInfo { get; private set; }
@@ -112,5 +116,43 @@ public class SeasonsManager
     public bool UnlockCeremonyQueued
     {
         get { return needToShowCeremony; }
+    }
+
+    /// <summary>Launches the events unlock tutorial if it waits; true when it did (the screen shows nothing else then).</summary>
+    public bool InvokeUnlockCeremony()
+    {
+        if (needToShowCeremony)
+        {
+            EventsUnlockTutorialUI.Launch();
+            needToShowCeremony = false;
+            return true;
+        }
+        return false;
+    }
+
+    //==================================================================================
+    // Season popups the player missed (due while a battle or another popup was up)
+    //==================================================================================
+    public void QueueMissedPopup(Func<AbstractPopupController> createPopup)
+    {
+        missedPopups.Add(createPopup);
+    }
+
+    /// <summary>Queues the popups the player missed, oldest first; true when there was one.</summary>
+    public bool InvokeMissedPopups()
+    {
+        bool launched = false;
+        while (missedPopups.Count > 0)
+        {
+            Func<AbstractPopupController> createPopup = missedPopups[0];
+            missedPopups.RemoveAt(0);
+            AbstractPopupController popup = createPopup();
+            if (popup != null)
+            {
+                PopupManager.LaunchPopup(popup);
+                launched = true;
+            }
+        }
+        return launched;
     }
 }

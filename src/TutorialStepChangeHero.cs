@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using AnalyticsEvents;
+using static AnalyticsEvents;
 using I2.Loc;
 using UI;
 using UI.Screens;

@@ -1,6 +1,6 @@
 using System;
 using System.Collections;
-using AnalyticsEvents;
+using static AnalyticsEvents;
 using I2.Loc;
 using UI;
 using UI.Screens;

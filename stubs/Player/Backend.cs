@@ -5,6 +5,7 @@
 //
 //   GET  /data/<file>  a data file of data/ (the name in any case); 404 when there is none
 //   GET  /dlc          the DLC file {Url, Version}
+//   GET  /dlc/<v>/<platform>/manifest.json, /dlc/<v>/<platform>/<bundle>: the asset bundles (data/AssetBundles.json)
 //   POST /cmd          {"UID", "Nonce", "Cmd", "Msg": {Strs, Ints, IDs}} ->
 //                      {"Nonce", "ServerTime", "Profile"?, "NewCards"?, "Rewards"?, <other lines>?, "Response"?,
 //                       "Error"?: {"Type": GracefulFail|SocialError|LinkError, "Key", "Text"?}}
@@ -133,6 +134,31 @@ namespace Player
                 string text = File.ReadAllText(file);
                 Log("GET data " + name + " -> 200 (" + text.Length + " bytes)");
                 Answer(context.Response, 200, "application/json", text);
+                return;
+            }
+
+            if (request.HttpMethod == "GET" && path.StartsWith("dlc/", StringComparison.Ordinal))
+            {
+                // the DLC content under the DLC url (<version>/<platform>/...): manifest.json is data/AssetBundles.json;
+                // a bundle it lists answers its name (the stand-in AssetBundle gives blank placeholders for its assets)
+                string rest = Uri.UnescapeDataString(path.Substring("dlc/".Length));
+                string leaf = rest.Substring(rest.LastIndexOf('/') + 1);
+                string manifest = FindDataFile("AssetBundles.json");
+                if (manifest != null && leaf == "manifest.json")
+                {
+                    Log("GET dlc " + rest + " -> 200");
+                    Answer(context.Response, 200, "application/json", File.ReadAllText(manifest));
+                    return;
+                }
+                if (manifest != null && ReadJson(manifest)["assetBundles"] is JsonArray bundles
+                    && bundles.Any(bundle => bundle is JsonObject obj && (string)obj["assetBundle"] == leaf))
+                {
+                    Log("GET dlc " + rest + " -> 200");
+                    Answer(context.Response, 200, "application/octet-stream", leaf);
+                    return;
+                }
+                Log("GET dlc " + rest + " -> 404");
+                Answer(context.Response, 404, "text/plain", "no DLC content " + rest);
                 return;
             }
 

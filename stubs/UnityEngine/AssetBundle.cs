@@ -1,5 +1,7 @@
 // Stand-in for UnityEngine asset bundles (AssetBundle, AssetBundleRequest, AssetBundleCreateRequest, Caching,
-// Hash128): there is no bundle content, so a bundle holds nothing; requests are done at once.
+// Hash128): there is no bundle content, so a bundle lists nothing; loading an asset by its path gives what
+// Resources.Load gives for that path without its extension (a blank placeholder for a GameObject, component or
+// sprite: art is blank); requests are done at once.
 using System;
 using System.Collections.Generic;
 
@@ -40,16 +42,16 @@ namespace UnityEngine
         public string[] GetAllAssetNames() { return new string[0]; }
         public string[] GetAllScenePaths() { return new string[0]; }
 
-        public Object LoadAsset(string name) { return null; }
-        public Object LoadAsset(string name, Type type) { return null; }
-        public T LoadAsset<T>(string name) where T : Object { return null; }
+        public Object LoadAsset(string name) { return Resources.LoadAssetPath(name, typeof(Object)); }
+        public Object LoadAsset(string name, Type type) { return Resources.LoadAssetPath(name, type); }
+        public T LoadAsset<T>(string name) where T : Object { return Resources.LoadAssetPath(name, typeof(T)) as T; }
         public Object[] LoadAllAssets() { return new Object[0]; }
         public Object[] LoadAllAssets(Type type) { return new Object[0]; }
         public T[] LoadAllAssets<T>() where T : Object { return new T[0]; }
 
-        public AssetBundleRequest LoadAssetAsync(string name) { return new AssetBundleRequest(new Object[0]); }
-        public AssetBundleRequest LoadAssetAsync(string name, Type type) { return new AssetBundleRequest(new Object[0]); }
-        public AssetBundleRequest LoadAssetAsync<T>(string name) where T : Object { return new AssetBundleRequest(new Object[0]); }
+        public AssetBundleRequest LoadAssetAsync(string name) { return LoadAssetAsync(name, typeof(Object)); }
+        public AssetBundleRequest LoadAssetAsync(string name, Type type) { return AssetBundleRequest.Of(LoadAsset(name, type)); }
+        public AssetBundleRequest LoadAssetAsync<T>(string name) where T : Object { return LoadAssetAsync(name, typeof(T)); }
         public AssetBundleRequest LoadAllAssetsAsync() { return new AssetBundleRequest(new Object[0]); }
         public AssetBundleRequest LoadAllAssetsAsync(Type type) { return new AssetBundleRequest(new Object[0]); }
         public AssetBundleRequest LoadAllAssetsAsync<T>() where T : Object { return new AssetBundleRequest(new Object[0]); }
@@ -72,6 +74,8 @@ namespace UnityEngine
         private readonly Object[] assets;
 
         public AssetBundleRequest(Object[] assets) { this.assets = assets ?? new Object[0]; }
+
+        internal static AssetBundleRequest Of(Object asset) { return new AssetBundleRequest(asset != null ? new[] { asset } : new Object[0]); }
 
         public Object asset => assets.Length > 0 ? assets[0] : null;
         public Object[] allAssets => assets;

@@ -116,6 +116,15 @@ namespace UnityEngine
             return found;
         }
 
+        /// <summary>Stand-in only: an asset of a bundle by its asset path ("Assets/.../Name.prefab"): Load of that path
+        /// without its extension (for AssetBundle.LoadAsset).</summary>
+        internal static Object LoadAssetPath(string assetPath, Type type)
+        {
+            if (string.IsNullOrEmpty(assetPath)) return null;
+            string extension = Path.GetExtension(assetPath);
+            return Load(assetPath.Substring(0, assetPath.Length - extension.Length), type);
+        }
+
         public static T[] LoadAll<T>(string path) where T : Object
         {
             List<T> found = new List<T>();

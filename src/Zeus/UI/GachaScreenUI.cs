@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UI.Screens;
 using UnityEngine;
-using FrontendCardReference = Zeus.FrontendCardReference;
 using static UnityEngine.Debug;
 using Zeus;
 using Object = UnityEngine.Object;
@@ -36,7 +35,7 @@ namespace Zeus.UI {
         }
         public void DismissGacha(UIManager.OnScreenLoaded onScreenLoaded) {
             chestViewerUI.gameObject.SetActive(false);
-            GlobalMenuController.Instance.BringIn();
+            GlobalMenuController.Instance.BringIn(0.4f);
             uiManager.RestoreMove();
 
             uiManager.ShowPreviousScreen(onScreenLoaded);
@@ -47,7 +46,7 @@ namespace Zeus.UI {
         public void StartGachaSequence(ChestCardDefinition chestDefinition, string[] rewardAndQuantityCards, System.Action onCompleteAction = null) {
             Log("Starting GACHA sequence");
             Log("Gacha with: chestview: " + chestDefinition.view + ", reqrdsAndQuantityCards:" + string.Join("\n", rewardAndQuantityCards));
-            GlobalMenuController.Instance.Dismiss();
+            GlobalMenuController.Instance.Dismiss(0.4f);
 
             var cardCollections = new List<ChestViewerUI.CardCollection>();
             var newCardFIDs = new HashSet<string>(ProfileManager.Instance.NewCards.Select(c => c.FID));
