@@ -11,11 +11,8 @@ using TMPro;
 using Fabric;
 
 using log4net;
-using Zeus.Localisation;
 using Zeus.Views;
 
-using Zeus.Core;
-using Ziggurat;
 
 public class ChestViewerUI : MonoBehaviour
 {

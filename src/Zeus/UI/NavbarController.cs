@@ -2,14 +2,10 @@ using UnityEngine;
 using UnityEngine.UI;
 using Tutorial;
 using System.Collections;
-using Zeus.Core;
-using Zeus.Core.UI;
 using TMPro;
 using System.Collections.Generic;
 using Fabric;
 using UI.Screens;
-using Zeus.MainMenu.DeckScreen;
-using Zeus.MainMenu;
 using System.Linq;
 
 namespace Zeus.UI
