@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using JetBrains.Annotations;
 using LR.Runtime.ISharedAssets;
 using TMPro;
-using Zeus.Localisation;
 using Zeus.Views;
 
 public class AchievementEntityController : MonoBehaviour

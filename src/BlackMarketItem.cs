@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using Zeus.UI;
-using Zeus.Core;
 using System;
 using System.Collections;
 using System.Globalization;

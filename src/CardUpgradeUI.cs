@@ -5,7 +5,6 @@ using System.Collections;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using Zeus.Core;
 using Zeus.Simulation;
 using Zeus.UI;
 

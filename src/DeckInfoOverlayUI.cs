@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Zeus.Core;
 using Zeus.Simulation;
 using Zeus.UI;
 

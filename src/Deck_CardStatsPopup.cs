@@ -9,7 +9,6 @@ using UI;
 using UnityEngine;
 using UnityEngine.UI;
 using Zeus;
-using Zeus.Localisation;
 using Zeus.Simulation;
 using Zeus.UI;
 

@@ -2,7 +2,6 @@ using log4net;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using Zeus.Localisation;
 
 [RequireComponent(typeof(CanvasGroup))]
 public class Deck_HeroStatsPopup : Deck_CardStatsPopup

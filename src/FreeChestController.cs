@@ -5,8 +5,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Zeus;
-using Zeus.Core;
-using Zeus.Localisation;
 using Zeus.UI;
 using Zeus.Views;
 using UI.Screens;

@@ -1,4 +1,3 @@
-using Zeus.Localisation;
 using UnityEngine;
 using TMPro;
 

@@ -4,7 +4,6 @@ using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using Zeus.Cards;
 using Zeus.UI;
 using Sprite = UnityEngine.Sprite;
 

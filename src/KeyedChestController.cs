@@ -1,5 +1,4 @@
 using UnityEngine.UI;
-using Zeus.Localisation;
 using TMPro;
 using UnityEngine;
 using System;

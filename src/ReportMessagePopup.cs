@@ -5,7 +5,6 @@ using TMPro;
 using UnityEngine.UI;
 using I2.Loc;
 using ServerManagerMessages;
-using Zeus.Localisation;
 
 public class ReportDesc
 {

@@ -8,7 +8,6 @@ using UI.Screens;
 using UnityEngine;
 using Zeus.UI;
 using UnityEngine.UI;
-using Zeus.Core;
 
 /// <summary>
 /// Change hero (Playing cards)

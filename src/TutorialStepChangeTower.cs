@@ -6,7 +6,6 @@ using UI;
 using UI.Screens;
 using UnityEngine;
 using UnityEngine.UI;
-using Zeus.Core;
 using Zeus.UI;
 
 public class TutorialStepChangeTower : Tutorial.FrontendTutorialStep

@@ -10,7 +10,6 @@ using UI.Screens.DuelRoyale;
 using UI.Screens.DuelRoyale.ArenaSelection;
 using UnityEngine;
 using UnityEngine.UI;
-using Zeus.Core;
 
 public class TutorialStepExplainArenas : Tutorial.FrontendTutorialStep
 {

@@ -8,7 +8,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Zeus;
-using Zeus.Core;
 using Zeus.Gameplay;
 using Zeus.Gameplay.Sim;
 using Zeus.Simulation;

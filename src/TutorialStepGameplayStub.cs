@@ -4,7 +4,6 @@ using UI.Screens;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using Zeus.Core;
 using Zeus.Gameplay;
 using Zeus.Gameplay.Sim;
 using Zeus.Simulation;

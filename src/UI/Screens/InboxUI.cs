@@ -9,7 +9,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Zeus.UI;
 using TMPro;
-using Zeus.Core;
 using Zeus.Views;
 
 namespace UI.Screens

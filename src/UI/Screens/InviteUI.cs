@@ -8,7 +8,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Facebook.Unity;
-using Zeus.Localisation;
 using Zeus.UI;
 using Logger = log4net.ILog;
 using LogManager = log4net.LogManager;

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using Zeus.Localisation;
 namespace UI.Screens {
 	public class RemoveFriendPopup: AbstractPopupController {
 		[SerializeField]

@@ -2,7 +2,6 @@ using UnityEngine;
 using UI.Screens;
 using UnityEngine.UI;
 using TMPro;
-using Zeus.Localisation;
 namespace UI.Screens {
     public class RequestFriendEntry: MonoBehaviour {
         [SerializeField]

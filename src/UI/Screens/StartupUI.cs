@@ -24,7 +24,6 @@ namespace UI.Screens
 	using UnityEngine.UI;
 	using Zeus;
 	using Zeus.Core;
-	using Zeus.Core.FileSystem;
 	using Zeus.UI;
 	using Debug = UnityEngine.Debug;
 

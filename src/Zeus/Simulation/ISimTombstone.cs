@@ -2,7 +2,6 @@
 
 using System.Collections.Generic;
 using UnityEngine;
-using Zeus.Core;
 using Zeus.Simulation;
 using Zeus.Simulation.Components;
 using Zeus.Simulation.Data;
