@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using JetBrains.Annotations;
-using LR.Runtime.ISharedAssets;
 using TMPro;
 using Zeus.Views;
 

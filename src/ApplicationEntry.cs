@@ -2,7 +2,6 @@ using log4net;
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using ServerShared;
 
 public class ApplicationEntry : MonoBehaviour
 {

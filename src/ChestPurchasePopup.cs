@@ -3,7 +3,6 @@ using UnityEngine;
 using TMPro;
 using UnityEngine.UI;
 using DG.Tweening;
-using Guildhall.Utility;
 
 public class ChestPurchasePopup : AbstractPopupController
 {

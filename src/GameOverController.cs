@@ -5,7 +5,6 @@ using DG.Tweening;
 using DG.Tweening.Core;
 using DG.Tweening.Plugins.Options;
 using TMPro;
-using Unity.Cloud.UserReporting.Upload;
 using Zeus.Views;
 
 /// <summary>

@@ -3,7 +3,6 @@ using System;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using ServerShared;
 
 /// <summary>
 /// Used for picking a clan icon

@@ -1,6 +1,4 @@
 using ZALVATIA;
-using MH.UI;
-using MH.UI.Windows.Full;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

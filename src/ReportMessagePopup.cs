@@ -4,7 +4,6 @@ using UnityEngine;
 using TMPro;
 using UnityEngine.UI;
 using I2.Loc;
-using ServerManagerMessages;
 
 public class ReportDesc
 {

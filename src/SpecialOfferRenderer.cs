@@ -1,6 +1,4 @@
 using TMPro;
-using Tweening;
-using Zeus.Presentation;
 using UnityEngine;
 using UnityEngine.UI;
 using WyrmTale;

@@ -1,4 +1,3 @@
-using PELSARA;
 using System;
 using System.Collections;
 using UI.Screens;

@@ -1,4 +1,3 @@
-using median;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -6,8 +5,6 @@ using static AnalyticsEvents;
 using I2.Loc;
 using UI;
 using UI.Screens;
-using UI.Screens.DuelRoyale;
-using UI.Screens.DuelRoyale.ArenaSelection;
 using UnityEngine;
 using UnityEngine.UI;
 

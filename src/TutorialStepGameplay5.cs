@@ -9,11 +9,8 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Zeus;
 using Zeus.Gameplay;
-using Zeus.Gameplay.Sim;
 using Zeus.Simulation;
 using Zeus.UI;
-using Zeus.UI.Factories;
-using Zeus.UI.PopupBoxes;
 using System.Linq;
 using static DialogueContainer;
 

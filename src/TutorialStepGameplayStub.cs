@@ -5,11 +5,8 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Zeus.Gameplay;
-using Zeus.Gameplay.Sim;
 using Zeus.Simulation;
 using Zeus.UI;
-using Zeus.UI.Factories;
-using Zeus.UI.PopupBoxes;
 using log4net;
 using TMPro;
 

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Zeus.Unity;
 using Zeus.UI;
 using UI.Screens;
 using TMPro;

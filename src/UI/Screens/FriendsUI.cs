@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System;
 using System.Linq;
-using EasyMobile;
 using RTLService;
 using UnityEngine;
 using UnityEngine.UI;

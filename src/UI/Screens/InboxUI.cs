@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UI.Screens;
-using UI.Screens.Shop;
 using UnityEngine;
 using UnityEngine.UI;
 using Zeus.UI;

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using I2.Loc;
-using log4netUnity;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

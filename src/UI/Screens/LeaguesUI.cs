@@ -1,9 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using ZALVATIA;
-using MH.UI;
-using MH.UI.Windows.Full;
-using MovementEffects;
 using log4net;
 using TMPro;
 using UnityEngine;

@@ -8,10 +8,7 @@ using UnityEngine.UI;
 using DG.Tweening;
 using JetBrains.Annotations;
 using ZALVATIA;
-using ServerShared;
 using Zeus.UI;
-using Zeus.UI.Filtering;
-using Zeus.UI.Sorting;
 
 namespace UI.Screens
 {

@@ -7,7 +7,6 @@ using LogManager = log4net.LogManager;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using log4netUnity;
 
 namespace UI.Screens
 {

@@ -1,10 +1,7 @@
 using System;
-using ClientServerCommon;
-using Common;
 using Data;
 using JetBrains.Annotations;
 using Tutorial;
-using UI.Navbar;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -16,14 +13,10 @@ namespace UI.Screens
 	using System.Linq;
 	using Fabric;
 	using log4net;
-	using Meta;
-	using RTL;
 	using TMPro;
-	using UI.Rewards;
 	using UnityEngine.Serialization;
 	using UnityEngine.UI;
 	using Zeus;
-	using Zeus.Core;
 	using Zeus.UI;
 	using Debug = UnityEngine.Debug;
 
