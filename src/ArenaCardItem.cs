@@ -56,7 +56,7 @@ public class ArenaCardItem : MonoBehaviour
     {
         var pop = cardType == UI.DeckCardController.Type.Hero
             ? Deck_HeroStatsPopup.CreateBase(cardRef)
-            : Deck_CardStatsPopup.CreateBase(cardRef, cardType == UI.DeckCardController.Type.Tower) as UnityEngine.MonoBehaviour;
+            : Deck_CardStatsPopup.CreateBase(cardRef, cardType == UI.DeckCardController.Type.Tower) as AbstractPopupController;
 
         PopupManager.LaunchPopup(pop, popupEntranceWouldShield: false);
     }

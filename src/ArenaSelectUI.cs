@@ -275,7 +275,7 @@ public class ArenaSelectUI : ScreenBase {
 	private void SlideToArena(ArenaItemController target) {
 		Vector2 finishPos = ContentScrollRect.transform.InverseTransformPoint(ContentScrollRectTransform.position) -
 							ContentScrollRect.transform.InverseTransformPoint(target.transform.position) -
-							CenteringOffset;
+							(Vector3)CenteringOffset;
 
 		float scrollElasticityCache = ContentScrollRect.elasticity;
 		CenteringTween = DOTween.To(() => ContentScrollRectTransform.anchoredPosition.x,
@@ -303,7 +303,7 @@ public class ArenaSelectUI : ScreenBase {
 		ContentScrollRectTransform.anchoredPosition =
 			ContentScrollRect.transform.InverseTransformPoint(ContentScrollRectTransform.position) -
 			ContentScrollRect.transform.InverseTransformPoint(target.transform.position) -
-			CenteringOffset;
+			(Vector3)CenteringOffset;
 
 		ContentScrollRect.velocity = Vector2.zero;
 

@@ -26,6 +26,8 @@ public class BlackMarketChestPurchasePopup : AbstractPopupController
     private Action primaryAction;
 
     private bool purchaseButtonPressed;
+
+    private bool exitAnimationFinished;
     #endregion
 
     public static BlackMarketChestPurchasePopup LaunchPurchasePopup(BlackMarketOffer data)
@@ -96,6 +98,18 @@ public class BlackMarketChestPurchasePopup : AbstractPopupController
                 Instantiate(obj, RarityVfxContainer.transform);
             }
         }
+    }
+
+
+    public override void Close()
+    {
+        base.Close();
+        exitAnimationFinished = true;
+    }
+
+    public bool IsExitAnimationFinished()
+    {
+        return exitAnimationFinished;
     }
 
 

@@ -11,6 +11,9 @@ public class ChestAttachPoint : MonoBehaviour
 {
     private static readonly ILog Logger = LogManager.GetLogger(typeof(ChestAttachPoint));
 
+    [SerializeField]
+    private GameObject shadow;
+
     private GameObject chestObject;
     private ChestView chestView;
 
@@ -66,6 +69,15 @@ public class ChestAttachPoint : MonoBehaviour
             {
                 chestView.BringIn(false);
             }
+        }
+    }
+
+    /// <summary>Hides the point's own shadow under the chest (for a place that draws its own).</summary>
+    public void DisableShadow()
+    {
+        if (shadow != null)
+        {
+            shadow.SetActive(false);
         }
     }
 

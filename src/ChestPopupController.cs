@@ -164,7 +164,7 @@ public class ChestPopupController : AbstractPopupController
 
 	private void UpdateEarlyOpenStats()
 	{
-		if (IsPopupClosing)
+		if (IsClosing)
 		{
 			//being act on and exiting dont update the number
 			return;

@@ -119,7 +119,7 @@ public class ClanMemberInfoPopup : AbstractPopupController
 		clanMemberInfoPopup.clanRegion = (ClanRegion)cartel.Region;
 		clanMemberInfoPopup.Setup();
 		clanMemberInfoPopup.screenRoot = UnityEngine.Object.FindObjectOfType<ClansRoot>();
-		MonoSingleton<GlobalMenuController>.Instance.RenderOverPopup(isRendered: false);
+		MonoSingleton<GlobalMenuController>.Instance.RenderOverPopup(false);
 		return clanMemberInfoPopup;
 	}
 
@@ -216,7 +216,7 @@ public class ClanMemberInfoPopup : AbstractPopupController
 
 	public override void CloseButtonPressed()
 	{
-		MonoSingleton<GlobalMenuController>.Instance.RenderOverPopup(isRendered: false);
+		MonoSingleton<GlobalMenuController>.Instance.RenderOverPopup(false);
 		base.CloseButtonPressed();
 	}
 

@@ -7,7 +7,7 @@ public class ConnectPanel : MonoBehaviour
 		UI.Screens.SocialUI socialUI = Object.FindObjectOfType<UI.Screens.SocialUI>();
 		if (socialUI != null)
 		{
-			socialUI.OnFacebookLogin(fromAFriendInvite: true);
+			socialUI.OnFacebookLogin(changeToHomeTab: true);
 		}
 	}
 }

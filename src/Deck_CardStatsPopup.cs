@@ -11,6 +11,7 @@ using UnityEngine.UI;
 using Zeus;
 using Zeus.Simulation;
 using Zeus.UI;
+using UIManager = Zeus.UI.UIManager;
 
 [RequireComponent(typeof(CanvasGroup))]
 public class Deck_CardStatsPopup : AbstractPopupController

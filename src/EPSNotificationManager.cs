@@ -20,6 +20,8 @@ public sealed class EPSNotificationManager : MonoSingletonAuto<EPSNotificationMa
 
 	private bool dispatchStopped;
 
+	private int lastNotificationID;
+
 	public void AddTask(INotificationTask task)
 	{
 		if (!tasks.Contains(task))
@@ -32,6 +34,19 @@ public sealed class EPSNotificationManager : MonoSingletonAuto<EPSNotificationMa
 	public bool HasUserPermission()
 	{
 		return false;
+	}
+
+	/// <summary>
+	/// Asks the device to show a local notification after the given time; returns its id, or -1 when the device
+	/// will not show it (dispatch stopped, or the player has not allowed notifications).
+	/// </summary>
+	public int ScheduleLocalNotification(string userID, double secondsFromNow, string title, string body, string action, Dictionary<string, string> userInfo, int badgeCount, bool textAlreadyLocalised)
+	{
+		if (dispatchStopped || !HasUserPermission())
+		{
+			return -1;
+		}
+		return ++lastNotificationID;
 	}
 
 	public void EnableScheduling(bool enable)

@@ -21,7 +21,7 @@ public sealed class EPSUnitySocialHelper : MonoSingleton<EPSUnitySocialHelper>
 		return false;
 	}
 
-	public void SignIn(Action<bool, bool, string> onSignedIn, InitCallbackStage stage, bool silent)
+	public void SignIn(Action<bool, bool, string> onSignedIn, InitCallbackStage stage = InitCallbackStage.AfterInitComplete, bool silent = false)
 	{
 		if (onSignedIn != null)
 		{

@@ -6,5 +6,8 @@ public enum FriendType
     // Token: 0x04003A2D RID: 14893
     FACEBOOK,
     // Token: 0x04003A2E RID: 14894
-    INVITE_SENT
+    INVITE_SENT,
+
+    // the friend screens' name for an in-game friend
+    FRIEND = INGAME
 }

@@ -48,6 +48,18 @@ public static class Helper
 		return root == null ? null : FindInChildren<T>(root.gameObject, name);
 	}
 
+	/// <summary>The first component of the type on the root or under it (inactive objects included), or null.</summary>
+	public static T FindInChildren<T>(GameObject root) where T : Component
+	{
+		return root == null ? null : root.GetComponentInChildren<T>(true);
+	}
+
+	/// <summary>Whether any element of the array matches (Array.TrueForAll's counterpart).</summary>
+	public static bool TrueForAny<T>(this T[] array, Predicate<T> match)
+	{
+		return Array.Exists(array, match);
+	}
+
 	public static List<GameObject> FetchChildList(Transform parent)
 	{
 		var children = new List<GameObject>(parent.childCount);

@@ -1,11 +1,14 @@
 using System;
 using System.Collections.Generic;
 using LitJson;
+using UnityEngine;
 
 /// <summary>
 /// The player's league (the weekly gold race among a group of players): the active league as the backend last sent
 /// it in answer to ProfileManager.RequestPersonalLeague (its "PersonalLeague" line: the players' rankings, this
-/// player's rank, when it ends and the reward expected), and how many leagues this player has taken part in.
+/// player's rank, when it ends and the reward expected), how many leagues this player has taken part in, and the
+/// leagues themselves (the "Leagues.JSON" data file: the promotion and demotion zones, each league's gold perk and the
+/// chest each place wins).
 /// </summary>
 public class LeaguesManager
 {
@@ -49,6 +52,24 @@ public class LeaguesManager
         }
     }
 
+    /// <summary>The leagues as Leagues.JSON holds them, lowest league first.</summary>
+    public class Definitions
+    {
+        /// <summary>How many places at the top of a league go up a league when it ends.</summary>
+        public int PromotionZone;
+
+        /// <summary>The last place that stays in the league; the places below it go down a league.</summary>
+        public int DemotionZone;
+
+        /// <summary>Each league's multiplier on the gold won (1 for none).</summary>
+        public float[] PerkLevels = new float[0];
+
+        /// <summary>Each league's chests by place (from 1): a ChestCardDefinition friendly id.</summary>
+        public Dictionary<int, string>[] SeasonRewards = new Dictionary<int, string>[0];
+    }
+
+    private const string DefinitionsFile = "Leagues.JSON";
+
     private static LeaguesManager m_inst;
 
     public static LeaguesManager Instance
@@ -72,6 +93,34 @@ public class LeaguesManager
     /// <summary>How many leagues this player has been in, counting the active one.</summary>
     public int LeagueOrdinal { get; private set; }
 
+    private Definitions definitions = new Definitions();
+
+    public int PromotionZone
+    {
+        get { return definitions.PromotionZone; }
+    }
+
+    public int DemotionZone
+    {
+        get { return definitions.DemotionZone; }
+    }
+
+    public float[] PerkLevels
+    {
+        get { return definitions.PerkLevels; }
+    }
+
+    public Dictionary<int, string>[] SeasonRewards
+    {
+        get { return definitions.SeasonRewards; }
+    }
+
+    /// <summary>The highest league's index.</summary>
+    public int MaxLeague
+    {
+        get { return definitions.PerkLevels.Length - 1; }
+    }
+
     private const string LeagueEntrySeenKey = "HasSeenLeagueEntry";
 
     /// <summary>League popups held back until a screen can show them (the league entry popup), oldest first.</summary>
@@ -81,6 +130,26 @@ public class LeaguesManager
     {
         MonoSingletonAuto<ServerDataManager>.Instance.RegisterResponseHandler("PersonalLeague", ApplyLeague);
         MonoSingletonAuto<ServerDataManager>.Instance.RegisterResponseHandler("LeagueOrdinal", line => LeagueOrdinal = line == null || !line.IsInt ? LeagueOrdinal : (int)line);
+        MonoSingletonAuto<ServerDataManager>.Instance.RequestDataFile(DefinitionsFile, ApplyDefinitions);
+        MonoSingletonAuto<ServerDataManager>.Instance.DrainRequestedDataFiles(null, null);
+    }
+
+    private void ApplyDefinitions(string data)
+    {
+        try
+        {
+            definitions = JsonMapper.ToObject<Definitions>(data) ?? new Definitions();
+        }
+        catch (Exception e)
+        {
+            Logger.Error("Failed to read the leagues", e);
+        }
+    }
+
+    /// <summary>A league's gold perk as the player reads it: "+25%" for a multiplier of 1.25.</summary>
+    public string GetFriendlyMultipier(int league)
+    {
+        return "+" + Mathf.RoundToInt((definitions.PerkLevels[league] - 1f) * 100f) + "%";
     }
 
     private void ApplyLeague(JsonData line)

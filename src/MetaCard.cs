@@ -34,4 +34,10 @@ public class MetaCard
     public int[] A;
 
     public int[] AssignedAmmos;
+
+    /// <summary>The card's kind ("creep", "tower", "hero", "chest"...), from its catalogue entry.</summary>
+    public string Type()
+    {
+        return MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition(FID).cardType;
+    }
 }

@@ -68,6 +68,9 @@ public class ProfileManager : MonoSingletonAuto<ProfileManager>
         server.RegisterResponseHandler("CartelMember", ApplyCartelMember);
         server.RegisterResponseHandler("LBGlobal", ApplyGlobalLeaderboard);
         server.RegisterResponseHandler("LBClans", ApplyClanLeaderboard);
+        server.RegisterResponseHandler("LBPersonal", ApplyPersonalLeaderboard);
+        server.RegisterResponseHandler("CartelOverviews", ApplyCartelOverviews);
+        server.RegisterResponseHandler("ProfilePeek", ApplyProfilePeek);
     }
 
     //==================================================================================
@@ -228,10 +231,10 @@ public class ProfileManager : MonoSingletonAuto<ProfileManager>
         return Cards("trophy").Sum(c => c.Value);
     }
 
-    public IEnumerable<MetaCard> Cards(string cardType)
+    public MetaCard[] Cards(string cardType)
     {
         List<MetaCard> list;
-        return cardsByType.TryGetValue(cardType, out list) ? list : Enumerable.Empty<MetaCard>();
+        return cardsByType.TryGetValue(cardType, out list) ? list.ToArray() : new MetaCard[0];
     }
 
     public List<MetaCard> GetCards(string cardType)
@@ -587,9 +590,9 @@ public class ProfileManager : MonoSingletonAuto<ProfileManager>
         Send("rewardPoll", new CardMessageMulti(), del);
     }
 
-    public void RequestSeasonCashIn(ServerDataManager.ServerResponseDel del = null)
+    public void RequestSeasonCashIn(ServerDataManager.ServerResponseDel del = null, ServerDataManager.ProfileResponseDel lineDel = null)
     {
-        Send("seasonCashIn", new CardMessageMulti(), del);
+        Send("seasonCashIn", new CardMessageMulti(), del, lineDel);
     }
 
     public void RequestPersonalLeague(ServerDataManager.ServerResponseDel del = null)
@@ -721,6 +724,84 @@ public class ProfileManager : MonoSingletonAuto<ProfileManager>
         Send("changeCartelMemberRank", new CardMessageMulti(null, new int[] { (int)rank }, new MetaID[] { memberID }), del);
     }
 
+    // the name and motto go as the backend stores them, the badge (packed in a long) as a string
+    public void RequestCreateCartel2(string name, string motto, long icon, MetaCartel.Accessibility access, int language, int region, ServerDataManager.ServerResponseDel del = null)
+    {
+        Send("createCartel2", new CardMessageMulti(new string[] { MetaUTF8String.Encode(name), MetaUTF8String.Encode(motto), icon.ToString(CultureInfo.InvariantCulture) }, new int[] { (int)access, language, region }), del);
+    }
+
+    public void RequestChangeCartelDetails2(string motto, long icon, string name, MetaCartel.Accessibility access, int requiredTrophies, int language, int region, ServerDataManager.ServerResponseDel del = null)
+    {
+        Send("changeCartelDetails2", new CardMessageMulti(new string[] { MetaUTF8String.Encode(name), MetaUTF8String.Encode(motto), icon.ToString(CultureInfo.InvariantCulture) }, new int[] { (int)access, requiredTrophies, language, region }), del);
+    }
+
+    public void RequestCartelDataInt64(long cartelID, ServerDataManager.ServerResponseDel del = null)
+    {
+        RequestCartelData(new MetaID(cartelID), del);
+    }
+
+    // Forgets the last clan looked at, so that GetCartelInfo(false) gives the one the next RequestCartelData sends.
+    public void ClearCartelInfo()
+    {
+        viewedCartel = null;
+    }
+
+    // Clans to join (their overviews come in the reply line "CartelOverviews": GetCartelOverviews)
+
+    public void RequestRecommendedClans(int language, ServerDataManager.ServerResponseDel del = null)
+    {
+        Send("recommendedCartels", new CardMessageMulti(new int[] { language }), del);
+    }
+
+    public void RequestFindClans(string terms, ServerDataManager.ServerResponseDel del = null)
+    {
+        Send("findCartels", new CardMessageMulti(terms), del);
+    }
+
+    public void RequestFindClansAdvanced(int[] filters, string terms, ServerDataManager.ServerResponseDel del = null)
+    {
+        Send("findCartelsAdvanced", new CardMessageMulti(new string[] { terms ?? string.Empty }, filters), del);
+    }
+
+    public List<MetaCartel> GetCartelOverviews()
+    {
+        return cartelOverviews;
+    }
+
+    public void ClearCartelOverwiews()
+    {
+        cartelOverviews = new List<MetaCartel>();
+    }
+
+    // The clan feed (the reply line "CartelChat", kept by ClanFeedManager), the applications to join
+    // ("CartelApplications", kept by ClanApplicationsManager) and the card requests and donations
+
+    public void RequestCartelUpdateChat(int hash, ServerDataManager.ServerResponseDel del = null)
+    {
+        Send("cartelUpdateChat", new CardMessageMulti(new int[] { hash }), del);
+    }
+
+    // the texts go as the backend stores them (the feed sends them back as MetaUTF8String)
+    public void RequestCartelChatPutNew(CartelMessageType type, string[] strs, MetaID[] ids, ServerDataManager.ServerResponseDel del = null)
+    {
+        Send("cartelChatPutNew", new CardMessageMulti(strs == null ? null : strs.Select(MetaUTF8String.Encode).ToArray(), new int[] { (int)type }, ids), del);
+    }
+
+    public void RequestCartelApplications(int hash, ServerDataManager.ServerResponseDel del = null)
+    {
+        Send("cartelApplications", new CardMessageMulti(new int[] { hash }), del);
+    }
+
+    public void RequestCartelRequestTroops(string cardFriendlyID, ServerDataManager.ServerResponseDel del = null)
+    {
+        Send("cartelRequestTroops", new CardMessageMulti(cardFriendlyID), del);
+    }
+
+    public void RequestCartelDonateTroops(MetaID cardID, MetaID messageID, ServerDataManager.ServerResponseDel del = null)
+    {
+        Send("cartelDonateTroops", new CardMessageMulti(new MetaID[] { cardID, messageID }), del);
+    }
+
     //==================================================================================
     // The clan and the leaderboards, as the backend last sent them
     //==================================================================================
@@ -736,6 +817,12 @@ public class ProfileManager : MonoSingletonAuto<ProfileManager>
     public GlobalLeaderboard LBGlobal { get; private set; }
 
     public ClanLeaderboard LBClans { get; private set; }
+
+    // TopN stays null until a board came
+    public MetaPersonalLB LBPersonal { get; private set; } = new MetaPersonalLB();
+
+    // The clans the last search or recommendation found.
+    private List<MetaCartel> cartelOverviews = new List<MetaCartel>();
 
     // The own clan, or the last clan looked at (RequestCartelData) when ownClan is false and one was.
     public MetaCartel GetCartelInfo(bool ownClan = true)
@@ -762,6 +849,11 @@ public class ProfileManager : MonoSingletonAuto<ProfileManager>
         Send("sendGold", new CardMessageMulti(adminIDs), del);
     }
 
+    public void RequestAddFriend(string adminID, ServerDataManager.ServerResponseDel del = null)
+    {
+        Send("addFriend", new CardMessageMulti(adminID), del);
+    }
+
     public void RequestRemoveFriend(string adminID, ServerDataManager.ServerResponseDel del = null)
     {
         Send("removeFriend", new CardMessageMulti(adminID), del);
@@ -770,6 +862,46 @@ public class ProfileManager : MonoSingletonAuto<ProfileManager>
     public void RequestRespondToFriendRequest(MetaID messageID, bool accepted, ServerDataManager.ServerResponseDel del = null)
     {
         Send("respondToFriendRequest", new CardMessageMulti(null, new int[] { accepted ? 1 : 0 }, new MetaID[] { messageID }), del);
+    }
+
+    // The invites sent to friends through Facebook (the request's id and whom it went to).
+    public void RequestSendInvites(string requestID, string[] to, ServerDataManager.ServerResponseDel del = null)
+    {
+        Send("sendInvites", new CardMessageMulti(new string[] { requestID }.Concat(to ?? new string[0]).ToArray()), del);
+    }
+
+    // Whether these players are in the game, and when they last were (the reply line "PlayersActivity", kept by
+    // FriendsManager).
+    public void RequestPlayersActivityStatus(MetaID[] profileIDs, ServerDataManager.ServerResponseDel del = null)
+    {
+        Send("playersActivityStatus", new CardMessageMulti(profileIDs), del);
+    }
+
+    // Another player's profile (the reply line "ProfilePeek": ProfilePeek, null until it came).
+    public MetaProfilePeek ProfilePeek { get; private set; }
+
+    public void RequestPeekProfile(MetaID profileID, ServerDataManager.ServerResponseDel del = null)
+    {
+        ProfilePeek = null;
+        Send("peekProfile", new CardMessageMulti(new MetaID[] { profileID }), del);
+    }
+
+    // Leaderboards (the reply lines "LBGlobal", "LBClans" and "LBPersonal")
+
+    public void RequestGlobalLB(ServerDataManager.ServerResponseDel del = null)
+    {
+        Send("globalLB", new CardMessageMulti(), del);
+    }
+
+    public void RequestClanLB(ServerDataManager.ServerResponseDel del = null)
+    {
+        Send("clanLB", new CardMessageMulti(), del);
+    }
+
+    // The board of one statistic ("TR": trophies).
+    public void RequestPersonalLB(string board, ServerDataManager.ServerResponseDel del = null)
+    {
+        Send("personalLB", new CardMessageMulti(board), del);
     }
 
     //==================================================================================
@@ -895,6 +1027,21 @@ public class ProfileManager : MonoSingletonAuto<ProfileManager>
     private void ApplyClanLeaderboard(JsonData line)
     {
         LBClans = line == null || !line.IsObject ? null : JsonMapper.ToObject<ClanLeaderboard>(line.ToJson());
+    }
+
+    private void ApplyPersonalLeaderboard(JsonData line)
+    {
+        LBPersonal = line == null || !line.IsObject ? new MetaPersonalLB() : JsonMapper.ToObject<MetaPersonalLB>(line.ToJson());
+    }
+
+    private void ApplyCartelOverviews(JsonData line)
+    {
+        cartelOverviews = line == null || !line.IsArray ? new List<MetaCartel>() : new List<MetaCartel>(JsonMapper.ToObject<MetaCartel[]>(line.ToJson()));
+    }
+
+    private void ApplyProfilePeek(JsonData line)
+    {
+        ProfilePeek = line == null || !line.IsObject ? null : JsonMapper.ToObject<MetaProfilePeek>(line.ToJson());
     }
 
     //==================================================================================

@@ -5,7 +5,8 @@ using LitJson;
 /// <summary>
 /// The season (the battle-chip race that the season cash-in ends): the season as the backend last sent it (its
 /// "SeasonInfo" line, asked for by UpdateSeasons): its index, start, end and expiry, and the player's highest
-/// battle-chip total in it and the tier that reached; and whether the events unlock ceremony waits to be shown.
+/// battle-chip total in it and the tier that reached; the season's tiers (the "SeasonDefinitions.JSON" data file:
+/// the battle chips each tier needs and the chest it gives); and whether the events unlock ceremony waits to be shown.
 /// </summary>
 public class SeasonsManager
 {
@@ -26,9 +27,26 @@ public class SeasonsManager
         /// <summary>The player's highest battle-chip total in this season.</summary>
         public long CurrentHighScore;
 
-        /// <summary>The season tier the player has reached.</summary>
-        public int CurrentTier;
+        /// <summary>The season tier the player has reached; -1 for none.</summary>
+        public int CurrentTier = -1;
     }
+
+    /// <summary>The season's tiers as SeasonDefinitions.JSON holds them, lowest first.</summary>
+    public class SeasonDefinitions
+    {
+        public class Tier
+        {
+            /// <summary>The battle-chip high score that reaches this tier.</summary>
+            public int reqChips;
+
+            /// <summary>The chest this tier gives (a ChestCardDefinition friendly id).</summary>
+            public string reward;
+        }
+
+        public Tier[] tiers = new Tier[0];
+    }
+
+    private const string DefinitionsFile = "SeasonDefinitions.JSON";
 
     private static SeasonsManager m_inst;
 
@@ -52,6 +70,11 @@ public class SeasonsManager
     /// <summary>The season, blank until the backend has sent one.</summary>
     public SeasonInfo seasonInfo { get; private set; }
 
+    /// <summary>The season's tiers; none until the data file has come.</summary>
+    public SeasonDefinitions definition { get; private set; }
+
+    private bool definitionRequested;
+
     /// <summary>The tier the player has reached in this season.</summary>
     public int currentTier
     {
@@ -74,12 +97,19 @@ public class SeasonsManager
     private SeasonsManager()
     {
         seasonInfo = new SeasonInfo();
+        definition = new SeasonDefinitions();
         MonoSingletonAuto<ServerDataManager>.Instance.RegisterResponseHandler("SeasonInfo", ApplySeasonInfo);
     }
 
-    /// <summary>Asks the backend for the current season.</summary>
+    /// <summary>Asks the backend for the current season (and, the first time, for the season's tiers).</summary>
     public void UpdateSeasons()
     {
+        if (!definitionRequested)
+        {
+            definitionRequested = true;
+            MonoSingletonAuto<ServerDataManager>.Instance.RequestDataFile(DefinitionsFile, ApplyDefinitions);
+            MonoSingletonAuto<ServerDataManager>.Instance.DrainRequestedDataFiles(null, error => definitionRequested = !error);
+        }
         MonoSingletonAuto<ServerDataManager>.Instance.AddMessage("seasonInfo", new CardMessageMulti(), null, null);
     }
 
@@ -96,6 +126,18 @@ public class SeasonsManager
         catch (Exception e)
         {
             Logger.Error("Failed to read the season", e);
+        }
+    }
+
+    private void ApplyDefinitions(string data)
+    {
+        try
+        {
+            definition = JsonMapper.ToObject<SeasonDefinitions>(data) ?? new SeasonDefinitions();
+        }
+        catch (Exception e)
+        {
+            Logger.Error("Failed to read the season tiers", e);
         }
     }
 

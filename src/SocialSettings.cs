@@ -22,7 +22,11 @@ public class SocialSettings
 
     public int friendSignInRewardCoins = 50;
 
-    public int goldPerCard = 5;
+    /// <summary>The gold a member earns for each card donated, by the card's rarity.</summary>
+    public CardLimits goldPerCard = new CardLimits(5, 50, 500, 0);
+
+    /// <summary>How many friends (and friend requests sent) a player may have.</summary>
+    public int maxFriends = 100;
 
     /// <summary>By clan level: how many cards of each rarity a member may donate.</summary>
     public CardLimits[] cardsToDonate = new CardLimits[] { new CardLimits(10, 1, 0, 0) };

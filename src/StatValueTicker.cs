@@ -3,6 +3,24 @@ using I2.Loc;
 
 public abstract class StatValueTicker {
 
+    public static StatValueTicker FindStatValueTickerForValue(string beforeValue, string afterValue)
+    {
+        StatValueTicker ticker = IntRangeStatValueTicker.TryParse(beforeValue, afterValue);
+        if (ticker == null)
+        {
+            ticker = IntStatValueTicker.TryParse(beforeValue, afterValue);
+        }
+        if (ticker == null)
+        {
+            ticker = FloatStatValueTicker.TryParse(beforeValue, afterValue);
+        }
+        if (ticker == null)
+        {
+            ticker = new StringStatValueTicker(beforeValue, afterValue);
+        }
+        return ticker;
+    }
+
     public abstract string GetValue(float t);
 
     public abstract string GetIncrease();

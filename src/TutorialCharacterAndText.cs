@@ -82,7 +82,7 @@ public class TutorialCharacterAndText : MonoBehaviour
 		}
 	}
 
-	public void ShowCharacterText(string text, string name, bool playIntro, bool low) {
+	public void ShowCharacterText(string text, string name, bool playIntro, bool low = false) {
 		if(!controlsText) {
 			OnTextSwap += SetPendingText;
 			controlsText = true;

@@ -261,7 +261,7 @@ public class TutorialStepGameplay4 : GameplayTutorialStep, IUnitSnappingTutorial
         yield return WaitForGameOver(TutorialController.Instance.tutorialGameplayUI);
     }
 
-    private void ShowAndAnimatePointer(TutorialPointer pointer, GridVector targetPosition, int cardIndex)
+    private void ShowAndAnimatePointer(TutorialPointer pointer, Zeus.Simulation.GridVector targetPosition, int cardIndex)
     {
         pointer.gameObject.SetActive(true);
         TutorialPointerMarker[] markers = FindObjectsOfType<TutorialPointerMarker>().Where(i => i.gameObject.activeSelf).ToArray();

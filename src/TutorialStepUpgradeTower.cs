@@ -11,6 +11,7 @@ using log4net;
 using Zeus.UI;
 using Tutorial;
 using Object = UnityEngine.Object;
+using UIManager = Zeus.UI.UIManager;
 
 public class TutorialStepUpgradeTower : FrontendTutorialStep
 {

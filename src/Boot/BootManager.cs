@@ -4,12 +4,14 @@ using System.Linq;
 using Data;
 using log4net;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 namespace Boot
 {
 	/// <summary>
 	/// The Boot scene's manager: brings the game up. It starts the engine layer and the managers, logs in to the
-	/// backend, has every data loader fetch its files, and reports what was loaded and who the player is.
+	/// backend, has every data loader fetch its files, reports what was loaded and who the player is, downloads the
+	/// asset bundles the DLC file names, then loads the frontend scene (scene 1).
 	/// </summary>
 	public class BootManager : MonoBehaviour
 	{
@@ -18,11 +20,17 @@ namespace Boot
 		/// <summary>The support desk, for feedback and reports.</summary>
 		public static Helpshift.HelpshiftSdk help;
 
+		/// <summary>The frontend's scene index, loaded once the game is up.</summary>
+		public const int FrontendScene = 1;
+
 		/// <summary>True once the player is logged in and every data file is loaded.</summary>
 		public static bool IsBooted { get; private set; }
 
-		/// <summary>The properties a support conversation is opened with: who the player is, and what it is about.</summary>
-		public static Dictionary<string, object> GatherGenericProperties(string conversationTag, string reason, string title, string description, string[] tags)
+		/// <summary>
+		/// The properties a support conversation is opened with: who the player is, and what it is about. The
+		/// description is the conversation's first text, or (a report's) fields added to the issue's own.
+		/// </summary>
+		public static Dictionary<string, object> GatherGenericProperties(string conversationTag, string reason, string title, object description, string[] tags)
 		{
 			var customFields = new Dictionary<string, object>
 			{
@@ -42,7 +50,14 @@ namespace Boot
 			{
 				properties["title"] = title;
 			}
-			if (description != null)
+			if (description is Dictionary<string, object> details)
+			{
+				foreach (KeyValuePair<string, object> detail in details)
+				{
+					customFields[detail.Key] = detail.Value;
+				}
+			}
+			else if (description != null)
 			{
 				properties["conversationPrefillText"] = description;
 			}
@@ -95,6 +110,18 @@ namespace Boot
 			MetaConstsManager.ConcreteABTests();
 			logger.InfoFormat("[Boot] loaded: {0}", string.Join(", ", tasks.Select(t => t.Name).ToArray()));
 			IsBooted = true;
+
+			AssetBundleManager.Instance.StartDownloadingManifest();
+			AssetBundleManager.Instance.StartDownloadingAssets();
+			while (!AssetBundleManager.Instance.IsBundlesFinished)
+			{
+				yield return null;
+			}
+			if (AssetBundleManager.Instance.DownloadError != null)
+			{
+				logger.Error("[Boot] Downloading the asset bundles failed: " + AssetBundleManager.Instance.DownloadError);
+			}
+			SceneManager.LoadScene(FrontendScene);
 		}
 
 		/// <summary>The data sources the game loads at start-up.</summary>
@@ -104,6 +131,9 @@ namespace Boot
 			LocalisationManager texts = MonoSingletonAuto<LocalisationManager>.Instance;
 			DataStore design = MonoSingletonAuto<DataStore>.Instance;
 			OfferContentManager offerContent = MonoSingletonAuto<OfferContentManager>.Instance;
+			MetaPurchaseManager purchases = MonoSingletonAuto<MetaPurchaseManager>.Instance;
+			OfferManager offers = MonoSingletonAuto<OfferManager>.Instance;
+			Analytics analytics = MonoSingletonAuto<Analytics>.Instance;
 			return new List<LoadTask>
 			{
 				new LoadTask("card catalogue", cards.EnumerateData, cards.LoadData),
@@ -111,6 +141,10 @@ namespace Boot
 				new LoadTask("texts", texts.EnumerateData, texts.LoadData),
 				new LoadTask("design data", design.EnumerateData, design.LoadData),
 				new LoadTask("offer content", offerContent.EnumerateData, offerContent.LoadData),
+				new LoadTask("purchases", purchases.EnumerateData, purchases.LoadData),
+				new LoadTask("offers", offers.EnumerateData, offers.LoadData),
+				new LoadTask("analytics events", analytics.EnumerateData, analytics.LoadData),
+				new LoadTask("achievements", AchievementManager.Instance.EnumerateData, AchievementManager.Instance.LoadData),
 				new LoadTask("store layout", () => 1, StoreContentManager.Instance.LoadData),
 				new LoadTask("loading tips", () => 1, LoadingTipsManager.Instance.LoadData)
 			};

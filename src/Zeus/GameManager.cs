@@ -1218,7 +1218,10 @@ namespace Zeus {
 			SpawnGoblins,
 			KillOwnTroops,
 			SpawnGoblins2,
-			ForceSpawnPoint
+			ForceSpawnPoint,
+			GameStarted,
+			CardPlayed,
+			TowerDestroyed
 		}
 
 		public void SendTutorialMessage(TutorialMessage messageType) {

@@ -1,6 +1,14 @@
-// The scene table: which root objects each of the game's scenes holds, as the Unity scenes did. Scene 0 is "Boot".
+// The scene table: which root objects each of the game's scenes holds, as the Unity scenes did. Scene 0 is "Boot",
+// 1 the frontend; "GameLauncher" and "Gameplay" are loaded additively for a battle. The prefabs the battle loads
+// by path (troops, towers, castles, missiles, arenas) are blank placeholders holding their view components.
+using System.IO;
+using System.Reflection;
+using Tutorial;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using Zeus;
+using Zeus.Gameplay;
+using Zeus.UI;
 
 namespace Player
 {
@@ -8,10 +16,79 @@ namespace Player
     {
         public static void Register()
         {
+            Resources.RegisterPrefab("UnitPrefabs/", typeof(SimTroopView));
+            Resources.RegisterPrefab("TowerPrefabs/", typeof(SimTowerView));
+            Resources.RegisterPrefab("LevelParts/", typeof(SimCastleView));
+            Resources.RegisterPrefab("Missiles/", typeof(SimMissileView));
+            Resources.RegisterPrefab("Assets/Art/Arenas/", typeof(Zeus.Views.ArenaView), typeof(SpriteRenderer));
+            Resources.RegisterPrefab("UIScreensTemp/NewStartupUI", typeof(UI.Screens.StartupUI));
+
             SceneManager.RegisterScene("Boot", () =>
             {
                 new GameObject("BootManager").AddComponent<Boot.BootManager>();
                 new GameObject("EPSUnitySocialHelper").AddComponent<EPSUnitySocialHelper>();
+            });
+
+            SceneManager.RegisterScene("Frontend", () =>
+            {
+                var tutorial = new GameObject("TutorialController");
+                tutorial.SetActive(false);
+                var controller = tutorial.AddComponent<TutorialController>();
+                controller.Steps = TutorialAssets.LoadSteps(Path.Combine(Folders.Data(), "Tutorial.json"));
+                controller.tutorialUIObject = Resources.Load<GameplayTutorialUI>("Tutorial/GameplayTutorialUI").gameObject;
+                tutorial.SetActive(true);
+
+                new GameObject("PopupManager").AddComponent<PopupManager>();
+                new GameObject("UIManager").AddComponent<UIManager>();
+            });
+
+            SceneManager.RegisterScene("GameLauncher", () =>
+            {
+                new GameObject("GameLaunchFlowController").AddComponent<GameLaunchFlowController>();
+            });
+
+            SceneManager.RegisterScene("Gameplay", () =>
+            {
+                // The camera looks at the battlefield's middle; a tap's screen point becomes a ray into the lane.
+                var camera = new GameObject("Main Camera");
+                camera.tag = "MainCamera";
+                camera.transform.position = new Vector3(0, 0, -10);
+                camera.AddComponent<Camera>().orthographic = true;
+                camera.AddComponent<ScaleWithCamera>();
+
+                var hud = new GameObject("GameplayUI");
+                hud.SetActive(false);
+                hud.AddComponent<GameTimerUI>();
+                var gameplayUI = hud.AddComponent<GameplayUI>();
+                var gameOver = new GameObject("GameOverUI");
+                gameOver.transform.SetParent(hud.transform, false);
+                gameplayUI.gameOverUi = gameOver.AddComponent<GameOverUIController>();
+                Resources.WireBlankFields(gameplayUI);
+                Resources.WireBlankFields(gameplayUI.gameOverUi);
+                Resources.WireBlankFields(hud.GetComponent<GameTimerUI>());
+                hud.SetActive(true);
+
+                // The lane: the whole battlefield, where a tap (or a dragged card) lands.
+                var lane = new GameObject("Lane");
+                lane.SetActive(false);
+                var box = lane.AddComponent<BoxCollider>();
+                box.size = new Vector3(MapHelper.enemyX - MapHelper.friendlyX, MapHelper.topY - MapHelper.bottomY, 1f);
+                box.center = new Vector3(0, (MapHelper.topY + MapHelper.bottomY) / 2f, 0);
+                var inputLane = lane.AddComponent<Lane>();
+                Resources.WireBlankFields(inputLane);
+                lane.SetActive(true);
+
+                var game = new GameObject("GameManager");
+                game.SetActive(false);
+                var manager = game.AddComponent<GameManager>(); // with its ViewManager and BeamManager
+                typeof(GameManager).GetField("gameplayUI", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(manager, gameplayUI);
+                var views = game.GetComponent<ViewManager>();
+                views.inputLane = inputLane;
+                foreach (Component component in game.GetComponents<Component>())
+                {
+                    Resources.WireBlankFields(component);
+                }
+                game.SetActive(true);
             });
         }
     }

@@ -1,5 +1,6 @@
 // The typed commands, one a line, that stand in for a player's taps: tree [path] (active objects under path, with
-// their texts), click <path> (what a tap does: the Button's onClick, IPointerClickHandler), call <path>
+// their texts), click <path> [x y] (what a tap does, at screen point x y: the Button's onClick, the pointer
+// down and click handlers), call <path>
 // <Component>.<Method> [args] (what a button's wiring in a prefab would call), wait <seconds>, quit.
 using System;
 using System.Linq;
@@ -30,7 +31,7 @@ namespace Player
                         Tree(words.Length > 1 ? Find(words[1]) : null);
                         return 0;
                     case "click":
-                        Click(Need(words, 1));
+                        Click(Need(words, 1), words.Skip(2).Select(w => float.Parse(w, System.Globalization.CultureInfo.InvariantCulture)).ToArray());
                         return 0;
                     case "call":
                         Call(Need(words, 1), Need(words, 2), words.Skip(3).ToArray());
@@ -121,10 +122,18 @@ namespace Player
             }
         }
 
-        private static void Click(string path)
+        private static void Click(string path, float[] point)
         {
             GameObject target = Find(path);
             var data = new PointerEventData(EventSystem.current);
+            if (point.Length == 2)
+            {
+                data.position = new Vector2(point[0], point[1]);
+            }
+            foreach (IPointerDownHandler handler in target.GetComponents<IPointerDownHandler>())
+            {
+                handler.OnPointerDown(data);
+            }
             foreach (IPointerClickHandler handler in target.GetComponents<IPointerClickHandler>())
             {
                 handler.OnPointerClick(data);

@@ -25,6 +25,7 @@ namespace Game.Tests
         public readonly string DataDir;
         public readonly Backend Backend;
         public readonly bool Booted;
+        public readonly int TutorialStageAtBoot;
 
         public BootFixture()
         {
@@ -41,6 +42,7 @@ namespace Game.Tests
             Player.SceneTable.Register();
             SceneManager.LoadScene(0);
             Booted = BootTests.Pump(() => BootManager.IsBooted, 30);
+            TutorialStageAtBoot = MonoSingletonAuto<ProfileManager>.Instance.GetProfile().TutorialStage;
         }
 
         public void Dispose()
@@ -146,7 +148,7 @@ namespace Game.Tests
         public void BootLogsInANewPlayerAndEveryLoaderHoldsItsData()
         {
             JsonElement newPlayer = Data("Backend.json").GetProperty("NewPlayer");
-            Assert.Equal(newPlayer.GetProperty("TutorialStage").GetInt32(), Profile.GetProfile().TutorialStage);
+            Assert.Equal(newPlayer.GetProperty("TutorialStage").GetInt32(), boot.TutorialStageAtBoot);
             foreach (string card in newPlayer.GetProperty("Cards").EnumerateArray().Select(c => c.GetString()))
             {
                 string[] parts = card.Split(':');

@@ -388,7 +388,7 @@ namespace UI.Screens
                 clanIcon.Init(cartelData.Icon);
                 clanIcon.SetAndStretchToParentSize(ClanIconContainer);
 
-                ClanLanguage.sprite = ClanLanguageSprites.GetSpriteByName(ClansManager.Instance.GetLanguageLabel(cartelData.Language));
+                ClanLanguage.sprite = ClanLanguageSprites.GetSpriteByName(ClansManager.Instance.GetLanguageLabel((LocalisationManager.SupportedLanguage)cartelData.Language));
             }
 
             firstChatLoad = true;

@@ -1,7 +1,6 @@
 using System;
 using DG.Tweening;
 using ZALVATIA;
-using ModelObjectBinder;
 using UnityEngine.EventSystems;
 using log4net;
 using UnityEngine.UI;

@@ -1,6 +1,5 @@
 using DG.Tweening;
 using ZALVATIA;
-using ModelObjectBinder;
 using UnityEngine.EventSystems;
 using log4net;
 using UnityEngine.UI;

@@ -193,7 +193,7 @@ namespace UI.Screens
 
         private bool acceptableGift(Gift g)
         {
-            return !g.systemGift && g.GetGiftType() == GiftType.SOCIAL && // gift of correct type
+            return !g.systemGift && g.GetGiftType() == CardType.COINS && // gift of correct type
                    (FriendsManager.Instance.GetFriend(g.senderID) != null || ProfileManager.Instance.AdminID().Equals(g.senderID)) &&
                    (g.claimDate == null || g.claimDate.IsInThePast());
 
@@ -377,17 +377,17 @@ namespace UI.Screens
             };
             stream.StartAnimation(gift, currencyStreamTime, currencyTravelTime
 
-                                  , onStartAnimation: null, onEnterTarget: null, onAnimationFinish: null, reverse: true);
+                                  , null, null, null, true);
         }
 
         public void OnAcceptFriendGift(FriendlyGift entry)
         {
             entry.DisableInput();
-            long startingCurrency = entry.GetGift().GetGiftType() == GiftType.SOCIAL ? ProfileManager.Instance.Gold() : ProfileManager.Instance.Gems();
+            long startingCurrency = entry.GetGift().GetGiftType() == CardType.COINS ? ProfileManager.Instance.Gold() : ProfileManager.Instance.Gems();
             GiftsManager.Instance.OnAcceptFriendGift(entry.GetGift(), delegate
             {
                 StartGoldStream(entry.goldImgTransform, currencyStreamTimeAll, currencyTravelTimeAll, coinNumberAll, totalGoldAvailable, startingCurrency);
-                if (entry.GetGift().GetGiftType() == GiftType.SOCIAL)
+                if (entry.GetGift().GetGiftType() == CardType.COINS)
                 {
                     totalGoldAvailable = (long)Mathf.Max(0, totalGoldAvailable - entry.GetGift().cardCount);
                     UpdateCoinsCount(totalGoldAvailable);

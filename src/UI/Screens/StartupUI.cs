@@ -1,3 +1,5 @@
+// The home screen is shown (and named) "NewStartupUI": the name of its prefab.
+global using NewStartupUI = UI.Screens.StartupUI;
 using System;
 using Data;
 using JetBrains.Annotations;
@@ -300,7 +302,7 @@ namespace UI.Screens
 			{
 				show = false;
 			}
-			else if (offerCard.V > 0)
+			else if (offerCard.Value > 0)
 			{
 				show = false;
 			}
@@ -705,10 +707,10 @@ namespace UI.Screens
 		[PublicAPI]
 		public void DeckButtonPressed()
 		{
-			var navigateTo = state.FetchHandler(UIState.EventKeys.NavigateToScreen) as Action<string>;
+			var navigateTo = state.FetchHandler(UIState.EventKeys.NavigateToScreen) as Action<string, UIManager.OnScreenLoaded>;
 			if (navigateTo != null)
 			{
-				navigateTo("Deck Selection UI");
+				navigateTo("DeckSelectionUI", null);
 			}
 			
 		}
@@ -733,7 +735,7 @@ namespace UI.Screens
 				return;
 			}
 
-			NavbarCarousel.PreventMove();
+			uiManager.PreventMove();
 			openingChest = true;
 			MonoSingletonAuto<ProfileManager>.Instance.RequestPullFreeGacha("miscFreeGacha_0", (errorOccurred) =>
 			{
@@ -754,13 +756,13 @@ namespace UI.Screens
 						Debug.Log("Null Rewards");
 
 						openingChest = false;
-						NavbarCarousel.RestoreMove();
+						uiManager.RestoreMove();
 					}
 				}
 				else
 				{
 					openingChest = false;
-					NavbarCarousel.RestoreMove();
+					uiManager.RestoreMove();
 				}
 				UpdateBackendControlledData();
 			});
@@ -773,7 +775,7 @@ namespace UI.Screens
 			{
 				return;
 			}
-			NavbarCarousel.PreventMove();
+			uiManager.PreventMove();
 			openingChest = true;
 			MonoSingletonAuto<ProfileManager>.Instance.RequestPullFreeGacha("miscKeyedGacha_0", (errorOccurred) =>
 			{
@@ -795,13 +797,13 @@ namespace UI.Screens
 						Debug.Log("Null Rewards");
 
 						openingChest = false;
-						NavbarCarousel.RestoreMove();
+						uiManager.RestoreMove();
 					}
 				}
 				else
 				{
 					openingChest = false;
-					NavbarCarousel.RestoreMove();
+					uiManager.RestoreMove();
 				}
 				UpdateBackendControlledData();
 			});
@@ -860,7 +862,7 @@ namespace UI.Screens
 					return;
 				}
 				openingChest = true;
-				NavbarCarousel.PreventMove();
+				uiManager.PreventMove();
 				MonoSingletonAuto<ProfileManager>.Instance.RequestPullRegularGacha(iid, false, false, (error) =>
 				{
 					string[] rewards = MonoSingletonAuto<ProfileManager>.Instance.VeryRawRewards != null ? MonoSingletonAuto<ProfileManager>.Instance.VeryRawRewards.FriendlyIDs : null;
@@ -871,7 +873,7 @@ namespace UI.Screens
 					}
 					else
 					{
-						NavbarCarousel.RestoreMove();
+						uiManager.RestoreMove();
 					}
 					openingChest = false;
 				});
@@ -908,7 +910,7 @@ namespace UI.Screens
 
 		public void OpenFriends()
 		{
-			NavbarCarousel.OpenFromNavbar("SocialTabs/FriendsScreenRoot", null);
+			uiManager.OpenFromNavbar("SocialTabs/FriendsScreenRoot", null);
 		}
 
 		[PublicAPI]

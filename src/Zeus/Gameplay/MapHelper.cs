@@ -26,7 +26,7 @@ namespace Zeus.Gameplay
 			return (int)( SORT_ORDER_RANGE_MIN + percent * SORT_ORDER_RANGE );
 		}
 
-		public static Vector3 GridToWorldPosition( GridVector gridPosition, bool isSecondPlayer )
+		public static Vector3 GridToWorldPosition( GridVector gridPosition, bool isSecondPlayer = false )
 		{
 			float fractionToRight = (float)gridPosition.x / ( ZeusSimulation.playingFieldSize - 1 );
 
@@ -44,7 +44,7 @@ namespace Zeus.Gameplay
 			return worldPosition;
 		}
 
-		public static GridVector WorldToGridPosition( Vector3 worldPosition, bool isSecondPlayer )
+		public static GridVector WorldToGridPosition( Vector3 worldPosition, bool isSecondPlayer = false )
 		{
 			float fractionToRight = ( worldPosition.x - MapHelper.friendlyX ) / ( MapHelper.enemyX - MapHelper.friendlyX );
 

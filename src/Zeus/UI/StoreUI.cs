@@ -66,7 +66,7 @@ namespace Zeus.UI
 			}
 			else
 			{
-				bool flag2 = metaCard.V > 0L;
+				bool flag2 = metaCard.Value > 0L;
 				if (flag2)
 				{
 					this.offerActive = false;
@@ -108,7 +108,7 @@ namespace Zeus.UI
 			}
 			else
 			{
-				bool flag3 = metaCard.V > 0L;
+				bool flag3 = metaCard.Value > 0L;
 				if (flag3)
 				{
 					this.offerActive = false;
