@@ -7,7 +7,7 @@ using PreloadType = Zeus.AssetLoader.PreloadType;
 /// <summary>
 /// The progress of one preload of battle assets (AssetLoader.Preload through AssetBundleManager.LoadAssets): who waits
 /// for it registers with RegisterOnSuccess; the loader reports the start, each asset and the end with the prefabs it
-/// loaded. A callback registered after the end runs at once.
+/// loaded. At the end the callbacks run, the last registered first; one registered after the end runs at once.
 /// </summary>
 public class AssetBundleLoadingStatus
 {
@@ -63,10 +63,11 @@ public class AssetBundleLoadingStatus
         Progress = 1f;
         logger.DebugFormat("Preload finished: {0} assets", loaded.Count);
 
-        // callbacks may register more callbacks: run a copy
+        // callbacks may register more callbacks: run a copy. The last registered runs first: the loader registers
+        // when it starts loading, after those that wait for the load (the GameManager), which then find its assets.
         var callbacks = onSuccess.ToArray();
         onSuccess.Clear();
-        for (int i = 0; i < callbacks.Length; i++)
+        for (int i = callbacks.Length - 1; i >= 0; i--)
         {
             callbacks[i](loaded);
         }

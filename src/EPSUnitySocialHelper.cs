@@ -1,8 +1,9 @@
 using System;
+using UnityEngine;
 
 /// <summary>
-/// The platform's game services (sign-in, achievements). On this player no service is signed in: sign-in reports
-/// not signed in and achievement progress is not reported.
+/// The platform's game services (sign-in, achievements), brought up by the Boot scene and kept for the whole game.
+/// On this player no service is signed in: sign-in reports not signed in and achievement progress is not reported.
 /// </summary>
 public sealed class EPSUnitySocialHelper : MonoSingleton<EPSUnitySocialHelper>
 {
@@ -15,6 +16,11 @@ public sealed class EPSUnitySocialHelper : MonoSingleton<EPSUnitySocialHelper>
 	public delegate void ReportAchievementDelegate(bool success);
 
 	private string[] achievementRemaps = new string[0];
+
+	private void Awake()
+	{
+		DontDestroyOnLoad(gameObject);
+	}
 
 	public bool IsUserAuthenticated()
 	{

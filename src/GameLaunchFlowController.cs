@@ -214,10 +214,9 @@ public class GameLaunchFlowController : MonoBehaviour
 		gameManager.SetMatchMakingData(0, Time.realtimeSinceStartup - joinStartTime);
 		gameManager.Initialise(info, status, connection);
 		gameManager.SetOpponentDetails(GetOpponentDetails(), GetArena());
-		gameManager.BringInIntro(!isTutorial);
 
-		// The GameManager sets its level up on the same signal (registered first); the game is told on the next
-		// frame, out of the message being handled now (the tutorial's game answers at once, in the same call).
+		// The GameManager sets its level up on the same signal; the game is told on the next frame, out of the
+		// message being handled now (the tutorial's game answers at once, in the same call).
 		status.RegisterOnSuccess(loaded =>
 		{
 			gameManager.NotifyPreloadTimes(0f, (Time.realtimeSinceStartup - joinStartTime) * 1000f);
@@ -237,6 +236,11 @@ public class GameLaunchFlowController : MonoBehaviour
 		if (isPreloadComplete && connection != null)
 		{
 			isPreloadComplete = false;
+			// No matchmaking screen leaves before the tutorial's battle (UIExited): the battle comes in now.
+			if (isTutorial)
+			{
+				gameManager.BringInIntro(false);
+			}
 			connection.InformPreloadComplete();
 		}
 	}

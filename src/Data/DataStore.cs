@@ -7,7 +7,8 @@ namespace Data
 {
     /// <summary>
     /// The battle's design data on the client (cards, troops, towers, heroes, maps: data file design.json), the
-    /// cards by id, and the debug settings of the battle connection.
+    /// cards by id, and the debug settings of the battle connection. The asset loader is handed the design data it
+    /// preloads a battle's assets from.
     /// </summary>
     public class DataStore : MonoSingletonAuto<DataStore>
     {
@@ -63,6 +64,7 @@ namespace Data
 
             gameData = design;
             cardLookupTable = lookup;
+            MonoSingletonAuto<Zeus.AssetLoader>.Instance.UpdateDesignData(design);
 
             Logger.InfoFormat("[SDATA] Design data: {0} cards, {1} troops, {2} towers, {3} heroes, {4} spells, {5} maps",
                 design.AllCards.Count, design.AllTroops.Count, design.AllTowers.Count, design.AllHeroes.Count,

@@ -19,6 +19,11 @@ namespace Player
         public static int Main(string[] args)
         {
             log4net.Config.BasicConfigurator.Configure(log4net.LogManager.GetRepository(typeof(Program).Assembly));
+            // The battle connection's byte dumps of each message are left out; the handled messages are logged.
+            foreach (string wire in new[] { "ZeusTutorialGame", "TutorialServerConnection", "ServerConnection" })
+            {
+                ((log4net.Repository.Hierarchy.Logger)log4net.LogManager.GetLogger(typeof(Program).Assembly, wire).Logger).Level = log4net.Core.Level.Info;
+            }
             string home = Environment.GetEnvironmentVariable("ZEUS_DATA_DIR");
             if (string.IsNullOrEmpty(home))
             {

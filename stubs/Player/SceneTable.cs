@@ -21,6 +21,8 @@ namespace Player
             Resources.RegisterPrefab("LevelParts/", typeof(SimCastleView));
             Resources.RegisterPrefab("Missiles/", typeof(SimMissileView));
             Resources.RegisterPrefab("Assets/Art/Arenas/", typeof(Zeus.Views.ArenaView), typeof(SpriteRenderer));
+            Resources.RegisterPrefab("Assets/Art/Units/", typeof(Dravetor.Animation2D.SpriteAnimator), typeof(SpriteRenderer));
+            Resources.RegisterPrefab("Assets/Art/Realtime/Towers/Prefabs/", typeof(Zeus.Views.CogTurretView), typeof(Animator));
             Resources.RegisterPrefab("UIScreensTemp/NewStartupUI", typeof(UI.Screens.StartupUI));
 
             SceneManager.RegisterScene("Boot", () =>
@@ -35,7 +37,11 @@ namespace Player
                 tutorial.SetActive(false);
                 var controller = tutorial.AddComponent<TutorialController>();
                 controller.Steps = TutorialAssets.LoadSteps(Path.Combine(Folders.Data(), "Tutorial.json"));
-                controller.tutorialUIObject = Resources.Load<GameplayTutorialUI>("Tutorial/GameplayTutorialUI").gameObject;
+                var tutorialUI = Resources.Load<GameplayTutorialUI>("Tutorial/GameplayTutorialUI");
+                // The speech bubbles are prefabs holding the character and its text.
+                SetField(tutorialUI.dialogueContainer, "enterFromLeftPrefab", Resources.Load<TutorialCharacterAndText>("Tutorial/DialogueFromLeft").gameObject);
+                SetField(tutorialUI.dialogueContainer, "enterFromRightPrefab", Resources.Load<TutorialCharacterAndText>("Tutorial/DialogueFromRight").gameObject);
+                controller.tutorialUIObject = tutorialUI.gameObject;
                 tutorial.SetActive(true);
 
                 new GameObject("PopupManager").AddComponent<PopupManager>();
@@ -50,7 +56,7 @@ namespace Player
             SceneManager.RegisterScene("Gameplay", () =>
             {
                 // The camera looks at the battlefield's middle; a tap's screen point becomes a ray into the lane.
-                var camera = new GameObject("Main Camera");
+                var camera = new GameObject("Gameplay Camera");
                 camera.tag = "MainCamera";
                 camera.transform.position = new Vector3(0, 0, -10);
                 camera.AddComponent<Camera>().orthographic = true;
@@ -58,6 +64,7 @@ namespace Player
 
                 var hud = new GameObject("GameplayUI");
                 hud.SetActive(false);
+                hud.AddComponent<Canvas>();
                 hud.AddComponent<GameTimerUI>();
                 var gameplayUI = hud.AddComponent<GameplayUI>();
                 var gameOver = new GameObject("GameOverUI");
@@ -66,6 +73,20 @@ namespace Player
                 Resources.WireBlankFields(gameplayUI);
                 Resources.WireBlankFields(gameplayUI.gameOverUi);
                 Resources.WireBlankFields(hud.GetComponent<GameTimerUI>());
+                // The hand's card: the template each card of the hand is copied from.
+                gameplayUI.unitSelectionTemplateButton.AddComponent<CardDragHandler>();
+                gameplayUI.unitSelectionTemplateButton.AddComponent<TutorialPointerMarker>();
+                Resources.WireBlankFields(gameplayUI.unitSelectionTemplateButton.GetComponent<UnitSelectionButton>());
+                // The hero's card art and its power's ready effect, by hero id (the design data's heroes).
+                gameplayUI.HeroCards = new[] { "HeroCards/Hero-0" };
+                SetField(gameplayUI, "HeroPowerReadyPrefabs", new[] { Resources.Load<ParticleSystem>("Gameplay/HeroPowerReady").gameObject });
+                // The elixir bar's ten flashes.
+                for (int i = 0; i < 10; i++)
+                {
+                    var flash = new GameObject("Flash" + i);
+                    flash.transform.SetParent(gameplayUI.FlashHolder.transform, false);
+                    flash.AddComponent<UnityEngine.UI.Image>();
+                }
                 hud.SetActive(true);
 
                 // The lane: the whole battlefield, where a tap (or a dragged card) lands.
@@ -81,15 +102,23 @@ namespace Player
                 var game = new GameObject("GameManager");
                 game.SetActive(false);
                 var manager = game.AddComponent<GameManager>(); // with its ViewManager and BeamManager
-                typeof(GameManager).GetField("gameplayUI", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(manager, gameplayUI);
+                SetField(manager, "gameplayUI", gameplayUI);
                 var views = game.GetComponent<ViewManager>();
                 views.inputLane = inputLane;
+                SetField(views, "shieldPrefab", Resources.Load<Zeus.Views.ShieldCollectionView>("Gameplay/Shield").gameObject);
+                SetField(views, "bridgeViewPrefab", Resources.Load<Zeus.Views.BridgeView>("Gameplay/Bridges").gameObject);
                 foreach (Component component in game.GetComponents<Component>())
                 {
                     Resources.WireBlankFields(component);
                 }
                 game.SetActive(true);
             });
+        }
+
+        /// <summary>Sets a serialized field that the scene or prefab file would set.</summary>
+        private static void SetField(object target, string field, object value)
+        {
+            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
         }
     }
 }

@@ -1,6 +1,7 @@
-// The typed commands, one a line, that stand in for a player's taps: tree [path] (active objects under path, with
+// The typed commands, one a line, that stand in for a player's taps (a path names objects from a root down, by name;
+// name[n] is the n-th of the children of that name): tree [path] (active objects under path, with
 // their texts), click <path> [x y] (what a tap does, at screen point x y: the Button's onClick, the pointer
-// down and click handlers), call <path>
+// down and click handlers), tap [x y] (a tap on the screen, on nothing in particular), call <path>
 // <Component>.<Method> [args] (what a button's wiring in a prefab would call), wait <seconds>, quit.
 using System;
 using System.Linq;
@@ -31,7 +32,10 @@ namespace Player
                         Tree(words.Length > 1 ? Find(words[1]) : null);
                         return 0;
                     case "click":
-                        Click(Need(words, 1), words.Skip(2).Select(w => float.Parse(w, System.Globalization.CultureInfo.InvariantCulture)).ToArray());
+                        Click(Need(words, 1), words.Skip(2).Select(Number).ToArray());
+                        return 0;
+                    case "tap":
+                        Input.Tap(words.Length > 2 ? new Vector2(Number(words[1]), Number(words[2])) : new Vector2(Screen.width / 2f, Screen.height / 2f));
                         return 0;
                     case "call":
                         Call(Need(words, 1), Need(words, 2), words.Skip(3).ToArray());
@@ -51,6 +55,11 @@ namespace Player
                 Console.WriteLine("error: " + e.Message);
                 return 0;
             }
+        }
+
+        private static float Number(string word)
+        {
+            return float.Parse(word, System.Globalization.CultureInfo.InvariantCulture);
         }
 
         private static string Need(string[] words, int index)
@@ -75,7 +84,7 @@ namespace Player
                 Transform found = root.transform;
                 for (int i = 1; i < names.Length && found != null; i++)
                 {
-                    found = found.Find(names[i]);
+                    found = Child(found, names[i]);
                 }
                 if (found != null && found.gameObject.activeInHierarchy)
                 {
@@ -83,6 +92,25 @@ namespace Player
                 }
             }
             throw new ArgumentException("no active object at " + path);
+        }
+
+        /// <summary>The child of that name; "name[n]" is the n-th (from 0) of the children of that name.</summary>
+        private static Transform Child(Transform parent, string name)
+        {
+            int index = 0;
+            int open = name.LastIndexOf('[');
+            if (open > 0 && name.EndsWith("]") && int.TryParse(name.Substring(open + 1, name.Length - open - 2), out index))
+            {
+                name = name.Substring(0, open);
+            }
+            foreach (Transform child in parent)
+            {
+                if (child.name == name && index-- == 0)
+                {
+                    return child;
+                }
+            }
+            return null;
         }
 
         private static void Tree(GameObject from)
@@ -130,6 +158,7 @@ namespace Player
             {
                 data.position = new Vector2(point[0], point[1]);
             }
+            Input.Tap(data.position);
             foreach (IPointerDownHandler handler in target.GetComponents<IPointerDownHandler>())
             {
                 handler.OnPointerDown(data);

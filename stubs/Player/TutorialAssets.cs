@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Text.Json;
 using Tutorial;
 using UnityEngine;
@@ -35,6 +36,7 @@ namespace Player
                 }
                 var step = (TutorialStep)ScriptableObject.CreateInstance(type);
                 JsonUtility.FromJsonOverwrite(entry.GetRawText(), step);
+                LinkPrefabs(step);
                 step.name = typeName;
                 if (entry.TryGetProperty("Bot", out JsonElement botName) && step is GameplayTutorialStep gameplayStep)
                 {
@@ -43,6 +45,23 @@ namespace Player
                 steps.Add(step);
             }
             return steps.ToArray();
+        }
+
+        /// <summary>A step's prefab references (pointers, markers, popups) are blank placeholder prefabs.</summary>
+        private static void LinkPrefabs(TutorialStep step)
+        {
+            for (Type type = step.GetType(); type != typeof(ScriptableObject); type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    bool serialized = field.IsPublic || field.IsDefined(typeof(SerializeField), false);
+                    bool prefab = field.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(field.FieldType);
+                    if (serialized && prefab && field.GetValue(step) as UnityEngine.Object == null)
+                    {
+                        field.SetValue(step, Resources.Load("Tutorial/" + type.Name + "/" + field.Name, field.FieldType));
+                    }
+                }
+            }
         }
     }
 }

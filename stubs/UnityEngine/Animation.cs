@@ -160,46 +160,53 @@ namespace UnityEngine
         public void StartPlayback() { }
     }
 
+    [Serializable]
     public struct Keyframe
     {
-        public Keyframe(float time, float value) { this.time = time; this.value = value; inTangent = 0; outTangent = 0; }
-        public Keyframe(float time, float value, float inTangent, float outTangent) { this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent; }
+        [SerializeField] private float m_Time;
+        [SerializeField] private float m_Value;
+        [SerializeField] private float m_InTangent;
+        [SerializeField] private float m_OutTangent;
 
-        public float time { get; set; }
-        public float value { get; set; }
-        public float inTangent { get; set; }
-        public float outTangent { get; set; }
+        public Keyframe(float time, float value) { m_Time = time; m_Value = value; m_InTangent = 0; m_OutTangent = 0; }
+        public Keyframe(float time, float value, float inTangent, float outTangent) { m_Time = time; m_Value = value; m_InTangent = inTangent; m_OutTangent = outTangent; }
+
+        public float time { get { return m_Time; } set { m_Time = value; } }
+        public float value { get { return m_Value; } set { m_Value = value; } }
+        public float inTangent { get { return m_InTangent; } set { m_InTangent = value; } }
+        public float outTangent { get { return m_OutTangent; } set { m_OutTangent = value; } }
     }
 
-    // Evaluate is linear between keys and clamps outside them.
+    // Evaluate is linear between keys and clamps outside them. Serialized as Unity does: m_Curve, the keys, each with
+    // m_Time, m_Value and its tangents.
     [Serializable]
     public class AnimationCurve
     {
-        private List<Keyframe> keyList = new List<Keyframe>();
+        [SerializeField] private List<Keyframe> m_Curve = new List<Keyframe>();
 
         public AnimationCurve() { }
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
 
         public Keyframe[] keys
         {
-            get { return keyList.ToArray(); }
-            set { keyList = new List<Keyframe>(value ?? new Keyframe[0]); keyList.Sort((a, b) => a.time.CompareTo(b.time)); }
+            get { return m_Curve.ToArray(); }
+            set { m_Curve = new List<Keyframe>(value ?? new Keyframe[0]); m_Curve.Sort((a, b) => a.time.CompareTo(b.time)); }
         }
 
-        public int length => keyList.Count;
-        public Keyframe this[int index] => keyList[index];
+        public int length => m_Curve.Count;
+        public Keyframe this[int index] => m_Curve[index];
         public WrapMode preWrapMode { get; set; }
         public WrapMode postWrapMode { get; set; }
 
         public float Evaluate(float time)
         {
-            if (keyList.Count == 0) return 0f;
-            if (time <= keyList[0].time) return keyList[0].value;
-            Keyframe last = keyList[keyList.Count - 1];
+            if (m_Curve.Count == 0) return 0f;
+            if (time <= m_Curve[0].time) return m_Curve[0].value;
+            Keyframe last = m_Curve[m_Curve.Count - 1];
             if (time >= last.time) return last.value;
-            for (int i = 1; i < keyList.Count; i++)
+            for (int i = 1; i < m_Curve.Count; i++)
             {
-                Keyframe a = keyList[i - 1], b = keyList[i];
+                Keyframe a = m_Curve[i - 1], b = m_Curve[i];
                 if (time <= b.time)
                 {
                     float span = b.time - a.time;
@@ -213,17 +220,17 @@ namespace UnityEngine
 
         public int AddKey(Keyframe key)
         {
-            for (int i = 0; i < keyList.Count; i++)
+            for (int i = 0; i < m_Curve.Count; i++)
             {
-                if (keyList[i].time == key.time) return -1;
-                if (keyList[i].time > key.time) { keyList.Insert(i, key); return i; }
+                if (m_Curve[i].time == key.time) return -1;
+                if (m_Curve[i].time > key.time) { m_Curve.Insert(i, key); return i; }
             }
-            keyList.Add(key);
-            return keyList.Count - 1;
+            m_Curve.Add(key);
+            return m_Curve.Count - 1;
         }
 
-        public int MoveKey(int index, Keyframe key) { keyList.RemoveAt(index); return AddKey(key); }
-        public void RemoveKey(int index) { keyList.RemoveAt(index); }
+        public int MoveKey(int index, Keyframe key) { m_Curve.RemoveAt(index); return AddKey(key); }
+        public void RemoveKey(int index) { m_Curve.RemoveAt(index); }
         public void SmoothTangents(int index, float weight) { }
 
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)

@@ -2,7 +2,8 @@
 // with its components, their serialized field values and its children: references to the original's own objects
 // are remapped to the clone's, plain [Serializable] values are copied, other references are shared. Blank
 // placeholders (what Resources.Load gives for prefabs) get their serialized UnityEngine.Object fields filled with
-// blank child objects, as a prefab's wiring would.
+// blank child objects, as a prefab's wiring would; a field named as a prefab ("...Prefab") gets a blank prefab of its
+// own, outside every scene, as an asset reference would.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -277,6 +278,23 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>A blank prefab for a field that refers to one: an inactive object outside every scene.</summary>
+        private static object BlankPrefab(Type ft, string name, int depth, HashSet<Type> path)
+        {
+            if (depth >= MaxPlaceholderDepth || ft.IsAbstract || path.Contains(ft) || ft == typeof(Component) || ft == typeof(Behaviour) || ft == typeof(MonoBehaviour)) return null;
+            GameObject go = Engine.RectTransformType != null ? new GameObject(name, Engine.RectTransformType) : new GameObject(name);
+            go.m_activeSelf = false;
+            go.isPlaceholderAsset = true;
+            go.sceneHandle = SceneManager.AssetHandle;
+            if (ft == typeof(GameObject)) return go;
+            Component c = go.AddComponent(ft);
+            if (c == null) return null;
+            path.Add(ft);
+            Wire(c, go, depth + 1, path);
+            path.Remove(ft);
+            return c;
+        }
+
         private static GameObject NewChild(string name, GameObject owner, Type transformType)
         {
             Type tt = transformType;
@@ -293,6 +311,9 @@ namespace UnityEngine
             if (ft.IsArray) return ft.GetArrayRank() == 1 ? Array.CreateInstance(ft.GetElementType(), 0) : null;
             if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(ft);
             if (ft.IsValueType || ft.IsInterface || IsDelegateType(ft) || ft.ContainsGenericParameters) return null;
+            if ((ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft) && !typeof(Transform).IsAssignableFrom(ft))
+                && name.EndsWith("Prefab", StringComparison.OrdinalIgnoreCase))
+                return BlankPrefab(ft, name, depth, path);
             if (ft == typeof(GameObject))
                 return owner != null ? NewChild(name, owner, null) : null;
             if (typeof(Transform).IsAssignableFrom(ft))

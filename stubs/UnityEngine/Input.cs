@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine input (Input, Touch, KeyCode, Gyroscope, TouchScreenKeyboard): no device, nothing is
-// pressed or touched; the pointer rests where it was last put (mousePosition).
+// pressed or touched but a tap the Player (or a test) makes with Tap: the mouse button goes down and up in the next
+// frame; the pointer rests where it was last put (mousePosition).
 using System;
 
 namespace UnityEngine
@@ -38,6 +39,14 @@ namespace UnityEngine
     public static class Input
     {
         private static readonly Gyroscope gyroscope = new Gyroscope();
+        private static int tapFrame = -1;
+
+        /// <summary>Stand-in only: a tap at a screen point: button 0 goes down and up in the next frame.</summary>
+        public static void Tap(Vector2 position)
+        {
+            mousePosition = position;
+            tapFrame = Time.frameCount + 1;
+        }
 
         public static Vector3 mousePosition { get; set; }
         public static Vector2 mouseScrollDelta => Vector2.zero;
@@ -60,8 +69,8 @@ namespace UnityEngine
 
         public static Touch GetTouch(int index) { throw new ArgumentException("Index out of bounds."); }
         public static bool GetMouseButton(int button) { return false; }
-        public static bool GetMouseButtonDown(int button) { return false; }
-        public static bool GetMouseButtonUp(int button) { return false; }
+        public static bool GetMouseButtonDown(int button) { return button == 0 && Time.frameCount == tapFrame; }
+        public static bool GetMouseButtonUp(int button) { return button == 0 && Time.frameCount == tapFrame; }
         public static bool GetKey(KeyCode key) { return false; }
         public static bool GetKey(string name) { return false; }
         public static bool GetKeyDown(KeyCode key) { return false; }
