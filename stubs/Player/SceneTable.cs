@@ -2,6 +2,7 @@
 // 1 the frontend; "GameLauncher" and "Gameplay" are loaded additively for a battle. The prefabs the battle loads
 // by path (troops, towers, castles, missiles, arenas) are blank placeholders holding their view components.
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Tutorial;
 using UnityEngine;
@@ -22,8 +23,14 @@ namespace Player
             Resources.RegisterPrefab("Missiles/", typeof(SimMissileView));
             Resources.RegisterPrefab("Assets/Art/Arenas/", typeof(Zeus.Views.ArenaView), typeof(SpriteRenderer));
             Resources.RegisterPrefab("Assets/Art/Units/", typeof(Dravetor.Animation2D.SpriteAnimator), typeof(SpriteRenderer));
+            Resources.RegisterPrefab("Assets/Art/Realtime/Heroes/Prefabs/", typeof(Animator));
+            Resources.RegisterPrefab("Assets/Prefabs/Spells/Fireball", typeof(FireballSpellView));
             Resources.RegisterPrefab("Assets/Art/Realtime/Towers/Prefabs/", typeof(Zeus.Views.CogTurretView), typeof(Animator));
+            Resources.RegisterPrefab("Chests/Prefabs/", typeof(Zeus.Views.ChestView));
             Resources.RegisterPrefab("UIScreensTemp/NewStartupUI", typeof(UI.Screens.StartupUI));
+
+            // The enemy's castle prefab is the one on the second player's side of the field.
+            SetField(Resources.Load<GameObject>("LevelParts/Castle - Enemy").GetComponent<SimCastleView>(), "isSecondPlayer", true);
 
             SceneManager.RegisterScene("Boot", () =>
             {
@@ -62,33 +69,6 @@ namespace Player
                 camera.AddComponent<Camera>().orthographic = true;
                 camera.AddComponent<ScaleWithCamera>();
 
-                var hud = new GameObject("GameplayUI");
-                hud.SetActive(false);
-                hud.AddComponent<Canvas>();
-                hud.AddComponent<GameTimerUI>();
-                var gameplayUI = hud.AddComponent<GameplayUI>();
-                var gameOver = new GameObject("GameOverUI");
-                gameOver.transform.SetParent(hud.transform, false);
-                gameplayUI.gameOverUi = gameOver.AddComponent<GameOverUIController>();
-                Resources.WireBlankFields(gameplayUI);
-                Resources.WireBlankFields(gameplayUI.gameOverUi);
-                Resources.WireBlankFields(hud.GetComponent<GameTimerUI>());
-                // The hand's card: the template each card of the hand is copied from.
-                gameplayUI.unitSelectionTemplateButton.AddComponent<CardDragHandler>();
-                gameplayUI.unitSelectionTemplateButton.AddComponent<TutorialPointerMarker>();
-                Resources.WireBlankFields(gameplayUI.unitSelectionTemplateButton.GetComponent<UnitSelectionButton>());
-                // The hero's card art and its power's ready effect, by hero id (the design data's heroes).
-                gameplayUI.HeroCards = new[] { "HeroCards/Hero-0" };
-                SetField(gameplayUI, "HeroPowerReadyPrefabs", new[] { Resources.Load<ParticleSystem>("Gameplay/HeroPowerReady").gameObject });
-                // The elixir bar's ten flashes.
-                for (int i = 0; i < 10; i++)
-                {
-                    var flash = new GameObject("Flash" + i);
-                    flash.transform.SetParent(gameplayUI.FlashHolder.transform, false);
-                    flash.AddComponent<UnityEngine.UI.Image>();
-                }
-                hud.SetActive(true);
-
                 // The lane: the whole battlefield, where a tap (or a dragged card) lands.
                 var lane = new GameObject("Lane");
                 lane.SetActive(false);
@@ -96,22 +76,63 @@ namespace Player
                 box.size = new Vector3(MapHelper.enemyX - MapHelper.friendlyX, MapHelper.topY - MapHelper.bottomY, 1f);
                 box.center = new Vector3(0, (MapHelper.topY + MapHelper.bottomY) / 2f, 0);
                 var inputLane = lane.AddComponent<Lane>();
-                Resources.WireBlankFields(inputLane);
-                lane.SetActive(true);
 
                 var game = new GameObject("GameManager");
                 game.SetActive(false);
                 var manager = game.AddComponent<GameManager>(); // with its ViewManager and BeamManager
-                SetField(manager, "gameplayUI", gameplayUI);
                 var views = game.GetComponent<ViewManager>();
                 views.inputLane = inputLane;
                 SetField(views, "shieldPrefab", Resources.Load<Zeus.Views.ShieldCollectionView>("Gameplay/Shield").gameObject);
                 SetField(views, "bridgeViewPrefab", Resources.Load<Zeus.Views.BridgeView>("Gameplay/Bridges").gameObject);
-                foreach (Component component in game.GetComponents<Component>())
+
+                // The HUD: hand, elixir, timer, towers.
+                var hud = new GameObject("GameplayUI");
+                hud.SetActive(false);
+                hud.AddComponent<Canvas>();
+                hud.AddComponent<GameTimerUI>();
+                var gameplayUI = hud.AddComponent<GameplayUI>();
+                gameplayUI.viewManager = views;
+                SetField(manager, "gameplayUI", gameplayUI);
+                // The game over screen is a canvas of its own: the HUD goes when it comes.
+                var gameOver = new GameObject("GameOverUI");
+                gameOver.SetActive(false);
+                gameplayUI.gameOverUi = gameOver.AddComponent<GameOverUIController>();
+                // The hero's card art and its power's ready effect, by hero id (the design data's heroes).
+                gameplayUI.HeroCards = new[] { "HeroCards/Hero-0" };
+                SetField(gameplayUI, "HeroPowerReadyPrefabs", new[] { Resources.Load<ParticleSystem>("Gameplay/HeroPowerReady").gameObject });
+                SetField(gameplayUI, "SpellCastUIPrefab", Resources.Load<SpellUI>("Gameplay/SpellCastUI").gameObject);
+
+                // The two heroes of the versus screen, that the game over screen shows again.
+                var heroes = new[] { VSScreenHeroController.hero1Tag, VSScreenHeroController.hero2Tag }.Select(name => new GameObject(name)).ToArray();
+                foreach (GameObject hero in heroes)
                 {
-                    Resources.WireBlankFields(component);
+                    hero.SetActive(false);
+                    hero.AddComponent<VSScreenHeroController>();
+                    hero.AddComponent<Animator>();
                 }
-                game.SetActive(true);
+
+                foreach (GameObject root in heroes.Concat(new[] { lane, game, hud, gameOver }))
+                {
+                    foreach (Component component in root.GetComponents<Component>())
+                    {
+                        Resources.WireBlankFields(component);
+                    }
+                }
+                // The hand's card: the template each card of the hand is copied from.
+                gameplayUI.unitSelectionTemplateButton.AddComponent<CardDragHandler>();
+                gameplayUI.unitSelectionTemplateButton.AddComponent<TutorialPointerMarker>();
+                Resources.WireBlankFields(gameplayUI.unitSelectionTemplateButton.GetComponent<UnitSelectionButton>());
+                // The elixir bar's ten flashes.
+                for (int i = 0; i < 10; i++)
+                {
+                    var flash = new GameObject("Flash" + i);
+                    flash.transform.SetParent(gameplayUI.FlashHolder.transform, false);
+                    flash.AddComponent<UnityEngine.UI.Image>();
+                }
+                foreach (GameObject root in heroes.Concat(new[] { lane, game, hud }))
+                {
+                    root.SetActive(true);
+                }
             });
         }
 

@@ -36,6 +36,7 @@ namespace Game.Tests
             {
                 File.Copy(file, Path.Combine(DataDir, Path.GetFileName(file)));
             }
+            QuickBattle(Path.Combine(DataDir, "design.json"));
             Application.persistentDataPath = Path.Combine(Root, "client");
             Backend = new Backend(DataDir, Path.Combine(Root, "backend"));
             Backend.Start();
@@ -45,6 +46,25 @@ namespace Game.Tests
             TutorialStageAtBoot = MonoSingletonAuto<ProfileManager>.Instance.GetProfile().TutorialStage;
         }
 
+        /// <summary>
+        /// The battle's simulation ticks in real time: for the tutorial's battle to end in well under a minute, the
+        /// towers and castles (design data "towers" and "obstacles") have a tenth of their hitpoints and elixir grows
+        /// four times as fast.
+        /// </summary>
+        private static void QuickBattle(string path)
+        {
+            string design = File.ReadAllText(path).Replace("\"cardCurrencyGrowth\": 0.025", "\"cardCurrencyGrowth\": 0.1");
+            foreach (string section in new[] { "\"towers\"", "\"obstacles\"" })
+            {
+                int start = design.IndexOf(section, StringComparison.Ordinal);
+                int end = design.IndexOf("\n  \"", start + section.Length, StringComparison.Ordinal);
+                string weaker = System.Text.RegularExpressions.Regex.Replace(design.Substring(start, end - start), "\"hitpoints\": (\\d+)",
+                    m => "\"hitpoints\": " + int.Parse(m.Groups[1].Value) / 10);
+                design = design.Substring(0, start) + weaker + design.Substring(end);
+            }
+            File.WriteAllText(path, design);
+        }
+
         public void Dispose()
         {
             Backend.Stop();
@@ -52,12 +72,19 @@ namespace Game.Tests
         }
     }
 
+    /// <summary>The tests that share the one boot of the game (and what it goes on to: the frontend, the tutorial).</summary>
+    [CollectionDefinition("Game")]
+    public class GameCollection : ICollectionFixture<BootFixture>
+    {
+    }
+
     /// <summary>
     /// The start: the boot from scene "Boot" to a loaded profile, the request queue's errors and retries
     /// (ServerDataManager, ProfileManager) and each data loader on a file with a bad entry, through the game's own
     /// classes and the backend stand-in. A test that alters a data file has its loader read the original again after.
     /// </summary>
-    public class BootTests : IClassFixture<BootFixture>, IDisposable
+    [Collection("Game")]
+    public class BootTests : IDisposable
     {
         private readonly BootFixture boot;
         private Action reload;

@@ -1,0 +1,188 @@
+using System.Collections.Generic;
+using System.Linq;
+using Tutorial;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+using Zeus;
+using Zeus.Gameplay;
+using Zeus.Messaging;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// A new player's tutorial, as the Player runs it after the boot: the frontend's TutorialController takes the
+    /// player through its steps into the first battle, which UIManager launches with
+    /// GameLaunchFlowController.JoinTutorialGame (TutorialServerConnection, ZeusTutorialGame and its bot in the
+    /// client). The player taps through the texts and plays the cards the tutorial points at onto the lane until the
+    /// game is over.
+    /// The battle runs once for all the tests; what it showed is kept.
+    /// </summary>
+    [Collection("Game")]
+    public class TutorialTests
+    {
+        private static Battle battle;
+
+        private sealed class Battle
+        {
+            public TutorialController.StateFlags FlagsInBattle;
+            public int StepInBattle;
+            public int PlayedTroop = -1;
+            public bool PlayedTroopKnown;
+            public bool PlayedTroopHadView;
+            public readonly HashSet<int> TroopsSeen = new HashSet<int>();
+            public readonly HashSet<int> TroopsGone = new HashSet<int>();
+            public bool GoneTroopViewRemoved = true;
+            public bool EnemyTroopSpawned;
+            public int Towers;
+            public int TowerViews;
+            public bool GameOver;
+            public bool GameOverShown;
+            public int StepAfter;
+            public TutorialController.StateFlags FlagsAfter;
+            public int StageAfter;
+        }
+
+        public TutorialTests(BootFixture boot)
+        {
+            Assert.True(boot.Booted, "the game booted");
+            battle = battle ?? Play();
+        }
+
+        private static GameManager Game => Object.FindObjectOfType<GameManager>();
+
+        /// <summary>Runs frames at the Player's pace (30 a second of real time, as the battle's simulation ticks) until done.</summary>
+        private static bool RealTime(System.Func<bool> done, double seconds)
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            for (int frame = 1; !done(); frame++)
+            {
+                if (clock.Elapsed.TotalSeconds > seconds)
+                {
+                    return false;
+                }
+                PlayerLoop.Step(1f / 30f);
+                double ahead = frame / 30.0 - clock.Elapsed.TotalSeconds;
+                if (ahead > 0)
+                {
+                    System.Threading.Thread.Sleep(System.TimeSpan.FromSeconds(ahead));
+                }
+            }
+            return true;
+        }
+
+        private static Battle Play()
+        {
+            var seen = new Battle();
+            Assert.True(RealTime(() => Game != null && Game.CurrentFlowState == GameManager.FlowState.Synchronised, 60), "the tutorial's battle started");
+            seen.FlagsInBattle = TutorialController.Instance.GetFlags();
+            seen.StepInBattle = TutorialController.Instance.CurrentStep;
+            GameManager game = Game;
+            ClientState state = game.State;
+            var views = game.GetComponent<ViewManager>();
+            seen.Towers = state.Towers.Count;
+            seen.TowerViews = views.TowerViews.Count;
+
+            int frame = 0;
+            RealTime(() =>
+            {
+                frame++;
+                if (frame % 15 == 0)
+                {
+                    Input.Tap(new Vector2(Screen.width / 2f, Screen.height / 2f));
+                }
+                if (frame % 30 == 0)
+                {
+                    PlayThePointedCard();
+                }
+                foreach (KeyValuePair<int, Zeus.Simulation.SimTroopLite> troop in state.Troops)
+                {
+                    if (seen.TroopsSeen.Add(troop.Key))
+                    {
+                        bool mine = troop.Value.Faction == state.PlayersFaction;
+                        if (mine && seen.PlayedTroop < 0)
+                        {
+                            seen.PlayedTroop = troop.Key;
+                            seen.PlayedTroopKnown = true;
+                            seen.PlayedTroopHadView = views.GetView<SimTroopView>(troop.Key) != null;
+                        }
+                        seen.EnemyTroopSpawned |= !mine;
+                    }
+                }
+                foreach (int id in seen.TroopsSeen.Where(id => !state.Troops.ContainsKey(id) && !seen.TroopsGone.Contains(id)).ToList())
+                {
+                    seen.TroopsGone.Add(id);
+                    seen.GoneTroopViewRemoved &= views.GetView<SimTroopView>(id) == null;
+                }
+                return game.CurrentFlowState == GameManager.FlowState.GameOver;
+            }, 240);
+            seen.GameOver = game.CurrentFlowState == GameManager.FlowState.GameOver;
+
+            // The game over screen: once the rewards are fetched its chest comes in (an animation event), then the player
+            // taps Continue.
+            GameOverUIController gameOver = Object.FindObjectOfType<GameOverUIController>();
+            seen.GameOverShown = gameOver != null && gameOver.gameObject.activeInHierarchy;
+            RealTime(() => gameOver.GetComponentInChildren<Zeus.Views.ChestView>(true) != null, 20);
+            gameOver.DropChest();
+            RealTime(() => false, 1);
+            gameOver.ContinueButtonPressed();
+            RealTime(() => TutorialController.Instance.CurrentStep > seen.StepInBattle
+                && MonoSingletonAuto<ProfileManager>.Instance.GetProfile().TutorialStage > seen.StepInBattle, 30);
+            seen.StepAfter = TutorialController.Instance.CurrentStep;
+            seen.FlagsAfter = TutorialController.Instance.GetFlags();
+            seen.StageAfter = MonoSingletonAuto<ProfileManager>.Instance.GetProfile().TutorialStage;
+            return seen;
+        }
+
+        /// <summary>
+        /// What a player's taps do when the tutorial points at a card of the hand (its pointer drags a copy of it): that
+        /// card, then the middle of the lane (the step snaps it where it wants it).
+        /// </summary>
+        private static void PlayThePointedCard()
+        {
+            TutorialPointer pointer = Object.FindObjectsOfType<TutorialPointer>().FirstOrDefault(p => p.DraggedCard != null);
+            UnitSelectionButton card = pointer == null ? null : pointer.DraggedCard.GetComponentInParent<UnitSelectionButton>();
+            Lane lane = Object.FindObjectOfType<Lane>();
+            if (card == null || lane == null || !Game.State.CanAffordCard(card.Card.Cost))
+            {
+                return;
+            }
+            card.OnClick();
+            var tap = new PointerEventData(EventSystem.current) { position = new Vector2(Screen.width / 2f, Screen.height / 2f) };
+            lane.OnPointerDown(tap);
+            lane.OnPointerClick(tap);
+        }
+
+        [Fact]
+        public void APlayedCardBecomesATroopTheClientKnowsAndTheGameEnds()
+        {
+            Assert.True(battle.PlayedTroopKnown, "the played card's troop is in the client's state");
+            Assert.True(battle.EnemyTroopSpawned, "the bot played its cards");
+            Assert.NotEmpty(battle.TroopsGone);
+            Assert.True(battle.GameOver, "the game is over");
+            Assert.True(battle.GameOverShown, "the game over screen shows the result");
+        }
+
+        [Fact]
+        public void ViewManagerSpawnsAViewForEachTroopAndTowerAndRemovesTheDead()
+        {
+            Assert.True(battle.PlayedTroopHadView, "the troop has a view");
+            Assert.Equal(8, battle.Towers);
+            Assert.Equal(battle.Towers, battle.TowerViews);
+            Assert.True(battle.GoneTroopViewRemoved, "a dead troop's view is gone");
+        }
+
+        [Fact]
+        public void TheTutorialRunsItsStepsInOrderWithTheirFlags()
+        {
+            Assert.Equal(1, battle.StepInBattle);
+            Assert.Equal(TutorialController.StateFlags.PreventFrontendLoad | TutorialController.StateFlags.HideGameUI
+                | TutorialController.StateFlags.HideTimer | TutorialController.StateFlags.HideHand
+                | TutorialController.StateFlags.HideHeroAbility | TutorialController.StateFlags.NoTimeLimit
+                | TutorialController.StateFlags.BotBattle1, battle.FlagsInBattle);
+            Assert.Equal(2, battle.StepAfter);
+            Assert.Equal(2, battle.StageAfter);
+            Assert.True((battle.FlagsAfter & TutorialController.StateFlags.BotBattle2) != 0, "the next step's flags are set");
+        }
+    }
+}
