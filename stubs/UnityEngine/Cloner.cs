@@ -229,10 +229,7 @@ namespace UnityEngine
         /// GameObject), its serialized fields filled with blank children.</summary>
         internal static Object CreatePlaceholder(Type type, string name)
         {
-            GameObject go = Engine.RectTransformType != null ? new GameObject(name, Engine.RectTransformType) : new GameObject(name);
-            go.m_activeSelf = false;
-            go.isPlaceholderAsset = true;
-            go.sceneHandle = SceneManager.AssetHandle;
+            GameObject go = NewAsset(name);
             if (type == typeof(GameObject) || type == typeof(Object)) return go;
             Component c = go.AddComponent(type);
             if (c == null) return null;
@@ -278,21 +275,14 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>A blank prefab for a field that refers to one: an inactive object outside every scene.</summary>
-        private static object BlankPrefab(Type ft, string name, int depth, HashSet<Type> path)
+        /// <summary>A blank asset object: inactive, outside every scene.</summary>
+        private static GameObject NewAsset(string name)
         {
-            if (depth >= MaxPlaceholderDepth || ft.IsAbstract || path.Contains(ft) || ft == typeof(Component) || ft == typeof(Behaviour) || ft == typeof(MonoBehaviour)) return null;
             GameObject go = Engine.RectTransformType != null ? new GameObject(name, Engine.RectTransformType) : new GameObject(name);
             go.m_activeSelf = false;
             go.isPlaceholderAsset = true;
             go.sceneHandle = SceneManager.AssetHandle;
-            if (ft == typeof(GameObject)) return go;
-            Component c = go.AddComponent(ft);
-            if (c == null) return null;
-            path.Add(ft);
-            Wire(c, go, depth + 1, path);
-            path.Remove(ft);
-            return c;
+            return go;
         }
 
         private static GameObject NewChild(string name, GameObject owner, Type transformType)
@@ -311,18 +301,16 @@ namespace UnityEngine
             if (ft.IsArray) return ft.GetArrayRank() == 1 ? Array.CreateInstance(ft.GetElementType(), 0) : null;
             if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(ft);
             if (ft.IsValueType || ft.IsInterface || IsDelegateType(ft) || ft.ContainsGenericParameters) return null;
-            if ((ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft) && !typeof(Transform).IsAssignableFrom(ft))
-                && name.EndsWith("Prefab", StringComparison.OrdinalIgnoreCase))
-                return BlankPrefab(ft, name, depth, path);
+            bool prefab = name.EndsWith("Prefab", StringComparison.OrdinalIgnoreCase);
             if (ft == typeof(GameObject))
-                return owner != null ? NewChild(name, owner, null) : null;
+                return prefab ? NewAsset(name) : owner != null ? NewChild(name, owner, null) : null;
             if (typeof(Transform).IsAssignableFrom(ft))
                 return owner != null && !ft.IsAbstract ? NewChild(name, owner, ft).m_transform : null;
             if (typeof(Component).IsAssignableFrom(ft))
             {
-                if (owner == null || ft.IsAbstract || ft == typeof(Component) || ft == typeof(Behaviour) || ft == typeof(MonoBehaviour)) return null;
+                if (owner == null && !prefab || ft.IsAbstract || ft == typeof(Component) || ft == typeof(Behaviour) || ft == typeof(MonoBehaviour)) return null;
                 if (depth >= MaxPlaceholderDepth || path.Contains(ft)) return null;
-                GameObject child = NewChild(name, owner, null);
+                GameObject child = prefab ? NewAsset(name) : NewChild(name, owner, null);
                 Component c = child.AddComponent(ft);
                 if (c == null) return null;
                 path.Add(ft);
