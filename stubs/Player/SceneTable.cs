@@ -26,7 +26,7 @@ namespace Player
             Resources.RegisterPrefab("Assets/Art/Realtime/Heroes/Prefabs/", typeof(Animator));
             Resources.RegisterPrefab("Assets/Prefabs/Spells/Fireball", typeof(FireballSpellView));
             Resources.RegisterPrefab("Assets/Art/Realtime/Towers/Prefabs/", typeof(Zeus.Views.CogTurretView), typeof(Animator));
-            Resources.RegisterPrefab("Chests/Prefabs/", typeof(Zeus.Views.ChestView));
+            Resources.RegisterPrefab("Chests/Prefabs/", typeof(Zeus.Views.ChestView), typeof(Animator));
             Resources.RegisterPrefab("UIScreensTemp/NewStartupUI", typeof(UI.Screens.StartupUI));
 
             // The enemy's castle prefab is the one on the second player's side of the field.

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.SceneManagement (SceneManager, Scene, LoadSceneMode): scenes are built by code the
 // Player registers (SceneManager.RegisterScene, stand-in only; registration order is the build index). A load
-// takes effect at the start of the next frame (PlayerLoop.Step): Single mode destroys the root objects of the
+// takes effect at the start of the next frame (PlayerLoop.Step), an async load or unload a frame later (a frame to
+// load, one to activate), in the order they were asked for: Single mode destroys the root objects of the
 // loaded scenes (not the DontDestroyOnLoad ones); the objects the build action creates belong to the new scene
 // and get Awake/OnEnable once it is built, then sceneLoaded runs.
 using System;
@@ -59,6 +60,7 @@ namespace UnityEngine.SceneManagement
             public LoadSceneMode mode;
             public bool unload;
             public AsyncOperation operation;
+            public int frame;
         }
 
         /// <summary>The scene of the objects kept by DontDestroyOnLoad.</summary>
@@ -221,7 +223,7 @@ namespace UnityEngine.SceneManagement
             }
             SceneInfo info = NewScene(table[buildIndex].Key, buildIndex);
             loadedScenes.Add(info);
-            pending.Add(new Pending { scene = info, buildIndex = buildIndex, mode = mode, operation = op });
+            pending.Add(new Pending { scene = info, buildIndex = buildIndex, mode = mode, operation = op, frame = Time.frameCount + (op != null ? 2 : 1) });
             op?.SetProgress(0f);
             return true;
         }
@@ -233,6 +235,7 @@ namespace UnityEngine.SceneManagement
             for (int i = 0; i < count && pending.Count > 0; i++)
             {
                 Pending p = pending[0];
+                if (Time.frameCount < p.frame) return;
                 if (p.operation != null && !p.operation.allowSceneActivation)
                 {
                     p.operation.SetProgress(0.9f);
@@ -309,7 +312,7 @@ namespace UnityEngine.SceneManagement
                 return null;
             }
             AsyncOperation op = new AsyncOperation(true);
-            pending.Add(new Pending { scene = info, unload = true, operation = op });
+            pending.Add(new Pending { scene = info, unload = true, operation = op, frame = Time.frameCount + 2 });
             return op;
         }
 
