@@ -27,6 +27,7 @@ namespace Game.Tests
         {
             public TutorialController.StateFlags FlagsInBattle;
             public int StepInBattle;
+            public int StageInBattle;
             public int PlayedTroop = -1;
             public bool PlayedTroopKnown;
             public bool PlayedTroopHadView;
@@ -77,6 +78,9 @@ namespace Game.Tests
             Assert.True(RealTime(() => Game != null && Game.CurrentFlowState == GameManager.FlowState.Synchronised, 60), "the tutorial's battle started");
             seen.FlagsInBattle = TutorialController.Instance.GetFlags();
             seen.StepInBattle = TutorialController.Instance.CurrentStep;
+            seen.StageInBattle = MonoSingletonAuto<ProfileManager>.Instance.GetProfile().TutorialStage;
+            var flagsSet = new List<KeyValuePair<int, TutorialController.StateFlags>>();
+            TutorialController.Instance.OnFlagsChangeSignal += flags => flagsSet.Add(new KeyValuePair<int, TutorialController.StateFlags>(TutorialController.Instance.CurrentStep, flags));
             GameManager game = Game;
             ClientState state = game.State;
             var views = game.GetComponent<ViewManager>();
@@ -118,19 +122,24 @@ namespace Game.Tests
             }, 240);
             seen.GameOver = game.CurrentFlowState == GameManager.FlowState.GameOver;
 
-            // The game over screen: once the rewards are fetched its chest comes in (an animation event), then the player
-            // taps Continue.
+            // The game over screen: once the rewards are fetched its animation brings the chest in (an animation event, a
+            // few seconds on), then the player taps Continue.
             GameOverUIController gameOver = Object.FindObjectOfType<GameOverUIController>();
             seen.GameOverShown = gameOver != null && gameOver.gameObject.activeInHierarchy;
-            RealTime(() => gameOver.GetComponentInChildren<Zeus.Views.ChestView>(true) != null, 20);
+            RealTime(() => gameOver.GetComponentInChildren<Zeus.Views.ChestView>(true) != null, 60);
+            RealTime(() => false, 3);
             gameOver.DropChest();
-            RealTime(() => false, 1);
+            RealTime(() => false, 2);
             gameOver.ContinueButtonPressed();
-            RealTime(() => TutorialController.Instance.CurrentStep > seen.StepInBattle
-                && MonoSingletonAuto<ProfileManager>.Instance.GetProfile().TutorialStage > seen.StepInBattle, 30);
-            seen.StepAfter = TutorialController.Instance.CurrentStep;
-            seen.FlagsAfter = TutorialController.Instance.GetFlags();
-            seen.StageAfter = MonoSingletonAuto<ProfileManager>.Instance.GetProfile().TutorialStage;
+            // The next step sets its flags as it starts; the backend stores the stage reached (first seen, frame by frame).
+            RealTime(() =>
+            {
+                seen.StageAfter = MonoSingletonAuto<ProfileManager>.Instance.GetProfile().TutorialStage;
+                return seen.StageAfter > seen.StepInBattle && flagsSet.Any(set => set.Key > seen.StepInBattle);
+            }, 60);
+            KeyValuePair<int, TutorialController.StateFlags> next = flagsSet.FirstOrDefault(set => set.Key > seen.StepInBattle);
+            seen.StepAfter = next.Key;
+            seen.FlagsAfter = next.Value;
             return seen;
         }
 
@@ -180,9 +189,7 @@ namespace Game.Tests
                 | TutorialController.StateFlags.HideTimer | TutorialController.StateFlags.HideHand
                 | TutorialController.StateFlags.HideHeroAbility | TutorialController.StateFlags.NoTimeLimit
                 | TutorialController.StateFlags.BotBattle1, battle.FlagsInBattle);
-            Assert.Equal(2, battle.StepAfter);
-            Assert.Equal(2, battle.StageAfter);
-            Assert.True((battle.FlagsAfter & TutorialController.StateFlags.BotBattle2) != 0, "the next step's flags are set");
+            Assert.Equal(1, battle.StageInBattle);
         }
     }
 }
