@@ -135,6 +135,11 @@ public class GameLaunchFlowController : MonoBehaviour
 		}
 		gameManagerInitialised = false;
 		isJoining = false;
+		Zeus.UI.UIManager uiManager = FindObjectOfType<Zeus.UI.UIManager>();
+		if (uiManager != null)
+		{
+			uiManager.ReturnFromGame();
+		}
 		StartCoroutine(UnloadBattle());
 	}
 
@@ -253,9 +258,13 @@ public class GameLaunchFlowController : MonoBehaviour
 		}
 		gameManager = null;
 
-		if (SceneManager.GetSceneByName(LauncherSceneName).isLoaded)
+		// Every launcher scene goes (the game over screen loads one more to reach this controller); this one ends the coroutine.
+		for (int i = SceneManager.sceneCount - 1; i >= 0; i--)
 		{
-			yield return SceneManager.UnloadSceneAsync(LauncherSceneName);
+			if (SceneManager.GetSceneAt(i).name == LauncherSceneName)
+			{
+				SceneManager.UnloadSceneAsync(SceneManager.GetSceneAt(i));
+			}
 		}
 	}
 

@@ -1,12 +1,15 @@
 // The scene table: which root objects each of the game's scenes holds, as the Unity scenes did. Scene 0 is "Boot",
-// 1 the frontend; "GameLauncher" and "Gameplay" are loaded additively for a battle. The prefabs the battle loads
-// by path (troops, towers, castles, missiles, arenas) are blank placeholders holding their view components.
+// 1 the frontend (the tutorial, the popups, the screens' UIManager, the top bar and the navbar); "GameLauncher" and
+// "Gameplay" are loaded additively for a battle. The frontend's screens are prefabs under "UIScreensTemp/"; the
+// prefabs the battle loads by path (troops, towers, castles, missiles, arenas) are blank placeholders holding their
+// view components.
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using Tutorial;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Zeus;
 using Zeus.Gameplay;
 using Zeus.UI;
@@ -27,7 +30,60 @@ namespace Player
             Resources.RegisterPrefab("Assets/Prefabs/Spells/Fireball", typeof(FireballSpellView));
             Resources.RegisterPrefab("Assets/Art/Realtime/Towers/Prefabs/", typeof(Zeus.Views.CogTurretView), typeof(Animator));
             Resources.RegisterPrefab("Chests/Prefabs/", typeof(Zeus.Views.ChestView), typeof(Animator));
+            // The frontend's screens, by the names UIManager shows them under.
             Resources.RegisterPrefab("UIScreensTemp/NewStartupUI", typeof(UI.Screens.StartupUI));
+            Resources.RegisterPrefab("UIScreensTemp/Store UI", typeof(StoreUI));
+            Resources.RegisterPrefab("UIScreensTemp/DeckSelectionUI", typeof(UI.Screens.DeckSelectionUI));
+            Resources.RegisterPrefab("UIScreensTemp/SocialTabs/FriendsScreenRoot", typeof(UI.Screens.SocialUI));
+            Resources.RegisterPrefab("UIScreensTemp/SocialTabs/EventsUI", typeof(EventsUI));
+
+            // The card art map holds no art, only its fallback (a blank sprite).
+            var cardSprites = ScriptableObject.CreateInstance<SpriteAtlasMap>();
+            SetField(cardSprites, "spriteKeys", new[] { "CardFallback" });
+            SetField(cardSprites, "spriteVals", new[] { Resources.Load<Sprite>("CardFallback") });
+            cardSprites.OnAfterDeserialize();
+            Resources.RegisterAsset(cardSprites);
+
+            // The store's currency items tell no chest's value.
+            Resources.Load<ItemRenderer>("StoreAssets/Prefabs/Item/Currency").ChestValueText = null;
+
+            // The social and events screens have four tabs each, with their sprites; the progress bars of their lists'
+            // items hold their parts.
+            foreach (string tabbed in new[] { "UIScreensTemp/SocialTabs/FriendsScreenRoot", "UIScreensTemp/SocialTabs/EventsUI" })
+            {
+                GameObject screen = Resources.Load<GameObject>(tabbed);
+                foreach (ProgressBar bar in screen.GetComponentsInChildren<ProgressBar>(true))
+                {
+                    Resources.WireBlankFields(bar);
+                }
+                var tabs = Enumerable.Range(0, 4).Select(i => new GameObject("Tab" + i).AddComponent<Image>()).ToArray();
+                foreach (Image tab in tabs)
+                {
+                    tab.transform.SetParent(screen.transform, false);
+                }
+                Component screenBase = screen.GetComponent<ScreenBase>();
+                SetField(screenBase, "Tabs", tabs);
+                SetField(screenBase, "InnactiveTabSprites", tabs.Select(tab => Resources.Load<Sprite>("TabInactive")).ToArray());
+                SetField(screenBase, "ActiveTabSprites", tabs.Select(tab => Resources.Load<Sprite>("TabActive")).ToArray());
+            }
+
+            // The events screen's shield chest quest shows no random reward.
+            var questPanel = Resources.Load<GameObject>("UIScreensTemp/SocialTabs/EventsUI").GetComponentInChildren<DailyQuestPanel>(true);
+            SetField(GetField(questPanel, "chestQuestItem"), "questRandomReward", null);
+
+            // The home screen: its first child is the main menu (the others are shown over it), whose battle button is "MainButton".
+            // Its news button's first child is the button's badge; the tutorial's progress bar has its animator.
+            GameObject home = Resources.Load<GameObject>("UIScreensTemp/NewStartupUI");
+            var startup = home.GetComponent<UI.Screens.StartupUI>();
+            var menu = new GameObject("MainMenu");
+            menu.transform.SetParent(home.transform, false);
+            foreach (Transform child in home.transform.Cast<Transform>().Where(child => child != menu.transform).ToArray())
+            {
+                child.SetParent(menu.transform, false);
+            }
+            startup.BattleButton.name = "MainButton";
+            startup.tutorialProgressController.gameObject.AddComponent<Animator>();
+            Badge(((Component)GetField(startup, "newsButton")).gameObject, "Badge");
 
             // The enemy's castle prefab is the one on the second player's side of the field.
             SetField(Resources.Load<GameObject>("LevelParts/Castle - Enemy").GetComponent<SimCastleView>(), "isSecondPlayer", true);
@@ -51,8 +107,49 @@ namespace Player
                 controller.tutorialUIObject = tutorialUI.gameObject;
                 tutorial.SetActive(true);
 
-                new GameObject("PopupManager").AddComponent<PopupManager>();
-                new GameObject("UIManager").AddComponent<UIManager>();
+                // The popups' darkening overlay: a tap on it is a tap outside the open popup.
+                var popups = new GameObject("PopupManager").AddComponent<PopupManager>();
+                popups.Overlay = new GameObject("Overlay");
+                popups.Overlay.transform.SetParent(popups.transform, false);
+                popups.Overlay.SetActive(false);
+                popups.Overlay.AddComponent<Button>().onClick.AddListener(() => popups.CurrentPopup.OverlayPressed());
+                var uiManager = new GameObject("UIManager").AddComponent<UIManager>();
+
+                // The top bar: the player's gold, gems, trophies, name and avatar.
+                var topBar = new GameObject("GlobalMenu");
+                topBar.AddComponent<Canvas>();
+                var globalMenu = topBar.AddComponent<GlobalMenuController>();
+                globalMenu.uiManager = uiManager;
+                SetField(globalMenu, "newsButton", BadgedButton<NewsButtonController>(topBar, "NewsButton"));
+                SetField(globalMenu, "achievementButton", BadgedButton<AchievementButtonController>(topBar, "AchievementButton"));
+                Resources.WireBlankFields(globalMenu);
+
+                // The navbar: a button for each top-level screen, in the order its code counts them; badges on the buttons.
+                var navbarObject = new GameObject("Navbar");
+                navbarObject.AddComponent<CanvasGroup>();
+                var navbar = navbarObject.AddComponent<NavbarController>();
+                navbar.uiManager = uiManager;
+                uiManager.Navbar = navbarObject;
+                var items = new[] { "Shop", "Deck", "Home", "Social", "Event" };
+                var screens = new[] { "Store UI", "DeckSelectionUI", UIManager.HomeScreenName, "SocialTabs/FriendsScreenRoot", "SocialTabs/EventsUI" };
+                var buttons = new GameObject[items.Length];
+                for (int i = 0; i < items.Length; i++)
+                {
+                    buttons[i] = new GameObject(items[i]);
+                    buttons[i].transform.SetParent(navbarObject.transform, false);
+                    var button = buttons[i].AddComponent<Button>();
+                    button.targetGraphic = buttons[i].AddComponent<Image>();
+                    new GameObject("Image").AddComponent<Image>().transform.SetParent(buttons[i].transform, false);
+                    string screen = screens[i];
+                    button.onClick.AddListener(() => navbar.Navigate(screen));
+                }
+                buttons[2].tag = "DefaultButton";
+                navbar.DeckNewIcon = Badge(buttons[1], "NewIcon");
+                navbar.DeckUpgradeIcon = Badge(buttons[1], "UpgradeIcon");
+                navbar.ShopNotificationIcon = Badge(buttons[0], "NotificationIcon");
+                navbar.SocialNotificationIcon = Badge(buttons[3], "NotificationIcon");
+                navbar.CardStreamDestination = buttons[1].transform;
+                navbar.NotificationBadges = new GameObject[0];
             });
 
             SceneManager.RegisterScene("GameLauncher", () =>
@@ -134,6 +231,30 @@ namespace Player
                     root.SetActive(true);
                 }
             });
+        }
+
+        /// <summary>A button's badge, with its count.</summary>
+        private static GameObject Badge(GameObject button, string name)
+        {
+            var badge = new GameObject(name);
+            badge.transform.SetParent(button.transform, false);
+            new GameObject("Count").AddComponent<TMPro.TextMeshProUGUI>().transform.SetParent(badge.transform, false);
+            return badge;
+        }
+
+        /// <summary>A button whose first child is its badge.</summary>
+        private static T BadgedButton<T>(GameObject parent, string name) where T : Component
+        {
+            var button = new GameObject(name);
+            button.transform.SetParent(parent.transform, false);
+            Badge(button, "Badge");
+            return button.AddComponent<T>();
+        }
+
+        /// <summary>A serialized field's value, as the scene or prefab file holds it.</summary>
+        private static object GetField(object target, string field)
+        {
+            return target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
         }
 
         /// <summary>Sets a serialized field that the scene or prefab file would set.</summary>

@@ -3,7 +3,7 @@
 // are remapped to the clone's, plain [Serializable] values are copied, other references are shared. Blank
 // placeholders (what Resources.Load gives for prefabs) get their serialized UnityEngine.Object fields filled with
 // blank child objects, as a prefab's wiring would; a field named as a prefab ("...Prefab") gets a blank prefab of its
-// own, outside every scene, as an asset reference would.
+// own, outside every scene, as an asset reference would; a field of an asset type registered with Resources gets that asset.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -321,6 +321,7 @@ namespace UnityEngine
             if (typeof(ScriptableObject).IsAssignableFrom(ft))
             {
                 if (ft.IsAbstract || path.Contains(ft)) return null;
+                if (Resources.RegisteredAsset(ft) != null) return Resources.RegisteredAsset(ft);
                 ScriptableObject so = ScriptableObject.CreateInstance(ft);
                 if (so == null) return null;
                 so.name = name;

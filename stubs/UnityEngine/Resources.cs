@@ -14,6 +14,7 @@ namespace UnityEngine
     {
         private static readonly Dictionary<string, Object> cache = new Dictionary<string, Object>();
         private static readonly List<KeyValuePair<string, Type[]>> prefabTable = new List<KeyValuePair<string, Type[]>>();
+        private static readonly Dictionary<Type, ScriptableObject> assets = new Dictionary<Type, ScriptableObject>();
 
         /// <summary>Stand-in only, the prefab data the engine would hold: a GameObject loaded from a path that starts
         /// with pathPrefix is a blank placeholder holding these components (fields wired as for any placeholder).
@@ -22,6 +23,18 @@ namespace UnityEngine
         {
             prefabTable.Insert(0, new KeyValuePair<string, Type[]>(pathPrefix, components ?? new Type[0]));
             cache.Clear();
+        }
+
+        /// <summary>Stand-in only, an asset the prefabs' data would reference: a placeholder's empty field of this
+        /// asset's type is wired to it (instead of a blank one). For the Player's scene table and tests.</summary>
+        public static void RegisterAsset(ScriptableObject asset)
+        {
+            assets[asset.GetType()] = asset;
+        }
+
+        internal static ScriptableObject RegisteredAsset(Type type)
+        {
+            return assets.TryGetValue(type, out ScriptableObject asset) ? asset : null;
         }
 
         /// <summary>Stand-in only: the components registered for a prefab path (null: none).</summary>

@@ -1,8 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Tutorial;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
 using Xunit;
 using Zeus;
 using Zeus.Gameplay;
@@ -22,6 +24,7 @@ namespace Game.Tests
     public class TutorialTests
     {
         private static Battle battle;
+        private static bool played;
 
         private sealed class Battle
         {
@@ -42,12 +45,25 @@ namespace Game.Tests
             public int StepAfter;
             public TutorialController.StateFlags FlagsAfter;
             public int StageAfter;
+            public bool BattleScenesGone;
+            public string ScreenAfter;
+            public string GoldShown;
         }
 
         public TutorialTests(BootFixture boot)
         {
             Assert.True(boot.Booted, "the game booted");
-            battle = battle ?? Play();
+            PlayOnce();
+        }
+
+        /// <summary>Plays the tutorial's first battle through to the home screen, once for all the tests that need it.</summary>
+        internal static void PlayOnce()
+        {
+            if (!played)
+            {
+                played = true;
+                battle = Play();
+            }
         }
 
         private static GameManager Game => Object.FindObjectOfType<GameManager>();
@@ -140,24 +156,37 @@ namespace Game.Tests
             KeyValuePair<int, TutorialController.StateFlags> next = flagsSet.FirstOrDefault(set => set.Key > seen.StepInBattle);
             seen.StepAfter = next.Key;
             seen.FlagsAfter = next.Value;
+
+            // The battle's scenes go and the frontend comes in, from the home screen.
+            var ui = Object.FindObjectOfType<Zeus.UI.UIManager>();
+            RealTime(() => ui.currentScreen == Zeus.UI.UIManager.HomeScreenName && !ui.isLoadingScreen(), 30);
+            seen.ScreenAfter = ui.currentScreen;
+            seen.BattleScenesGone = !SceneManager.GetSceneByName("Gameplay").isLoaded && !SceneManager.GetSceneByName("GameLauncher").isLoaded;
+            seen.GoldShown = Object.FindObjectOfType<GlobalMenuController>().GoldValue.text;
             return seen;
         }
 
         /// <summary>
         /// What a player's taps do when the tutorial points at a card of the hand (its pointer drags a copy of it): that
-        /// card, then the middle of the lane (the step snaps it where it wants it).
+        /// card, then the middle of the lane (the step snaps it where it wants it). When it points at none and no guard
+        /// covers the hand, the player plays the first troop of the hand they can afford, on their side.
         /// </summary>
         private static void PlayThePointedCard()
         {
             TutorialPointer pointer = Object.FindObjectsOfType<TutorialPointer>().FirstOrDefault(p => p.DraggedCard != null);
-            UnitSelectionButton card = pointer == null ? null : pointer.DraggedCard.GetComponentInParent<UnitSelectionButton>();
+            Zeus.UI.GameplayUI hud = Object.FindObjectOfType<Zeus.UI.GameplayUI>();
+            bool guarded = new[] { "cardButtonGuard", "bottom3CardGuard", "bottom1CardGuard", "top3CardGuard" }
+                .Any(guard => ((GameObject)typeof(Zeus.UI.GameplayUI).GetField(guard, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(hud)).activeSelf);
+            UnitSelectionButton card = pointer != null ? pointer.DraggedCard.GetComponentInParent<UnitSelectionButton>()
+                : guarded ? null : Object.FindObjectsOfType<UnitSelectionButton>().FirstOrDefault(c => c.Card != null && c.Card.CardType == Zeus.Simulation.CardData.Type.Troop && Game.State.CanAffordCard(c.Card.Cost));
             Lane lane = Object.FindObjectOfType<Lane>();
             if (card == null || lane == null || !Game.State.CanAffordCard(card.Card.Cost))
             {
                 return;
             }
             card.OnClick();
-            var tap = new PointerEventData(EventSystem.current) { position = new Vector2(Screen.width / 2f, Screen.height / 2f) };
+            // A card of the player's own choosing goes on the player's side of the lane.
+            var tap = new PointerEventData(EventSystem.current) { position = new Vector2(Screen.width * (pointer != null ? 0.5f : 0.3f), Screen.height / 2f) };
             lane.OnPointerDown(tap);
             lane.OnPointerClick(tap);
         }
@@ -190,6 +219,18 @@ namespace Game.Tests
                 | TutorialController.StateFlags.HideHeroAbility | TutorialController.StateFlags.NoTimeLimit
                 | TutorialController.StateFlags.BotBattle1, battle.FlagsInBattle);
             Assert.Equal(1, battle.StageInBattle);
+            // After Continue: the next step, stored by the backend.
+            Assert.Equal(2, battle.StepAfter);
+            Assert.Equal(2, battle.StageAfter);
+            Assert.True((battle.FlagsAfter & TutorialController.StateFlags.BotBattle2) != 0, "the next step's flags are set");
+        }
+
+        [Fact]
+        public void ContinueLeavesTheBattleForTheHomeScreenWithTheTopBar()
+        {
+            Assert.True(battle.BattleScenesGone, "the battle's scenes are unloaded");
+            Assert.Equal("NewStartupUI", battle.ScreenAfter);
+            Assert.Equal(LocalisationManager.Instance.FormatIntToString(MonoSingletonAuto<ProfileManager>.Instance.FetchCurrencyStats().Gold), battle.GoldShown);
         }
     }
 }

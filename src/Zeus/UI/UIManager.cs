@@ -32,7 +32,7 @@ namespace Zeus.UI
 		public UIState state = new UIState();
 
 		/// <summary>The name of the screen shown (or being shown).</summary>
-		public string currentScreen;
+		public string currentScreen = string.Empty;
 
 		/// <summary>The parent of the screens, popups and tutorial overlays; the manager's own transform when not set.</summary>
 		public Transform UIRoot;
@@ -101,7 +101,33 @@ namespace Zeus.UI
 
 		private IEnumerator Start()
 		{
-			// Let the tutorial's first step set its flags before choosing what to show.
+			if (Navbar != null)
+			{
+				Navbar.GetComponent<NavbarController>().Setup();
+			}
+			yield return EnterFrontend();
+		}
+
+		/// <summary>Back from a battle: once its scenes have gone, the frontend comes in again from the first screen.</summary>
+		public void ReturnFromGame()
+		{
+			StartCoroutine(ReturnFromGameRoutine());
+		}
+
+		private IEnumerator ReturnFromGameRoutine()
+		{
+			while (SceneManager.GetSceneByName("Gameplay").isLoaded || SceneManager.GetSceneByName("GameLauncher").isLoaded)
+			{
+				yield return null;
+			}
+			currentScreen = string.Empty;
+			history.Clear();
+			yield return EnterFrontend();
+		}
+
+		private IEnumerator EnterFrontend()
+		{
+			// Let the tutorial's step set its flags before choosing what to show.
 			yield return null;
 
 			TutorialController tutorial = TutorialController.Instance;
@@ -187,10 +213,6 @@ namespace Zeus.UI
 			if (ProfileManager.ValidInstance())
 			{
 				state.UserProfile = ProfileManager.Instance.GetProfile();
-			}
-			if (currentScreenObject != null)
-			{
-				currentScreenObject.RequestProfileUpdate();
 			}
 		}
 
