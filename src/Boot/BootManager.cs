@@ -109,6 +109,7 @@ namespace Boot
 
 			MetaConstsManager.ConcreteABTests();
 			logger.InfoFormat("[Boot] loaded: {0}", string.Join(", ", tasks.Select(t => t.Name).ToArray()));
+			MonoSingletonAuto<Analytics>.Instance.StartSession(true);
 			IsBooted = true;
 
 			AssetBundleManager.Instance.StartDownloadingManifest();

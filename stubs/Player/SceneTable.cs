@@ -72,7 +72,8 @@ namespace Player
             SetField(GetField(questPanel, "chestQuestItem"), "questRandomReward", null);
 
             // The home screen: its first child is the main menu (the others are shown over it), whose battle button is "MainButton".
-            // Its news button's first child is the button's badge; the tutorial's progress bar has its animator.
+            // Its news button's first child is the button's badge; the tutorial's progress bar has its animator. Its four
+            // chest slots are buttons, whose chest and its tap have their animators.
             GameObject home = Resources.Load<GameObject>("UIScreensTemp/NewStartupUI");
             var startup = home.GetComponent<UI.Screens.StartupUI>();
             var menu = new GameObject("MainMenu");
@@ -82,6 +83,7 @@ namespace Player
                 child.SetParent(menu.transform, false);
             }
             startup.BattleButton.name = "MainButton";
+            startup.RegularChests = Enumerable.Range(1, 4).Select(slot => ChestSlot(menu, "Chest" + slot)).ToArray();
             startup.tutorialProgressController.gameObject.AddComponent<Animator>();
             Badge(((Component)GetField(startup, "newsButton")).gameObject, "Badge");
 
@@ -249,6 +251,19 @@ namespace Player
             button.transform.SetParent(parent.transform, false);
             Badge(button, "Badge");
             return button.AddComponent<T>();
+        }
+
+        /// <summary>A chest slot of the home screen.</summary>
+        private static RegularChestController ChestSlot(GameObject parent, string name)
+        {
+            var slot = new GameObject(name);
+            slot.transform.SetParent(parent.transform, false);
+            slot.AddComponent<Button>();
+            var chest = slot.AddComponent<RegularChestController>();
+            Resources.WireBlankFields(chest);
+            chest.TopBarUnlockImage.AddComponent<Animator>();
+            chest.ChestIconAttachPoint.gameObject.AddComponent<Animator>();
+            return chest;
         }
 
         /// <summary>A serialized field's value, as the scene or prefab file holds it.</summary>

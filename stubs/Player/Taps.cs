@@ -52,7 +52,7 @@ namespace Player
             }
             catch (Exception e)
             {
-                Console.WriteLine("error: " + e.Message);
+                Console.WriteLine("error: " + (e is TargetInvocationException ? e.InnerException : e.Message));
                 return 0;
             }
         }

@@ -175,7 +175,7 @@ namespace Game.Tests
         {
             TutorialPointer pointer = Object.FindObjectsOfType<TutorialPointer>().FirstOrDefault(p => p.DraggedCard != null);
             Zeus.UI.GameplayUI hud = Object.FindObjectOfType<Zeus.UI.GameplayUI>();
-            bool guarded = new[] { "cardButtonGuard", "bottom3CardGuard", "bottom1CardGuard", "top3CardGuard" }
+            bool guarded = hud == null || new[] { "cardButtonGuard", "bottom3CardGuard", "bottom1CardGuard", "top3CardGuard" }
                 .Any(guard => ((GameObject)typeof(Zeus.UI.GameplayUI).GetField(guard, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(hud)).activeSelf);
             UnitSelectionButton card = pointer != null ? pointer.DraggedCard.GetComponentInParent<UnitSelectionButton>()
                 : guarded ? null : Object.FindObjectsOfType<UnitSelectionButton>().FirstOrDefault(c => c.Card != null && c.Card.CardType == Zeus.Simulation.CardData.Type.Troop && Game.State.CanAffordCard(c.Card.Cost));
