@@ -321,8 +321,9 @@ namespace UnityEngine
             if (typeof(ScriptableObject).IsAssignableFrom(ft))
             {
                 if (ft.IsAbstract || path.Contains(ft)) return null;
-                if (Resources.RegisteredAsset(ft) != null) return Resources.RegisteredAsset(ft);
-                ScriptableObject so = ScriptableObject.CreateInstance(ft);
+                ScriptableObject so = Resources.RegisteredAsset(ft);
+                if (so != null) return so;
+                so = ScriptableObject.CreateInstance(ft);
                 if (so == null) return null;
                 so.name = name;
                 path.Add(ft);
