@@ -478,8 +478,8 @@ namespace Player
             return card == null ? 0 : (long)card["Value"];
         }
 
-        // "friendlyID" or "friendlyID:amount": counted goods (commodities, trophies) add to their one card; chests
-        // are one card each; other cards add to the held card of that friendly id or come as a new one.
+        // "friendlyID" or "friendlyID:amount": counted goods (commodities, trophies) add to their one card; a chest
+        // to unlock is one card each; other cards add to the held card of that friendly id or come as a new one.
         private void Give(Account player, string friendlyID, Result result)
         {
             string[] parts = friendlyID.Split(':');
@@ -489,13 +489,23 @@ namespace Player
 
             if (cardType == "chest")
             {
+                // a chest of its opened kind (bought, a quest's, a season's) opens at once: its cards are the reward
+                bool opens = string.IsNullOrEmpty((string)Definition(fid)?["levelUpID"]);
                 for (long i = 0; i < amount; i++)
                 {
+                    if (opens)
+                    {
+                        OpenChest(player, fid, result);
+                        continue;
+                    }
                     JsonObject chest = NewCard(player, fid, 1);
                     CardList(player, cardType).Add(chest);
                     result?.NewCard(chest);
                 }
-                result?.Reward(fid + (amount > 1 ? ":" + amount : ""));
+                if (!opens)
+                {
+                    result?.Reward(fid + (amount > 1 ? ":" + amount : ""));
+                }
                 return;
             }
 

@@ -349,7 +349,8 @@ namespace Player
             result.Note("opened " + fid);
         }
 
-        // Opening a held chest: when it has unlocked, or at once for gems (skip).
+        // A held chest: a locked one starts unlocking; one whose unlocking is over, or one of the kind that opens at
+        // once, opens; for gems (skip) one opens before its time.
         private void PullRegularGacha(Account player, string iid, bool skip, Result result)
         {
             JsonObject chest = FindCard(player, iid);
@@ -359,23 +360,32 @@ namespace Player
             }
             long now = NowSeconds();
             JsonObject def = Definition((string)chest["FID"]);
-            // a chest whose kind takes no time to unlock opens at once; another once its unlocking is over
-            bool ready = chest["LevelUpTime"] != null ? (long)chest["LevelUpTime"] <= now : Int(def?["levelUpTime"], 3600) == 0;
-            if (!ready)
+            string opened = (string)def?["levelUpID"];
+            bool ready = string.IsNullOrEmpty(opened) || (chest["LevelUpTime"] != null && (long)chest["LevelUpTime"] <= now);
+            if (!ready && !skip)
             {
-                if (!skip)
+                if (chest["LevelUpTime"] != null)
                 {
                     throw new Refusal("GracefulFail", "chestLocked", iid);
                 }
-                long seconds = chest["LevelUpTime"] != null ? (long)chest["LevelUpTime"] - now : Int(def?["levelUpTime"], 3600);
-                long gems = Math.Max(1, (seconds + 599) / 600);
+                chest["LevelUpTime"] = now + Int(def["levelUpTime"]);
+                result.Note(chest["FID"] + " unlocking");
+                return;
+            }
+            if (!ready)
+            {
+                long seconds = chest["LevelUpTime"] != null ? (long)chest["LevelUpTime"] - now : Int(def["levelUpTime"]);
+                // a gem for each started ten minutes (Tweaks' minutesPerGemConversion)
+                long gems = (seconds + 599) / 600;
                 Take(player, "commodityGem:" + gems);
                 result.Note("skipped for " + gems + " gems");
             }
             RemoveCard(player, chest);
-            OpenChest(player, (string)chest["FID"], result);
+            OpenChest(player, string.IsNullOrEmpty(opened) ? (string)chest["FID"] : opened, result);
         }
 
+        // The gold and cards of a chest's opened kind: its guaranteed rares, epics and mythics, the rest from every
+        // troop and spell card of its arena.
         private void OpenChest(Account player, string chestFID, Result result)
         {
             JsonObject def = Definition(chestFID);
@@ -384,18 +394,31 @@ namespace Player
             int cards = Int(def?["totalCards"], 3);
             Give(player, "commodityGold:" + random.Next(minGold, maxGold + 1), result);
 
-            List<string> pool = Catalogue().Values
-                .Where(d => (string)d["cardType"] == "creep")
-                .Select(d => (string)d["friendlyID"])
-                .Where(f => f.EndsWith("_0", StringComparison.Ordinal))
+            List<JsonObject> pool = Catalogue().Values
+                .Where(d => (string)d["cardType"] == "creep" && ((string)d["friendlyID"]).EndsWith("_0", StringComparison.Ordinal))
+                .Where(d => Int(d["discoveryArena"]) <= Int(def?["arena"]))
                 .ToList();
-            for (int i = 0; i < cards && pool.Count > 0; i++)
+            var drawn = new List<string>();
+            foreach (var guaranteed in new[] { ("rare", "guaranteedRares"), ("epic", "guaranteedEpics"), ("mythic", "guaranteedMythics") })
             {
-                Give(player, pool[random.Next(pool.Count)], result);
+                List<JsonObject> ofRarity = pool.Where(d => (string)d["rarity"] == guaranteed.Item1).ToList();
+                for (int i = 0; i < Int(def?[guaranteed.Item2]) && ofRarity.Count > 0 && drawn.Count < cards; i++)
+                {
+                    drawn.Add((string)ofRarity[random.Next(ofRarity.Count)]["friendlyID"]);
+                }
             }
+            while (drawn.Count < cards && pool.Count > 0)
+            {
+                drawn.Add((string)pool[random.Next(pool.Count)]["friendlyID"]);
+            }
+            foreach (var card in drawn.GroupBy(f => f))
+            {
+                Give(player, card.Key + ":" + card.Count(), result);
+            }
+            result?.Note("opened " + chestFID);
         }
 
-        // A chest starts unlocking; another card pays its levelUpCost and becomes its levelUpID.
+        // A card pays its levelUpCost and becomes its levelUpID.
         private void LevelUp(Account player, string iid, Result result)
         {
             JsonObject card = FindCard(player, iid);
@@ -405,21 +428,6 @@ namespace Player
             }
             string fid = (string)card["FID"];
             JsonObject def = Definition(fid);
-            if (CardType(fid) == "chest")
-            {
-                if (card["LevelUpTime"] != null || Int(def?["levelUpTime"], 3600) == 0)
-                {
-                    throw new Refusal("GracefulFail", "alreadyUnlocking", iid);
-                }
-                card["LevelUpTime"] = NowSeconds() + Int(def?["levelUpTime"], 3600);
-                if (!string.IsNullOrEmpty((string)def?["levelUpID"]))
-                {
-                    // the unlocking chest is its unlocked kind, ready at LevelUpTime
-                    card["FID"] = (string)def["levelUpID"];
-                }
-                result.Note(fid + " unlocking");
-                return;
-            }
             string next = def == null ? null : (string)def["levelUpID"];
             if (string.IsNullOrEmpty(next))
             {

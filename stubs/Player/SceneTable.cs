@@ -36,6 +36,7 @@ namespace Player
             Resources.RegisterPrefab("UIScreensTemp/DeckSelectionUI", typeof(UI.Screens.DeckSelectionUI));
             Resources.RegisterPrefab("UIScreensTemp/SocialTabs/FriendsScreenRoot", typeof(UI.Screens.SocialUI));
             Resources.RegisterPrefab("UIScreensTemp/SocialTabs/EventsUI", typeof(EventsUI));
+            Resources.RegisterPrefab("UIScreensTemp/GachaScreenUI", typeof(Zeus.UI.GachaScreenUI));
 
             // The card art map holds no art, only its fallback (a blank sprite).
             var cardSprites = ScriptableObject.CreateInstance<SpriteAtlasMap>();
@@ -44,8 +45,15 @@ namespace Player
             cardSprites.OnAfterDeserialize();
             Resources.RegisterAsset(cardSprites);
 
-            // The store's currency items tell no chest's value.
+            // The store's currency items tell no chest's value; an item's added value sits in a badge of its own.
             Resources.Load<ItemRenderer>("StoreAssets/Prefabs/Item/Currency").ChestValueText = null;
+            foreach (string style in new[] { "Currency", "ChestItem" })
+            {
+                var item = Resources.Load<ItemRenderer>("StoreAssets/Prefabs/Item/" + style);
+                var badge = new GameObject("AddedValueBadge");
+                badge.transform.SetParent(item.transform, false);
+                item.AddedValue.transform.SetParent(badge.transform, false);
+            }
 
             // The social and events screens have four tabs each, with their sprites; the progress bars of their lists'
             // items hold their parts.
@@ -86,6 +94,12 @@ namespace Player
             startup.RegularChests = Enumerable.Range(1, 4).Select(slot => ChestSlot(menu, "Chest" + slot)).ToArray();
             startup.tutorialProgressController.gameObject.AddComponent<Animator>();
             Badge(((Component)GetField(startup, "newsButton")).gameObject, "Badge");
+
+            // The gacha screen's summary shows each card drawn as the deck's card, with the animator of its summary.
+            var chestViewer = Resources.Load<GameObject>("UIScreensTemp/GachaScreenUI").GetComponentInChildren<ChestViewerUI>(true);
+            var deckCard = Resources.Load<UI.DeckCardController>("UIScreensTemp/DeckCard").gameObject;
+            deckCard.AddComponent<Animator>();
+            SetField(GetField(chestViewer, "cardPrefabLink"), "prefabLink", deckCard);
 
             // The enemy's castle prefab is the one on the second player's side of the field.
             SetField(Resources.Load<GameObject>("LevelParts/Castle - Enemy").GetComponent<SimCastleView>(), "isSecondPlayer", true);

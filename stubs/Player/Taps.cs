@@ -71,10 +71,10 @@ namespace Player
             return words[index];
         }
 
-        /// <summary>The active object at a path of names from a root object, e.g. "UIRoot/Home/PlayButton".</summary>
+        /// <summary>The active object at a path of names from a root object, e.g. "UIRoot/Home/PlayButton" (a space as %20).</summary>
         private static GameObject Find(string path)
         {
-            string[] names = path.Split('/');
+            string[] names = Uri.UnescapeDataString(path).Split('/');
             foreach (GameObject root in SceneManager.GetAllRootGameObjects())
             {
                 if (root.name != names[0] || !root.activeInHierarchy)

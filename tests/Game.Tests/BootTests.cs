@@ -26,6 +26,7 @@ namespace Game.Tests
         public readonly Backend Backend;
         public readonly bool Booted;
         public readonly int TutorialStageAtBoot;
+        public readonly ILookup<string, long> HeldAtBoot;
 
         public BootFixture()
         {
@@ -44,6 +45,10 @@ namespace Game.Tests
             SceneManager.LoadScene(0);
             Booted = BootTests.Pump(() => BootManager.IsBooted, 30);
             TutorialStageAtBoot = MonoSingletonAuto<ProfileManager>.Instance.GetProfile().TutorialStage;
+            // what the new player holds at the boot, before the tests that follow spend and win
+            HeldAtBoot = JsonDocument.Parse(File.ReadAllText(Path.Combine(DataDir, "Backend.json"))).RootElement.GetProperty("NewPlayer").GetProperty("Cards")
+                .EnumerateArray().Select(c => c.GetString().Split(':')[0]).Distinct()
+                .SelectMany(fid => MonoSingletonAuto<ProfileManager>.Instance.GetFriendlyCards(fid)).ToLookup(c => c.FID, c => c.Value);
         }
 
         /// <summary>
@@ -179,11 +184,11 @@ namespace Game.Tests
             foreach (string card in newPlayer.GetProperty("Cards").EnumerateArray().Select(c => c.GetString()))
             {
                 string[] parts = card.Split(':');
-                var held = Profile.GetFriendlyCards(parts[0]).ToList();
+                var held = boot.HeldAtBoot[parts[0]].ToList();
                 Assert.True(held.Count == 1, "the new player holds " + card);
                 if (parts.Length > 1)
                 {
-                    Assert.Equal(long.Parse(parts[1]), held[0].Value);
+                    Assert.Equal(long.Parse(parts[1]), held[0]);
                 }
             }
 

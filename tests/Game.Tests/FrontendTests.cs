@@ -17,10 +17,17 @@ namespace Game.Tests
 
         public FrontendTests(BootFixture boot)
         {
+            ui = AtHome(boot);
+        }
+
+        /// <summary>Has the tutorial's first battle played (once) and runs frames until the home screen is shown; gives UIManager.</summary>
+        internal static UIManager AtHome(BootFixture boot)
+        {
             Assert.True(boot.Booted, "the game booted");
             TutorialTests.PlayOnce();
-            ui = Object.FindObjectOfType<UIManager>();
+            var ui = Object.FindObjectOfType<UIManager>();
             Assert.True(BootTests.Pump(() => ui.currentScreen == UIManager.HomeScreenName && !ui.isLoadingScreen()), "the home screen is shown");
+            return ui;
         }
 
         /// <summary>Runs frames until the named screen is shown and the one before it gone; gives the screen.</summary>
