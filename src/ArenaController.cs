@@ -78,7 +78,8 @@ public class ArenaController
             var arena = ScriptableObject.CreateInstance<ArenaDefinition>();
             arena.name = "Arena" + index;
             arena.index = index;
-            arena.rank = index;
+            // Arena 0 is the training ground; the ladder's first arena is open from rank 0 (the tutorial unlocks arena 2 first).
+            arena.rank = System.Math.Max(0, index - 1);
             arena.isVisible = true;
             made.Add(arena);
         }

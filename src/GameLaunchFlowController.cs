@@ -82,19 +82,24 @@ public class GameLaunchFlowController : MonoBehaviour
 	/// <summary>A battle on the realtime game server at the debug settings' address (host:port).</summary>
 	public void JoinGame(int arenaIndex)
 	{
+		Join(Data.DataStore.Instance.DebugSettings.RealtimeServerAddress, arenaIndex);
+	}
+
+	/// <summary>A battle found by the matchmaker; the stand-in servers have no matchmaker: the game server of the server settings is joined directly.</summary>
+	public void JoinMatchmaking(int arenaIndex)
+	{
+		Join(MonoSingletonAuto<ServerDataManager>.Instance.GameServerAddress(), arenaIndex);
+	}
+
+	private void Join(string address, int arenaIndex)
+	{
 		if (isJoining)
 		{
 			return;
 		}
 		isTutorial = false;
 		this.arenaIndex = arenaIndex;
-		StartCoroutine(LaunchGame(() => new ServerConnection(), Data.DataStore.Instance.DebugSettings.RealtimeServerAddress, arenaIndex));
-	}
-
-	/// <summary>A battle found by the matchmaker; the stand-in servers have no matchmaker: the game server is joined directly.</summary>
-	public void JoinMatchmaking(int arenaIndex)
-	{
-		JoinGame(arenaIndex);
+		StartCoroutine(LaunchGame(() => new ServerConnection(), address, arenaIndex));
 	}
 
 	/// <summary>The player gave up waiting for a match.</summary>
@@ -241,10 +246,16 @@ public class GameLaunchFlowController : MonoBehaviour
 		if (isPreloadComplete && connection != null)
 		{
 			isPreloadComplete = false;
-			// No matchmaking screen leaves before the tutorial's battle (UIExited): the battle comes in now.
+			// No matchmaking screen leaves before the tutorial's battle (UIExited): the battle comes in now. Another
+			// battle comes in once the matchmaking screen has left (its exit animation's end calls UIExited).
+			MatchmakingUIController matchmaking = FindObjectOfType<MatchmakingUIController>();
 			if (isTutorial)
 			{
 				gameManager.BringInIntro(false);
+			}
+			else if (matchmaking != null)
+			{
+				matchmaking.StartExit();
 			}
 			connection.InformPreloadComplete();
 		}

@@ -71,6 +71,7 @@ public class ProfileManager : MonoSingletonAuto<ProfileManager>
         server.RegisterResponseHandler("LBPersonal", ApplyPersonalLeaderboard);
         server.RegisterResponseHandler("CartelOverviews", ApplyCartelOverviews);
         server.RegisterResponseHandler("ProfilePeek", ApplyProfilePeek);
+        server.RegisterResponseHandler("BlackMarket", line => BlackMarketManager.Instance.BlackMarketData = JsonMapper.ToObject<BlackMarketData>(line.ToJson()));
     }
 
     //==================================================================================

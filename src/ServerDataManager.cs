@@ -50,6 +50,8 @@ public class ServerDataManager : MonoSingletonAuto<ServerDataManager>
     {
         public string BackendHost;
         public int BackendPort;
+        public string GameServerHost;
+        public int GameServerPort;
         public int RequestRetries = 3;
         public float RetryDelaySeconds = 1.0f;
         public int TimeoutSeconds = 10;
@@ -609,6 +611,13 @@ public class ServerDataManager : MonoSingletonAuto<ServerDataManager>
     //==================================================================================
     // Settings
     //==================================================================================
+    // The realtime game server's "host:port" from the ServerSettings data file (empty when it is missing).
+    public string GameServerAddress()
+    {
+        ServerSettings s = Settings();
+        return s == null ? string.Empty : s.GameServerHost + ":" + s.GameServerPort;
+    }
+
     // The backend's address and how hard to try, from the ServerSettings data file; null when it is missing.
     private ServerSettings Settings()
     {

@@ -110,6 +110,7 @@ namespace Boot
 			MetaConstsManager.ConcreteABTests();
 			logger.InfoFormat("[Boot] loaded: {0}", string.Join(", ", tasks.Select(t => t.Name).ToArray()));
 			MonoSingletonAuto<Analytics>.Instance.StartSession(true);
+			BlackMarketManager.Instance.LoadBlackMarket();
 			IsBooted = true;
 
 			AssetBundleManager.Instance.StartDownloadingManifest();

@@ -537,7 +537,7 @@ namespace Player
                 }
                 player.State["BlackMarket"] = offers;
             }
-            return new JsonObject { ["BonusItem"] = null, ["Offers"] = player.State["BlackMarket"].DeepClone() };
+            return new JsonObject { ["BonusItem"] = starting["BlackMarketBonus"]?.DeepClone(), ["Offers"] = player.State["BlackMarket"].DeepClone() };
         }
 
         private void PurchaseBlackMarketItem(Account player, int slot, Result result)
@@ -563,6 +563,28 @@ namespace Player
             offer["PurchasedCount"] = Int(offer["PurchasedCount"]) + 1;
             result.Line("BlackMarketUpdate", new JsonObject { ["UpdatedOffer"] = offer.DeepClone(), ["BonusItem"] = null });
             result.Note("black market slot " + slot + " for " + currency + ":" + cost);
+        }
+
+        //==================================================================================
+        // A match's result, from the game server stand-in: the rewards of data/Backend.json's MatchRewards
+        //==================================================================================
+        public void MatchResult(string uid, string result)
+        {
+            lock (gate)
+            {
+                Account player = Load(uid);
+                if (player == null)
+                {
+                    Log("match result for no player " + uid);
+                    return;
+                }
+                foreach (string reward in Strings(starting["MatchRewards"]?[result]))
+                {
+                    Give(player, reward, null);
+                }
+                Save(player);
+            }
+            Log("match result " + uid + ": " + result);
         }
 
         //==================================================================================

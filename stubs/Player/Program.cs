@@ -34,6 +34,8 @@ namespace Player
 
             var backend = new Backend(Folders.Data(), Path.Combine(home, "backend"));
             backend.Start();
+            var gameServer = new GameServer(Folders.Data(), backend);
+            gameServer.Start();
 
             SceneTable.Register();
             SceneManager.LoadScene(0);
@@ -82,6 +84,7 @@ namespace Player
                     break;
                 }
             }
+            gameServer.Stop();
             backend.Stop();
             PlayerPrefs.Save();
             return 0;

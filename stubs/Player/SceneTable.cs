@@ -37,6 +37,9 @@ namespace Player
             Resources.RegisterPrefab("UIScreensTemp/SocialTabs/FriendsScreenRoot", typeof(UI.Screens.SocialUI));
             Resources.RegisterPrefab("UIScreensTemp/SocialTabs/EventsUI", typeof(EventsUI));
             Resources.RegisterPrefab("UIScreensTemp/GachaScreenUI", typeof(Zeus.UI.GachaScreenUI));
+            Resources.RegisterPrefab("UIScreensTemp/ArenaSelectUI", typeof(ArenaSelectUI));
+            Resources.RegisterPrefab("UIScreensTemp/MatchmakingUI", typeof(MatchmakingUIController));
+            Resources.RegisterPrefab("StoreAssets/Prefabs/Category/BlackMarket", typeof(BlackMarketRenderer));
 
             // The card art map holds no art, only its fallback (a blank sprite).
             var cardSprites = ScriptableObject.CreateInstance<SpriteAtlasMap>();
@@ -101,6 +104,14 @@ namespace Player
             deckCard.AddComponent<Animator>();
             SetField(GetField(chestViewer, "cardPrefabLink"), "prefabLink", deckCard);
 
+            // The arena screen has a header and a name sprite for each arena (eight at most); its arenas' scroll view has its content.
+            var arenaSelect = Resources.Load<GameObject>("UIScreensTemp/ArenaSelectUI").GetComponent<ArenaSelectUI>();
+            var arenaScroll = (ScrollRect)GetField(arenaSelect, "ContentScrollRect");
+            arenaScroll.content = new GameObject("Content").AddComponent<RectTransform>();
+            arenaScroll.content.SetParent(arenaScroll.transform, false);
+            SetField(arenaSelect, "ArenaHeaderSprites", Enumerable.Range(0, 8).Select(a => Resources.Load<Sprite>("ArenaHeader")).ToArray());
+            SetField(arenaSelect, "ArenaNameSprites", Enumerable.Range(0, 8).Select(a => Resources.Load<Sprite>("ArenaName")).ToArray());
+
             // The enemy's castle prefab is the one on the second player's side of the field.
             SetField(Resources.Load<GameObject>("LevelParts/Castle - Enemy").GetComponent<SimCastleView>(), "isSecondPlayer", true);
 
@@ -130,6 +141,8 @@ namespace Player
                 popups.Overlay.SetActive(false);
                 popups.Overlay.AddComponent<Button>().onClick.AddListener(() => popups.CurrentPopup.OverlayPressed());
                 var uiManager = new GameObject("UIManager").AddComponent<UIManager>();
+                // The frontend's camera; the battle's draws over it.
+                new GameObject("Frontend Camera") { tag = "MainCamera" }.AddComponent<Camera>();
 
                 // The top bar: the player's gold, gems, trophies, name and avatar.
                 var topBar = new GameObject("GlobalMenu");
@@ -180,6 +193,7 @@ namespace Player
                 camera.tag = "MainCamera";
                 camera.transform.position = new Vector3(0, 0, -10);
                 camera.AddComponent<Camera>().orthographic = true;
+                camera.GetComponent<Camera>().depth = 1;
                 camera.AddComponent<ScaleWithCamera>();
 
                 // The lane: the whole battlefield, where a tap (or a dragged card) lands.

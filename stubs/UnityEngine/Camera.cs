@@ -51,14 +51,15 @@ namespace UnityEngine
         private float ScreenWidth => targetTexture != null ? targetTexture.width : Math.Max(1, Screen.width);
         private float ScreenHeight => targetTexture != null ? targetTexture.height : Math.Max(1, Screen.height);
 
-        // The first enabled camera tagged MainCamera in the loaded scenes.
+        // The enabled camera tagged MainCamera in the loaded scenes that draws last (the highest depth; the first of those).
         public static Camera main
         {
             get
             {
+                Camera found = null;
                 foreach (Camera c in FindObjectsOfType<Camera>())
-                    if (c != null && c.enabled && c.gameObject != null && c.gameObject.activeInHierarchy && c.CompareTag("MainCamera")) return c;
-                return null;
+                    if (c != null && c.enabled && c.gameObject != null && c.gameObject.activeInHierarchy && c.CompareTag("MainCamera") && (found == null || c.depth > found.depth)) found = c;
+                return found;
             }
         }
 

@@ -68,6 +68,9 @@ namespace UnityEngine
                 if (file != null) return new TextAsset(File.ReadAllBytes(file)) { name = name };
                 if (type == typeof(TextAsset)) return null;
             }
+            // A component of a registered prefab is the one on that prefab (the same as a load of its GameObject).
+            if (typeof(Component).IsAssignableFrom(type) && PrefabComponents(path) != null
+                && (Load(path, typeof(GameObject)) as GameObject)?.GetComponent(type) is Component onPrefab) return onPrefab;
             Type[] registered = type == typeof(GameObject) ? PrefabComponents(path) : null;
             if (registered != null && registered.Length > 0)
             {
