@@ -62,6 +62,7 @@ public class GameLaunchFlowController : MonoBehaviour
 	private bool isPreloadComplete;
 	private int arenaIndex;
 	private float joinStartTime;
+	private AsyncOperation gameplayLoading;
 
 	public ServerConnection Connection { get { return connection; } }
 
@@ -102,21 +103,15 @@ public class GameLaunchFlowController : MonoBehaviour
 		StartCoroutine(LaunchGame(() => new ServerConnection(), address, arenaIndex));
 	}
 
-	/// <summary>The player gave up waiting for a match.</summary>
+	/// <summary>The player gave up waiting for a match: back to the frontend.</summary>
 	public void CancelMatchmaking()
 	{
 		if (gameManagerInitialised)
 		{
 			return;
 		}
-		StopAllCoroutines();
-		isJoining = false;
-		if (connection != null)
-		{
-			connection.Disconnect();
-			connection = null;
-		}
-		StartCoroutine(UnloadBattle());
+		logger.Info("Matchmaking cancelled");
+		LeaveGame(false);
 	}
 
 	/// <summary>The matchmaking screen has gone: the battle can come in.</summary>
@@ -156,7 +151,8 @@ public class GameLaunchFlowController : MonoBehaviour
 
 		if (!SceneManager.GetSceneByName(GameplaySceneName).isLoaded)
 		{
-			yield return SceneManager.LoadSceneAsync(GameplaySceneName, LoadSceneMode.Additive);
+			gameplayLoading = SceneManager.LoadSceneAsync(GameplaySceneName, LoadSceneMode.Additive);
+			yield return gameplayLoading;
 		}
 
 		gameManager = FindObjectOfType<GameManager>();
@@ -263,6 +259,11 @@ public class GameLaunchFlowController : MonoBehaviour
 
 	private IEnumerator UnloadBattle()
 	{
+		// A join given up early: the battle scene still loading is unloaded once it is in.
+		if (gameplayLoading != null && !gameplayLoading.isDone)
+		{
+			yield return gameplayLoading;
+		}
 		if (SceneManager.GetSceneByName(GameplaySceneName).isLoaded)
 		{
 			yield return SceneManager.UnloadSceneAsync(GameplaySceneName);

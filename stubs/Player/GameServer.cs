@@ -1,6 +1,7 @@
 // Stand-in for the game's realtime game server (not in the source): a TcpListener on 127.0.0.1 at the GameServerPort
 // of data/ServerSettings.json. Each connection is one match, simulated by the game's own AZeusGame on the server's
-// thread: the client is Player1, the code's own MediocreBot plays Player2 with the client's deck. Both ways a frame is
+// thread: the client is Player1, the code's own LooserBot (it stops playing once it has taken two of the player's
+// towers) plays Player2 with the client's deck. Both ways a frame is
 // [ushort length][ushort id] + a FlatBuffers message, as ServerConnection reads and writes it. At the game over the
 // backend stand-in is told the result (its trophies and rewards), then the client gets GameFinished and is let go.
 using System;
@@ -24,8 +25,6 @@ namespace Player
 {
     public sealed class GameServer
     {
-        private const float BotDifficulty = 0.1f;
-
         private readonly IDesignDataLite design;
         private readonly Backend backend;
         private readonly TcpListener listener;
@@ -209,7 +208,7 @@ namespace Player
                 {
                     SetPlayerDeck(faction, deck, levels, request.HeroID, request.HeroLevel, request.FrontTowerID, request.FrontTowerLevel, request.BackTowerID, request.BackTowerLevel);
                 }
-                InsertBot(new MediocreBot(this, Faction.Player2, BotDifficulty));
+                InsertBot(new LooserBot(this, Faction.Player2));
                 NotifyPreLoadComplete(Faction.Player2, null);
                 Send(EventCode.PreloadData, CreatePreloadMessagePayload(false));
                 Console.WriteLine("[game server] " + uid + " against the bot");

@@ -1,7 +1,7 @@
 // The program's start: stands in for the Unity player. It holds the scene table (which root objects each of the
 // game's scenes holds), starts the local stand-ins of the game's servers, loads scene 0 and runs frames at about
 // 30 a second, reading typed commands (a player's taps) on standard input: tree [path], click <path>,
-// call <path> <Component>.<Method> [args], wait <seconds>, quit.
+// call <path> <Component>.<Method> [args], wait <seconds>, gameserver stop|start, quit.
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
@@ -52,7 +52,7 @@ namespace Player
             }) { IsBackground = true };
             reader.Start();
 
-            var taps = new Taps();
+            var taps = new Taps(gameServer);
             var clock = Stopwatch.StartNew();
             double nextFrame = 0;
             double waitUntil = 0;

@@ -15,6 +15,13 @@ namespace Player
 {
     public class Taps
     {
+        private readonly GameServer gameServer;
+
+        public Taps(GameServer gameServer)
+        {
+            this.gameServer = gameServer;
+        }
+
         /// <summary>Runs one command; returns how many seconds to let the game run before the next one.</summary>
         public float Run(string line)
         {
@@ -39,6 +46,17 @@ namespace Player
                         return 0;
                     case "call":
                         Call(Need(words, 1), Need(words, 2), words.Skip(3).ToArray());
+                        return 0;
+                    case "gameserver":
+                        // the game server stand-in stops (its matches cut off) or starts again
+                        if (Need(words, 1) == "stop")
+                        {
+                            gameServer.Stop();
+                        }
+                        else
+                        {
+                            gameServer.Start();
+                        }
                         return 0;
                     case "wait":
                         return float.Parse(Need(words, 1), System.Globalization.CultureInfo.InvariantCulture);

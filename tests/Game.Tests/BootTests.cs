@@ -24,6 +24,7 @@ namespace Game.Tests
         public readonly string Root;
         public readonly string DataDir;
         public readonly Backend Backend;
+        public readonly Player.GameServer GameServer;
         public readonly bool Booted;
         public readonly int TutorialStageAtBoot;
         public readonly ILookup<string, long> HeldAtBoot;
@@ -41,6 +42,8 @@ namespace Game.Tests
             Application.persistentDataPath = Path.Combine(Root, "client");
             Backend = new Backend(DataDir, Path.Combine(Root, "backend"));
             Backend.Start();
+            GameServer = new Player.GameServer(DataDir, Backend);
+            GameServer.Start();
             Player.SceneTable.Register();
             SceneManager.LoadScene(0);
             Booted = BootTests.Pump(() => BootManager.IsBooted, 30);
@@ -72,6 +75,7 @@ namespace Game.Tests
 
         public void Dispose()
         {
+            GameServer.Stop();
             Backend.Stop();
             Directory.Delete(Root, true);
         }

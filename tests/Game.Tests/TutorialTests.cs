@@ -69,7 +69,7 @@ namespace Game.Tests
         private static GameManager Game => Object.FindObjectOfType<GameManager>();
 
         /// <summary>Runs frames at the Player's pace (30 a second of real time, as the battle's simulation ticks) until done.</summary>
-        private static bool RealTime(System.Func<bool> done, double seconds)
+        internal static bool RealTime(System.Func<bool> done, double seconds)
         {
             var clock = System.Diagnostics.Stopwatch.StartNew();
             for (int frame = 1; !done(); frame++)
@@ -171,7 +171,7 @@ namespace Game.Tests
         /// card, then the middle of the lane (the step snaps it where it wants it). When it points at none and no guard
         /// covers the hand, the player plays the first troop of the hand they can afford, on their side.
         /// </summary>
-        private static void PlayThePointedCard()
+        internal static void PlayThePointedCard()
         {
             TutorialPointer pointer = Object.FindObjectsOfType<TutorialPointer>().FirstOrDefault(p => p.DraggedCard != null);
             Zeus.UI.GameplayUI hud = Object.FindObjectOfType<Zeus.UI.GameplayUI>();

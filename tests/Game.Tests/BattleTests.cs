@@ -1,0 +1,113 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using Zeus;
+using StartupUI = global::UI.Screens.StartupUI;
+using UIManager = Zeus.UI.UIManager;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// A battle against the game server stand-in over TCP, as the home screen's "Localhost" server choice and the
+    /// matchmaking screen start it: to the game over and the backend's result, or given up while joining, or cut off.
+    /// </summary>
+    [Collection("Game")]
+    public class BattleTests
+    {
+        private readonly BootFixture boot;
+        private readonly UIManager ui;
+
+        public BattleTests(BootFixture boot)
+        {
+            this.boot = boot;
+            ui = FrontendTests.AtHome(boot);
+        }
+
+        private static ProfileManager Profile => MonoSingletonAuto<ProfileManager>.Instance;
+
+        private static GameManager Game => Object.FindObjectOfType<GameManager>();
+
+        /// <summary>The launcher scene comes in and joins the game server of the debug choice "Localhost".</summary>
+        private static GameLaunchFlowController Join()
+        {
+            Object.FindObjectOfType<StartupUI>().OnServerSelected(DebugMenuController.IndexForAddress("Localhost"));
+            SceneManager.LoadSceneAsync("GameLauncher", LoadSceneMode.Additive);
+            GameLaunchFlowController launcher = null;
+            Assert.True(BootTests.Pump(() => (launcher = Object.FindObjectOfType<GameLaunchFlowController>()) != null), "the launcher is loaded");
+            launcher.JoinGame(1);
+            return launcher;
+        }
+
+        private static bool Started()
+        {
+            return TutorialTests.RealTime(() => Game != null && Game.CurrentFlowState == GameManager.FlowState.Synchronised, 30);
+        }
+
+        private bool BackHome()
+        {
+            return TutorialTests.RealTime(() => ui.currentScreen == UIManager.HomeScreenName && !ui.isLoadingScreen()
+                && !SceneManager.GetSceneByName("Gameplay").isLoaded && !SceneManager.GetSceneByName("GameLauncher").isLoaded, 30);
+        }
+
+        [Fact]
+        public void MatchOnTheGameServerEndsAndTheBackendPaysItsResult()
+        {
+            long chips = Profile.Commodity("commodityBattleChip");
+            long trophies = Profile.Trophies();
+            Join();
+            Assert.True(Started(), "the match started");
+
+            ClientState state = Game.State;
+            bool botPlayed = false;
+            int frame = 0;
+            Assert.True(TutorialTests.RealTime(() =>
+            {
+                if (++frame % 30 == 0)
+                {
+                    TutorialTests.PlayThePointedCard();
+                }
+                botPlayed |= state.Troops.Values.Any(troop => troop.Faction != state.PlayersFaction);
+                return Game.CurrentFlowState == GameManager.FlowState.GameOver;
+            }, 200), "the game is over");
+            Assert.True(botPlayed, "the server's bot played its cards");
+
+            // The reward poll after GameFinished brings the result: a win's, a draw's or a loss's chips (MatchRewards).
+            Assert.True(TutorialTests.RealTime(() => Profile.Commodity("commodityBattleChip") > chips, 20), "the backend paid the result");
+            long won = Profile.Commodity("commodityBattleChip") - chips;
+            Assert.Contains(won, new long[] { 10, 5, 2 });
+            Assert.Equal(won == 10 ? trophies + 30 : trophies, Profile.Trophies());
+
+            Object.FindObjectOfType<GameOverUIController>().ContinueButtonPressed();
+            Assert.True(BackHome(), "Continue returns home");
+        }
+
+        [Fact]
+        public void CancelWhileJoiningReturnsHomeWithNoMatch()
+        {
+            long chips = Profile.Commodity("commodityBattleChip");
+            Join().CancelMatchmaking();
+            Assert.True(BackHome(), "cancel returns home");
+            Assert.Null(Game);
+            Assert.Equal(chips, Profile.Commodity("commodityBattleChip"));
+        }
+
+        [Fact]
+        public void GameServerLostInTheBattleTakesThePlayerHome()
+        {
+            Join();
+            Assert.True(Started(), "the match started");
+            GameManager game = Game;
+            boot.GameServer.Stop();
+            try
+            {
+                Assert.True(TutorialTests.RealTime(() => game == null || game.CurrentFlowState == GameManager.FlowState.Disconnected, 10), "the battle knows the server is gone");
+                Assert.True(BackHome(), "the player is taken home");
+            }
+            finally
+            {
+                boot.GameServer.Start();
+            }
+        }
+    }
+}
