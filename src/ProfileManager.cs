@@ -72,6 +72,7 @@ public class ProfileManager : MonoSingletonAuto<ProfileManager>
         server.RegisterResponseHandler("CartelOverviews", ApplyCartelOverviews);
         server.RegisterResponseHandler("ProfilePeek", ApplyProfilePeek);
         server.RegisterResponseHandler("BlackMarket", line => BlackMarketManager.Instance.BlackMarketData = JsonMapper.ToObject<BlackMarketData>(line.ToJson()));
+        server.RegisterResponseHandler("BlackMarketUpdate", line => BlackMarketManager.Instance.SetItemUpdate(JsonMapper.ToObject<BlackMarketUpdate>(line.ToJson())));
     }
 
     //==================================================================================
@@ -255,6 +256,12 @@ public class ProfileManager : MonoSingletonAuto<ProfileManager>
             return null;
         }
         return cards.FirstOrDefault(c => c.IID == internalID);
+    }
+
+    // A held card by its friendly id (the first held).
+    public MetaCard FindCard(string friendlyID)
+    {
+        return cards.FirstOrDefault(c => c.FID == friendlyID);
     }
 
     public MetaCard Card(string cardType, MetaID internalID)

@@ -480,7 +480,7 @@ namespace Player
 
         // "friendlyID" or "friendlyID:amount": counted goods (commodities, trophies) add to their one card; a chest
         // to unlock is one card each; other cards add to the held card of that friendly id or come as a new one.
-        private void Give(Account player, string friendlyID, Result result)
+        private void Give(Account player, string friendlyID, Result result, bool holdChest = false)
         {
             string[] parts = friendlyID.Split(':');
             string fid = parts[0];
@@ -489,8 +489,8 @@ namespace Player
 
             if (cardType == "chest")
             {
-                // a chest of its opened kind (bought, a quest's, a season's) opens at once: its cards are the reward
-                bool opens = string.IsNullOrEmpty((string)Definition(fid)?["levelUpID"]);
+                // a chest of its opened kind (bought, a quest's, a season's) opens at once, its cards the reward, unless held
+                bool opens = !holdChest && string.IsNullOrEmpty((string)Definition(fid)?["levelUpID"]);
                 for (long i = 0; i < amount; i++)
                 {
                     if (opens)

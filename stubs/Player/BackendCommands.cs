@@ -559,9 +559,10 @@ namespace Player
             {
                 Take(player, currency + ":" + cost);
             }
-            Give(player, (string)offer["CardFID"] + ":" + Math.Max(1, Int(offer["Qty"], 1)), result);
+            // a chest bought here is held: the black market's item opens it (pullRegularGacha)
+            Give(player, (string)offer["CardFID"] + ":" + Math.Max(1, Int(offer["Qty"], 1)), result, true);
             offer["PurchasedCount"] = Int(offer["PurchasedCount"]) + 1;
-            result.Line("BlackMarketUpdate", new JsonObject { ["UpdatedOffer"] = offer.DeepClone(), ["BonusItem"] = null });
+            result.Line("BlackMarketUpdate", new JsonObject { ["UpdatedOffer"] = offer.DeepClone(), ["BonusItem"] = starting["BlackMarketBonus"]?.DeepClone() });
             result.Note("black market slot " + slot + " for " + currency + ":" + cost);
         }
 

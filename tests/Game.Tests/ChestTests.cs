@@ -9,7 +9,8 @@ namespace Game.Tests
 {
     /// <summary>
     /// The home screen's chests, as the Player opens them: the chest of the first battle unlocks on its timer and opens
-    /// into the profile, the free chest opens once and then waits, and a chest is bought in the store for gems.
+    /// into the profile, the free chest opens once and then waits, and a chest is bought in the store for gems (and
+    /// refused there and in the black market when the gems are short).
     /// </summary>
     [Collection("Game")]
     public class ChestTests
@@ -118,6 +119,13 @@ namespace Game.Tests
             ((ChestPurchasePopup)PopupManager.Instance.CurrentPopup).OnButtonPressed();
             Assert.IsType<GenericPopup>(PopupManager.Instance.CurrentPopup);
             Assert.False(BootTests.Pump(() => ui.currentScreen == "GachaScreenUI", 1), "nothing is bought");
+            Assert.Equal(gems - 80, Profile.Gems());
+
+            // The black market's chest (60 gems) is refused as well, by the black market's own popup.
+            PopupManager.Instance.CloseAllPopups();
+            Object.FindObjectsOfType<BlackMarketItem>().Single(i => i.name.StartsWith("BlackMarketItemChest")).Buy();
+            ((BlackMarketChestPurchasePopup)PopupManager.Instance.CurrentPopup).OnPrimaryButtonPressed();
+            Assert.True(BootTests.Pump(() => PopupManager.Instance.CurrentPopup is GenericPopup), "the black market refuses");
             Assert.Equal(gems - 80, Profile.Gems());
 
             PopupManager.Instance.CloseAllPopups();
