@@ -509,18 +509,33 @@ namespace Player
                 return;
             }
 
-            JsonObject held = FindByFriendlyID(player, fid);
+            // a troop, hero or tower card counts its copies (VS) on the held card of any of its levels
+            bool copies = cardType == "creep" || cardType == "hero" || cardType == "tower";
+            JsonObject held = copies ? CardList(player, cardType).Select(c => c.AsObject()).FirstOrDefault(c => BaseName((string)c["FID"]) == BaseName(fid))
+                : FindByFriendlyID(player, fid);
             if (held != null)
             {
-                held["Value"] = (long)held["Value"] + amount;
+                string count = copies ? "VS" : "Value";
+                held[count] = (long)(held[count] ?? 0) + amount;
             }
             else
             {
                 held = NewCard(player, fid, cardType == "commodity" || cardType == "trophy" ? amount : Math.Max(1, amount));
+                if (copies)
+                {
+                    held["VS"] = amount;
+                }
                 CardList(player, cardType).Add(held);
                 result?.NewCard(held);
             }
             result?.Reward(parts.Length > 1 ? fid + ":" + amount : fid);
+        }
+
+        // "creepWyvern_1" -> "creepWyvern": a card whatever its level
+        private static string BaseName(string fid)
+        {
+            int level = fid.LastIndexOf('_');
+            return level < 0 ? fid : fid.Substring(0, level);
         }
 
         // Takes "friendlyID:amount" from the held goods, or refuses when there is not enough.

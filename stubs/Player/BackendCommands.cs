@@ -433,10 +433,20 @@ namespace Player
             {
                 throw new Refusal("GracefulFail", "maxLevel", fid);
             }
-            foreach (string cost in Strings(def["levelUpCost"]))
+            // the card's own copies (VS) first, then the goods (gold)
+            string[] costs = Strings(def["levelUpCost"]);
+            string own = costs.FirstOrDefault(c => c.Split(':')[0] == fid);
+            long needed = own == null ? 0 : long.Parse(own.Split(':')[1]);
+            long held = card["VS"] == null ? 0 : (long)card["VS"];
+            if (held < needed)
+            {
+                throw new Refusal("GracefulFail", "notEnough", fid);
+            }
+            foreach (string cost in costs.Where(c => c != own))
             {
                 Take(player, cost);
             }
+            card["VS"] = held - needed;
             card["FID"] = next;
             result.Note(fid + " -> " + next);
         }

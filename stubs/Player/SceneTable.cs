@@ -37,6 +37,8 @@ namespace Player
             Resources.RegisterPrefab("UIScreensTemp/SocialTabs/FriendsScreenRoot", typeof(UI.Screens.SocialUI));
             Resources.RegisterPrefab("UIScreensTemp/SocialTabs/EventsUI", typeof(EventsUI));
             Resources.RegisterPrefab("UIScreensTemp/GachaScreenUI", typeof(Zeus.UI.GachaScreenUI));
+            Resources.RegisterPrefab("UIScreensTemp/Popup/Deck_CardPopup", typeof(Deck_CardStatsPopup));
+            Resources.RegisterPrefab("UIScreensTemp/CardUpgradeUI", typeof(CardUpgradeUI));
             Resources.RegisterPrefab("UIScreensTemp/ArenaSelectUI", typeof(ArenaSelectUI));
             Resources.RegisterPrefab("UIScreensTemp/MatchmakingUI", typeof(MatchmakingUIController));
             Resources.RegisterPrefab("StoreAssets/Prefabs/Category/BlackMarket", typeof(BlackMarketRenderer));
@@ -103,6 +105,8 @@ namespace Player
             var deckCard = Resources.Load<UI.DeckCardController>("UIScreensTemp/DeckCard").gameObject;
             deckCard.AddComponent<Animator>();
             SetField(GetField(chestViewer, "cardPrefabLink"), "prefabLink", deckCard);
+            // So does the card stats popup's card.
+            SetField(GetField(Resources.Load<GameObject>("UIScreensTemp/Popup/Deck_CardPopup").GetComponent<Deck_CardStatsPopup>(), "cardControllerLink"), "prefabLink", deckCard);
 
             // The arena screen has a header and a name sprite for each arena (eight at most); its arenas' scroll view has its content.
             var arenaSelect = Resources.Load<GameObject>("UIScreensTemp/ArenaSelectUI").GetComponent<ArenaSelectUI>();
@@ -111,6 +115,19 @@ namespace Player
             arenaScroll.content.SetParent(arenaScroll.transform, false);
             SetField(arenaSelect, "ArenaHeaderSprites", Enumerable.Range(0, 8).Select(a => Resources.Load<Sprite>("ArenaHeader")).ToArray());
             SetField(arenaSelect, "ArenaNameSprites", Enumerable.Range(0, 8).Select(a => Resources.Load<Sprite>("ArenaName")).ToArray());
+
+            // The card upgrade screen has a level badge for each rarity and three stat panels.
+            var cardUpgrade = Resources.Load<GameObject>("UIScreensTemp/CardUpgradeUI").GetComponent<CardUpgradeUI>();
+            cardUpgrade.LevelIndicatorRarities = Enumerable.Range(0, 4).Select(rarity => Resources.Load<Sprite>("LevelIndicator")).ToArray();
+            cardUpgrade.StatPanelItems = Enumerable.Range(0, 3).Select(i =>
+            {
+                var panel = new GameObject("Stat" + i);
+                panel.transform.SetParent(cardUpgrade.transform, false);
+                panel.AddComponent<CanvasGroup>();
+                var item = panel.AddComponent<StatPanelItem>();
+                Resources.WireBlankFields(item);
+                return item;
+            }).ToArray();
 
             // The enemy's castle prefab is the one on the second player's side of the field.
             SetField(Resources.Load<GameObject>("LevelParts/Castle - Enemy").GetComponent<SimCastleView>(), "isSecondPlayer", true);

@@ -26,8 +26,10 @@ namespace Game.Tests
 
         private static long Held(string friendlyID)
         {
-            MetaCard card = Profile.Cards(friendlyID.StartsWith("commodity") ? "commodity" : "creep").FirstOrDefault(c => c.FID == friendlyID);
-            return card == null ? 0 : card.Value;
+            // gold is the commodity's value, a troop card's copies (at any of its levels) its VS
+            string name = friendlyID.Substring(0, friendlyID.LastIndexOf('_') < 0 ? friendlyID.Length : friendlyID.LastIndexOf('_'));
+            MetaCard card = Profile.Cards(friendlyID.StartsWith("commodity") ? "commodity" : "creep").FirstOrDefault(c => c.FID == friendlyID || c.FID.StartsWith(name + "_"));
+            return card == null ? 0 : friendlyID.StartsWith("commodity") ? card.Value : (long)card.VS;
         }
 
         /// <summary>Runs frames until the gacha screen shows the chest's draw; gives each card's amount before the draw.</summary>
@@ -65,7 +67,7 @@ namespace Game.Tests
             Assert.NotNull(Profile.Card("chest", chest));
 
             Assert.True(BootTests.Pump(() => slot.State == ChestController.ChestState.Unlocked, 15), "the chest unlocks on its timer");
-            var before = Profile.Cards("creep").ToDictionary(c => c.FID, c => c.Value);
+            var before = Profile.Cards("creep").ToDictionary(c => c.FID.Substring(0, c.FID.LastIndexOf('_')) + "_0", c => (long)c.VS);
             long gold = Profile.Gold();
             slot.OnPressed();
             var drawn = Drawn(fid => fid == "commodityGold" ? gold : before.TryGetValue(fid, out long held) ? held : 0);

@@ -26,6 +26,12 @@ namespace Game.Tests
             Assert.True(boot.Booted, "the game booted");
             TutorialTests.PlayOnce();
             var ui = Object.FindObjectOfType<UIManager>();
+            // (a test that failed elsewhere may have left another screen)
+            if (!BootTests.Pump(() => ui.currentScreen == UIManager.HomeScreenName && !ui.isLoadingScreen(), 5))
+            {
+                PopupManager.Instance.CloseAllPopups();
+                ui.OpenFromNavbar(UIManager.HomeScreenName);
+            }
             Assert.True(BootTests.Pump(() => ui.currentScreen == UIManager.HomeScreenName && !ui.isLoadingScreen()), "the home screen is shown");
             return ui;
         }

@@ -40,6 +40,12 @@ namespace UI.Screens
 		public override void StartScreen()
 		{
 			base.StartScreen();
+			// The top bar follows the profile (the gold an upgrade took).
+			var updateBackendData = (System.Action)state.FetchHandler(UIState.EventKeys.UpdateBackendData);
+			if (updateBackendData != null)
+			{
+				updateBackendData();
+			}
 			ShowCards();
 		}
 
