@@ -293,10 +293,43 @@ public class GameLaunchFlowController : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The player's battle deck, from the design data: its hero card, the hero's two tower cards, and the troop and
-	/// spell cards (the hero's own troop comes with the hero), at level 0.
+	/// The player's battle deck, from the profile as the deck screen shows it: the active hero, the first towers and
+	/// troops, each the design data's card of its catalogue id at the card's level. The tutorial's battles play the
+	/// tutorial's deck (GetTutorialDeck).
 	/// </summary>
 	private PlayerDeck GetPlayerDeck()
+	{
+		if (isTutorial)
+		{
+			return GetTutorialDeck();
+		}
+		ProfileManager profile = MonoSingletonAuto<ProfileManager>.Instance;
+		CardDefinitionManager catalogue = MonoSingletonAuto<CardDefinitionManager>.Instance;
+		var deck = new PlayerDeck();
+
+		GameCardDefinition hero = catalogue.CardDefinition<GameCardDefinition>(profile.GetActiveHeroCard().FID);
+		deck.HeroCardId = hero.id;
+		deck.HeroLevel = hero.level;
+
+		GameCardDefinition[] towers = profile.GetCards("tower").Take(UI.Screens.DeckSelectionUI.DeckTowers)
+			.Select(card => catalogue.CardDefinition<GameCardDefinition>(card.FID)).ToArray();
+		deck.FrontTowerId = towers[0].id;
+		deck.FrontTowerLevel = towers[0].level;
+		deck.BackTowerId = towers[towers.Length - 1].id;
+		deck.BackTowerLevel = towers[towers.Length - 1].level;
+
+		deck.Cards = profile.GetCards("creep").Take(UI.Screens.DeckSelectionUI.DeckTroops)
+			.Select(card => catalogue.CardDefinition<GameCardDefinition>(card.FID))
+			.Select(card => new CardReference { Id = card.id, Level = card.level, Qty = 1, data = Data.DataStore.Instance.GameData.GetDatabaseEntry<CardData>(card.id) })
+			.ToArray();
+		return deck;
+	}
+
+	/// <summary>
+	/// The tutorial's deck, from the design data: its hero card, the hero's two tower cards, and the troop and
+	/// spell cards (the hero's own troop comes with the hero), at level 0.
+	/// </summary>
+	private PlayerDeck GetTutorialDeck()
 	{
 		IDesignDataLite design = Data.DataStore.Instance.GameData;
 		var deck = new PlayerDeck();

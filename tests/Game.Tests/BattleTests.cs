@@ -60,6 +60,7 @@ namespace Game.Tests
 
             ClientState state = Game.State;
             bool botPlayed = false;
+            var dealt = new System.Collections.Generic.HashSet<Zeus.Simulation.CardReference>();
             int frame = 0;
             Assert.True(TutorialTests.RealTime(() =>
             {
@@ -67,10 +68,15 @@ namespace Game.Tests
                 {
                     TutorialTests.PlayThePointedCard();
                 }
+                dealt.UnionWith(state.MyHand);
                 botPlayed |= state.Troops.Values.Any(troop => troop.Faction != state.PlayersFaction);
                 return Game.CurrentFlowState == GameManager.FlowState.GameOver;
             }, 200), "the game is over");
             Assert.True(botPlayed, "the server's bot played its cards");
+            // The hand is dealt from the profile's troops at their levels (and the hero's own card).
+            var troops = Profile.Cards("creep").Select(card => MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<GameCardDefinition>(card.FID))
+                .Select(card => (card.id, card.level)).ToList();
+            Assert.All(dealt.Where(card => !card.data.DeploysHero), card => Assert.Contains((card.Id, card.Level), troops));
 
             // The reward poll after GameFinished brings the result: a win's, a draw's or a loss's chips (MatchRewards).
             Assert.True(TutorialTests.RealTime(() => Profile.Commodity("commodityBattleChip") > chips, 20), "the backend paid the result");

@@ -14,8 +14,8 @@ namespace UI.Screens
 	/// </summary>
 	public class DeckSelectionUI : ScreenBase
 	{
-		private const int DeckTowers = 2;
-		private const int DeckTroops = 8;
+		public const int DeckTowers = 2;
+		public const int DeckTroops = 8;
 
 		[Header("Cards")]
 		[SerializeField]
