@@ -1,9 +1,9 @@
 // Stand-in for the game's realtime game server (not in the source): a TcpListener on 127.0.0.1 at the GameServerPort
 // of data/ServerSettings.json. Each connection is one match, simulated by the game's own AZeusGame on the server's
 // thread: the client is Player1, the code's own LooserBot (it stops playing once it has taken two of the player's
-// towers) plays Player2 with the client's deck. Both ways a frame is
-// [ushort length][ushort id] + a FlatBuffers message, as ServerConnection reads and writes it. At the game over the
-// backend stand-in is told the result (its trophies and rewards), then the client gets GameFinished and is let go.
+// towers) plays Player2 with the client's deck. Both ways a frame is [ushort length][ushort id] + a FlatBuffers
+// message, as ServerConnection reads and writes it. At the game over the backend stand-in is told the result (its
+// trophies and rewards), then the client gets GameFinished and is let go.
 using System;
 using System.Collections.Generic;
 using System.IO;
