@@ -44,6 +44,7 @@ public class ProfileManager : MonoSingletonAuto<ProfileManager>
     // every card of the profile, and the same cards by kind ("commodity", "chest", "creep"...)
     public List<MetaCard> cards = new List<MetaCard>();
     private Dictionary<string, List<MetaCard>> cardsByType = new Dictionary<string, List<MetaCard>>(StringComparer.Ordinal);
+    private const string CardOrderKey = "CardOrder_";
 
     private List<MetaCard> newCards = new List<MetaCard>();
     private List<MetaMessage> messages = new List<MetaMessage>();
@@ -285,6 +286,13 @@ public class ProfileManager : MonoSingletonAuto<ProfileManager>
     public IEnumerable<MetaCard> GetFriendlyCards(string friendlyID)
     {
         return cards.Where(c => c.FID == friendlyID);
+    }
+
+    // The order of a kind of card as the deck screen leaves it, the deck's first: kept on this device for the player.
+    public void SetCardOrder(string cardType, IEnumerable<MetaCard> ordered)
+    {
+        cardsByType[cardType] = ordered.ToList();
+        PlayerPrefsHelper.WriteString(CardOrderKey + cardType, string.Join(",", cardsByType[cardType].Select(c => c.IID.Value)));
     }
 
     public MetaCard GetActiveHeroCard()
@@ -949,7 +957,9 @@ public class ProfileManager : MonoSingletonAuto<ProfileManager>
             foreach (string cardType in groups.Keys)
             {
                 var list = new List<MetaCard>(JsonMapper.ToObject<MetaCard[]>(groups[cardType].ToJson()) ?? new MetaCard[0]);
-                byType[cardType] = list;
+                // in the order the deck screen left them, the cards it hasn't seen last
+                string[] order = PlayerPrefsHelper.ReadString(CardOrderKey + cardType, string.Empty).Split(',');
+                byType[cardType] = list.OrderBy(c => Array.IndexOf(order, c.IID.Value) < 0 ? order.Length : Array.IndexOf(order, c.IID.Value)).ToList();
                 all.AddRange(list);
             }
         }

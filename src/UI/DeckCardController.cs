@@ -247,7 +247,7 @@ namespace UI
 			if (eventData.pointerDrag == null)
 				return;
 			var dragged = eventData.pointerDrag.GetComponent<DeckCardController>();
-			if (dragged == null || dragged == this || !dragged.dragging)
+			if (dragged == null || dragged == this || !dragged.dragging || dragged.cardType != cardType)
 				return;
 			if (!Interactive && !dragged.Interactive)
 				return;

@@ -7,6 +7,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text.Json.Nodes;
@@ -211,7 +212,8 @@ namespace Player
                 InsertBot(new LooserBot(this, Faction.Player2));
                 NotifyPreLoadComplete(Faction.Player2, null);
                 Send(EventCode.PreloadData, CreatePreloadMessagePayload(false));
-                Console.WriteLine("[game server] " + uid + " against the bot");
+                Console.WriteLine("[game server] " + uid + " against the bot: hero " + request.HeroID + ", towers " + request.FrontTowerID
+                    + " and " + request.BackTowerID + ", cards " + string.Join(" ", deck.Select((id, i) => id + "/" + levels[i])));
             }
 
             public override void SyncAndStart(bool addHeroCard)

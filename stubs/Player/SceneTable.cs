@@ -38,6 +38,7 @@ namespace Player
             Resources.RegisterPrefab("UIScreensTemp/SocialTabs/EventsUI", typeof(EventsUI));
             Resources.RegisterPrefab("UIScreensTemp/GachaScreenUI", typeof(Zeus.UI.GachaScreenUI));
             Resources.RegisterPrefab("UIScreensTemp/Popup/Deck_CardPopup", typeof(Deck_CardStatsPopup));
+            Resources.RegisterPrefab("UIScreensTemp/Popup/Deck_HeroPopup", typeof(Deck_HeroStatsPopup));
             Resources.RegisterPrefab("UIScreensTemp/CardUpgradeUI", typeof(CardUpgradeUI));
             Resources.RegisterPrefab("UIScreensTemp/ArenaSelectUI", typeof(ArenaSelectUI));
             Resources.RegisterPrefab("UIScreensTemp/MatchmakingUI", typeof(MatchmakingUIController));
@@ -105,8 +106,11 @@ namespace Player
             var deckCard = Resources.Load<UI.DeckCardController>("UIScreensTemp/DeckCard").gameObject;
             deckCard.AddComponent<Animator>();
             SetField(GetField(chestViewer, "cardPrefabLink"), "prefabLink", deckCard);
-            // So does the card stats popup's card.
-            SetField(GetField(Resources.Load<GameObject>("UIScreensTemp/Popup/Deck_CardPopup").GetComponent<Deck_CardStatsPopup>(), "cardControllerLink"), "prefabLink", deckCard);
+            // So do the card and hero stats popups' cards.
+            foreach (string statsPopup in new[] { "UIScreensTemp/Popup/Deck_CardPopup", "UIScreensTemp/Popup/Deck_HeroPopup" })
+            {
+                SetField(GetField(Resources.Load<GameObject>(statsPopup).GetComponent<Deck_CardStatsPopup>(), "cardControllerLink"), "prefabLink", deckCard);
+            }
 
             // The arena screen has a header and a name sprite for each arena (eight at most); its arenas' scroll view has its content.
             var arenaSelect = Resources.Load<GameObject>("UIScreensTemp/ArenaSelectUI").GetComponent<ArenaSelectUI>();

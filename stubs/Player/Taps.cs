@@ -1,8 +1,9 @@
 // The typed commands, one a line, that stand in for a player's taps (a path names objects from a root down, by name;
 // name[n] is the n-th of the children of that name): tree [path] (active objects under path, with
 // their texts), click <path> [x y] (what a tap does, at screen point x y: the Button's onClick, the pointer
-// down and click handlers), tap [x y] (a tap on the screen, on nothing in particular), call <path>
-// <Component>.<Method> [args] (what a button's wiring in a prefab would call), wait <seconds>, quit.
+// down and click handlers), tap [x y] (a tap on the screen, on nothing in particular), drag <path> <path> (an
+// object dragged onto another: its drag handlers, the other's drop handlers), call <path> <Component>.<Method> [args]
+// (what a button's wiring in a prefab would call), wait <seconds>, quit.
 using System;
 using System.Linq;
 using System.Reflection;
@@ -43,6 +44,9 @@ namespace Player
                         return 0;
                     case "tap":
                         Input.Tap(words.Length > 2 ? new Vector2(Number(words[1]), Number(words[2])) : new Vector2(Screen.width / 2f, Screen.height / 2f));
+                        return 0;
+                    case "drag":
+                        Drag(Need(words, 1), Need(words, 2));
                         return 0;
                     case "call":
                         Call(Need(words, 1), Need(words, 2), words.Skip(3).ToArray());
@@ -184,6 +188,25 @@ namespace Player
             foreach (IPointerClickHandler handler in target.GetComponents<IPointerClickHandler>())
             {
                 handler.OnPointerClick(data);
+            }
+        }
+
+        private static void Drag(string path, string onto)
+        {
+            GameObject dragged = Find(path);
+            GameObject target = Find(onto);
+            var data = new PointerEventData(EventSystem.current) { pointerDrag = dragged };
+            foreach (IBeginDragHandler handler in dragged.GetComponents<IBeginDragHandler>())
+            {
+                handler.OnBeginDrag(data);
+            }
+            foreach (IDropHandler handler in target.GetComponents<IDropHandler>())
+            {
+                handler.OnDrop(data);
+            }
+            foreach (IEndDragHandler handler in dragged.GetComponents<IEndDragHandler>())
+            {
+                handler.OnEndDrag(data);
             }
         }
 

@@ -1,8 +1,13 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using Xunit;
 using Zeus;
+using Zeus.Simulation;
+using Zeus.UI;
+using DeckCardController = global::UI.DeckCardController;
+using DeckSelectionUI = global::UI.Screens.DeckSelectionUI;
 using StartupUI = global::UI.Screens.StartupUI;
 using UIManager = Zeus.UI.UIManager;
 
@@ -50,17 +55,45 @@ namespace Game.Tests
                 && !SceneManager.GetSceneByName("Gameplay").isLoaded && !SceneManager.GetSceneByName("GameLauncher").isLoaded, 30);
         }
 
+        private bool Shown(string screen)
+        {
+            return BootTests.Pump(() => ui.currentScreen == screen && !ui.isLoadingScreen() && ui.GetComponentsInChildren<ScreenBase>().Length == 1);
+        }
+
+        /// <summary>On the deck screen the second tower is dragged onto the first; gives the tower card now first.</summary>
+        private string SwapTheTowers()
+        {
+            ui.OpenFromNavbar("DeckSelectionUI");
+            Assert.True(Shown("DeckSelectionUI"), "the deck screen is shown");
+            DeckCardController[] towers = Object.FindObjectOfType<DeckSelectionUI>().deckTowerContent.GetComponentsInChildren<DeckCardController>();
+            var drag = new PointerEventData(EventSystem.current) { pointerDrag = towers[1].gameObject };
+            towers[1].OnBeginDrag(drag);
+            towers[0].OnDrop(drag);
+            towers[1].OnEndDrag(drag);
+            ui.OpenFromNavbar(UIManager.HomeScreenName);
+            Assert.True(Shown(UIManager.HomeScreenName), "home again");
+            return towers[1].cardReference.FID;
+        }
+
         [Fact]
         public void MatchOnTheGameServerEndsAndTheBackendPaysItsResult()
         {
             long chips = Profile.Commodity("commodityBattleChip");
             long trophies = Profile.Trophies();
+            string frontTower = SwapTheTowers();
+            Assert.Equal(frontTower, Profile.GetCards("tower")[0].FID);
             Join();
             Assert.True(Started(), "the match started");
 
             ClientState state = Game.State;
+            // The deck the player left: the swapped tower stands on the front plot.
+            int frontTowerCard = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<GameCardDefinition>(frontTower).id;
+            Assert.Equal(new[] { Data.DataStore.Instance.GameData.GetDatabaseEntry<CardData>(frontTowerCard).Name },
+                state.Towers.Where(tower => tower.Faction == state.PlayersFaction
+                    && state.Plots.Single(plot => plot.Id == tower.IdOfPlot).Data.ObstacleType.ToString().StartsWith("TowerPlotFront"))
+                    .Select(tower => tower.GetCombatantData().Name).Distinct());
             bool botPlayed = false;
-            var dealt = new System.Collections.Generic.HashSet<Zeus.Simulation.CardReference>();
+            var dealt = new System.Collections.Generic.HashSet<CardReference>();
             int frame = 0;
             Assert.True(TutorialTests.RealTime(() =>
             {

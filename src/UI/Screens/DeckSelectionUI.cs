@@ -97,6 +97,18 @@ namespace UI.Screens
 			cardController.gameObject.SetActive(true);
 			cardController.RenderCard(new FrontendCardReference(card), inDeck);
 			cardController.OnCardClick += OnCardClick;
+			cardController.OnSwap += OnSwap;
+		}
+
+		/// <summary>Two cards swapped places: the profile keeps the screen's order of their kind, the deck's first.</summary>
+		private void OnSwap(DeckCardController dragged, DeckCardController target)
+		{
+			ProfileManager profile = MonoSingletonAuto<ProfileManager>.Instance;
+			string cardType = dragged.cardReference.CardType;
+			profile.SetCardOrder(cardType, new[] { deckContent, deckTowerContent, libraryContent }
+				.SelectMany(content => content.GetComponentsInChildren<DeckCardController>())
+				.Where(card => card.cardReference.CardType == cardType)
+				.Select(card => profile.FindCard(card.cardReference.IID)));
 		}
 
 		private void OnCardClick(DeckCardController card)
