@@ -39,6 +39,18 @@ public class BlackMarketRenderer : CategoryRenderer
         base.Render();
     }
 
+    /// <summary>The category's refresh button: the market's refresh popup (its cost, then refreshBlackMarketItems).</summary>
+    public void RefreshButtonPressed()
+    {
+        BlackMarketManager.Instance.ShowRefreshMarketPopup();
+    }
+
+    /// <summary>The category's info button.</summary>
+    public void InfoButtonPressed()
+    {
+        BlackMarketManager.Instance.ShowBlackMarketInfo();
+    }
+
     public void UpdateItems(BlackMarketUpdate update)
     {
         GameObject item;

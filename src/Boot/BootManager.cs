@@ -111,6 +111,9 @@ namespace Boot
 			logger.InfoFormat("[Boot] loaded: {0}", string.Join(", ", tasks.Select(t => t.Name).ToArray()));
 			MonoSingletonAuto<Analytics>.Instance.StartSession(true);
 			BlackMarketManager.Instance.LoadBlackMarket();
+			// the offers' real-money products, whose purchases the app store reports to the PurchaseManager
+			MonoSingletonAuto<IAPManager>.Instance.Init(MonoSingletonAuto<PurchaseManager>.Instance.PurchaseEventHandler,
+				MonoSingletonAuto<OfferManager>.Instance.GetIAPIDs(), new string[0], new string[0]);
 			IsBooted = true;
 
 			AssetBundleManager.Instance.StartDownloadingManifest();

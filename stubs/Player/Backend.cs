@@ -516,7 +516,7 @@ namespace Player
             if (held != null)
             {
                 string count = copies ? "VS" : "Value";
-                held[count] = (long)(held[count] ?? 0) + amount;
+                held[count] = Long(held[count]) + amount;
             }
             else
             {
@@ -524,6 +524,12 @@ namespace Player
                 if (copies)
                 {
                     held["VS"] = amount;
+                }
+                if (cardType == "offer")
+                {
+                    // an offer is on, unbought (Value 0), until its catalogue duration (minutes) has passed: TimeStamps[0]
+                    held["Value"] = 0;
+                    held["TimeStamps"] = new JsonArray(NowSeconds() + 60 * long.Parse((string)Definition(fid)["offerDuration"]));
                 }
                 CardList(player, cardType).Add(held);
                 result?.NewCard(held);
@@ -544,7 +550,7 @@ namespace Player
             string[] parts = cost.Split(':');
             long amount = parts.Length > 1 ? long.Parse(parts[1]) : 1;
             JsonObject held = FindByFriendlyID(player, parts[0]);
-            long have = held == null ? 0 : (long)held["Value"];
+            long have = held == null ? 0 : Long(held["Value"]);
             if (have < amount)
             {
                 throw new Refusal("GracefulFail", "notEnough", parts[0]);
@@ -625,6 +631,12 @@ namespace Player
         private static int Int(JsonNode node, int otherwise = 0)
         {
             return node == null ? otherwise : (int)node.AsValue().GetValue<double>();
+        }
+
+        // a number held as any type (an int set in this run, a long read from a file)
+        private static long Long(JsonNode node)
+        {
+            return node == null ? 0 : (long)double.Parse(node.ToJsonString(), System.Globalization.CultureInfo.InvariantCulture);
         }
 
         //==================================================================================

@@ -205,6 +205,11 @@ namespace Player
 
                 case "refreshBlackMarketItems":
                 case "debugResetBM":
+                    if (cmd == "refreshBlackMarketItems")
+                    {
+                        // the refresh's price, as the client's Tweaks (costOfBMReset) tell it
+                        Take(player, (string)starting["BlackMarketRefreshCost"]);
+                    }
                     profile["LastNaturalBMReset"] = NowSeconds();
                     result.Line("BlackMarket", BlackMarket(player, true));
                     return;
@@ -214,7 +219,8 @@ namespace Player
                     return;
 
                 case "claimBonusMarketItem":
-                    throw new Refusal("GracefulFail", "noBonusItem");
+                    ClaimBonusMarketItem(player, result);
+                    return;
 
                 case "globalPost":
                 case "postBox":
@@ -536,18 +542,41 @@ namespace Player
         //==================================================================================
         private JsonObject BlackMarket(Account player, bool reset)
         {
-            if (reset || !(player.State["BlackMarket"] is JsonArray))
+            if (reset || !(player.State["BlackMarket"] is JsonArray) || player.State["BlackMarketBonus"] == null)
             {
                 var offers = new JsonArray();
+                List<string> troops = Catalogue().Keys.Where(fid => CardType(fid) == "creep" && fid.EndsWith("_0", StringComparison.Ordinal)).ToList();
                 foreach (JsonObject offer in starting["BlackMarketOffers"].AsArray().OfType<JsonObject>())
                 {
                     var copy = (JsonObject)offer.DeepClone();
                     copy["PurchasedCount"] = 0;
+                    if (reset && (string)copy["Display"]["Style"] == "Card")
+                    {
+                        // a refreshed card slot offers a troop card drawn from the catalogue
+                        string card = troops[random.Next(troops.Count)];
+                        copy["CardFID"] = card;
+                        copy["Display"]["CardFID"] = card;
+                    }
                     offers.Add(copy);
                 }
                 player.State["BlackMarket"] = offers;
+                player.State["BlackMarketBonus"] = starting["BlackMarketBonus"].DeepClone();
             }
-            return new JsonObject { ["BonusItem"] = starting["BlackMarketBonus"]?.DeepClone(), ["Offers"] = player.State["BlackMarket"].DeepClone() };
+            return new JsonObject { ["BonusItem"] = player.State["BlackMarketBonus"].DeepClone(), ["Offers"] = player.State["BlackMarket"].DeepClone() };
+        }
+
+        // The bonus item, once as many items were bought as its ProgressTotal: its chest is held, and the item opens it.
+        private void ClaimBonusMarketItem(Account player, Result result)
+        {
+            BlackMarket(player, false);
+            JsonNode bonus = player.State["BlackMarketBonus"];
+            if ((bool)bonus["Claimed"] || Int(bonus["ProgressCurrent"]) < Int(bonus["ProgressTotal"]))
+            {
+                throw new Refusal("GracefulFail", "bonusNotReady");
+            }
+            Give(player, (string)bonus["CardFID"] + ":" + Math.Max(1, Int(bonus["Qty"], 1)), result, true);
+            bonus["Claimed"] = true;
+            result.Line("BlackMarketBonus", new JsonObject { ["BonusItem"] = bonus.DeepClone() });
         }
 
         private void PurchaseBlackMarketItem(Account player, int slot, Result result)
@@ -572,7 +601,10 @@ namespace Player
             // a chest bought here is held: the black market's item opens it (pullRegularGacha)
             Give(player, (string)offer["CardFID"] + ":" + Math.Max(1, Int(offer["Qty"], 1)), result, true);
             offer["PurchasedCount"] = Int(offer["PurchasedCount"]) + 1;
-            result.Line("BlackMarketUpdate", new JsonObject { ["UpdatedOffer"] = offer.DeepClone(), ["BonusItem"] = starting["BlackMarketBonus"]?.DeepClone() });
+            // each item bought stamps the bonus item
+            JsonNode bonus = player.State["BlackMarketBonus"];
+            bonus["ProgressCurrent"] = Math.Min(Int(bonus["ProgressCurrent"]) + 1, Int(bonus["ProgressTotal"]));
+            result.Line("BlackMarketUpdate", new JsonObject { ["UpdatedOffer"] = offer.DeepClone(), ["BonusItem"] = bonus.DeepClone() });
             result.Note("black market slot " + slot + " for " + currency + ":" + cost);
         }
 

@@ -43,6 +43,8 @@ namespace Player
             Resources.RegisterPrefab("UIScreensTemp/ArenaSelectUI", typeof(ArenaSelectUI));
             Resources.RegisterPrefab("UIScreensTemp/MatchmakingUI", typeof(MatchmakingUIController));
             Resources.RegisterPrefab("StoreAssets/Prefabs/Category/BlackMarket", typeof(BlackMarketRenderer));
+            Resources.RegisterPrefab("StoreAssets/Prefabs/Category/SpecialOffers", typeof(CategoryRenderer), typeof(OfferTimer));
+            Resources.RegisterPrefab("StoreAssets/Prefabs/Item/SpecialOfferItem", typeof(SpecialOfferRenderer));
 
             // The card art map holds no art, only its fallback (a blank sprite).
             var cardSprites = ScriptableObject.CreateInstance<SpriteAtlasMap>();
@@ -51,15 +53,29 @@ namespace Player
             cardSprites.OnAfterDeserialize();
             Resources.RegisterAsset(cardSprites);
 
-            // The store's currency items tell no chest's value; an item's added value sits in a badge of its own.
+            // The store's currency and offer items tell no chest's value; an item's added value sits in a badge of its own.
             Resources.Load<ItemRenderer>("StoreAssets/Prefabs/Item/Currency").ChestValueText = null;
-            foreach (string style in new[] { "Currency", "ChestItem" })
+            Resources.Load<ItemRenderer>("StoreAssets/Prefabs/Item/SpecialOfferItem").ChestValueText = null;
+            foreach (string style in new[] { "Currency", "ChestItem", "SpecialOfferItem" })
             {
                 var item = Resources.Load<ItemRenderer>("StoreAssets/Prefabs/Item/" + style);
                 var badge = new GameObject("AddedValueBadge");
                 badge.transform.SetParent(item.transform, false);
                 item.AddedValue.transform.SetParent(badge.transform, false);
             }
+
+            // The store's currency ceremony plays on its animator (whose events, StartCurrencyStream and OnCeremonyFinished, are `call`ed).
+            ((Component)GetField(Resources.Load<StoreUI>("UIScreensTemp/Store UI"), "currencyPurchaseCeremony")).gameObject.AddComponent<Animator>();
+
+            // The black market card popup fans out five cards, each turned by its AnimatedCardRot.
+            var bmCardPopup = Resources.Load<BlackMarketCardPurchasePopup>("UIScreensTemp/Popup/BlackMarketCardPurchasePopup");
+            var fannedCards = Enumerable.Range(0, 5).Select(i => new GameObject("Card" + i).AddComponent<Image>()).ToArray();
+            foreach (Image card in fannedCards)
+            {
+                card.transform.SetParent(bmCardPopup.transform, false);
+            }
+            SetField(bmCardPopup, "Cards", fannedCards);
+            SetField(bmCardPopup, "AnimatedCards", fannedCards.Select(card => card.gameObject.AddComponent<AnimatedCardRot>()).ToArray());
 
             // The social and events screens have four tabs each, with their sprites; the progress bars of their lists'
             // items hold their parts.
@@ -100,6 +116,14 @@ namespace Player
             startup.RegularChests = Enumerable.Range(1, 4).Select(slot => ChestSlot(menu, "Chest" + slot)).ToArray();
             startup.tutorialProgressController.gameObject.AddComponent<Animator>();
             Badge(((Component)GetField(startup, "newsButton")).gameObject, "Badge");
+
+            // The offers' timers, in the store's offer category and the home screen's offer box, tell the time left.
+            var offerBoxTimer = ((GameObject)GetField(startup, "OfferBox")).AddComponent<OfferTimer>();
+            Resources.WireBlankFields(offerBoxTimer);
+            foreach (OfferTimer timer in new[] { offerBoxTimer, Resources.Load<OfferTimer>("StoreAssets/Prefabs/Category/SpecialOffers") })
+            {
+                SetField(timer, "keyText", "store.offer.timer");
+            }
 
             // The gacha screen's summary shows each card drawn as the deck's card, with the animator of its summary.
             var chestViewer = Resources.Load<GameObject>("UIScreensTemp/GachaScreenUI").GetComponentInChildren<ChestViewerUI>(true);
@@ -162,6 +186,9 @@ namespace Player
                 popups.Overlay.SetActive(false);
                 popups.Overlay.AddComponent<Button>().onClick.AddListener(() => popups.CurrentPopup.OverlayPressed());
                 var uiManager = new GameObject("UIManager").AddComponent<UIManager>();
+                // The camera of the UI's world-space effects (a card stream), off until one plays.
+                uiManager.UIWorldCamera = new GameObject("UI World Camera").AddComponent<Camera>();
+                uiManager.UIWorldCamera.gameObject.SetActive(false);
                 // The frontend's camera; the battle's draws over it.
                 new GameObject("Frontend Camera") { tag = "MainCamera" }.AddComponent<Camera>();
 

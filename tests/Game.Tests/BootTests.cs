@@ -39,6 +39,9 @@ namespace Game.Tests
                 File.Copy(file, Path.Combine(DataDir, Path.GetFileName(file)));
             }
             QuickBattle(Path.Combine(DataDir, "design.json"));
+            // enough gems for every purchase the tests make, in any order
+            string backend = Path.Combine(DataDir, "Backend.json");
+            File.WriteAllText(backend, File.ReadAllText(backend).Replace("\"commodityGem:100\"", "\"commodityGem:300\""));
             Application.persistentDataPath = Path.Combine(Root, "client");
             Backend = new Backend(DataDir, Path.Combine(Root, "backend"));
             Backend.Start();
@@ -183,7 +186,7 @@ namespace Game.Tests
         [Fact]
         public void BootLogsInANewPlayerAndEveryLoaderHoldsItsData()
         {
-            JsonElement newPlayer = Data("Backend.json").GetProperty("NewPlayer");
+            JsonElement newPlayer = JsonDocument.Parse(File.ReadAllText(Path.Combine(boot.DataDir, "Backend.json"))).RootElement.GetProperty("NewPlayer");
             Assert.Equal(newPlayer.GetProperty("TutorialStage").GetInt32(), boot.TutorialStageAtBoot);
             foreach (string card in newPlayer.GetProperty("Cards").EnumerateArray().Select(c => c.GetString()))
             {

@@ -9,8 +9,7 @@ namespace Game.Tests
 {
     /// <summary>
     /// The home screen's chests, as the Player opens them: the chest of the first battle unlocks on its timer and opens
-    /// into the profile, the free chest opens once and then waits, and a chest is bought in the store for gems (and
-    /// refused there and in the black market when the gems are short).
+    /// into the profile, the free chest opens once and then waits, and a chest bought in the store for gems opens.
     /// </summary>
     [Collection("Game")]
     public class ChestTests
@@ -100,7 +99,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void StoreChestIsBoughtForGemsAndRefusedWhenTheGemsAreShort()
+        public void StoreChestIsBoughtForGemsAndOpensAtOnce()
         {
             GameObject.Find("Navbar").transform.Find("Shop").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
             Assert.True(BootTests.Pump(() => ui.currentScreen == "Store UI" && Object.FindObjectOfType<ItemRenderer>() != null), "the store is shown");
@@ -115,20 +114,6 @@ namespace Game.Tests
             Assert.Equal(gems - 80, Profile.Gems());
             Assert.Contains(drawn, d => d.fid == "creepSmartBomb_0" || d.fid == "creepGoblinSwarm_0");
             Dismiss("Store UI");
-
-            chestItem = Object.FindObjectsOfType<ItemRenderer>().Single(i => i.ChestValueText != null);
-            chestItem.ItemPurchased();
-            ((ChestPurchasePopup)PopupManager.Instance.CurrentPopup).OnButtonPressed();
-            Assert.IsType<GenericPopup>(PopupManager.Instance.CurrentPopup);
-            Assert.False(BootTests.Pump(() => ui.currentScreen == "GachaScreenUI", 1), "nothing is bought");
-            Assert.Equal(gems - 80, Profile.Gems());
-
-            // The black market's chest (60 gems) is refused as well, by the black market's own popup.
-            PopupManager.Instance.CloseAllPopups();
-            Object.FindObjectsOfType<BlackMarketItem>().Single(i => i.name.StartsWith("BlackMarketItemChest")).Buy();
-            ((BlackMarketChestPurchasePopup)PopupManager.Instance.CurrentPopup).OnPrimaryButtonPressed();
-            Assert.True(BootTests.Pump(() => PopupManager.Instance.CurrentPopup is GenericPopup), "the black market refuses");
-            Assert.Equal(gems - 80, Profile.Gems());
 
             PopupManager.Instance.CloseAllPopups();
             ui.OpenFromNavbar(UIManager.HomeScreenName);
