@@ -74,6 +74,7 @@ public class ProfileManager : MonoSingletonAuto<ProfileManager>
         server.RegisterResponseHandler("ProfilePeek", ApplyProfilePeek);
         server.RegisterResponseHandler("BlackMarket", line => BlackMarketManager.Instance.BlackMarketData = JsonMapper.ToObject<BlackMarketData>(line.ToJson()));
         server.RegisterResponseHandler("BlackMarketUpdate", line => BlackMarketManager.Instance.SetItemUpdate(JsonMapper.ToObject<BlackMarketUpdate>(line.ToJson())));
+        server.RegisterResponseHandler("Quests", line => MonoSingletonAuto<QuestManager>.Instance.updateQuests(line));
         server.RegisterResponseHandler("BlackMarketBonus", line => BlackMarketManager.Instance.SetBonusItemUpdate(JsonMapper.ToObject<BMClaimBonusUpdate>(line.ToJson())));
     }
 

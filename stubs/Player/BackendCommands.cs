@@ -91,8 +91,15 @@ namespace Player
             JsonObject profile = player.Profile;
             switch (cmd)
             {
-                case "getProfile":
                 case "rewardPoll":
+                    // the quests a match moved on (once the day's were drawn)
+                    if (Quests(player).Count > 0)
+                    {
+                        result.Line("Quests", QuestsLine(player, false));
+                    }
+                    return;
+
+                case "getProfile":
                 case "personalLeague":
                 case "tosConfirm":
                 case "purchasePreValidate":
@@ -479,7 +486,7 @@ namespace Player
         private void ValidateAchievement(Account player, string id, string cardID, Result result)
         {
             JsonObject template = DataItems("AchievementTemplates.JSON").OfType<JsonObject>().FirstOrDefault(t => (string)t["ID"] == id);
-            if (template == null || string.IsNullOrEmpty(cardID) || FindByFriendlyID(player, cardID) != null)
+            if (template == null || string.IsNullOrEmpty(cardID) || FindByFriendlyID(player, cardID) != null || !Achieved(player, template))
             {
                 result.Response("false");
                 return;
@@ -491,6 +498,26 @@ namespace Player
                 Give(player, reward, result);
             }
             result.Response("true");
+        }
+
+        // An achievement's condition on the stored profile: Params name a statistic or profile value, or are numbers.
+        private bool Achieved(Account player, JsonObject template)
+        {
+            string[] names = Strings(template["Params"]).ToArray();
+            Func<int, string> value = i => (player.Profile["Stats"]?[names[i]] ?? player.Profile[names[i]])?.ToJsonString() ?? names[i];
+            switch ((string)template["CompareMethod"])
+            {
+                case "GreaterThan":
+                    return double.Parse(value(0)) > double.Parse(value(1));
+                case "Equals":
+                    return double.Parse(value(0)) == double.Parse(value(1));
+                case "IsTrue":
+                    return value(0) == "true";
+                case "IsFalse":
+                    return value(0) != "true";
+                default:
+                    return true;
+            }
         }
 
         private void Advert(Account player, Message msg, Result result)
@@ -609,9 +636,10 @@ namespace Player
         }
 
         //==================================================================================
-        // A match's result, from the game server stand-in: the rewards of data/Backend.json's MatchRewards
+        // A match's result, from the game server stand-in: the rewards of data/Backend.json's MatchRewards, and the
+        // statistics and daily quests' progress (games won and played, troops deployed, towers destroyed)
         //==================================================================================
-        public void MatchResult(string uid, string result)
+        public void MatchResult(string uid, string result, int cardsPlayed, int towersDestroyed)
         {
             lock (gate)
             {
@@ -625,9 +653,19 @@ namespace Player
                 {
                     Give(player, reward, null);
                 }
+                JsonNode stats = player.Profile["Stats"];
+                stats["PlayerGamesPlayed"] = Int(stats["PlayerGamesPlayed"]) + 1;
+                stats["PlayerWinCount"] = Int(stats["PlayerWinCount"]) + (result == "Win" ? 1 : 0);
+                foreach (JsonObject quest in Quests(player).OfType<JsonObject>().Where(q => !(bool)q["Claimed"]))
+                {
+                    string type = (string)quest["Type"];
+                    int done = type == "WIN_GAMES" ? (result == "Win" ? 1 : 0) : type == "PLAY_GAMES" ? 1
+                        : type == "DEPLOY_RANDOM" ? cardsPlayed : type == "DESTROY_TOWERS" ? towersDestroyed : 0;
+                    quest["Progress"] = Math.Min(Int(quest["Progress"]) + done, Int(quest["TargetAmount"]));
+                }
                 Save(player);
             }
-            Log("match result " + uid + ": " + result);
+            Log("match result " + uid + ": " + result + ", " + cardsPlayed + " cards played, " + towersDestroyed + " towers destroyed");
         }
 
         //==================================================================================

@@ -92,6 +92,7 @@ namespace Player
             private string uid;
             private bool started;
             private GameOverState? result;
+            private int cardsPlayed;
 
             public Match(GameServer server, Socket socket) : base(server.design, 0, new ZeusGameFlow(true), new ZeusMatchProperties())
             {
@@ -160,6 +161,7 @@ namespace Player
                         break;
                     case EventCode.PlayCard:
                         var card = Zeus.Messaging.PlayCard.GetRootAsPlayCard(payload);
+                        cardsPlayed += GetFaction(Faction.Player1).HandContainsCard(card.CardId) ? 1 : 0;
                         PlayCard(Faction.Player1, card.CardId, MessageConversion.Convert(card.Position));
                         break;
                     case EventCode.RequestHeroPower:
@@ -255,7 +257,8 @@ namespace Player
             private void Finish()
             {
                 Console.WriteLine("[game server] game over: " + result);
-                server.backend.MatchResult(uid, result == GameOverState.Faction1Wins ? "Win" : result == GameOverState.Faction2Wins ? "Loss" : "Draw");
+                server.backend.MatchResult(uid, result == GameOverState.Faction1Wins ? "Win" : result == GameOverState.Faction2Wins ? "Loss" : "Draw",
+                    cardsPlayed, GetFaction(Faction.Player2).TowersDestroyed);
                 var builder = new FlatBufferBuilder(1);
                 GameFinished.FinishGameFinishedBuffer(builder, GameFinished.CreateGameFinished(builder, DisconnectReason.GameFinishedNormal));
                 Send(EventCode.GameFinished, builder.SizedByteArray());

@@ -97,9 +97,21 @@ namespace Player
                 SetField(screenBase, "ActiveTabSprites", tabs.Select(tab => Resources.Load<Sprite>("TabActive")).ToArray());
             }
 
-            // The events screen's shield chest quest shows no random reward.
+            // The events screen's shield chest quest shows no random reward; a daily quest shows its reward (a chest, or
+            // an image with the gold or gems) and amount.
             var questPanel = Resources.Load<GameObject>("UIScreensTemp/SocialTabs/EventsUI").GetComponentInChildren<DailyQuestPanel>(true);
             SetField(GetField(questPanel, "chestQuestItem"), "questRandomReward", null);
+            foreach (string quest in new[] { "goldenQuestItem", "dailyQuestItem" })
+            {
+                var item = (DailyQuestItem)GetField(questPanel, quest);
+                var rewardImage = new GameObject("rewardImage").AddComponent<ChestAttachPoint>();
+                rewardImage.transform.SetParent(item.transform, false);
+                new GameObject("image").AddComponent<Image>().transform.SetParent(rewardImage.transform, false);
+                var rewardAmount = new GameObject("rewardAmount").AddComponent<TMPro.TextMeshProUGUI>();
+                rewardAmount.transform.SetParent(item.transform, false);
+                SetField(item.getRandomReward(), "rewardImage", rewardImage);
+                SetField(item.getRandomReward(), "rewardAmount", rewardAmount);
+            }
 
             // The home screen: its first child is the main menu (the others are shown over it), whose battle button is "MainButton".
             // Its news button's first child is the button's badge; the tutorial's progress bar has its animator. Its four
@@ -115,6 +127,9 @@ namespace Player
             startup.BattleButton.name = "MainButton";
             startup.RegularChests = Enumerable.Range(1, 4).Select(slot => ChestSlot(menu, "Chest" + slot)).ToArray();
             startup.tutorialProgressController.gameObject.AddComponent<Animator>();
+            // Its finished quest's button shows the quest's reward in an image.
+            var questReward = (Component)GetField(GetField(startup.QuestToClaimButton, "questRandomReward"), "rewardImage");
+            new GameObject("image").AddComponent<Image>().transform.SetParent(questReward.transform, false);
             Badge(((Component)GetField(startup, "newsButton")).gameObject, "Badge");
 
             // The offers' timers, in the store's offer category and the home screen's offer box, tell the time left.
@@ -156,6 +171,25 @@ namespace Player
                 Resources.WireBlankFields(item);
                 return item;
             }).ToArray();
+
+            // The achievements popup's entry: its animator, its progress bar in a frame of its own, three medals (each
+            // holding its medal's image) and a collect button with its animator.
+            var achievement = (AchievementEntityController)GetField(Resources.Load<AchievementPopupController>("UIScreensTemp/Popup/AchievementsPopup"), "AchievementEntityPrefab");
+            achievement.gameObject.AddComponent<Animator>();
+            var progressFrame = new GameObject("ProgressFrame");
+            progressFrame.transform.SetParent(achievement.transform, false);
+            ((Component)GetField(achievement, "ProgressBar")).transform.SetParent(progressFrame.transform, false);
+            SetField(achievement, "MedalIcons", Enumerable.Range(0, 3).Select(i =>
+            {
+                var medal = new GameObject("Medal" + i);
+                medal.transform.SetParent(achievement.transform, false);
+                new GameObject("image").AddComponent<Image>().transform.SetParent(medal.transform, false);
+                return medal;
+            }).ToArray());
+            SetField(achievement, "MedalImages", Enumerable.Range(0, 3).Select(i => Resources.Load<Sprite>("Medal")).ToArray());
+            var collect = (GameObject)GetField(achievement, "CollectButton");
+            collect.AddComponent<Button>();
+            collect.AddComponent<Animator>();
 
             // The enemy's castle prefab is the one on the second player's side of the field.
             SetField(Resources.Load<GameObject>("LevelParts/Castle - Enemy").GetComponent<SimCastleView>(), "isSecondPlayer", true);

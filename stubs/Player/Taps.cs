@@ -93,10 +93,10 @@ namespace Player
             return words[index];
         }
 
-        /// <summary>The active object at a path of names from a root object, e.g. "UIRoot/Home/PlayButton" (a space as %20).</summary>
+        /// <summary>The active object at a path of names from a root object, e.g. "UIRoot/Home/PlayButton" (a space as %20, a slash in a name as %2F).</summary>
         private static GameObject Find(string path)
         {
-            string[] names = Uri.UnescapeDataString(path).Split('/');
+            string[] names = path.Split('/').Select(Uri.UnescapeDataString).ToArray();
             foreach (GameObject root in SceneManager.GetAllRootGameObjects())
             {
                 if (root.name != names[0] || !root.activeInHierarchy)

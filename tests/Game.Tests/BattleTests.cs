@@ -82,6 +82,10 @@ namespace Game.Tests
             long trophies = Profile.Trophies();
             string frontTower = SwapTheTowers();
             Assert.Equal(frontTower, Profile.GetCards("tower")[0].FID);
+            // the day's quests afresh (the quest panel's debug option)
+            Assert.True(QuestManager.Instance.refreshQuests(), "the quests are asked for");
+            Assert.True(BootTests.Pump(() => QuestManager.Instance.findQuest("questDeployTroops") != null && QuestManager.Instance.findQuest("questDeployTroops").Progress == 0),
+                "the quests are new");
             Join();
             Assert.True(Started(), "the match started");
 
@@ -99,7 +103,7 @@ namespace Game.Tests
             {
                 if (++frame % 30 == 0)
                 {
-                    TutorialTests.PlayThePointedCard();
+                    TutorialTests.PlayThePointedCard(guards: false);
                 }
                 dealt.UnionWith(state.MyHand);
                 botPlayed |= state.Troops.Values.Any(troop => troop.Faction != state.PlayersFaction);
@@ -116,9 +120,21 @@ namespace Game.Tests
             long won = Profile.Commodity("commodityBattleChip") - chips;
             Assert.Contains(won, new long[] { 10, 5, 2 });
             Assert.Equal(won == 10 ? trophies + 30 : trophies, Profile.Trophies());
+            // and the quests it moved on: the troops deployed
+            Assert.True(QuestManager.Instance.findQuest("questDeployTroops").Progress > 0, "the deploy quest moved on");
 
             Object.FindObjectOfType<GameOverUIController>().ContinueButtonPressed();
             Assert.True(BackHome(), "Continue returns home");
+
+            // A game played reaches the first games achievement: collected from the achievements popup, validated by
+            // the backend (validateAchievement), its gems paid.
+            long gems = Profile.Gems();
+            GlobalMenuController.Instance.OpenAchievment();
+            var popup = (AchievementPopupController)PopupManager.Instance.CurrentPopup;
+            popup.GetComponentsInChildren<AchievementEntityController>()[1].RegisterAchievment();
+            Assert.True(BootTests.Pump(() => Profile.GetFriendlyCards("achievementGames_1").Any()), "the achievement is validated");
+            Assert.Equal(gems + 5, Profile.Gems());
+            PopupManager.Instance.CloseAllPopups();
         }
 
         [Fact]

@@ -171,11 +171,12 @@ namespace Game.Tests
         /// card, then the middle of the lane (the step snaps it where it wants it). When it points at none and no guard
         /// covers the hand, the player plays the first troop of the hand they can afford, on their side.
         /// </summary>
-        internal static void PlayThePointedCard()
+        internal static void PlayThePointedCard(bool guards = true)
         {
             TutorialPointer pointer = Object.FindObjectsOfType<TutorialPointer>().FirstOrDefault(p => p.DraggedCard != null);
             Zeus.UI.GameplayUI hud = Object.FindObjectOfType<Zeus.UI.GameplayUI>();
-            bool guarded = hud == null || new[] { "cardButtonGuard", "bottom3CardGuard", "bottom1CardGuard", "top3CardGuard" }
+            // (the tutorial's guards over the hand: blank objects, shown until a step hides them)
+            bool guarded = hud == null || guards && new[] { "cardButtonGuard", "bottom3CardGuard", "bottom1CardGuard", "top3CardGuard" }
                 .Any(guard => ((GameObject)typeof(Zeus.UI.GameplayUI).GetField(guard, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(hud)).activeSelf);
             UnitSelectionButton card = pointer != null ? pointer.DraggedCard.GetComponentInParent<UnitSelectionButton>()
                 : guarded ? null : Object.FindObjectsOfType<UnitSelectionButton>().FirstOrDefault(c => c.Card != null && c.Card.CardType == Zeus.Simulation.CardData.Type.Troop && Game.State.CanAffordCard(c.Card.Cost));
