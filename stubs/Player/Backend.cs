@@ -404,7 +404,7 @@ namespace Player
             {
                 ["UID"] = uid,
                 ["AnalID"] = "a" + uid.Substring(1),
-                ["AdminID"] = uid.Substring(1, 8).ToUpperInvariant(),
+                ["AdminID"] = uid.ToUpperInvariant(),
                 ["InviteID"] = uid.Substring(5, 8).ToUpperInvariant(),
                 ["Name"] = Uri.EscapeDataString(name),
                 ["AvatarName"] = (string)start["AvatarName"],

@@ -231,11 +231,15 @@ namespace Player
 
                 case "globalPost":
                 case "postBox":
-                    result.Line("Messages", new JsonArray());
+                    result.Line("Messages", Posts(player).DeepClone());
                     return;
 
                 case "actionPost":
                 case "dismissPost":
+                    ActionPosts(player, msg.IDs, cmd == "actionPost", result);
+                    result.Line("Messages", Posts(player).DeepClone());
+                    return;
+
                 case "consumeIngameNotifications":
                     return;
 
@@ -298,20 +302,239 @@ namespace Player
                     return;
                 }
 
-                // no other players live on this backend: no friends
                 case "getFriends":
-                    result.Line("Friends", new JsonArray());
+                    result.Line("Friends", FriendsLine(player));
                     return;
 
-                case "sendGold":
-                case "removeFriend":
+                case "peekProfile":
+                    result.Line("ProfilePeek", Peek(Other(player, msg.IDs.FirstOrDefault(), true)));
+                    return;
+
+                case "addFriend":
+                    AddFriend(player, Other(player, msg.Str(0), false));
+                    return;
+
                 case "respondToFriendRequest":
-                    // no other players live on this backend
-                    throw new Refusal("SocialError", "SocialError", "No such player");
+                    RespondToFriendRequest(player, msg.IDs.FirstOrDefault(), msg.Int(0) != 0);
+                    result.Line("Messages", Posts(player).DeepClone());
+                    return;
+
+                case "removeFriend":
+                {
+                    Account other = Other(player, msg.Str(0), false);
+                    Friends(player).Remove(other.Uid);
+                    Friends(other).Remove(player.Uid);
+                    Save(other);
+                    result.Line("Friends", FriendsLine(player));
+                    return;
+                }
+
+                case "sendGold":
+                    foreach (string adminID in msg.Strs)
+                    {
+                        SendGold(player, Other(player, adminID, false));
+                    }
+                    result.Line("Friends", FriendsLine(player));
+                    return;
+
+                case "globalLB":
+                case "personalLB":
+                    Leaderboard(player, cmd == "globalLB", result);
+                    return;
 
                 default:
                     throw new Refusal("LinkError", "unknownCommand", cmd);
             }
+        }
+
+        //==================================================================================
+        // Friends, gifts and leaderboards: other players stored on this backend, found by admin id (the invite code),
+        // uid or analytics id. State.Friends: uid -> "friend" or "sent" (a request waiting); State.Posts: the inbox.
+        //==================================================================================
+        private Account Other(Account player, string id, bool self)
+        {
+            string code = (id ?? string.Empty).ToUpperInvariant();
+            Account other = player.Uid.ToUpperInvariant() == code || (string)player.Profile["AdminID"] == code ? (self ? player : null)
+                : AllAccounts().FirstOrDefault(a => a.Uid.ToUpperInvariant() == code || (string)a.Profile["AdminID"] == code || (string)a.Profile["AnalID"] == id);
+            if (other == null)
+            {
+                throw new Refusal("SocialError", "SocialError", "No such player");
+            }
+            return other;
+        }
+
+        private static JsonObject Friends(Account player)
+        {
+            if (!(player.State["Friends"] is JsonObject friends))
+            {
+                player.State["Friends"] = friends = new JsonObject();
+            }
+            return friends;
+        }
+
+        private static JsonArray Posts(Account player)
+        {
+            if (!(player.State["Posts"] is JsonArray posts))
+            {
+                player.State["Posts"] = posts = new JsonArray();
+            }
+            return posts;
+        }
+
+        private void Post(Account to, int type, int group, params string[] strs)
+        {
+            Posts(to).Add(new JsonObject
+            {
+                ["InternalID"] = "m" + to.NextIID++,
+                ["TimeStamp"] = NowSeconds(),
+                ["MsgType"] = type,
+                ["Strs"] = new JsonArray(strs.Select(text => (JsonNode)Uri.EscapeDataString(text ?? string.Empty)).ToArray()),
+                ["Flags"] = group
+            });
+        }
+
+        private long Trophies(Account player)
+        {
+            return CardList(player, "trophy").Sum(card => Long(card["Value"]));
+        }
+
+        private JsonObject Peek(Account other)
+        {
+            return new JsonObject
+            {
+                ["AdminID"] = (string)other.Profile["AdminID"],
+                ["Name"] = Uri.UnescapeDataString((string)other.Profile["Name"]),
+                ["Avatar"] = (string)other.Profile["AvatarName"],
+                ["ChipCount"] = Trophies(other),
+                ["CartelName"] = string.Empty,
+                ["Cards"] = new JsonArray(CardList(other, "creep").Select(card => (JsonNode)(string)card["FID"]).ToArray()),
+                ["Stats"] = other.Profile["Stats"]?.DeepClone()
+            };
+        }
+
+        // A request to be friends: waits in the other's inbox (name, avatar, the sender's uid) until answered.
+        private void AddFriend(Account player, Account other)
+        {
+            if (Friends(player).ContainsKey(other.Uid))
+            {
+                throw new Refusal("SocialError", "SocialError", "Already friends");
+            }
+            Friends(player)[other.Uid] = "sent";
+            Post(other, MetaMessageTypeFriendRequest, 0, Uri.UnescapeDataString((string)player.Profile["Name"]), (string)player.Profile["AvatarName"], player.Uid);
+            Save(other);
+        }
+
+        private const int MetaMessageTypeFriendRequest = 10, MetaMessageTypeRequestedCard = 8, InboxGifts = 3;
+
+        private void RespondToFriendRequest(Account player, string messageID, bool accepted)
+        {
+            JsonObject request = Posts(player).OfType<JsonObject>().FirstOrDefault(m => (string)m["InternalID"] == messageID);
+            if (request == null)
+            {
+                throw new Refusal("SocialError", "SocialError", "No such request");
+            }
+            Posts(player).Remove(request);
+            Account sender = Load(Uri.UnescapeDataString((string)request["Strs"][2]));
+            if (sender == null || (string)Friends(sender)[player.Uid] != "sent")
+            {
+                throw new Refusal("SocialError", "SocialError", "Other player has deleted invite");
+            }
+            if (accepted)
+            {
+                Friends(sender)[player.Uid] = "friend";
+                Friends(player)[sender.Uid] = "friend";
+            }
+            else
+            {
+                Friends(sender).Remove(player.Uid);
+            }
+            Save(sender);
+        }
+
+        // The friends and the requests sent (FriendType INGAME 0, INVITE_SENT 2), with when a gift may next be sent.
+        private JsonArray FriendsLine(Account player)
+        {
+            var list = new JsonArray();
+            foreach (var friend in Friends(player).ToList())
+            {
+                Account other = Load(friend.Key);
+                if (other == null)
+                {
+                    continue;
+                }
+                long sent = Long(player.State["GiftsSent"]?[friend.Key]);
+                list.Add(new JsonObject
+                {
+                    ["adminID"] = (string)other.Profile["AdminID"],
+                    ["profileID"] = other.Uid,
+                    ["name"] = (string)other.Profile["Name"],
+                    ["avatar"] = (string)other.Profile["AvatarName"],
+                    ["clanName"] = string.Empty,
+                    ["trophies"] = Trophies(other),
+                    ["friendType"] = (string)friend.Value == "friend" ? 0 : 2,
+                    ["online"] = false,
+                    ["lastActive"] = Long(other.Profile["LastLogin"]),
+                    ["claimDate"] = sent == 0 ? null : (JsonNode)(sent + 24 * 3600)
+                });
+            }
+            return list;
+        }
+
+        // A friend's gift of gold (SocialSettings' coinsPerGift), once a day: it waits in the friend's inbox.
+        private void SendGold(Account player, Account friend)
+        {
+            if ((string)Friends(player)[friend.Uid] != "friend")
+            {
+                throw new Refusal("SocialError", "SocialError", "Not a friend");
+            }
+            if (!(player.State["GiftsSent"] is JsonObject sent))
+            {
+                player.State["GiftsSent"] = sent = new JsonObject();
+            }
+            if (Long(sent[friend.Uid]) + 24 * 3600 > NowSeconds())
+            {
+                throw new Refusal("SocialError", "SocialError", "Gift already sent today");
+            }
+            sent[friend.Uid] = NowSeconds();
+            JsonNode stats = player.Profile["Stats"];
+            stats["GiftsSent"] = Int(stats["GiftsSent"]) + 1;
+            Post(friend, MetaMessageTypeRequestedCard, InboxGifts, "commodityGold", Int(starting["CoinsPerGift"], 10).ToString(),
+                (string)player.Profile["AdminID"], Uri.UnescapeDataString((string)player.Profile["Name"]), (string)player.Profile["AvatarName"], string.Empty);
+            Save(friend);
+        }
+
+        // An actioned post pays what it holds (a gift's card and count); a dismissed one is gone.
+        private void ActionPosts(Account player, string[] ids, bool action, Result result)
+        {
+            foreach (JsonObject post in Posts(player).OfType<JsonObject>().Where(m => ids.Contains((string)m["InternalID"])).ToList())
+            {
+                Posts(player).Remove(post);
+                if (action && Int(post["MsgType"]) == MetaMessageTypeRequestedCard)
+                {
+                    Give(player, Uri.UnescapeDataString((string)post["Strs"][0]) + ":" + Uri.UnescapeDataString((string)post["Strs"][1]), result);
+                }
+            }
+        }
+
+        // Every player of this backend by trophies: the global board (LBGlobal) or the trophies board (LBPersonal).
+        private void Leaderboard(Account player, bool global, Result result)
+        {
+            List<Account> ranked = AllAccounts().OrderByDescending(Trophies).ToList();
+            int ours = ranked.FindIndex(a => a.Uid == player.Uid) + 1;
+            JsonArray entries = global
+                ? new JsonArray(ranked.Select((a, i) => (JsonNode)new JsonObject
+                {
+                    ["PlayerAdminID"] = (string)a.Profile["AdminID"], ["PlayerEncodedName"] = (string)a.Profile["Name"],
+                    ["PlayerIcon"] = 0, ["PlayerHonor"] = Trophies(a), ["Rank"] = i + 1
+                }).ToArray())
+                : new JsonArray(ranked.Select(a => (JsonNode)new JsonObject
+                {
+                    ["ProfileID"] = a.Uid, ["Name"] = (string)a.Profile["Name"], ["Avatar"] = (string)a.Profile["AvatarName"], ["Value"] = Trophies(a)
+                }).ToArray());
+            result.Line(global ? "LBGlobal" : "LBPersonal", new JsonObject
+            {
+                ["OurPosition"] = ours, ["TopN"] = entries, ["AroundUs"] = entries.DeepClone(), ["LastUpdated"] = NowSeconds()
+            });
         }
 
         //==================================================================================

@@ -2,8 +2,10 @@
 // name[n] is the n-th of the children of that name): tree [path] (active objects under path, with
 // their texts), click <path> [x y] (what a tap does, at screen point x y: the Button's onClick, the pointer
 // down and click handlers), tap [x y] (a tap on the screen, on nothing in particular), drag <path> <path> (an
-// object dragged onto another: its drag handlers, the other's drop handlers), call <path> <Component>.<Method> [args]
-// (what a button's wiring in a prefab would call), wait <seconds>, quit.
+// object dragged onto another: its drag handlers, the other's drop handlers), type <text> (what is typed on the next
+// keyboard the game opens), call <path> <Component>.<Method> [args]
+// (what a button's wiring in a prefab would call; an argument that is a component is given by its object's path),
+// wait <seconds>, quit.
 using System;
 using System.Linq;
 using System.Reflection;
@@ -47,6 +49,10 @@ namespace Player
                         return 0;
                     case "drag":
                         Drag(Need(words, 1), Need(words, 2));
+                        return 0;
+                    case "type":
+                        // the text the next keyboard the game opens is given
+                        TouchScreenKeyboard.Typed = line.Trim().Substring(4).Trim();
                         return 0;
                     case "call":
                         Call(Need(words, 1), Need(words, 2), words.Skip(3).ToArray());
@@ -226,7 +232,8 @@ namespace Player
                 throw new ArgumentException("no " + method + " taking " + args.Length + " arguments");
             }
             object[] values = info.GetParameters()
-                .Select((p, i) => p.ParameterType.IsEnum ? Enum.Parse(p.ParameterType, args[i])
+                .Select((p, i) => typeof(Component).IsAssignableFrom(p.ParameterType) ? Find(args[i]).GetComponent(p.ParameterType)
+                    : p.ParameterType.IsEnum ? Enum.Parse(p.ParameterType, args[i])
                     : Convert.ChangeType(args[i], p.ParameterType, System.Globalization.CultureInfo.InvariantCulture))
                 .ToArray();
             info.Invoke(component, values);

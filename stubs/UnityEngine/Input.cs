@@ -92,7 +92,10 @@ namespace UnityEngine
     {
         public enum Status { Visible = 0, Done = 1, Canceled = 2, LostFocus = 3 }
 
-        private TouchScreenKeyboard(string text) { this.text = text ?? ""; }
+        private TouchScreenKeyboard(string text) { this.text = Typed ?? text ?? ""; Typed = null; }
+
+        /// <summary>Not part of Unity: what the Player's typed command enters on the next keyboard opened.</summary>
+        public static string Typed { get; set; }
 
         public string text { get; set; }
         public bool active { get; set; }

@@ -1,0 +1,122 @@
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Text.Json.Nodes;
+using UnityEngine;
+using Xunit;
+using FriendInvitePopup = global::UI.Screens.FriendInvitePopup;
+using AddFriendPopup = global::UI.Screens.AddFriendPopup;
+using UIManager = Zeus.UI.UIManager;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Friends, gifts and the leaderboard with a second player of the backend stand-in (another device, which answers
+    /// over the backend's own protocol): added by code from the friends screen, accepted, sent gold, ranked, removed.
+    /// </summary>
+    [Collection("Game")]
+    public class SocialTests
+    {
+        private readonly BootFixture boot;
+        private readonly UIManager ui;
+        private static readonly HttpClient http = new HttpClient();
+
+        public SocialTests(BootFixture boot)
+        {
+            this.boot = boot;
+            ui = FrontendTests.AtHome(boot);
+        }
+
+        private static ProfileManager Profile => MonoSingletonAuto<ProfileManager>.Instance;
+
+        /// <summary>The second player: a command sent as its own client would (login makes it, on a device of its own).</summary>
+        private string uid = string.Empty;
+        private long nonce;
+
+        private JsonNode Other(string cmd, params string[] strs)
+        {
+            var envelope = new JsonObject
+            {
+                ["UID"] = uid, ["Nonce"] = ++nonce, ["Cmd"] = cmd,
+                ["Msg"] = new JsonObject { ["Strs"] = new JsonArray(strs.Select(s => (JsonNode)s).ToArray()) }
+            };
+            if (cmd == "respondToFriendRequest" || cmd == "actionPost")
+            {
+                envelope["Msg"] = new JsonObject { ["Ints"] = new JsonArray(1), ["IDs"] = new JsonArray(strs.Select(s => (JsonNode)s).ToArray()) };
+            }
+            string body = http.PostAsync(boot.Backend.Url.TrimEnd('/') + "/cmd", new StringContent(envelope.ToJsonString(), Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync().Result;
+            JsonNode reply = JsonNode.Parse(body);
+            if (cmd == "login")
+            {
+                uid = (string)reply["UID"];
+                nonce = (long)reply["Nonce"];
+            }
+            return reply;
+        }
+
+        /// <summary>The friends screen's invite popup: the code typed, the add-friend popup's Add.</summary>
+        private void AddByCode(string code)
+        {
+            ui.OpenFromNavbar("SocialTabs/FriendsScreenRoot");
+            Assert.True(BootTests.Pump(() => ui.currentScreen == "SocialTabs/FriendsScreenRoot" && !ui.isLoadingScreen() && Object.FindObjectOfType<global::UI.Screens.FriendsUI>() != null), "the friends screen is shown");
+            Object.FindObjectOfType<global::UI.Screens.FriendsUI>().OpenFriendInvitePopup();
+            TouchScreenKeyboard.Typed = code;
+            Object.FindObjectOfType<global::UI.Screens.InviteUI>().InsertCode();
+            BootTests.Pump(() => false, 1);
+            Assert.True(BootTests.Pump(() => MonoSingletonAuto<ServerDataManager>.Instance.RequestsInQueue() == 0), "the code is looked up");
+            ((FriendInvitePopup)PopupManager.Instance.CurrentPopup).CloseButtonPressed();
+        }
+
+        [Fact]
+        public void FriendIsAddedByCodeAcceptedSentGoldRankedAndRemoved()
+        {
+            Other("login", "1", "second-device");
+            string code = (string)Other("getProfile")["Profile"]["AdminID"];
+            long gold = (long)Other("getProfile")["Profile"]["Cards"]["commodity"].AsArray().First(c => (string)c["FID"] == "commodityGold")["Value"];
+
+            // A code nobody has: the game's social error.
+            AddByCode("ZZZZZZZZZZZZZ");
+            Assert.True(BootTests.Pump(() => PopupManager.Instance.CurrentPopup is GenericPopup), "the error is shown");
+            Assert.Contains(PopupManager.Instance.CurrentPopup.GetComponentsInChildren<TMPro.TextMeshProUGUI>(), text => text.text == "No such player");
+            PopupManager.Instance.CloseAllPopups();
+
+            AddByCode(code);
+            Assert.True(BootTests.Pump(() => PopupManager.Instance.CurrentPopup is AddFriendPopup), "the player is found");
+            ((AddFriendPopup)PopupManager.Instance.CurrentPopup).OnAddFriend();
+            Assert.True(BootTests.Pump(() => FriendsManager.Instance.GetFriend(code)?.friendType == FriendType.INVITE_SENT), "the request is sent");
+
+            // The second player finds the request in its inbox and accepts it.
+            JsonNode request = Other("postBox")["Messages"].AsArray().Single(m => (int)m["MsgType"] == (int)MetaMessageType.MsgTypeFriendRequestAccept);
+            Other("respondToFriendRequest", (string)request["InternalID"]);
+            FriendsManager.Instance.GetFriends(null);
+            Assert.True(BootTests.Pump(() => FriendsManager.Instance.GetFriend(code)?.friendType == FriendType.FRIEND), "they are friends");
+
+            // Gold sent (GiftsUI's request) waits in the friend's inbox until taken; once a day.
+            bool? sent = null;
+            Profile.SendGold(new[] { code }, error => sent = error);
+            Assert.True(BootTests.Pump(() => sent.HasValue), "the gift is sent");
+            JsonNode gift = Other("postBox")["Messages"].AsArray().Single(m => (int)m["MsgType"] == (int)MetaMessageType.MsgTypeRequestedCard);
+            JsonNode taken = Other("actionPost", (string)gift["InternalID"]);
+            Assert.Equal(gold + 10, (long)taken["Profile"]["Cards"]["commodity"].AsArray().First(c => (string)c["FID"] == "commodityGold")["Value"]);
+            sent = null;
+            Profile.SendGold(new[] { code }, error => sent = error);
+            Assert.True(BootTests.Pump(() => sent.HasValue), "the second gift is answered");
+            Assert.Equal("SocialError=Gift already sent today", MonoSingletonAuto<ServerDataManager>.Instance.GetErrorString());
+
+            // The leaderboard ranks both players by trophies.
+            Profile.RequestGlobalLB(null);
+            Assert.True(BootTests.Pump(() => Profile.LBGlobal != null && Profile.LBGlobal.TopN.Any(e => e.PlayerAdminID == code)), "the leaderboard came");
+            var honours = Profile.LBGlobal.TopN.Select(e => e.PlayerHonor).ToList();
+            Assert.Equal(honours.OrderByDescending(h => h), honours);
+            Assert.Contains(Profile.LBGlobal.TopN, e => e.PlayerAdminID == Profile.AdminID());
+
+            bool? removed = null;
+            Profile.RequestRemoveFriend(code, error => removed = error);
+            Assert.True(BootTests.Pump(() => removed.HasValue && FriendsManager.Instance.GetFriend(code) == null), "the friend is removed");
+            Assert.DoesNotContain(Other("getFriends")["Friends"].AsArray(), f => (string)f["adminID"] == Profile.AdminID());
+
+            ui.OpenFromNavbar(UIManager.HomeScreenName);
+            Assert.True(BootTests.Pump(() => ui.currentScreen == UIManager.HomeScreenName && !ui.isLoadingScreen()), "home again");
+        }
+    }
+}
