@@ -55,23 +55,18 @@ namespace Game.Tests
                 && !SceneManager.GetSceneByName("Gameplay").isLoaded && !SceneManager.GetSceneByName("GameLauncher").isLoaded, 30);
         }
 
-        private bool Shown(string screen)
-        {
-            return BootTests.Pump(() => ui.currentScreen == screen && !ui.isLoadingScreen() && ui.GetComponentsInChildren<ScreenBase>().Length == 1);
-        }
-
         /// <summary>On the deck screen the second tower is dragged onto the first; gives the tower card now first.</summary>
         private string SwapTheTowers()
         {
             ui.OpenFromNavbar("DeckSelectionUI");
-            Assert.True(Shown("DeckSelectionUI"), "the deck screen is shown");
+            Assert.True(FrontendTests.ShownAlone(ui, "DeckSelectionUI"), "the deck screen is shown");
             DeckCardController[] towers = Object.FindObjectOfType<DeckSelectionUI>().deckTowerContent.GetComponentsInChildren<DeckCardController>();
             var drag = new PointerEventData(EventSystem.current) { pointerDrag = towers[1].gameObject };
             towers[1].OnBeginDrag(drag);
             towers[0].OnDrop(drag);
             towers[1].OnEndDrag(drag);
             ui.OpenFromNavbar(UIManager.HomeScreenName);
-            Assert.True(Shown(UIManager.HomeScreenName), "home again");
+            Assert.True(FrontendTests.ShownAlone(ui, UIManager.HomeScreenName), "home again");
             return towers[1].cardReference.FID;
         }
 

@@ -43,7 +43,7 @@ namespace Game.Tests
         private void Dismiss(string backTo)
         {
             Object.FindObjectOfType<GachaScreenUI>().DismissGacha(null);
-            Assert.True(BootTests.Pump(() => ui.currentScreen == backTo && !ui.isLoadingScreen() && ui.GetComponentsInChildren<ScreenBase>().Length == 1), backTo + " is back");
+            Assert.True(FrontendTests.ShownAlone(ui, backTo), backTo + " is back");
         }
 
         [Fact]

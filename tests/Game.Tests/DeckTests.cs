@@ -22,16 +22,11 @@ namespace Game.Tests
 
         private static ProfileManager Profile => MonoSingletonAuto<ProfileManager>.Instance;
 
-        private bool Shown(string screen)
-        {
-            return BootTests.Pump(() => ui.currentScreen == screen && !ui.isLoadingScreen() && ui.GetComponentsInChildren<ScreenBase>().Length == 1);
-        }
-
         [Fact]
         public void UpgradeTakesTheCardsGoldAndCopiesAndRaisesItsLevel()
         {
             GameObject.Find("Navbar").transform.Find("Deck").GetComponent<Button>().onClick.Invoke();
-            Assert.True(Shown("DeckSelectionUI"), "the deck screen is shown");
+            Assert.True(FrontendTests.ShownAlone(ui, "DeckSelectionUI"), "the deck screen is shown");
             DeckCardController swordsman = Object.FindObjectsOfType<DeckCardController>().Single(c => c.cardReference != null && c.cardReference.FID == "creepOrcBerserker_0");
             MetaCard card = Profile.FindCard(swordsman.cardReference.IID);
             long gold = Profile.Gold();
@@ -41,7 +36,7 @@ namespace Game.Tests
             // the popup's button does nothing while a request is on its way
             Assert.True(BootTests.Pump(() => MonoSingletonAuto<ServerDataManager>.Instance.RequestsInQueue() == 0), "no request on its way");
             ((Deck_CardStatsPopup)PopupManager.Instance.CurrentPopup).OnUpgradeButton();
-            Assert.True(Shown("CardUpgradeUI"), "the upgrade ceremony is shown");
+            Assert.True(FrontendTests.ShownAlone(ui, "CardUpgradeUI"), "the upgrade ceremony is shown");
             card = Profile.FindCard(card.IID);
             Assert.Equal("creepOrcBerserker_1", card.FID);
             Assert.Equal(gold - 5, Profile.Gold());
@@ -55,9 +50,9 @@ namespace Game.Tests
             Assert.Equal(gold - 5, Profile.Gold());
 
             Object.FindObjectOfType<CardUpgradeUI>().Close();
-            Assert.True(Shown("DeckSelectionUI"), "back on the deck screen");
+            Assert.True(FrontendTests.ShownAlone(ui, "DeckSelectionUI"), "back on the deck screen");
             ui.OpenFromNavbar(UIManager.HomeScreenName);
-            Assert.True(Shown(UIManager.HomeScreenName), "home again");
+            Assert.True(FrontendTests.ShownAlone(ui, UIManager.HomeScreenName), "home again");
         }
     }
 }

@@ -36,11 +36,16 @@ namespace Game.Tests
             return ui;
         }
 
+        /// <summary>Runs frames until the named screen is shown and the one before it gone; false when it is not.</summary>
+        internal static bool ShownAlone(UIManager ui, string screen)
+        {
+            return BootTests.Pump(() => ui.currentScreen == screen && !ui.isLoadingScreen() && ui.GetComponentsInChildren<ScreenBase>().Length == 1);
+        }
+
         /// <summary>Runs frames until the named screen is shown and the one before it gone; gives the screen.</summary>
         private ScreenBase Shown(string screen)
         {
-            Assert.True(BootTests.Pump(() => ui.currentScreen == screen && !ui.isLoadingScreen() && ui.GetComponentsInChildren<ScreenBase>().Length == 1),
-                screen + " is shown alone");
+            Assert.True(ShownAlone(ui, screen), screen + " is shown alone");
             return ui.GetComponentInChildren<ScreenBase>();
         }
 

@@ -39,8 +39,7 @@ namespace Game.Tests
             QuestManager.Instance.forceUpdateQuest("questDeployTroops", 20, false, false, 1);
             Assert.True(BootTests.Pump(() => QuestManager.Instance.findQuest("questDeployTroops").Progress == 20), "the quest is finished");
             ui.OpenFromNavbar("SocialTabs/EventsUI");
-            Assert.True(BootTests.Pump(() => ui.currentScreen == "SocialTabs/EventsUI" && !ui.isLoadingScreen() && ui.GetComponentsInChildren<ScreenBase>().Length == 1),
-                "the events screen is shown");
+            Assert.True(FrontendTests.ShownAlone(ui, "SocialTabs/EventsUI"), "the events screen is shown");
             long gems = Profile.Gems();
 
             Press(Item("questDeployTroops"), "claimButton");

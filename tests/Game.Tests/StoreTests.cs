@@ -20,8 +20,7 @@ namespace Game.Tests
         {
             ui = FrontendTests.AtHome(boot);
             GameObject.Find("Navbar").transform.Find("Shop").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
-            Assert.True(BootTests.Pump(() => ui.currentScreen == "Store UI" && !ui.isLoadingScreen() && ui.GetComponentsInChildren<ScreenBase>().Length == 1),
-                "the store is shown");
+            Assert.True(FrontendTests.ShownAlone(ui, "Store UI"), "the store is shown");
         }
 
         private static ProfileManager Profile => MonoSingletonAuto<ProfileManager>.Instance;
