@@ -75,6 +75,9 @@ public class SeasonsManager
 
     private bool definitionRequested;
 
+    /// <summary>The ended season whose cash-in has been offered, -1 for none.</summary>
+    private int cashInOffered = -1;
+
     /// <summary>The tier the player has reached in this season.</summary>
     public int currentTier
     {
@@ -119,6 +122,7 @@ public class SeasonsManager
         {
             return;
         }
+        SeasonInfo previous = seasonInfo;
         try
         {
             seasonInfo = JsonMapper.ToObject<SeasonInfo>(line.ToJson()) ?? new SeasonInfo();
@@ -126,6 +130,18 @@ public class SeasonsManager
         catch (Exception e)
         {
             Logger.Error("Failed to read the season", e);
+        }
+
+        // A tier reached since the last reply shows the season's progress; a season that has ended offers its cash-in, once.
+        SeasonInfo season = seasonInfo;
+        if (previous.SeasonEndDate != null && previous.SeasonIndex == season.SeasonIndex && season.CurrentTier > previous.CurrentTier)
+        {
+            QueueMissedPopup(() => SeasonProgressPopupController.Launch(previous.CurrentHighScore, season.CurrentHighScore, previous.CurrentTier, season.CurrentTier));
+        }
+        if (season.SeasonEndDate != null && season.SeasonEndDate.IsInThePast() && cashInOffered != season.SeasonIndex)
+        {
+            cashInOffered = season.SeasonIndex;
+            QueueMissedPopup(() => SeasonCashInPopupController.Launch());
         }
     }
 

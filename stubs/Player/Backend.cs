@@ -220,6 +220,7 @@ namespace Player
                 player.Profile["LoginCount"] = (int)player.Profile["LoginCount"] + 1;
                 // the code a friend types, as the invite screen reads it (players stored before it had 8 characters)
                 player.Profile["AdminID"] = player.Uid.ToUpperInvariant();
+                Rank(player);
                 Save(player);
                 LinkDevice(device, player.Uid);
                 reply["UID"] = player.Uid;

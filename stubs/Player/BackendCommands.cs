@@ -2,6 +2,7 @@
 // the stored profile. A command it does not know is refused with a LinkError "unknownCommand".
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 
@@ -99,8 +100,14 @@ namespace Player
                     }
                     return;
 
-                case "getProfile":
                 case "personalLeague":
+                    if ((bool)profile["LeaguesUnlocked"])
+                    {
+                        result.Line("PersonalLeague", LeagueLine(player));
+                    }
+                    return;
+
+                case "getProfile":
                 case "tosConfirm":
                 case "purchasePreValidate":
                 case "blackMarketLogin":
@@ -154,15 +161,8 @@ namespace Player
                     return;
 
                 case "seasonCashIn":
-                {
-                    long chips = Amount(player, "commodityBattleChip");
-                    if (chips > 0)
-                    {
-                        Take(player, "commodityBattleChip:" + chips);
-                        Give(player, "commodityGold:" + chips, result);
-                    }
+                    SeasonCashIn(player, result);
                     return;
-                }
 
                 case "Advert":
                     Advert(player, msg, result);
@@ -284,23 +284,9 @@ namespace Player
                 case "cartelMembers":
                     throw new Refusal("GracefulFail", "clan_not_found", msg.ID(0));
 
-                // the season runs by calendar month (UTC); its high score is the battle chips held
                 case "seasonInfo":
-                {
-                    var now = DateTimeOffset.UtcNow;
-                    var start = new DateTimeOffset(now.Year, now.Month, 1, 0, 0, 0, TimeSpan.Zero);
-                    var end = start.AddMonths(1);
-                    result.Line("SeasonInfo", new JsonObject
-                    {
-                        ["SeasonIndex"] = (now.Year - 2017) * 12 + now.Month - 1,
-                        ["SeasonStartDate"] = start.ToUnixTimeSeconds(),
-                        ["SeasonEndDate"] = end.ToUnixTimeSeconds(),
-                        ["SeasonExpiry"] = end.ToUnixTimeSeconds(),
-                        ["CurrentHighScore"] = Amount(player, "commodityBattleChip"),
-                        ["CurrentTier"] = 0
-                    });
+                    result.Line("SeasonInfo", SeasonLine(player));
                     return;
-                }
 
                 case "getFriends":
                     result.Line("Friends", FriendsLine(player));
@@ -702,6 +688,11 @@ namespace Player
                 foreach (string reward in def == null ? new string[0] : Strings(def["rewards"] ?? def["sellReward"]))
                 {
                     Give(player, reward, result);
+                    if (CardType((string)card["FID"]) == "arenaReward" && reward.StartsWith("commodityGold:", StringComparison.Ordinal))
+                    {
+                        // a match's gold counts in the player's league
+                        League(player)["Gold"] = Long(League(player)["Gold"]) + long.Parse(reward.Split(':')[1]);
+                    }
                 }
             }
         }
@@ -876,6 +867,8 @@ namespace Player
                 {
                     Give(player, reward, null);
                 }
+                Rank(player);
+                Season(player);
                 JsonNode stats = player.Profile["Stats"];
                 stats["PlayerGamesPlayed"] = Int(stats["PlayerGamesPlayed"]) + 1;
                 stats["PlayerWinCount"] = Int(stats["PlayerWinCount"]) + (result == "Win" ? 1 : 0);
@@ -889,6 +882,140 @@ namespace Player
                 Save(player);
             }
             Log("match result " + uid + ": " + result + ", " + cardsPlayed + " cards played, " + towersDestroyed + " towers destroyed");
+        }
+
+        //==================================================================================
+        // Arenas, leagues and seasons
+        //==================================================================================
+
+        // The player's rank (the arena ladder's step) is the last of data/Backend.json's RankTrophies that their trophies
+        // reach, and is kept once reached; the leagues open at the rank LeaguesRank (the client's minArenaForLeaderboards).
+        private void Rank(Account player)
+        {
+            long trophies = Trophies(player);
+            int rank = Math.Max((int)player.Profile["PlayerRank"], starting["RankTrophies"].AsArray().Count(t => Long(t) <= trophies) - 1);
+            player.Profile["PlayerRank"] = rank;
+            player.Profile["LeaguesUnlocked"] = rank >= Int(starting["LeaguesRank"]);
+        }
+
+        // A league runs a week (from Monday, UTC) among the players of one league rank whose leagues are open; the
+        // places go by the gold that their matches brought in that week.
+        private static long LeagueWeek()
+        {
+            return (NowSeconds() / 86400 + 3) / 7;
+        }
+
+        private static JsonObject League(Account player)
+        {
+            string id = "league" + (int)player.Profile["LeagueRank"] + "_" + LeagueWeek();
+            if (!(player.State["League"] is JsonObject league) || (string)league["ID"] != id)
+            {
+                player.State["League"] = league = new JsonObject { ["ID"] = id, ["Gold"] = 0 };
+            }
+            return league;
+        }
+
+        private JsonObject LeagueLine(Account player)
+        {
+            int leagueRank = (int)player.Profile["LeagueRank"];
+            List<Account> members = AllAccounts()
+                .Where(a => (bool)a.Profile["LeaguesUnlocked"] && (int)a.Profile["LeagueRank"] == leagueRank)
+                .OrderByDescending(a => a.Uid == player.Uid ? Long(League(player)["Gold"]) : Long(League(a)["Gold"]))
+                .ThenBy(a => (string)a.Profile["Name"])
+                .ToList();
+            int place = members.FindIndex(a => a.Uid == player.Uid) + 1;
+            JsonNode rewards = ReadJson(Path.Combine(dataDir, "Leagues.JSON"))["SeasonRewards"]?[leagueRank];
+            return new JsonObject
+            {
+                ["LeagueID"] = (string)League(player)["ID"],
+                ["LeagueRank"] = leagueRank,
+                ["PlayerRank"] = place,
+                ["Rankings"] = new JsonArray(members.Select(a => (JsonNode)new JsonObject
+                {
+                    ["AdminID"] = (string)a.Profile["AdminID"],
+                    ["Name"] = (string)a.Profile["Name"],
+                    ["AvatarName"] = (string)a.Profile["AvatarName"],
+                    ["GoldCollected"] = a.Uid == player.Uid ? Long(League(player)["Gold"]) : Long(League(a)["Gold"])
+                }).ToArray()),
+                ["ExpectedRewards"] = (string)rewards?[place.ToString()] ?? string.Empty,
+                ["Expires"] = (LeagueWeek() * 7 + 4) * 86400
+            };
+        }
+
+        // A season runs a calendar month (UTC); its high score is the most battle chips the player held in it. A season
+        // that ended stays the player's (State "Season") until it is cashed in.
+        private static int SeasonIndex(DateTimeOffset time)
+        {
+            return (time.Year - 2017) * 12 + time.Month - 1;
+        }
+
+        private JsonObject Season(Account player)
+        {
+            int current = SeasonIndex(DateTimeOffset.UtcNow);
+            if (!(player.State["Season"] is JsonObject season))
+            {
+                player.State["Season"] = season = new JsonObject { ["Index"] = current, ["HighScore"] = 0 };
+            }
+            if (Int(season["Index"]) == current)
+            {
+                season["HighScore"] = Math.Max(Long(season["HighScore"]), Amount(player, "commodityBattleChip"));
+            }
+            return season;
+        }
+
+        // The tier that a high score reaches in data/SeasonDefinitions.JSON, -1 for none.
+        private int SeasonTier(long highScore, out JsonArray tiers)
+        {
+            tiers = ReadJson(Path.Combine(dataDir, "SeasonDefinitions.JSON"))["tiers"].AsArray();
+            return tiers.Count(t => Long(t["reqChips"]) <= highScore) - 1;
+        }
+
+        private JsonObject SeasonLine(Account player)
+        {
+            JsonObject season = Season(player);
+            var start = new DateTimeOffset(2017 + Int(season["Index"]) / 12, Int(season["Index"]) % 12 + 1, 1, 0, 0, 0, TimeSpan.Zero);
+            var end = start.AddMonths(1);
+            return new JsonObject
+            {
+                ["SeasonIndex"] = Int(season["Index"]),
+                ["SeasonStartDate"] = start.ToUnixTimeSeconds(),
+                ["SeasonEndDate"] = end.ToUnixTimeSeconds(),
+                // an ended season's results are kept for a week
+                ["SeasonExpiry"] = end.ToUnixTimeSeconds() + (end < DateTimeOffset.UtcNow ? 7 * 86400 : 0),
+                ["CurrentHighScore"] = Long(season["HighScore"]),
+                ["CurrentTier"] = SeasonTier(Long(season["HighScore"]), out _)
+            };
+        }
+
+        // An ended season pays the chest of its tier (opened at once) for the battle chips, which are gone; the next
+        // season starts. A season not over yet, or paid already, is refused.
+        private void SeasonCashIn(Account player, Result result)
+        {
+            JsonObject season = Season(player);
+            int current = SeasonIndex(DateTimeOffset.UtcNow);
+            if (Int(season["Index"]) >= current)
+            {
+                throw new Refusal("GracefulFail", "seasonNotOver");
+            }
+            int tier = SeasonTier(Long(season["HighScore"]), out JsonArray tiers);
+            long chips = Amount(player, "commodityBattleChip");
+            if (chips > 0)
+            {
+                Take(player, "commodityBattleChip:" + chips);
+            }
+            var chest = new JsonObject();
+            if (tier >= 0)
+            {
+                Give(player, (string)tiers[tier]["reward"], new Result(chest));
+            }
+            JsonNode rewards = chest["Rewards"]?["FriendlyIDs"] ?? new JsonArray();
+            if (chest["NewCards"] != null)
+            {
+                result.Line("NewCards", chest["NewCards"].DeepClone());
+            }
+            result.Line("Response", new JsonObject { ["DataObject"] = new JsonObject { ["Rewards"] = rewards.DeepClone() }.ToJsonString() });
+            result.Note("season " + season["Index"] + " cashed in: " + string.Join(", ", rewards.AsArray().Select(r => (string)r)));
+            player.State["Season"] = new JsonObject { ["Index"] = current, ["HighScore"] = 0 };
         }
 
         //==================================================================================

@@ -113,6 +113,19 @@ namespace Player
                 SetField(item.getRandomReward(), "rewardAmount", rewardAmount);
             }
 
+            // The events screen's tabs show its panels: the league, the season, the friends' leaderboard and the quests. The
+            // league's, the season's and the friends' lists fade in on their canvas groups; the league panel has an icon per league.
+            var eventsScreen = Resources.Load<EventsUI>("UIScreensTemp/SocialTabs/EventsUI");
+            var leaguesPanel = (UI.Screens.LeaguesUI)GetField(eventsScreen, "leaguesPanel");
+            ((GameObject)GetField(leaguesPanel, "ContentLeaguesScroll")).AddComponent<CanvasGroup>();
+            ((GameObject)GetField(leaguesPanel, "PlayerList")).AddComponent<Animator>();
+            SetField(leaguesPanel, "LeagueIconsSmall", Enumerable.Range(0, 4).Select(i => Resources.Load<Sprite>("LeagueIcon")).ToArray());
+            var seasonPanel = (UI.Screens.SeasonPanel)GetField(eventsScreen, "seasonPanel");
+            ((GameObject)GetField(seasonPanel, "ContentScroll")).AddComponent<CanvasGroup>();
+            var friendsBoard = (UI.Screens.FriendsLeaderboard)GetField(eventsScreen, "friendsLeaderboardPanel");
+            ((Component)GetField(friendsBoard, "ContentScrollRect")).gameObject.AddComponent<CanvasGroup>();
+            SetField(eventsScreen, "Panels", new[] { leaguesPanel.gameObject, seasonPanel.gameObject, friendsBoard.gameObject, questPanel.gameObject });
+
             // The home screen: its first child is the main menu (the others are shown over it), whose battle button is "MainButton".
             // Its news button's first child is the button's badge; the tutorial's progress bar has its animator. Its four
             // chest slots are buttons, whose chest and its tap have their animators.

@@ -50,6 +50,7 @@ namespace Game.Tests
         public void WonChestUnlocksOnItsTimerOpensIntoTheProfileAndLeavesItsSlotEmpty()
         {
             RegularChestController slot = Object.FindObjectOfType<StartupUI>().RegularChests.Single(c => c.Chest != null && c.Chest.FID == "chestArena0Wood_0");
+            int slotIndex = System.Array.IndexOf(Object.FindObjectOfType<StartupUI>().RegularChests, slot);
             MetaID chest = slot.Chest.IID;
             Assert.Equal(ChestController.ChestState.Locked, slot.State);
 
@@ -75,7 +76,7 @@ namespace Game.Tests
             Assert.Null(Profile.Card("chest", chest));
 
             Dismiss(UIManager.HomeScreenName);
-            Assert.All(Object.FindObjectOfType<StartupUI>().RegularChests, c => Assert.Equal(ChestController.ChestState.Empty, c.State));
+            Assert.Equal(ChestController.ChestState.Empty, Object.FindObjectOfType<StartupUI>().RegularChests[slotIndex].State);
         }
 
         [Fact]

@@ -40,6 +40,7 @@ namespace Game.Tests
             Assert.True(BootTests.Pump(() => QuestManager.Instance.findQuest("questDeployTroops").Progress == 20), "the quest is finished");
             ui.OpenFromNavbar("SocialTabs/EventsUI");
             Assert.True(FrontendTests.ShownAlone(ui, "SocialTabs/EventsUI"), "the events screen is shown");
+            Object.FindObjectOfType<EventsUI>().OnTabSelected(EventsUI.QUESTS_TAB_IX);
             long gems = Profile.Gems();
 
             Press(Item("questDeployTroops"), "claimButton");

@@ -1,3 +1,4 @@
+using UI.Screens;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -5,11 +6,14 @@ namespace Zeus.UI
 {
     /// <summary>
     /// The events screen ("SocialTabs/EventsUI", the navbar's "Event" item): one tab each for the events'
-    /// panels (the seasons on tab 1, the daily quests on tab 3). Callers open it and then pick a tab.
+    /// panels (the player's league on tab 0, the season with the global leaderboard on tab 1, the friends'
+    /// leaderboard on tab 2, the daily quests on tab 3). Callers open it and then pick a tab.
     /// </summary>
     public class EventsUI : ScreenBase
     {
+        public const int LEAGUES_TAB_IX = 0;
         public const int SEASONS_TAB_IX = 1;
+        public const int FRIENDS_TAB_IX = 2;
         public const int QUESTS_TAB_IX = 3;
 
         [Header("Tabs")]
@@ -28,6 +32,15 @@ namespace Zeus.UI
         private GameObject[] Panels; // one per tab
 
         [SerializeField]
+        private LeaguesUI leaguesPanel;
+
+        [SerializeField]
+        private SeasonPanel seasonPanel;
+
+        [SerializeField]
+        private FriendsLeaderboard friendsLeaderboardPanel;
+
+        [SerializeField]
         private DailyQuestPanel dailyQuestPanel;
 
         [SerializeField]
@@ -39,12 +52,31 @@ namespace Zeus.UI
         {
             base.StartScreen();
 
+            LeaguesManager.Instance.LeaguesUpdated += OnLeaguesUpdated;
+            leaguesPanel.Init();
+            seasonPanel.Init();
+            friendsLeaderboardPanel.Init();
             if (dailyQuestPanel != null)
             {
                 dailyQuestPanel.Init();
             }
 
             OnTabSelected(DEFAULT_TAB_IX);
+        }
+
+        public override void StopScreen(bool clearRenderBuffer)
+        {
+            base.StopScreen(clearRenderBuffer);
+            LeaguesManager.Instance.LeaguesUpdated -= OnLeaguesUpdated;
+        }
+
+        private void OnLeaguesUpdated()
+        {
+            if (CurrentTabIndex == LEAGUES_TAB_IX)
+            {
+                leaguesPanel.Clear();
+                leaguesPanel.LoadLeagueData(!MonoSingletonAuto<ProfileManager>.Instance.GetProfile().LeaguesUnlocked, LeaguesManager.Instance.ActiveLeague == null);
+            }
         }
 
         public void OnTabSelected(int index)
@@ -80,9 +112,28 @@ namespace Zeus.UI
 
             CurrentTabIndex = index;
 
-            if (index == QUESTS_TAB_IX && dailyQuestPanel != null)
+            bool lockedState = !MonoSingletonAuto<ProfileManager>.Instance.GetProfile().LeaguesUnlocked;
+            ContextMenuPopup.ClosePopup();
+            leaguesPanel.Clear();
+            seasonPanel.Clear();
+            friendsLeaderboardPanel.Clear();
+            switch (index)
             {
-                dailyQuestPanel.show();
+                case LEAGUES_TAB_IX:
+                    leaguesPanel.LoadLeagueData(lockedState, LeaguesManager.Instance.ActiveLeague == null);
+                    break;
+                case SEASONS_TAB_IX:
+                    seasonPanel.LoadGlobalLeaderboard(lockedState);
+                    break;
+                case FRIENDS_TAB_IX:
+                    friendsLeaderboardPanel.LoadFriendsLeaderboard();
+                    break;
+                case QUESTS_TAB_IX:
+                    if (dailyQuestPanel != null)
+                    {
+                        dailyQuestPanel.show();
+                    }
+                    break;
             }
         }
     }
