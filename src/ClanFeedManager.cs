@@ -72,16 +72,17 @@ public class ClanFeedManager
         return !GetNextRequestTime().IsInTheFuture();
     }
 
-    /// <summary>The player's cards of that card (a friendly id without its level), none held when not owned.</summary>
+    /// <summary>The player's cards of that card (a friendly id, its level aside), none held when not owned.</summary>
     public FrontendCardReference GetOwnedCards(string cardFriendlyID)
     {
-        MetaCard card = MonoSingletonAuto<ProfileManager>.Instance.cards.FirstOrDefault(c => c.FID != null && c.FID.Split('_')[0] == cardFriendlyID);
+        string baseName = cardFriendlyID.Split('_')[0];
+        MetaCard card = MonoSingletonAuto<ProfileManager>.Instance.cards.FirstOrDefault(c => c.FID != null && c.FID.Split('_')[0] == baseName);
         if (card != null)
         {
             return new FrontendCardReference(card);
         }
 
-        CardDefinition definition = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition(cardFriendlyID + "_0");
+        CardDefinition definition = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition(baseName + "_0");
         return definition == null ? new FrontendCardReference() : new FrontendCardReference(definition, false);
     }
 

@@ -281,6 +281,7 @@ namespace Player
             }
 
             player.Nonce = nonce;
+            player.State["LastActive"] = NowSeconds();
             Save(player);
             reply["Profile"] = player.Profile.DeepClone();
             if (!reply.ContainsKey("Response"))
@@ -633,7 +634,7 @@ namespace Player
 
         private static int Int(JsonNode node, int otherwise = 0)
         {
-            return node == null ? otherwise : (int)node.AsValue().GetValue<double>();
+            return node == null ? otherwise : (int)Long(node);
         }
 
         // a number held as any type (an int set in this run, a long read from a file)

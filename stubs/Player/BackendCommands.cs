@@ -266,23 +266,30 @@ namespace Player
                     TransferProfile(player, msg.Str(0), msg.Str(3), result);
                     return;
 
-                case "cartelAcceptReward":
-                case "leaveCartel":
-                case "cartelMember":
-                case "cartelInvite":
-                case "acceptCartelApplicant":
-                case "changeCartelMemberRank":
-                    throw new Refusal("GracefulFail", "notClanMember");
-
-                // no clans live on this backend
+                // the clans (BackendClans.cs)
+                case "createCartel2":
+                case "changeCartelDetails2":
+                case "findCartels":
+                case "findCartelsAdvanced":
+                case "recommendedCartels":
                 case "findRandomCartels":
-                    result.Line("CartelOverviews", new JsonArray());
-                    return;
-
-                case "joinCartel":
                 case "cartelData":
                 case "cartelMembers":
-                    throw new Refusal("GracefulFail", "clan_not_found", msg.ID(0));
+                case "cartelMember":
+                case "joinCartel":
+                case "cartelApplications":
+                case "acceptCartelApplicant":
+                case "changeCartelMemberRank":
+                case "leaveCartel":
+                case "cartelInvite":
+                case "cartelUpdateChat":
+                case "cartelChatPutNew":
+                case "cartelRequestTroops":
+                case "cartelDonateTroops":
+                case "cartelAcceptReward":
+                case "clanLB":
+                    Clans(cmd, msg, player, result);
+                    return;
 
                 case "seasonInfo":
                     result.Line("SeasonInfo", SeasonLine(player));
@@ -291,6 +298,21 @@ namespace Player
                 case "getFriends":
                     result.Line("Friends", FriendsLine(player));
                     return;
+
+                // a player is in the game while their last command is at most five minutes old
+                case "playersActivityStatus":
+                {
+                    Account[] players = msg.IDs.Select(id => Other(player, id, true)).ToArray();
+                    result.Line("PlayersActivity", new JsonObject
+                    {
+                        ["ProfileIDs"] = new JsonArray(msg.IDs.Select(id => (JsonNode)id).ToArray()),
+                        ["Statuses"] = new JsonArray(players.Select(p => (JsonNode)new JsonObject
+                        {
+                            ["LastActiveTime"] = Long(p.State["LastActive"]), ["IsInGame"] = NowSeconds() - Long(p.State["LastActive"]) <= 300
+                        }).ToArray())
+                    });
+                    return;
+                }
 
                 case "peekProfile":
                     result.Line("ProfilePeek", Peek(Other(player, msg.IDs.FirstOrDefault(), true)));

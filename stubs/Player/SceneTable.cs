@@ -36,6 +36,9 @@ namespace Player
             Resources.RegisterPrefab("UIScreensTemp/DeckSelectionUI", typeof(UI.Screens.DeckSelectionUI));
             Resources.RegisterPrefab("UIScreensTemp/SocialTabs/FriendsScreenRoot", typeof(UI.Screens.SocialUI));
             Resources.RegisterPrefab("UIScreensTemp/SocialTabs/EventsUI", typeof(EventsUI));
+            Resources.RegisterPrefab("UIScreensTemp/ClansUI", typeof(ClansRoot));
+            Resources.RegisterPrefab("UIScreensTemp/Popup/Clans/ClansUnlockedTutorial", typeof(ClanUnlockTutorialUI));
+            Resources.RegisterPrefab("UIScreensTemp/Popup/Clans/EventsUnlockedTutorial", typeof(EventsUnlockTutorialUI));
             Resources.RegisterPrefab("UIScreensTemp/GachaScreenUI", typeof(Zeus.UI.GachaScreenUI));
             Resources.RegisterPrefab("UIScreensTemp/Popup/Deck_CardPopup", typeof(Deck_CardStatsPopup));
             Resources.RegisterPrefab("UIScreensTemp/Popup/Deck_HeroPopup", typeof(Deck_HeroStatsPopup));
@@ -77,9 +80,9 @@ namespace Player
             SetField(bmCardPopup, "Cards", fannedCards);
             SetField(bmCardPopup, "AnimatedCards", fannedCards.Select(card => card.gameObject.AddComponent<AnimatedCardRot>()).ToArray());
 
-            // The social and events screens have four tabs each, with their sprites; the progress bars of their lists'
+            // The social, events and clans screens have four tabs each, with their sprites; the progress bars of their lists'
             // items hold their parts.
-            foreach (string tabbed in new[] { "UIScreensTemp/SocialTabs/FriendsScreenRoot", "UIScreensTemp/SocialTabs/EventsUI" })
+            foreach (string tabbed in new[] { "UIScreensTemp/SocialTabs/FriendsScreenRoot", "UIScreensTemp/SocialTabs/EventsUI", "UIScreensTemp/ClansUI" })
             {
                 GameObject screen = Resources.Load<GameObject>(tabbed);
                 foreach (ProgressBar bar in screen.GetComponentsInChildren<ProgressBar>(true))
@@ -125,6 +128,37 @@ namespace Player
             var friendsBoard = (UI.Screens.FriendsLeaderboard)GetField(eventsScreen, "friendsLeaderboardPanel");
             ((Component)GetField(friendsBoard, "ContentScrollRect")).gameObject.AddComponent<CanvasGroup>();
             SetField(eventsScreen, "Panels", new[] { leaguesPanel.gameObject, seasonPanel.gameObject, friendsBoard.gameObject, questPanel.gameObject });
+
+            // The clans screen's windows are made from its templates, which are not shown. Its leaderboard lists its clans in
+            // its scroll's content, which fades in on its canvas group.
+            var clansScreen = Resources.Load<ClansRoot>("UIScreensTemp/ClansUI");
+            foreach (string template in new[] { "ClansPanelTemplate", "ClansLeaderboardPanelTemplate", "ClansSearchPanelTemplate" })
+            {
+                ((Component)GetField(clansScreen, template)).gameObject.SetActive(false);
+            }
+            foreach (string window in new[] { "ClansPanelTemplate", "ClansSearchPanelTemplate" })
+            {
+                // the clan's feed and the clan search list their entries in their scrolls' contents
+                var scroll = (ScrollRect)GetField(GetField(clansScreen, window), "ContentScrollRect");
+                scroll.content = ((GameObject)GetField(GetField(clansScreen, window), "ContentScroll")).AddComponent<RectTransform>();
+            }
+            var clanBoardScroll = (ScrollRect)GetField(GetField(clansScreen, "ClansLeaderboardPanelTemplate"), "ContentScrollRect");
+            clanBoardScroll.content = new GameObject("Content").AddComponent<RectTransform>();
+            clanBoardScroll.content.SetParent(clanBoardScroll.transform, false);
+            clanBoardScroll.content.gameObject.AddComponent<CanvasGroup>();
+            // The clan info popup's buttons show their state on their images.
+            foreach (string name in new[] { "JoinButton", "LeaveButton", "EditButton", "ApplyButton" })
+            {
+                var button = (Button)GetField(Resources.Load<ClanMemberInfoPopup>("UIScreensTemp/Popup/Clans/ClanMemberInfoPopup"), name);
+                button.targetGraphic = button.gameObject.AddComponent<Image>();
+            }
+            // The clans and events unlock tutorials' speech bubbles are prefabs holding the character and its text.
+            foreach (string unlocked in new[] { "UIScreensTemp/Popup/Clans/ClansUnlockedTutorial", "UIScreensTemp/Popup/Clans/EventsUnlockedTutorial" })
+            {
+                var dialogue = Resources.Load<GameObject>(unlocked).GetComponentInChildren<DialogueContainer>(true);
+                SetField(dialogue, "enterFromLeftPrefab", Resources.Load<TutorialCharacterAndText>("Tutorial/DialogueFromLeft").gameObject);
+                SetField(dialogue, "enterFromRightPrefab", Resources.Load<TutorialCharacterAndText>("Tutorial/DialogueFromRight").gameObject);
+            }
 
             // The home screen: its first child is the main menu (the others are shown over it), whose battle button is "MainButton".
             // Its news button's first child is the button's badge; the tutorial's progress bar has its animator. Its four
@@ -255,7 +289,7 @@ namespace Player
                 navbar.uiManager = uiManager;
                 uiManager.Navbar = navbarObject;
                 var items = new[] { "Shop", "Deck", "Home", "Social", "Event" };
-                var screens = new[] { "Store UI", "DeckSelectionUI", UIManager.HomeScreenName, "SocialTabs/FriendsScreenRoot", "SocialTabs/EventsUI" };
+                var screens = new[] { "Store UI", "DeckSelectionUI", UIManager.HomeScreenName, "ClansUI", "SocialTabs/EventsUI" };
                 var buttons = new GameObject[items.Length];
                 for (int i = 0; i < items.Length; i++)
                 {

@@ -234,8 +234,9 @@ namespace TMPro
         public abstract char Validate(ref string text, ref int pos, char ch);
     }
 
-    // Text entry without a keyboard: text set from code runs onValueChanged; DeactivateInputField after
-    // ActivateInputField (or Select) ends the edit and runs onEndEdit; the validator is used by AppendText.
+    // Text entry: text set from code runs onValueChanged; a tap (ActivateInputField) opens the on-screen keyboard,
+    // whose text the field takes; DeactivateInputField after ActivateInputField (or Select) ends the edit and runs
+    // onEndEdit; the validator is used by AppendText.
     public class TMP_InputField : Selectable, IPointerClickHandler, ISubmitHandler, ICanvasElement, ILayoutElement
     {
         public enum ContentType { Standard = 0, Autocorrected = 1, IntegerNumber = 2, DecimalNumber = 3, Alphanumeric = 4, Name = 5, EmailAddress = 6, Password = 7, Pin = 8, Custom = 9 }
@@ -361,6 +362,7 @@ namespace TMPro
             if (focused || !IsActive() || !IsInteractable()) return;
             focused = true;
             m_OnSelect.Invoke(m_Text);
+            SetText(TouchScreenKeyboard.Open(m_Text).text, true);
         }
 
         public void DeactivateInputField() { DeactivateInputField(false); }

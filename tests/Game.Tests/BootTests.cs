@@ -347,7 +347,7 @@ namespace Game.Tests
 
             Assert.False(error);
             Assert.Equal(0, MetaConstsManager.metaConsts.CartelMaxMembers);
-            Assert.Equal(1000, MetaConstsManager.metaConsts.cartelCostToCreate);
+            Assert.Equal(50, MetaConstsManager.metaConsts.cartelCostToCreate);
         }
 
         [Fact]

@@ -24,7 +24,8 @@ namespace Game.Tests
 
         private static ProfileManager Profile => MonoSingletonAuto<ProfileManager>.Instance;
 
-        private static void Answered()
+        /// <summary>Runs frames until the requests sent are answered.</summary>
+        internal static void Answered()
         {
             Assert.True(BootTests.Pump(() => MonoSingletonAuto<ServerDataManager>.Instance.RequestsInQueue() == 0), "the requests are answered");
         }

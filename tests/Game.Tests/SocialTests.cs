@@ -33,14 +33,14 @@ namespace Game.Tests
         private string uid = string.Empty;
         private long nonce;
 
-        private JsonNode Other(string cmd, params string[] strs)
+        internal JsonNode Other(string cmd, params string[] strs)
         {
             var envelope = new JsonObject
             {
                 ["UID"] = uid, ["Nonce"] = ++nonce, ["Cmd"] = cmd,
                 ["Msg"] = new JsonObject { ["Strs"] = new JsonArray(strs.Select(s => (JsonNode)s).ToArray()) }
             };
-            if (cmd == "respondToFriendRequest" || cmd == "actionPost")
+            if (cmd == "respondToFriendRequest" || cmd == "actionPost" || cmd == "joinCartel")
             {
                 envelope["Msg"] = new JsonObject { ["Ints"] = new JsonArray(1), ["IDs"] = new JsonArray(strs.Select(s => (JsonNode)s).ToArray()) };
             }

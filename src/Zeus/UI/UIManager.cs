@@ -58,6 +58,7 @@ namespace Zeus.UI
 			{ "SocialTabs/EventsUI", "Event" },
 			{ "SocialTabs/SocialUI", "Social" },
 			{ "SocialTabs/FriendsScreenRoot", "Social" },
+			{ "ClansUI", "Social" },
 		};
 
 		private const int ScreenHistoryLength = 10;

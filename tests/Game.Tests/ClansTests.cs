@@ -1,0 +1,107 @@
+using System.Linq;
+using System.Text.Json.Nodes;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+using ClansUI = global::UI.Screens.ClansUI;
+using Object = UnityEngine.Object;
+using UIManager = Zeus.UI.UIManager;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Clans from the navbar's Social screen, with a second player of the backend stand-in (another device, over the
+    /// backend's own protocol): a clan created, found and applied to, the application accepted, a card asked for and
+    /// donated.
+    /// </summary>
+    [Collection("Game")]
+    public class ClansTests
+    {
+        private readonly BootFixture boot;
+        private readonly UIManager ui;
+
+        public ClansTests(BootFixture boot)
+        {
+            this.boot = boot;
+            ui = FrontendTests.AtHome(boot);
+        }
+
+        private static ProfileManager Profile => MonoSingletonAuto<ProfileManager>.Instance;
+
+        private static long Copies(JsonNode cards, string baseName)
+        {
+            return cards["creep"].AsArray().Where(c => ((string)c["FID"]).StartsWith(baseName + "_")).Sum(c => (long)c["VS"]);
+        }
+
+        [Fact]
+        public void ClanIsCreatedFoundJoinedAndAMembersCardRequestIsDonatedTo()
+        {
+            // (the second player's commands; made at home)
+            var other = new SocialTests(boot);
+            // The clans open at rank 2 (Tweaks' rankForClans): won trophies reach it.
+            LadderTests.Answered();
+            while (Profile.GetProfile().PlayerRank < 2)
+            {
+                boot.Backend.MatchResult(MonoSingletonAuto<ServerDataManager>.Instance.GetUID(), "Win", 0, 0);
+                Profile.RequestProfile();
+                LadderTests.Answered();
+            }
+            ui.OpenFromNavbar("ClansUI");
+            Assert.True(FrontendTests.ShownAlone(ui, "ClansUI"), "the clans screen is shown");
+            ClansUI clans = Object.FindObjectOfType<ClansUI>();
+
+            // A clan with no name: the game's own error, nothing sent.
+            clans.CreateClanPressed();
+            var create = (CreateClanPopup)PopupManager.Instance.CurrentPopup;
+            create.CommitButtonPressed();
+            Assert.Equal(1, PopupManager.Instance.QueuedPopups);
+            PopupManager.Instance.ClosePopup(create);
+            Assert.True(BootTests.Pump(() => PopupManager.Instance.CurrentPopup is GenericPopup), "the name's error is shown");
+            PopupManager.Instance.CloseAllPopups();
+            Assert.Null(Profile.CartelData);
+
+            // Created, taking no one freely, for its gems.
+            long gems = Profile.Gems();
+            clans.CreateClanPressed();
+            create = (CreateClanPopup)PopupManager.Instance.CurrentPopup;
+            create.ClanTypeButtonPressed();
+            TouchScreenKeyboard.Typed = "Dragons";
+            create.transform.Find("ClanNameInput").GetComponent<TMPro.TMP_InputField>().OnPointerClick(new PointerEventData(EventSystem.current));
+            create.CommitButtonPressed();
+            ((GenericPopup)PopupManager.Instance.CurrentPopup).OnPrimaryButtonPressed();
+            Assert.True(BootTests.Pump(() => Profile.CartelData != null), "the clan is created");
+            Assert.Equal(gems - MetaConstsManager.metaConsts.cartelCostToCreate, Profile.Gems());
+            PopupManager.Instance.CloseAllPopups();
+
+            // The second player finds it by name and applies; the application is accepted from the clan's list.
+            other.Other("login", "1", "clan-device");
+            string clan = (string)other.Other("findCartels", "drag")["CartelOverviews"].AsArray().Single()["InternalID"];
+            other.Other("joinCartel", clan);
+            Profile.RequestCartelApplications(0);
+            LadderTests.Answered();
+            clans.ShowApplications();
+            ((ApplicationListPopup)PopupManager.Instance.CurrentPopup).GetComponentInChildren<ApplicationEntry>().OnAcceptPressed();
+            Assert.True(BootTests.Pump(() => Profile.GetCartelMembers(true).Count == 2), "both are members");
+            PopupManager.Instance.CloseAllPopups();
+
+            // The member asks for a common card that the donor has a copy of; the donation moves a copy from the donor to
+            // the asker.
+            string card = Profile.Cards("creep").First(c => c.VS >= 1
+                && MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<GameCardDefinition>(c.FID).rarity == "common").FID.Split('_')[0];
+            long asked = Copies(other.Other("getProfile")["Profile"]["Cards"], card);
+            long held = Profile.Cards("creep").Where(c => c.FID.StartsWith(card + "_")).Sum(c => (long)c.VS);
+            other.Other("cartelRequestTroops", card);
+            // (the feed's polling does this every clanChatUpdateFreqSlowSec)
+            Profile.RequestCartelUpdateChat(0, error => clans.RefreshFeed());
+            CardRequestEntry request = null;
+            Assert.True(BootTests.Pump(() => (request = Object.FindObjectOfType<CardRequestEntry>()) != null), "the request is in the feed");
+            request.OnDonatePressed();
+            LadderTests.Answered();
+            Assert.Equal(held - 1, Profile.Cards("creep").Where(c => c.FID.StartsWith(card + "_")).Sum(c => (long)c.VS));
+            Assert.Equal(asked + 1, Copies(other.Other("getProfile")["Profile"]["Cards"], card));
+
+            ui.OpenFromNavbar(UIManager.HomeScreenName);
+            Assert.True(FrontendTests.ShownAlone(ui, UIManager.HomeScreenName), "home again");
+        }
+    }
+}
