@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using UnityEngine;
 
 /// <summary>
 /// The game's texts by key (data file Localisation.JSON: the language, its culture code and a key-to-text map),
@@ -26,20 +27,26 @@ public class LocalisationManager : MonoSingletonAuto<LocalisationManager>
         ChineseTraditional
     }
 
-    /// <summary>The texts data file as the backend serves it.</summary>
+    /// <summary>The texts data file as the backend serves it: its language's column and the other languages' (translations, by language).</summary>
     [Serializable]
     public class LocalisationFile
     {
         public string language;
         public string cultureCode;
         public Dictionary<string, string> texts;
+        public Dictionary<string, LocalisationFile> translations;
     }
 
     public const string DataFile = "Localisation.JSON";
 
     private const SupportedLanguage BackupLanguage = SupportedLanguage.English;
 
+    // The language the player chose (PlayerPrefs)
+    private const string LanguageKey = "GameLanguage";
+
     private static readonly log4net.ILog Logger = log4net.LogManager.GetLogger(typeof(LocalisationManager));
+
+    private LocalisationFile file = new LocalisationFile();
 
     private Dictionary<string, string> texts = new Dictionary<string, string>(StringComparer.Ordinal);
     private Dictionary<string, string> backupTexts = new Dictionary<string, string>(StringComparer.Ordinal);
@@ -62,7 +69,7 @@ public class LocalisationManager : MonoSingletonAuto<LocalisationManager>
     {
         MonoSingletonAuto<ServerDataManager>.Instance.RequestDataFile(DataFile, (string data) =>
         {
-            var file = LitJson.JsonMapper.ToObject<LocalisationFile>(data);
+            file = LitJson.JsonMapper.ToObject<LocalisationFile>(data);
 
             SupportedLanguage language;
             if (!Enum.TryParse(file.language, true, out language))
@@ -70,16 +77,53 @@ public class LocalisationManager : MonoSingletonAuto<LocalisationManager>
                 language = BackupLanguage;
             }
 
-            currentLanguage = language;
-            cultureCode = string.IsNullOrEmpty(file.cultureCode) ? "en" : file.cultureCode;
-            texts = new Dictionary<string, string>(file.texts ?? new Dictionary<string, string>(), StringComparer.Ordinal);
+            Apply(language);
             if (language == BackupLanguage)
             {
                 backupTexts = texts;
             }
+            SupportedLanguage chosen;
+            if (Enum.TryParse(PlayerPrefs.GetString(LanguageKey, string.Empty), out chosen))
+            {
+                Apply(chosen);
+            }
 
             Logger.InfoFormat("[SDATA] Localisation: {0} texts ({1})", texts.Count, currentLanguage);
         });
+    }
+
+    /// <summary>Shows the game in a language the texts file holds, from now and at the next starts; false when it holds none.</summary>
+    public bool SetLanguage(SupportedLanguage language)
+    {
+        if (!Apply(language))
+        {
+            return false;
+        }
+
+        PlayerPrefs.SetString(LanguageKey, language.ToString());
+        foreach (LocalisedTextMeshPro label in FindObjectsOfType<LocalisedTextMeshPro>())
+        {
+            label.Localise();
+        }
+        return true;
+    }
+
+    private bool Apply(SupportedLanguage language)
+    {
+        LocalisationFile column = null;
+        if (string.Equals(file.language, language.ToString(), StringComparison.OrdinalIgnoreCase) || (file.language == null && language == BackupLanguage))
+        {
+            column = file;
+        }
+        else if (file.translations == null || !file.translations.TryGetValue(language.ToString(), out column))
+        {
+            return false;
+        }
+
+        currentLanguage = language;
+        cultureCode = string.IsNullOrEmpty(column.cultureCode) ? "en" : column.cultureCode;
+        texts = new Dictionary<string, string>(column.texts ?? new Dictionary<string, string>(), StringComparer.Ordinal);
+        return true;
     }
 
     //==================================================================================

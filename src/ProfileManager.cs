@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
@@ -91,7 +92,23 @@ public class ProfileManager : MonoSingletonAuto<ProfileManager>
                 bool newPlayer = response.Strs.Length > 0 && response.Strs[0] == "new";
                 Debug.Log("[Profile] logged in as " + uid + (newPlayer ? " (a new player)" : " (a returning player)"));
                 LogProfile();
+                if (response.Strs.Length > 1 && response.Strs[1] == "terms")
+                {
+                    StartCoroutine(ConfirmTerms(newPlayer));
+                }
             });
+    }
+
+    // The terms the backend asks this player to confirm: their popup, once the frontend is up, stays until confirmed.
+    private IEnumerator ConfirmTerms(bool newPlayer)
+    {
+        while (UnityEngine.SceneManagement.SceneManager.GetActiveScene().name != "Frontend" || FindObjectOfType<PopupManager>() == null)
+        {
+            yield return null;
+        }
+        GDPRPopupController popup = GDPRPopupController.Launch();
+        popup.initialise(newPlayer);
+        PopupManager.LaunchPopup(popup, false);
     }
 
     public void RequestProfile(ServerDataManager.ServerResponseDel del = null)

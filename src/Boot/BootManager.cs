@@ -23,6 +23,9 @@ namespace Boot
 		/// <summary>The frontend's scene index, loaded once the game is up.</summary>
 		public const int FrontendScene = 1;
 
+		/// <summary>The backend's refusal of a client too old for it.</summary>
+		public const string UpdateRequiredError = "updateRequired";
+
 		/// <summary>True once the player is logged in and every data file is loaded.</summary>
 		public static bool IsBooted { get; private set; }
 
@@ -68,6 +71,7 @@ namespace Boot
 		{
 			Core.Init();
 			help = Helpshift.HelpshiftSdk.getInstance();
+			OptionsUIPopupController.ApplyAudioSettings();
 
 			bool answered = false;
 			bool failed = false;
@@ -83,6 +87,11 @@ namespace Boot
 			if (failed)
 			{
 				logger.Error("[Boot] Login failed: " + MonoSingletonAuto<ServerDataManager>.Instance.GetErrorString());
+				// a client the backend no longer answers: its button opens the game's store page
+				if (MonoSingletonAuto<ServerDataManager>.Instance.GetErrorString().StartsWith(UpdateRequiredError))
+				{
+					PopupManager.LaunchPopup(UpdateRequiredPopupController.Launch().SetPrimaryButtonAction(RatingFilter.RequestReview));
+				}
 				yield break;
 			}
 

@@ -1,5 +1,6 @@
 // Stand-in for the Fabric audio middleware (Fabric.EventManager, Fabric.EventAction): there is no audio, so posting
-// an event does nothing (it is accepted and reported as handled).
+// an event does nothing (it is accepted and reported as handled) but for a volume set, which it keeps and logs.
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace Fabric
@@ -40,7 +41,18 @@ namespace Fabric
         public bool PostEvent(string eventName, GameObject parentGameObject) { return true; }
         public bool PostEvent(string eventName, EventAction eventAction) { return true; }
         public bool PostEvent(string eventName, EventAction eventAction, GameObject parentGameObject) { return true; }
-        public bool PostEvent(string eventName, EventAction eventAction, object parameter) { return true; }
+        /// <summary>The volume last set on each event (SetVolume).</summary>
+        public Dictionary<string, float> Volumes { get; } = new Dictionary<string, float>();
+
+        public bool PostEvent(string eventName, EventAction eventAction, object parameter)
+        {
+            if (eventAction == EventAction.SetVolume && parameter is float volume)
+            {
+                Volumes[eventName] = volume;
+                Debug.Log("[Fabric] " + eventName + " volume " + volume);
+            }
+            return true;
+        }
         public bool PostEvent(string eventName, EventAction eventAction, object parameter, GameObject parentGameObject) { return true; }
         public bool IsEventActive(string eventName, GameObject parentGameObject) { return false; }
     }

@@ -209,6 +209,14 @@ namespace Player
 
             if (cmd == "login")
             {
+                if (TooOld(msg.Str(0)))
+                {
+                    reply["Nonce"] = 0;
+                    reply["ServerTime"] = Now();
+                    reply["Error"] = Error("LinkError", "updateRequired", msg.Str(0));
+                    outcome = "POST cmd login " + who + " -> LinkError updateRequired (client " + msg.Str(0) + ")";
+                    return reply.ToJsonString();
+                }
                 // the player of the uid the client keeps, else the one this device was last linked with, else a new one
                 string device = msg.Str(1);
                 player = Load(uid) ?? Load(DeviceOwner(device));
@@ -226,7 +234,7 @@ namespace Player
                 reply["Nonce"] = player.Nonce;
                 reply["ServerTime"] = Now();
                 reply["Profile"] = player.Profile.DeepClone();
-                reply["Response"] = Response(isNew ? "new" : "returning");
+                reply["Response"] = Response(TermsDue(player) ? new[] { isNew ? "new" : "returning", "terms" } : new[] { isNew ? "new" : "returning" });
                 outcome = "POST cmd login " + who + " -> " + (isNew ? "new player " : "returning player ") + player.Uid;
                 return reply.ToJsonString();
             }

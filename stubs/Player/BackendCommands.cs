@@ -101,7 +101,6 @@ namespace Player
 
                 case "getProfile":
                 case "personalLeague":
-                case "tosConfirm":
                 case "purchasePreValidate":
                 case "blackMarketLogin":
                 case "debugBMresetTime":
@@ -115,14 +114,21 @@ namespace Player
                 case "profileRename":
                     if (string.IsNullOrEmpty(msg.Str(0)) || Uri.UnescapeDataString(msg.Str(0)).Trim().Length == 0)
                     {
-                        throw new Refusal("GracefulFail", "invalidName");
+                        throw new Refusal("SocialError", "invalidName");
                     }
                     profile["Name"] = msg.Str(0);
                     result.Note("name " + Uri.UnescapeDataString(msg.Str(0)));
                     return;
 
+                case "tosConfirm":
+                    // the terms of the backend's TermsVersion setting are confirmed
+                    player.State["TermsConfirmed"] = Int(Setting("TermsVersion"));
+                    result.Note("terms " + player.State["TermsConfirmed"]);
+                    return;
+
                 case "registerNotifications":
                     profile["PushNotifs"] = (int)msg.Int(0);
+                    result.Note("notifications " + msg.Int(0));
                     return;
 
                 case "purchaseItem":

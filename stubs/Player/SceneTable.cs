@@ -194,10 +194,14 @@ namespace Player
             // The enemy's castle prefab is the one on the second player's side of the field.
             SetField(Resources.Load<GameObject>("LevelParts/Castle - Enemy").GetComponent<SimCastleView>(), "isSecondPlayer", true);
 
+            AccountPopups();
+
             SceneManager.RegisterScene("Boot", () =>
             {
                 new GameObject("BootManager").AddComponent<Boot.BootManager>();
                 new GameObject("EPSUnitySocialHelper").AddComponent<EPSUnitySocialHelper>();
+                // the push notifications' manager, kept for the whole game (the game's own type is internal)
+                new GameObject("RemoteNotificationsManager").AddComponent(typeof(ProfileManager).Assembly.GetType("RemoteNotificationsManager"));
             });
 
             SceneManager.RegisterScene("Frontend", () =>
@@ -234,6 +238,7 @@ namespace Player
                 SetField(globalMenu, "newsButton", BadgedButton<NewsButtonController>(topBar, "NewsButton"));
                 SetField(globalMenu, "achievementButton", BadgedButton<AchievementButtonController>(topBar, "AchievementButton"));
                 Resources.WireBlankFields(globalMenu);
+                TopBarButtons(globalMenu);
 
                 // The navbar: a button for each top-level screen, in the order its code counts them; badges on the buttons.
                 var navbarObject = new GameObject("Navbar");
@@ -374,6 +379,45 @@ namespace Player
             chest.TopBarUnlockImage.AddComponent<Animator>();
             chest.ChestIconAttachPoint.gameObject.AddComponent<Animator>();
             return chest;
+        }
+
+        /// <summary>
+        /// The account's popups: the options (its title), the name entry (the names it proposes), the terms (their
+        /// header and text), the update notice and the link code entry's wrong-code section (their texts), each a
+        /// label of the prefab showing its key's text.
+        /// </summary>
+        private static void AccountPopups()
+        {
+            Label(Resources.Load<OptionsUIPopupController>("UIScreensTemp/Popup/OptionsPopup").gameObject, "Title", "options.title");
+            var nameEntry = Resources.Load<NameEntryPopup>("UIScreensTemp/Popup/NameEntryPopup");
+            Label(nameEntry.gameObject, "Title", "name.entry.title");
+            SetField(nameEntry, "randomUserNames", new[] { "Warlord", "Ranger", "Berserker" });
+            var terms = Resources.Load<GDPRPopupController>("UIScreensTemp/Popup/GDPRPopup");
+            SetField(terms, "newPlayerHeader", new LocalisationDesc { textMeshPro = Label(terms.gameObject, "Header", null), key = "terms.new.header" });
+            SetField(terms, "newPlayerBody", new LocalisationDesc { textMeshPro = Label(terms.gameObject, "Body", null), key = "terms.new.body" });
+            var update = Resources.Load<UpdateRequiredPopupController>("UIScreensTemp/Popup/UpdateRequiredPopup").gameObject;
+            foreach (string part in new[] { "title", "body", "button" })
+            {
+                Label(update, part, "update.required." + part);
+            }
+            var codeEntry = Resources.Load<LinkDeviceCodeEntryPopup>("UIScreensTemp/Popup/LinkDeviceCodeEntryPopup");
+            Label((GameObject)GetField(codeEntry, "InvalidCodeSection"), "Text", "options.linkdevice.invalidcode");
+        }
+
+        /// <summary>The top bar's options button, and its avatar: a button that opens the player's profile.</summary>
+        private static void TopBarButtons(GlobalMenuController globalMenu)
+        {
+            globalMenu.settingBtn.onClick.AddListener(globalMenu.OpenOptions);
+            globalMenu.PlayerAvatar.gameObject.AddComponent<Button>().onClick.AddListener(globalMenu.OpenProfile);
+        }
+
+        /// <summary>A prefab's label showing its key's text.</summary>
+        private static LocalisedTextMeshPro Label(GameObject parent, string name, string key)
+        {
+            var label = new GameObject(name).AddComponent<LocalisedTextMeshPro>();
+            label.transform.SetParent(parent.transform, false);
+            label.LocalisedKey = key ?? string.Empty;
+            return label;
         }
 
         /// <summary>A serialized field's value, as the scene or prefab file holds it.</summary>

@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.Application (with RuntimePlatform, SystemLanguage, NetworkReachability): the player's
 // facts and paths. persistentDataPath is $ZEUS_DATA_DIR, else ./.zeus under the working directory (the Player may set
-// it before first use); dataPath is the repository's data/ folder. Not the editor, always playing; OpenURL does
-// nothing; Quit runs OnApplicationQuit, saves PlayerPrefs and tells the Player to stop (PlayerLoop.QuitRequested).
+// it before first use); dataPath is the repository's data/ folder. Not the editor, always playing; OpenURL logs
+// the link and keeps it (LastURL); Quit runs OnApplicationQuit, saves PlayerPrefs and tells the Player to stop (PlayerLoop.QuitRequested).
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -95,7 +95,14 @@ namespace UnityEngine
         public static int targetFrameRate { get; set; } = -1;
         public static bool runInBackground { get; set; } = true;
 
-        public static void OpenURL(string url) { }
+        /// <summary>The link OpenURL was last given.</summary>
+        public static string LastURL { get; private set; }
+
+        public static void OpenURL(string url)
+        {
+            LastURL = url;
+            Debug.Log("[Application] OpenURL " + url);
+        }
 
         public static void Quit()
         {
