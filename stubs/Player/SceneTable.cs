@@ -384,7 +384,7 @@ namespace Player
         /// <summary>
         /// The account's popups: the options (its title), the name entry (the names it proposes), the terms (their
         /// header and text), the update notice and the link code entry's wrong-code section (their texts), each a
-        /// label of the prefab showing its key's text.
+        /// label of the prefab.
         /// </summary>
         private static void AccountPopups()
         {
@@ -393,13 +393,17 @@ namespace Player
             Label(nameEntry.gameObject, "Title", "name.entry.title");
             SetField(nameEntry, "randomUserNames", new[] { "Warlord", "Ranger", "Berserker" });
             var terms = Resources.Load<GDPRPopupController>("UIScreensTemp/Popup/GDPRPopup");
-            SetField(terms, "newPlayerHeader", new LocalisationDesc { textMeshPro = Label(terms.gameObject, "Header", null), key = "terms.new.header" });
-            SetField(terms, "newPlayerBody", new LocalisationDesc { textMeshPro = Label(terms.gameObject, "Body", null), key = "terms.new.body" });
-            var update = Resources.Load<UpdateRequiredPopupController>("UIScreensTemp/Popup/UpdateRequiredPopup").gameObject;
-            foreach (string part in new[] { "title", "body", "button" })
+            foreach (string part in new[] { "Header", "Body" })
             {
-                Label(update, part, "update.required." + part);
+                var text = (LocalisationDesc)GetField(terms, "newPlayer" + part);
+                text.key = "terms.new." + part.ToLowerInvariant();
+                text.textMeshPro.name = part;
             }
+            // (shown before the texts are loaded: its own)
+            var update = Resources.Load<UpdateRequiredPopupController>("UIScreensTemp/Popup/UpdateRequiredPopup").gameObject;
+            Label(update, "title", null).text = "Update required";
+            Label(update, "body", null).text = "A new version of the game is out: update it to keep playing.";
+            Label(update, "button", null).text = "Update";
             var codeEntry = Resources.Load<LinkDeviceCodeEntryPopup>("UIScreensTemp/Popup/LinkDeviceCodeEntryPopup");
             Label((GameObject)GetField(codeEntry, "InvalidCodeSection"), "Text", "options.linkdevice.invalidcode");
         }
