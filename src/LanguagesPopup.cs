@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// The language list popup (a clan's language): its buttons send the LocalisationManager.SupportedLanguage number
+/// The language list popup (a clan's language, the game's in the options): its buttons send the LocalisationManager.SupportedLanguage number
 /// they stand for; the choice goes to the callback and the popup closes.
 /// </summary>
 public class LanguagesPopup : AbstractPopupController
