@@ -4,10 +4,12 @@ using System.Linq;
 using UnityEngine;
 
 /// <summary>
-/// The game's deep links ("ccbattle://&lt;host&gt;/&lt;path&gt;", also "ccb://"), from an attribution's click
-/// label (an invite: "ccbattle://invite/&lt;code&gt;") or a news item's link. A link is queued when it comes and
-/// acted on by ProcessDeepLinks, which the home screen calls once it is up: an invite keeps its code
-/// (PendingInviteCode) for the invite flow; any other link goes to those listening to DeepLinkOpened (host, path).
+/// The game's deep links ("ccbattle://&lt;host&gt;/&lt;path&gt;", also "ccb://"), from the device, an attribution's
+/// click label (an invite: "ccbattle://invite/&lt;code&gt;") or a news item's link. A link is queued when it comes and
+/// acted on by ProcessDeepLinks, which the home screen calls once it is up (at once when the home screen is up): an
+/// invite keeps its code (PendingInviteCode) for the invite flow; a link whose host names a screen ("store") opens
+/// that screen, which is handed the link (ScreenBase.HandleDeepLink: the store scrolls to the category its path
+/// names); any other link goes to those listening to DeepLinkOpened (host, path), or is ignored.
 /// </summary>
 public class DeepLinkManager
 {
@@ -26,6 +28,11 @@ public class DeepLinkManager
             return m_inst;
         }
     }
+
+    private static readonly Dictionary<string, string> screens = new Dictionary<string, string>
+    {
+        { "store", "Store UI" }
+    };
 
     private readonly Queue<Uri> pending = new Queue<Uri>();
 
@@ -50,6 +57,11 @@ public class DeepLinkManager
         }
         Logger.InfoFormat("Deep link queued: {0}", link);
         pending.Enqueue(link);
+        Zeus.UI.UIManager ui = UnityEngine.Object.FindObjectOfType<Zeus.UI.UIManager>();
+        if (ui != null && ui.currentScreen == Zeus.UI.UIManager.HomeScreenName && !ui.isLoadingScreen())
+        {
+            ProcessDeepLinks();
+        }
     }
 
     /// <summary>Acts on the queued links.</summary>
@@ -71,7 +83,14 @@ public class DeepLinkManager
                 continue;
             }
 
-            if (DeepLinkOpened != null)
+            string screen;
+            Zeus.UI.UIManager ui = UnityEngine.Object.FindObjectOfType<Zeus.UI.UIManager>();
+            if (ui != null && screens.TryGetValue(host, out screen))
+            {
+                Logger.InfoFormat("Deep link opens {0}: {1}", screen, link);
+                ui.OpenFromNavbar(screen, opened => opened.HandleDeepLink(link));
+            }
+            else if (DeepLinkOpened != null)
             {
                 DeepLinkOpened(host, path);
             }

@@ -1,7 +1,10 @@
+using System;
 using System.Collections.Generic;
+using Unity.Notifications.Android;
 
 /// <summary>
-/// Holds the tasks that schedule the device's local notifications and runs them while scheduling is enabled.
+/// Holds the tasks that schedule the device's local notifications and runs them while scheduling is enabled: when
+/// the game goes to the background or quits, the device's notifications are scheduled anew from the tasks.
 /// </summary>
 public sealed class EPSNotificationManager : MonoSingletonAuto<EPSNotificationManager>
 {
@@ -33,7 +36,7 @@ public sealed class EPSNotificationManager : MonoSingletonAuto<EPSNotificationMa
 
 	public bool HasUserPermission()
 	{
-		return false;
+		return AndroidNotificationCenter.UserPermissionToPost == PermissionStatus.Allowed;
 	}
 
 	/// <summary>
@@ -46,7 +49,8 @@ public sealed class EPSNotificationManager : MonoSingletonAuto<EPSNotificationMa
 		{
 			return -1;
 		}
-		return ++lastNotificationID;
+		var notification = new AndroidNotification { Title = title, Text = body, FireTime = DateTime.Now.AddSeconds(secondsFromNow), Number = badgeCount };
+		return lastNotificationID = AndroidNotificationCenter.SendNotification(notification, "default");
 	}
 
 	public void EnableScheduling(bool enable)
@@ -61,6 +65,10 @@ public sealed class EPSNotificationManager : MonoSingletonAuto<EPSNotificationMa
 	public void StopNotificationDispatch(bool clearScheduled)
 	{
 		dispatchStopped = true;
+		if (clearScheduled)
+		{
+			AndroidNotificationCenter.CancelAllScheduledNotifications();
+		}
 	}
 
 	public void ResumeNotificationDispatch()
@@ -68,8 +76,22 @@ public sealed class EPSNotificationManager : MonoSingletonAuto<EPSNotificationMa
 		dispatchStopped = false;
 	}
 
+	private void OnApplicationPause(bool paused)
+	{
+		if (paused)
+		{
+			ScheduleTasks();
+		}
+	}
+
+	private void OnApplicationQuit()
+	{
+		ScheduleTasks();
+	}
+
 	private void ScheduleTasks()
 	{
+		AndroidNotificationCenter.CancelAllScheduledNotifications();
 		foreach (INotificationTask task in tasks)
 		{
 			if (schedulingEnabled && task.CanBeScheduled())

@@ -109,7 +109,13 @@ namespace Boot
 
 			MetaConstsManager.ConcreteABTests();
 			logger.InfoFormat("[Boot] loaded: {0}", string.Join(", ", tasks.Select(t => t.Name).ToArray()));
+			// the services: analytics (Amplitude), attribution (Adjust: the install), push (OneSignal), local notifications
+			MonoSingletonAuto<Analytics>.Instance.Init();
+			MonoSingletonAuto<Analytics>.Instance.SetUserId(MonoSingletonAuto<ProfileManager>.Instance.GetAnalID().ToString());
 			MonoSingletonAuto<Analytics>.Instance.StartSession(true);
+			MonoSingletonAuto<UserAcquisition>.Instance.Init();
+			RemoteNotificationsManager.Instance.Init(delegate { });
+			LocalNotificationsManager.Instance.Init();
 			BlackMarketManager.Instance.LoadBlackMarket();
 			// the offers' real-money products, whose purchases the app store reports to the PurchaseManager
 			MonoSingletonAuto<IAPManager>.Instance.Init(MonoSingletonAuto<PurchaseManager>.Instance.PurchaseEventHandler,

@@ -1,6 +1,6 @@
 // Stand-in for the Adjust attribution SDK (com.adjust.sdk.Adjust) as UserAcquisition calls it. Nothing leaves the
 // machine: the stand-in keeps what it is sent (the config it was started with, tracked events, enabled/offline
-// flags, session parameters, device token, referrer) for a test to read. There is no attribution server: adid,
+// flags, session parameters, device token, referrer) for a test to read, and logs the start and each event. There is no attribution server: adid,
 // attribution and IDFA are null, and the Google ad id callback is not called (it answers only on Android devices).
 // AdjustEnvironment and AdjustLogLevel are the game's own (src/com/adjust/sdk/IAdjust.cs).
 using System;
@@ -60,6 +60,7 @@ namespace com.adjust.sdk
 
         public static void start(AdjustConfig adjustConfig)
         {
+            Console.WriteLine("[Adjust] start " + adjustConfig.AppToken + " " + adjustConfig.Environment);
             StartedConfig = adjustConfig;
         }
 
@@ -70,6 +71,7 @@ namespace com.adjust.sdk
             {
                 return;
             }
+            Console.WriteLine("[Adjust] event " + adjustEvent.EventToken + (adjustEvent.Revenue.HasValue ? " " + adjustEvent.Revenue + " " + adjustEvent.Currency : ""));
             lock (Gate)
             {
                 trackedEvents.Add(adjustEvent);

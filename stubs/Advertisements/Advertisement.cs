@@ -1,6 +1,6 @@
 // Stand-in for Unity Ads (UnityEngine.Advertisements) as UnityAdvertProvider calls it: there is never an ad.
 // IsReady is false, placements are NotAvailable, and Show reports Failed to the caller's resultCallback at once.
-// The placements asked for are kept for a test to read.
+// The placements asked for are kept for a test to read; each ask and show is logged.
 using System;
 using System.Collections.Generic;
 
@@ -37,11 +37,12 @@ namespace UnityEngine.Advertisements
 
         public static bool IsReady()
         {
-            return false;
+            return IsReady(null);
         }
 
         public static bool IsReady(string placementId)
         {
+            Console.WriteLine("[Ads] " + (placementId ?? "default placement") + ": no ad ready");
             return false;
         }
 
@@ -57,6 +58,7 @@ namespace UnityEngine.Advertisements
 
         public static void Show(string placementId, ShowOptions showOptions)
         {
+            Console.WriteLine("[Ads] show " + (placementId ?? "default placement") + ": no ad, Failed");
             lock (Gate)
             {
                 shown.Add(placementId);

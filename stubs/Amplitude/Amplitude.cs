@@ -1,8 +1,11 @@
 // Stand-in for the Amplitude analytics SDK (class Amplitude) as Analytics and GameplayUI call it. Nothing is sent
 // anywhere: the stand-in keeps what it is given (key, user id, user properties, events, revenues, sessions) for a
-// test to read. Event and property dictionaries are copied when logged, since the game reuses its event objects.
+// test to read, and writes a log line for each event and revenue. Event and property dictionaries are copied when
+// logged, since the game reuses its event objects.
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 
 public class Amplitude
 {
@@ -65,6 +68,7 @@ public class Amplitude
 
     public void init(string apiKey)
     {
+        Console.WriteLine("[Amplitude] init " + apiKey);
         ApiKey = apiKey;
         if (DeviceId == null)
         {
@@ -112,6 +116,7 @@ public class Amplitude
 
     public void logEvent(string eventName, IDictionary<string, object> eventProperties)
     {
+        Console.WriteLine("[Amplitude] event " + eventName + " " + Describe(eventProperties));
         lock (gate)
         {
             events.Add(new LoggedEvent { Name = eventName, Properties = Copy(eventProperties) });
@@ -121,6 +126,7 @@ public class Amplitude
     public void logRevenue(string productId, int quantity, float price, string receipt, string receiptSignature, string currencyCode,
         IDictionary<string, object> eventProperties)
     {
+        Console.WriteLine("[Amplitude] revenue " + productId + " x" + quantity + " " + price + " " + currencyCode);
         lock (gate)
         {
             revenues.Add(new LoggedRevenue
@@ -134,6 +140,20 @@ public class Amplitude
                 Properties = Copy(eventProperties)
             });
         }
+    }
+
+    /// <summary>A value as the log lines show it: "{k=v, ...}" for a dictionary, "[a, b]" for a list.</summary>
+    public static string Describe(object value)
+    {
+        if (value is IDictionary dictionary)
+        {
+            return "{" + string.Join(", ", dictionary.Keys.Cast<object>().Select(k => k + "=" + Describe(dictionary[k]))) + "}";
+        }
+        if (value is IEnumerable list && !(value is string))
+        {
+            return "[" + string.Join(", ", list.Cast<object>().Select(Describe)) + "]";
+        }
+        return value == null ? "null" : value.ToString();
     }
 
     private static Dictionary<string, object> Copy(IDictionary<string, object> source)

@@ -1,5 +1,6 @@
 // Stand-in for Fabric Answers analytics (Fabric.Answers.Answers) as IAPManager calls it. Nothing is sent: logged
-// purchases are kept for a test to read. (Fabric audio, namespace Fabric, is a separate stand-in in this folder.)
+// purchases are kept for a test to read, with a log line each. (Fabric audio, namespace Fabric, is a separate stand-in in this folder.)
+using System;
 using System.Collections.Generic;
 
 namespace Fabric.Answers
@@ -29,6 +30,8 @@ namespace Fabric.Answers
         public static void LogPurchase(decimal? price, string currency, bool? success, string itemName, string itemType, string itemId,
             Dictionary<string, object> customAttributes)
         {
+            Console.WriteLine("[Answers] purchase " + itemId + " " + itemName + " " + price + " " + currency + " success=" + success + " "
+                + Amplitude.Describe(customAttributes));
             lock (Gate)
             {
                 purchases.Add(new LoggedPurchase

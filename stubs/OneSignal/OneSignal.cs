@@ -1,6 +1,7 @@
 // Stand-in for the OneSignal push SDK (class OneSignal) as RemoteNotificationsManager calls it. This machine gets no
 // pushes: the stand-in keeps what it is given (app id, handlers, display option, subscription wish) for a test to
-// read, reports push permission NotDetermined with no user id or push token, and never calls the handlers itself.
+// read and logs its start and the subscription wish, reports push permission NotDetermined with no user id or push
+// token, and never calls the handlers itself.
 // OSNotificationPermission is not here: the first commit holds it (src/OSNotificationPermission.cs).
 using System;
 using System.Collections.Generic;
@@ -39,6 +40,7 @@ public class OneSignal
 
         public void EndInit()
         {
+            Console.WriteLine("[OneSignal] init " + AppId);
             Initialised = this;
         }
     }
@@ -82,6 +84,7 @@ public class OneSignal
 
     public static void SetSubscription(bool enable)
     {
+        Console.WriteLine("[OneSignal] subscription " + enable);
         Subscription = enable;
     }
 

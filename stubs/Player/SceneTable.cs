@@ -198,6 +198,9 @@ namespace Player
             {
                 new GameObject("BootManager").AddComponent<Boot.BootManager>();
                 new GameObject("EPSUnitySocialHelper").AddComponent<EPSUnitySocialHelper>();
+                var notifications = new GameObject("Notifications");
+                notifications.AddComponent<LocalNotificationsManager>();
+                notifications.AddComponent(typeof(LocalNotificationsManager).Assembly.GetType("RemoteNotificationsManager"));
             });
 
             SceneManager.RegisterScene("Frontend", () =>

@@ -5,7 +5,7 @@
 // object dragged onto another: its drag handlers, the other's drop handlers), type <text> (what is typed on the next
 // keyboard the game opens), call <path> <Component>.<Method> [args]
 // (what a button's wiring in a prefab would call; an argument that is a component is given by its object's path),
-// wait <seconds>, quit.
+// link <uri> (a link the device hands the game), wait <seconds>, quit.
 using System;
 using System.Linq;
 using System.Reflection;
@@ -67,6 +67,10 @@ namespace Player
                         {
                             gameServer.Start();
                         }
+                        return 0;
+                    case "link":
+                        // a link the device hands the game, as the OS does when a link opens it
+                        DeepLinkManager.Instance.HandleDeeplink(new Uri(Need(words, 1)));
                         return 0;
                     case "wait":
                         return float.Parse(Need(words, 1), System.Globalization.CultureInfo.InvariantCulture);
