@@ -186,6 +186,10 @@ namespace Player
                             ConnectionQualityRequest.GetRootAsConnectionQualityRequest(payload).Reference, DateTime.UtcNow.Ticks));
                         Send(EventCode.ConnectionQualityResponse, quality.SizedByteArray());
                         break;
+                    case EventCode.ClientAnalyticsData:
+                        var analytics = ClientAnalyticsData.GetRootAsClientAnalyticsData(payload);
+                        Console.WriteLine("[game server] the client's analytics from " + analytics.DeviceId + ": " + analytics.EventProperties);
+                        break;
                 }
             }
 
