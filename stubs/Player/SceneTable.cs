@@ -247,8 +247,10 @@ namespace Player
             {
                 new GameObject("BootManager").AddComponent<Boot.BootManager>();
                 new GameObject("EPSUnitySocialHelper").AddComponent<EPSUnitySocialHelper>();
-                // the push notifications' manager, kept for the whole game (the game's own type is internal)
-                new GameObject("RemoteNotificationsManager").AddComponent(typeof(ProfileManager).Assembly.GetType("RemoteNotificationsManager"));
+                // the local and push notifications' managers, kept for the whole game (the push one's type is internal)
+                var notifications = new GameObject("Notifications");
+                notifications.AddComponent<LocalNotificationsManager>();
+                notifications.AddComponent(typeof(LocalNotificationsManager).Assembly.GetType("RemoteNotificationsManager"));
             });
 
             SceneManager.RegisterScene("Frontend", () =>
