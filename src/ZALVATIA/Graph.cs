@@ -10,7 +10,8 @@ namespace ZALVATIA
 	/// execution path from where it waited: an entry node (an execution node that no execution flow leads into,
 	/// such as an event node) starts a path; IGraphNodeExecution.Execute returning false waits for the next tick,
 	/// true with a next node goes on, true with none returns to the node last pushed (PushExecutionNodeToStack,
-	/// as loops do) or ends the path.
+	/// as loops do) or ends the path. A node the flow enters afresh is initialised (its counters and timers start
+	/// over); a node that has run takes the flows that led into it as spent (their ActivePath cleared).
 	/// </summary>
 	public sealed class Graph
 	{
@@ -293,6 +294,11 @@ namespace ZALVATIA
 					graphNode.Active = false;
 				}
 
+				if (done && graphNode != null)
+				{
+					SpendInputFlows(graphNode);
+				}
+
 				if (!done)
 				{
 					// wait here until the next tick
@@ -302,6 +308,7 @@ namespace ZALVATIA
 
 				if (next != null)
 				{
+					(next as GraphNode)?.Initialise();
 					path.current = next;
 				}
 				else if (path.stack.Count > 0)
@@ -318,6 +325,18 @@ namespace ZALVATIA
 
 			Debug.LogError("Graph: an execution path ran " + MaximumStepsPerTick + " steps in one tick; stopping it for this tick");
 			return false;
+		}
+
+		private static void SpendInputFlows(GraphNode node)
+		{
+			for (int i = 0; i < node.InputConnectors.Count; i++)
+			{
+				GraphNodeInputConnector<ExecutionFlow> input = node.InputConnectors[i] as GraphNodeInputConnector<ExecutionFlow>;
+				if (input != null && input.IsBound() && input.Value != null)
+				{
+					input.Value.ActivePath = false;
+				}
+			}
 		}
 
 		private void ClearProcessed()

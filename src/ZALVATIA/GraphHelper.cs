@@ -11,7 +11,7 @@ namespace ZALVATIA {
             Type type = Type.GetType(className);
             if (type != null)
                 return type;
-            type = Type.GetType("EPS."+className);
+            type = Type.GetType("ZALVATIA."+className);
             if (type != null)
                 return type;
 

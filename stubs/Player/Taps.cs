@@ -3,7 +3,7 @@
 // their texts), click <path> [x y] (what a tap does, at screen point x y: the Button's onClick, the pointer
 // down and click handlers), tap [x y] (a tap on the screen, on nothing in particular), drag <path> <path> (an
 // object dragged onto another: its drag handlers, the other's drop handlers), type <text> (what is typed on the next
-// keyboard the game opens), call <path> <Component>.<Method> [args]
+// keyboard the game opens), graph <file> (a graph file of data/ run on a new object), call <path> <Component>.<Method> [args]
 // (what a button's wiring in a prefab would call; an argument that is a component is given by its object's path),
 // wait <seconds>, quit.
 using System;
@@ -56,6 +56,11 @@ namespace Player
                         return 0;
                     case "call":
                         Call(Need(words, 1), Need(words, 2), words.Skip(3).ToArray());
+                        return 0;
+                    case "graph":
+                        // a graph file of data/ run by a GraphController on a new object named after it
+                        new GameObject(System.IO.Path.GetFileNameWithoutExtension(Need(words, 1))).AddComponent<ZALVATIA.GraphController>()
+                            .SetGraph(ZALVATIA.GraphJSON.ConstructGraphFromJSON(System.IO.File.ReadAllText(System.IO.Path.Combine(Folders.Data(), words[1]))));
                         return 0;
                     case "gameserver":
                         // the game server stand-in stops (its matches cut off) or starts again
