@@ -99,5 +99,46 @@ namespace Game.Tests
                 Frames(1);
             }
         }
+
+        // ---- the event bus ---------------------------------------------------------------------------------------
+
+        private sealed class Purchased : EventBase
+        {
+            public Purchased() : base("engine.purchased")
+            {
+            }
+        }
+
+        [Fact]
+        public void EventBusReachesEachListenerUntilRemoved()
+        {
+            var holder = new GameObject("EngineTestSource");
+            MonoBehaviour source = holder.AddComponent<GraphController>();
+            var got = new List<string>();
+            EventSet.EventDelegate first = (from, args) => got.Add("first " + (from == source) + " " + (args as EventBase)?.eventID);
+            EventSet.EventDelegate second = (from, args) => got.Add("second");
+            EventManager.AddListener("engine.purchased", first);
+            EventManager.AddListener("engine.purchased", second);
+            try
+            {
+                new Purchased().BroadcastFrom(source);
+                Assert.Equal(new[] { "first True engine.purchased", "second" }, got);
+
+                EventManager.RemoveListener("engine.purchased", first);
+                new Purchased().Broadcast();
+                new Purchased().BroadcastFromTo(source, new EventSet());       // another set: none of these listeners
+                Assert.Equal(new[] { "first True engine.purchased", "second", "second" }, got);
+
+                EventManager.RemoveListener("engine.purchased", second);
+                new Purchased().Broadcast();                                    // nobody left: nothing happens
+                Assert.Equal(3, got.Count);
+            }
+            finally
+            {
+                EventManager.RemoveListener("engine.purchased", first);
+                EventManager.RemoveListener("engine.purchased", second);
+                UnityEngine.Object.Destroy(holder);
+            }
+        }
     }
 }
