@@ -1141,6 +1141,10 @@ public class UIElement : MonoBehaviour
 		}
 
 		RenderOverride();
+		if (ReadFlag(CoreFlags.RenderDirty))
+		{
+			FitCollisionPlane();
+		}
 
 		UIClipper.ClipStatus clipStatus = UIClipper.ClipStatus.None;
 		if (UIClipper.NeedsClipping())
@@ -1192,6 +1196,19 @@ public class UIElement : MonoBehaviour
 		if (pushedClip)
 		{
 			UIClipper.PopClippingInfo();
+		}
+	}
+
+	/// <summary>
+	/// Fits the object's collision plane, if it has one (a control's touch area), to the element's render size.
+	/// </summary>
+	private void FitCollisionPlane()
+	{
+		UICollisionPlane collisionPlane = GetComponent<UICollisionPlane>();
+		if (collisionPlane != null)
+		{
+			collisionPlane.Extents = new Vector2(_renderSize.width, _renderSize.height);
+			collisionPlane.Center = new Vector3(_renderSize.width * (0.5f - renderTransform.pivot.x), _renderSize.height * -(0.5f - renderTransform.pivot.y), 0.0f);
 		}
 	}
 

@@ -3,7 +3,8 @@
 // their texts), click <path> [x y] (what a tap does, at screen point x y: the Button's onClick, the pointer
 // down and click handlers), tap [x y] (a tap on the screen, on nothing in particular), drag <path> <path> (an
 // object dragged onto another: its drag handlers, the other's drop handlers), type <text> (what is typed on the next
-// keyboard the game opens), graph <file> (a graph file of data/ run on a new object), call <path> <Component>.<Method> [args]
+// keyboard the game opens), graph <file> (a graph file of data/ run on a new object), prefab <file> (an object tree
+// of data/, its mesh UI buttons logging their clicks), call <path> <Component>.<Method> [args]
 // (what a button's wiring in a prefab would call; an argument that is a component is given by its object's path),
 // wait <seconds>, quit.
 using System;
@@ -61,6 +62,14 @@ namespace Player
                         // a graph file of data/ run by a GraphController on a new object named after it
                         new GameObject(System.IO.Path.GetFileNameWithoutExtension(Need(words, 1))).AddComponent<ZALVATIA.GraphController>()
                             .SetGraph(ZALVATIA.GraphJSON.ConstructGraphFromJSON(System.IO.File.ReadAllText(System.IO.Path.Combine(Folders.Data(), words[1]))));
+                        return 0;
+                    case "prefab":
+                        // an object tree of data/ (PrefabFile); its mesh UI buttons log their clicks, as a scene's script would
+                        foreach (UIButton button in PrefabFile.Load(System.IO.Path.Combine(Folders.Data(), Need(words, 1))).GetComponentsInChildren<UIButton>())
+                        {
+                            button.onClickEvent += control => Debug.Log("ui: " + control.name + " clicked");
+                            button.onReleaseEvent += control => Debug.Log("ui: " + control.name + " released");
+                        }
                         return 0;
                     case "gameserver":
                         // the game server stand-in stops (its matches cut off) or starts again
@@ -171,6 +180,12 @@ namespace Player
                 if (text != null && component is Behaviour)
                 {
                     line.Append(" \"").Append(text.GetValue(component)).Append('"');
+                }
+                if (component is UIElement element)
+                {
+                    // a mesh UI element: where its layout placed it
+                    line.Append(" [").Append(element.FinalRect.x).Append(',').Append(element.FinalRect.y).Append(' ')
+                        .Append(element.RenderSize.width).Append('x').Append(element.RenderSize.height).Append(']');
                 }
             }
             Console.WriteLine(line);

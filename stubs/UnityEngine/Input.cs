@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine input (Input, Touch, KeyCode, Gyroscope, TouchScreenKeyboard): no device, nothing is
-// pressed or touched but a tap the Player (or a test) makes with Tap: the mouse button goes down and up in the next
-// frame; the pointer rests where it was last put (mousePosition).
+// pressed or touched but a tap the Player (or a test) makes with Tap: the pointer moves there at once (where it then
+// rests, mousePosition), the mouse button goes down in the frame after the next and up in the frame after that.
 using System;
 
 namespace UnityEngine
@@ -41,11 +41,12 @@ namespace UnityEngine
         private static readonly Gyroscope gyroscope = new Gyroscope();
         private static int tapFrame = -1;
 
-        /// <summary>Stand-in only: a tap at a screen point: button 0 goes down and up in the next frame.</summary>
+        /// <summary>Stand-in only: a tap at a screen point: button 0 goes down in the frame after the next (a frame
+        /// sees the pointer there first) and up in the frame after that.</summary>
         public static void Tap(Vector2 position)
         {
             mousePosition = position;
-            tapFrame = Time.frameCount + 1;
+            tapFrame = Time.frameCount + 2;
         }
 
         public static Vector3 mousePosition { get; set; }
@@ -68,9 +69,9 @@ namespace UnityEngine
         public static Vector2 compositionCursorPos { get; set; }
 
         public static Touch GetTouch(int index) { throw new ArgumentException("Index out of bounds."); }
-        public static bool GetMouseButton(int button) { return false; }
+        public static bool GetMouseButton(int button) { return button == 0 && Time.frameCount == tapFrame; }
         public static bool GetMouseButtonDown(int button) { return button == 0 && Time.frameCount == tapFrame; }
-        public static bool GetMouseButtonUp(int button) { return button == 0 && Time.frameCount == tapFrame; }
+        public static bool GetMouseButtonUp(int button) { return button == 0 && Time.frameCount == tapFrame + 1; }
         public static bool GetKey(KeyCode key) { return false; }
         public static bool GetKey(string name) { return false; }
         public static bool GetKeyDown(KeyCode key) { return false; }

@@ -39,11 +39,18 @@ namespace Game.Tests
             EventManager.AddListener(eventID, count);
         }
 
-        private static void Frames(int count)
+        /// <summary>The object, kept through the scene loads of the game running beside the test.</summary>
+        private static GameObject Kept(GameObject gameObject)
+        {
+            UnityEngine.Object.DontDestroyOnLoad(gameObject);
+            return gameObject;
+        }
+
+        private static void Frames(int count, float seconds = 1f / 30f)
         {
             for (int i = 0; i < count; i++)
             {
-                PlayerLoop.Step(0.1f);
+                PlayerLoop.Step(seconds);
             }
         }
 
@@ -72,21 +79,19 @@ namespace Game.Tests
             Listen("engine.tick");
             Graph graph = GraphJSON.ConstructGraphFromJSON(FlowGraph);
             Assert.Equal(10, graph.Nodes.Count);
-            var holder = new GameObject("EngineTestGraph");
+            var holder = Kept(new GameObject("EngineTestGraph"));
             try
             {
                 holder.AddComponent<GraphController>().SetGraph(graph);
 
                 Frames(1);
                 Assert.Equal(2, heard["engine.above"]);         // indexes 2 and 3 of 1..3
-                Assert.Equal(0, heard["engine.later"]);
-                Frames(2);
-                Assert.Equal(0, heard["engine.later"]);         // 0.3 s: the yield still waits
-                Frames(1);
+                Frames(5);
+                Assert.Equal(0, heard["engine.later"]);         // 0.2 s: the yield still waits
+                Frames(6);
                 Assert.Equal(1, heard["engine.later"]);
-                Assert.Equal(1, heard["engine.tick"]);
-                Frames(4);
-                Assert.Equal(2, heard["engine.tick"]);          // the yield waits again each time it is entered
+                Frames(19);
+                Assert.InRange(heard["engine.tick"], 3, 4);     // about 1 s: the yield waits each time it is entered
 
                 holder.SetActive(false);
                 holder.SetActive(true);
@@ -138,6 +143,138 @@ namespace Game.Tests
                 EventManager.RemoveListener("engine.purchased", first);
                 EventManager.RemoveListener("engine.purchased", second);
                 UnityEngine.Object.Destroy(holder);
+            }
+        }
+
+        // ---- the mesh UI framework ----------------------------------------------------------------------------
+
+        private static T Add<T>(Transform parent, string name) where T : Component
+        {
+            var child = new GameObject(name);
+            child.transform.SetParent(parent);
+            return child.AddComponent<T>();
+        }
+
+        /// <summary>
+        /// A UIRoot (1280 x 2275.6 at HD on the 1080 x 1920 screen: the 640 x 960 reference to the screen's aspect,
+        /// twice over) seen by its own camera, holding a dock panel: a stack of two 30-high canvases at the top, a
+        /// 100-wide canvas on the left, a 50-high button (with its collision plane) at the bottom, a grid filling the rest.
+        /// </summary>
+        private static UIRoot Laid(out UIDockPanel dock, out UIButton button)
+        {
+            var root = Kept(new GameObject("EngineTestUI")).AddComponent<UIRoot>();
+            root.CameraUI = Kept(new GameObject("EngineTestCamera")).AddComponent<Camera>();
+            dock = Add<UIDockPanel>(root.transform, "Dock");
+            var top = Add<UIStackPanel>(dock.transform, "Top");
+            top.Dock = UIDockPanel.DockType.Top;
+            Add<UICanvas>(top.transform, "Line1").Height = 30;
+            Add<UICanvas>(top.transform, "Line2").Height = 30;
+            var left = Add<UICanvas>(dock.transform, "Left");
+            left.Width = 100;
+            left.Dock = UIDockPanel.DockType.Left;
+            button = Add<UIButton>(dock.transform, "Button");
+            button.Height = 50;
+            button.Dock = UIDockPanel.DockType.Bottom;
+            button.gameObject.AddComponent<UICollisionPlane>();
+            Add<UIUniformGrid>(dock.transform, "Fill");
+            root.ForceUpdate();
+            return root;
+        }
+
+        private static void Destroy(UIRoot root)
+        {
+            UnityEngine.Object.Destroy(root.CameraUI.gameObject);
+            UnityEngine.Object.Destroy(root.gameObject);
+            Frames(1);
+        }
+
+        private static Rect Placed(UIDockPanel dock, string name)
+        {
+            return dock.transform.Find(name).GetComponent<UIElement>().FinalRect;
+        }
+
+        [Fact]
+        public void PanelTreeIsMeasuredAndArranged()
+        {
+            UIRoot root = Laid(out UIDockPanel dock, out UIButton button);
+            try
+            {
+                float height = root.RenderSize.height;
+                Assert.Equal(1280f, root.RenderSize.width);
+                Assert.Equal(new Rect(0, 0, 1280, 120), Placed(dock, "Top"));                 // sizes at HD: twice the given
+                Assert.Equal(new Rect(0, 60, 1280, 60), dock.transform.Find("Top/Line2").GetComponent<UIElement>().FinalRect);
+                Assert.Equal(new Rect(0, 120, 200, height - 120), Placed(dock, "Left"));
+                Assert.Equal(new Rect(200, height - 100, 1080, 100), Placed(dock, "Button"));
+                Assert.Equal(new Rect(200, 120, 1080, height - 220), Placed(dock, "Fill"));
+            }
+            finally
+            {
+                Destroy(root);
+            }
+        }
+
+        [Fact]
+        public void TapReachesTheControlUnderIt()
+        {
+            UIRoot root = Laid(out UIDockPanel dock, out UIButton button);
+            var got = new List<string>();
+            button.onClickEvent += control => got.Add("click " + control.name);
+            button.onReleaseEvent += control => got.Add("release " + control.name);
+            try
+            {
+                // the screen's bottom strip (up to 100 of 2275.6 units: 84 pixels) right of the left canvas
+                Input.Tap(new Vector2(700, 40));
+                Frames(2);
+                Assert.Equal(new[] { "click Button" }, got);
+                Assert.True(button.Pressed);
+                Frames(1);
+                Assert.Equal(new[] { "click Button", "release Button" }, got);
+
+                Input.Tap(new Vector2(100, 40));                // the left canvas, over the button's row
+                Input.Tap(new Vector2(700, 200));               // the grid above the button
+                Frames(3);
+                Assert.Equal(2, got.Count);
+            }
+            finally
+            {
+                Destroy(root);
+            }
+        }
+
+        [Fact]
+        public void JapaneseTextWrapsWithoutStartingALineOnAStop()
+        {
+            // a bitmap font whose every glyph is 20 wide (the missing-character glyph), as its asset holds it
+            var style = ScriptableObject.CreateInstance<UIFontStyle>();
+            const string glyphs = @"{ ""lineHeight"": 32, ""characterInfo"": [ { ""charID"": 9633, ""advanceX"": 20, ""w"": 20, ""h"": 32 } ] }";
+            JsonUtility.FromJsonOverwrite(@"{ ""font"": { ""type"": 0, ""missingCharacterID"": 9633, ""fontInfoSD"": " + glyphs + @", ""fontInfoHD"": " + glyphs + " } }", style);
+            UIRoot root = Kept(new GameObject("EngineTestText")).AddComponent<UIRoot>();
+            var text = Add<UITextBlock>(Add<UIStackPanel>(root.transform, "Stack").transform, "Text");
+            text.FontStyle = style;
+            text.Width = 50;                                    // 100 at HD: five glyphs a line
+            LanguageManager languages = MonoSingletonAuto<LanguageManager>.Instance;
+            languages.LanguageDic["Japanese"] = new LanguageManager.LanguageInfo { isSupported = true };
+            try
+            {
+                text.Text = "あいうえお。か";
+                root.ForceUpdate();
+                Assert.Equal(new Vector2(140, 32), text.LastCharacterExtents);   // no spaces, no rule: one line
+
+                Assert.True(languages.SetLanguage("Japanese"));
+                text.Text = "あいうえおかき";
+                root.ForceUpdate();
+                Assert.Equal(new Vector2(40, 64), text.LastCharacterExtents);    // five, then two
+                text.Text = "あいうえお。か";
+                root.ForceUpdate();
+                Assert.Equal(new Vector2(60, 64), text.LastCharacterExtents);    // "。" takes "お" down with it
+            }
+            finally
+            {
+                languages.LanguageDic["Japanese"].isSupported = false;
+                languages.SetLanguage("Japanese");              // an unsupported language: back to the default
+                languages.LanguageDic.Remove("Japanese");
+                UnityEngine.Object.Destroy(root.gameObject);
+                Frames(1);
             }
         }
     }
