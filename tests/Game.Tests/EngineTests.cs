@@ -7,7 +7,8 @@ using ZALVATIA;
 namespace Game.Tests
 {
     /// <summary>
-    /// The engine layer (ZALVATIA) on its own: a graph run by a GraphController frame by frame, and the event bus.
+    /// The engine layer (ZALVATIA) on its own: a graph run by a GraphController frame by frame (at its TimeModifier's
+    /// pace), the event bus, TagSet, and the mesh UI framework driven by ZALVATIA.UIManager.
     /// In the game's collection, as they run frames of the one engine.
     /// </summary>
     [Collection("Game")]
@@ -103,6 +104,48 @@ namespace Game.Tests
                 UnityEngine.Object.Destroy(holder);
                 Frames(1);
             }
+        }
+
+        [Fact]
+        public void TimeModifierScalesTheGraphsTime()
+        {
+            Listen("engine.later");
+            var holder = Kept(new GameObject("EngineTestFastGraph"));
+            holder.AddComponent<TimeModifier>().TimeScale = 2f;         // under the TimeManager's root modifier
+            try
+            {
+                // OnEnable -> Yield 0.25 s -> broadcast "later": at twice the speed, about 0.125 s of frames
+                holder.AddComponent<GraphController>().SetGraph(GraphJSON.ConstructGraphFromJSON(@"{ ""objects"": [], ""variables"": [], ""groups"": [], ""nodes"": [
+                    { ""id"": 1, ""t"": ""GraphNodeEventOnEnable"", ""d"": [], ""c"": [ { ""oC"": ""EX"", ""tID"": 2, ""tC"": ""EX"" } ] },
+                    { ""id"": 2, ""t"": ""GraphNodeFlowYield"", ""d"": [ { ""iC"": ""TM"", ""v"": ""0.25"" } ], ""c"": [ { ""oC"": ""EX"", ""tID"": 3, ""tC"": ""EX"" } ] },
+                    { ""id"": 3, ""t"": ""GraphNodeEventBroadcast"", ""d"": [ { ""iC"": ""EV"", ""v"": ""engine.later"" } ], ""c"": [] } ] }"));
+                Frames(4);
+                Assert.Equal(0, heard["engine.later"]);
+                Frames(3);                                      // 0.23 s: unscaled, the yield would still wait
+                Assert.Equal(1, heard["engine.later"]);
+            }
+            finally
+            {
+                UnityEngine.Object.Destroy(holder);
+                Frames(1);
+            }
+        }
+
+        // ---- tags ---------------------------------------------------------------------------------------------
+
+        [Fact]
+        public void TagSetMatchesItsWhiteAndBlackLists()
+        {
+            var flyingTroop = new TagSet("EngineTroop EngineFlying");
+            var groundTroop = new TagSet("enginetroop engineground");
+            var none = new TagSet("");
+
+            Assert.True(flyingTroop.Match(new TagSet("ENGINETROOP"), none));                        // names are case-blind
+            Assert.False(flyingTroop.Match(new TagSet("enginetroop"), new TagSet("engineflying"))); // the black list wins
+            Assert.True(groundTroop.Match(new TagSet("enginetroop"), new TagSet("engineflying")));
+            Assert.True(groundTroop.Match(none, none));                                             // no white list: anything
+            Assert.False(groundTroop.Match(none));                                                  // nothing to match
+            Assert.Equal("enginetroop engineflying", flyingTroop.ToString());
         }
 
         // ---- the event bus ---------------------------------------------------------------------------------------
