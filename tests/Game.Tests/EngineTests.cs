@@ -131,6 +131,32 @@ namespace Game.Tests
             }
         }
 
+        // ---- scene partitions ---------------------------------------------------------------------------------
+
+        [Fact]
+        public void FlushEmptiesOnlyThePartitionsThatDoNotPersist()
+        {
+            var kept = new GameObject("EngineTestKept");
+            var skin = new GameObject("EngineTestSkin");
+            ZALVATIA.SceneManager.AddToPartition(kept, PartitionID.Persistent);
+            ZALVATIA.SceneManager.AddToPartition(skin.transform, PartitionID.Skins);   // the hidden partition
+            try
+            {
+                Assert.Same(kept, ZALVATIA.SceneManager.FindInPartitions("EngineTestKept"));
+                Assert.False(ZALVATIA.SceneManager.GetPartition(PartitionID.Skins).activeSelf);
+
+                ZALVATIA.SceneManager.FlushPartitions();
+                Frames(1);
+                Assert.True(skin == null);
+                Assert.True(kept != null);
+            }
+            finally
+            {
+                UnityEngine.Object.Destroy(kept);
+                Frames(1);
+            }
+        }
+
         // ---- tags ---------------------------------------------------------------------------------------------
 
         [Fact]
