@@ -346,5 +346,28 @@ namespace Game.Tests
                 Frames(1);
             }
         }
+
+        [Fact]
+        public void ImageFillCutsItsMeshToTheAmount()
+        {
+            UIRoot root = Kept(new GameObject("EngineTestImage")).AddComponent<UIRoot>();
+            var image = Add<UIImage>(Add<UICanvas>(root.transform, "Canvas").transform, "Image");
+            image.Type = UIImage.ImageType.Material;
+            image.ImageMaterial = new Material(Shader.Find("ZALVATIA/GUI/Transparent")) { mainTexture = new Texture2D(64, 32) };
+            image.fillType = UIElement.FillDirectionType.LeftToRight;
+            image.FillAmount = 0.5f;
+            try
+            {
+                root.ForceUpdate();
+                Assert.Equal(new Size(64, 32), image.RenderSize);              // the texture's size
+                Assert.Equal(new[] { new Vector3(-32, 16, 0), new Vector3(0, 16, 0), new Vector3(-32, -16, 0), new Vector3(0, -16, 0) },
+                    image.GetComponent<MeshFilter>().sharedMesh.vertices);  // its left half
+            }
+            finally
+            {
+                UnityEngine.Object.Destroy(root.gameObject);
+                Frames(1);
+            }
+        }
     }
 }
