@@ -115,10 +115,23 @@ namespace Player
             return message;
         }
 
+        // The feed as the client reads it: a card request tells its asker of donated cards to claim, and its donors of
+        // their gold (by admin id).
         private static JsonObject FeedLine(JsonObject cartel)
         {
             JsonArray feed = cartel["Feed"].AsArray();
-            return new JsonObject { ["Hash"] = feed.ToJsonString().GetHashCode(), ["Messages"] = feed.DeepClone() };
+            var messages = new JsonArray();
+            foreach (JsonObject message in feed.OfType<JsonObject>())
+            {
+                JsonObject line = message.DeepClone().AsObject();
+                if (line.Remove("Unclaimed", out JsonNode unclaimed) & line.Remove("Donors", out JsonNode donors))
+                {
+                    line["CardsNotClaimed"] = Long(unclaimed) > 0;
+                    line["RewardedPlayers"] = new JsonArray(donors.AsObject().Select(d => (JsonNode)d.Key).ToArray());
+                }
+                messages.Add(line);
+            }
+            return new JsonObject { ["Hash"] = feed.ToJsonString().GetHashCode(), ["Messages"] = messages };
         }
 
         private void Join(JsonObject cartel, Account player, int rank)
@@ -395,14 +408,16 @@ namespace Player
                     {
                         throw new Refusal("GracefulFail", "cannotRequest", card);
                     }
-                    Feed(cartel, CartelCardRequest, player, new[] { card }, new[] { 0, wanted });
+                    JsonObject message = Feed(cartel, CartelCardRequest, player, new[] { card }, new[] { 0, wanted });
+                    message["Unclaimed"] = 0;
+                    message["Donors"] = new JsonObject();
                     result.Line("CartelChat", FeedLine(cartel));
                     break;
                 }
 
                 case "cartelDonateTroops":
                 {
-                    // a copy of the donor's card leaves them for the asker
+                    // a copy of the donor's card leaves them, for the asker to claim; the donor claims gold for it
                     JsonObject cartel = OwnCartel(cartels, player, out member);
                     JsonObject card = FindCard(player, msg.ID(0));
                     JsonObject request = cartel["Feed"].AsArray().OfType<JsonObject>().FirstOrDefault(m => (string)m["InternalID"] == msg.ID(1) && Int(m["CartelMsgType"]) == CartelCardRequest);
@@ -410,15 +425,42 @@ namespace Player
                     {
                         throw new Refusal("GracefulFail", "cannotDonate");
                     }
-                    Account asker = Other(player, (string)request["ProfileID"], false);
                     card["VS"] = Long(card["VS"]) - 1;
-                    Give(asker, (string)card["FID"] + ":1", null);
-                    Save(asker);
                     request["Ints"][0] = Int(request["Ints"][0]) + 1;
                     request["Ints"][1] = Int(request["Ints"][1]) - 1;
+                    request["Unclaimed"] = Long(request["Unclaimed"]) + 1;
+                    string donor = (string)player.Profile["AdminID"];
+                    request["Donors"][donor] = Int(request["Donors"][donor]) + 1;
                     member["TroopDonations"] = Int(member["TroopDonations"]) + 1;
                     result.Line("CartelChat", FeedLine(cartel));
-                    result.Note(card["FID"] + " donated to " + asker.Uid);
+                    result.Note(card["FID"] + " donated to " + request["Name"]);
+                    break;
+                }
+
+                case "cartelAcceptReward":
+                {
+                    // the asker claims the cards donated (claimCards), a donor the gold of their donations (Backend.json
+                    // GoldPerDonatedCard by rarity, as the client's SocialSettings goldPerCard)
+                    JsonObject cartel = OwnCartel(cartels, player, out member);
+                    JsonObject request = cartel["Feed"].AsArray().OfType<JsonObject>().FirstOrDefault(m => (string)m["InternalID"] == msg.ID(0) && m["Donors"] != null);
+                    string donor = (string)player.Profile["AdminID"];
+                    string card = request == null ? null : (string)request["Strs"][0];
+                    if (msg.Int(0) != 0 && request != null && (string)request["ProfileID"] == (string)player.Profile["AnalID"] && Long(request["Unclaimed"]) > 0)
+                    {
+                        Give(player, card + ":" + Long(request["Unclaimed"]), result);
+                        request["Unclaimed"] = 0;
+                    }
+                    else if (msg.Int(0) == 0 && request?["Donors"][donor] != null)
+                    {
+                        long gold = Long(starting["GoldPerDonatedCard"][(string)Definition(card)?["rarity"] ?? string.Empty]) * Long(request["Donors"][donor]);
+                        Give(player, "commodityGold:" + gold, result);
+                        request["Donors"].AsObject().Remove(donor);
+                    }
+                    else
+                    {
+                        throw new Refusal("GracefulFail", "noReward");
+                    }
+                    result.Line("CartelChat", FeedLine(cartel));
                     break;
                 }
 
@@ -440,8 +482,7 @@ namespace Player
                 }
 
                 default:
-                    // clan rewards: none are given on this backend
-                    throw new Refusal("GracefulFail", "notClanMember");
+                    throw new Refusal("LinkError", "unknownCommand", cmd);
             }
             SaveCartels(cartels);
         }

@@ -12,7 +12,7 @@ namespace Game.Tests
     /// <summary>
     /// Clans from the navbar's Social screen, with a second player of the backend stand-in (another device, over the
     /// backend's own protocol): a clan created, found and applied to, the application accepted, a card asked for and
-    /// donated.
+    /// donated, a rank changed, the clan left.
     /// </summary>
     [Collection("Game")]
     public class ClansTests
@@ -34,7 +34,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ClanIsCreatedFoundJoinedAndAMembersCardRequestIsDonatedTo()
+        public void ClanIsCreatedFoundJoinedDonatedToRankedAndLeft()
         {
             // (the second player's commands; made at home)
             var other = new SocialTests(boot);
@@ -85,7 +85,7 @@ namespace Game.Tests
             PopupManager.Instance.CloseAllPopups();
 
             // The member asks for a common card that the donor has a copy of; the donation moves a copy from the donor to
-            // the asker.
+            // the asker, and pays the donor (5 gold a common card).
             string card = Profile.Cards("creep").First(c => c.VS >= 1
                 && MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<GameCardDefinition>(c.FID).rarity == "common").FID.Split('_')[0];
             long asked = Copies(other.Other("getProfile")["Profile"]["Cards"], card);
@@ -95,10 +95,24 @@ namespace Game.Tests
             Profile.RequestCartelUpdateChat(0, error => clans.RefreshFeed());
             CardRequestEntry request = null;
             Assert.True(BootTests.Pump(() => (request = Object.FindObjectOfType<CardRequestEntry>()) != null), "the request is in the feed");
+            long gold = Profile.Gold();
             request.OnDonatePressed();
             LadderTests.Answered();
             Assert.Equal(held - 1, Profile.Cards("creep").Where(c => c.FID.StartsWith(card + "_")).Sum(c => (long)c.VS));
-            Assert.Equal(asked + 1, Copies(other.Other("getProfile")["Profile"]["Cards"], card));
+            // The asker claims the card (its client's CardRequestEntry does); the donor's feed claims the gold for it.
+            JsonNode claimed = other.Other("cartelAcceptReward", (string)other.Other("cartelUpdateChat")["CartelChat"]["Messages"].AsArray().Last()["InternalID"]);
+            Assert.Equal(asked + 1, Copies(claimed["Profile"]["Cards"], card));
+            Profile.RequestCartelUpdateChat(0, error => clans.RefreshFeed());
+            Assert.True(BootTests.Pump(() => Profile.Gold() == gold + 5), "the donor's gold is claimed");
+
+            // The leader makes the member an elder (LeadershipOptions' promotion); the member leaves.
+            MetaCartelMember member = Profile.GetCartelMembers(true).Single(m => m.Rank == MetaCartelRank.Member);
+            ClansManager.Instance.ChangeClanMemberRank(member.InternalID, MetaCartelRank.Elder);
+            LadderTests.Answered();
+            Assert.Equal(MetaCartelRank.Elder, Profile.GetCartelMembers(true).Single(m => m.AnalID == member.AnalID).Rank);
+            other.Other("leaveCartel");
+            ClansManager.Instance.RequestClanMembers(Profile.CartelData.InternalID);
+            Assert.True(BootTests.Pump(() => Profile.GetCartelMembers(true).Count == 1), "the member has left");
 
             ui.OpenFromNavbar(UIManager.HomeScreenName);
             Assert.True(FrontendTests.ShownAlone(ui, UIManager.HomeScreenName), "home again");

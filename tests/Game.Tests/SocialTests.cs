@@ -40,7 +40,7 @@ namespace Game.Tests
                 ["UID"] = uid, ["Nonce"] = ++nonce, ["Cmd"] = cmd,
                 ["Msg"] = new JsonObject { ["Strs"] = new JsonArray(strs.Select(s => (JsonNode)s).ToArray()) }
             };
-            if (cmd == "respondToFriendRequest" || cmd == "actionPost" || cmd == "joinCartel")
+            if (cmd == "respondToFriendRequest" || cmd == "actionPost" || cmd == "joinCartel" || cmd == "cartelAcceptReward")
             {
                 envelope["Msg"] = new JsonObject { ["Ints"] = new JsonArray(1), ["IDs"] = new JsonArray(strs.Select(s => (JsonNode)s).ToArray()) };
             }
