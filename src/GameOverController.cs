@@ -41,6 +41,10 @@ public class GameOverController : CoinFlowController
     {
         rewardBlue = blueCoins;
         rewardRed = redCoins;
+        if (Tutorial.TutorialController.Instance != null)
+        {
+            Tutorial.TutorialController.Instance.MessageStep("StartGoldAnimation");
+        }
         float delay = totalDuration / totalCoins;
         int coinRewardBlue = rewardBlue / totalCoins;
         int coinRewardRed = rewardRed / totalCoins;

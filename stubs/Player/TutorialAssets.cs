@@ -36,6 +36,15 @@ namespace Player
                 }
                 var step = (TutorialStep)ScriptableObject.CreateInstance(type);
                 JsonUtility.FromJsonOverwrite(entry.GetRawText(), step);
+                // The popups the steps launch (fields of the abstract popup type): the tutorial's text and progress popups.
+                if (step is TutorialStepPopup popupStep)
+                {
+                    popupStep.PopupPrefab = Resources.Load<TutorialTextPopupController>("UIScreensTemp/Popup/TutorialTextPopup");
+                }
+                if (step is TutorialStepProgress progressStep)
+                {
+                    progressStep.PopupPrefab = Resources.Load<TutorialProgressPopup>("Tutorial/TutorialProgressPopup");
+                }
                 LinkPrefabs(step);
                 step.name = typeName;
                 if (entry.TryGetProperty("Bot", out JsonElement botName) && step is GameplayTutorialStep gameplayStep)

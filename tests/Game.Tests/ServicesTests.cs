@@ -74,7 +74,7 @@ namespace Game.Tests
             string file = Path.Combine(storedPlayers, Profile.GetUID() + ".json");
             JsonNode stored = JsonNode.Parse(File.ReadAllText(file));
             JsonNode before = stored["Profile"].DeepClone();
-            stored["Profile"]["TutorialStage"] = 3;
+            stored["Profile"]["TutorialStage"] = 10000;
             stored["Profile"]["PushNotifs"] = 1;
             JsonObject cards = stored["Profile"]["Cards"].AsObject();
             if (cards["chest"] == null)
