@@ -441,6 +441,10 @@ namespace Player
             var nameEntry = Resources.Load<NameEntryPopup>("UIScreensTemp/Popup/NameEntryPopup");
             Label(nameEntry.gameObject, "Title", "name.entry.title");
             SetField(nameEntry, "randomUserNames", new[] { "Warlord", "Ranger", "Berserker" });
+            // (the tutorial's pointer at the name field, then at the accept button)
+            var accept = new GameObject("AcceptButton").AddComponent<RectTransform>();
+            accept.SetParent(nameEntry.transform, false);
+            SetField(nameEntry, "tutorialDesc", new NameEntryTutorialDesc { desc1 = new TutorialPointerDesc { pointAt = nameEntry.input.GetComponent<RectTransform>() ?? nameEntry.input.gameObject.AddComponent<RectTransform>() }, desc2 = new TutorialPointerDesc { pointAt = accept } });
             var terms = Resources.Load<GDPRPopupController>("UIScreensTemp/Popup/GDPRPopup");
             foreach (string part in new[] { "Header", "Body" })
             {

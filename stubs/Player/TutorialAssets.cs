@@ -36,10 +36,10 @@ namespace Player
                 }
                 var step = (TutorialStep)ScriptableObject.CreateInstance(type);
                 JsonUtility.FromJsonOverwrite(entry.GetRawText(), step);
-                // The popups the steps launch (fields of the abstract popup type): the tutorial's text and progress popups.
+                // The popups the steps launch (fields of the abstract popup type): the name entry and the tutorial's progress.
                 if (step is TutorialStepPopup popupStep)
                 {
-                    popupStep.PopupPrefab = Resources.Load<TutorialTextPopupController>("UIScreensTemp/Popup/TutorialTextPopup");
+                    popupStep.PopupPrefab = Resources.Load<NameEntryPopup>("UIScreensTemp/Popup/NameEntryPopup");
                 }
                 if (step is TutorialStepProgress progressStep)
                 {
