@@ -36,14 +36,10 @@ namespace Player
                 }
                 var step = (TutorialStep)ScriptableObject.CreateInstance(type);
                 JsonUtility.FromJsonOverwrite(entry.GetRawText(), step);
-                // The popups the steps launch (fields of the abstract popup type): the name entry and the tutorial's progress.
+                // The popup the popup step launches (a field of the abstract popup type): the name entry.
                 if (step is TutorialStepPopup popupStep)
                 {
                     popupStep.PopupPrefab = Resources.Load<NameEntryPopup>("UIScreensTemp/Popup/NameEntryPopup");
-                }
-                if (step is TutorialStepProgress progressStep)
-                {
-                    progressStep.PopupPrefab = Resources.Load<TutorialProgressPopup>("Tutorial/TutorialProgressPopup");
                 }
                 LinkPrefabs(step);
                 step.name = typeName;
