@@ -36,6 +36,11 @@ namespace Player
                 }
                 var step = (TutorialStep)ScriptableObject.CreateInstance(type);
                 JsonUtility.FromJsonOverwrite(entry.GetRawText(), step);
+                // The popup the popup step launches (a field of the abstract popup type): the name entry.
+                if (step is TutorialStepPopup popupStep)
+                {
+                    popupStep.PopupPrefab = Resources.Load<NameEntryPopup>("UIScreensTemp/Popup/NameEntryPopup");
+                }
                 LinkPrefabs(step);
                 step.name = typeName;
                 if (entry.TryGetProperty("Bot", out JsonElement botName) && step is GameplayTutorialStep gameplayStep)
