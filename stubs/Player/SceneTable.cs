@@ -381,6 +381,8 @@ namespace Player
                         Resources.WireBlankFields(component);
                     }
                 }
+                // The hero's card is the hero power's button.
+                gameplayUI.HeroCard.transform.SetParent(((GameObject)GetField(gameplayUI, "HeroPower")).transform, false);
                 // The hand's card: the template each card of the hand is copied from.
                 gameplayUI.unitSelectionTemplateButton.AddComponent<CardDragHandler>();
                 gameplayUI.unitSelectionTemplateButton.AddComponent<TutorialPointerMarker>();

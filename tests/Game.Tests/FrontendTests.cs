@@ -36,10 +36,11 @@ namespace Game.Tests
             return ui;
         }
 
-        /// <summary>Runs frames until the named screen is shown and the one before it gone; false when it is not.</summary>
+        /// <summary>Runs frames until the named screen is shown (and has started, a frame on) and the one before it gone; false when it is not.</summary>
         internal static bool ShownAlone(UIManager ui, string screen)
         {
-            return BootTests.Pump(() => ui.currentScreen == screen && !ui.isLoadingScreen() && ui.GetComponentsInChildren<ScreenBase>().Length == 1);
+            int frames = 0;
+            return BootTests.Pump(() => ui.currentScreen == screen && !ui.isLoadingScreen() && ui.GetComponentsInChildren<ScreenBase>().Length == 1 && frames++ > 0);
         }
 
         /// <summary>Runs frames until the named screen is shown and the one before it gone; gives the screen.</summary>

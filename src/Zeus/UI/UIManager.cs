@@ -31,7 +31,7 @@ namespace Zeus.UI
 
 		public UIState state = new UIState();
 
-		/// <summary>The name of the screen shown (or being shown).</summary>
+		/// <summary>The name of the screen shown (once it has loaded: isLoadingScreen tells of one on its way).</summary>
 		public string currentScreen = string.Empty;
 
 		/// <summary>The parent of the screens, popups and tutorial overlays; the manager's own transform when not set.</summary>
@@ -66,6 +66,7 @@ namespace Zeus.UI
 		private readonly List<string> history = new List<string>();
 		private readonly Queue<string> screenHistory = new Queue<string>();
 		private ScreenBase currentScreenObject;
+		private string screenLoading;
 		private bool loadingScreen;
 		private bool moveLocked;
 		private bool handlersRegistered;
@@ -302,7 +303,7 @@ namespace Zeus.UI
 		private void SwitchTo(string screenName, OnScreenLoaded onScreenLoaded)
 		{
 			loadingScreen = true;
-			currentScreen = screenName;
+			screenLoading = screenName;
 			screenHistory.Enqueue(screenName);
 			while (screenHistory.Count > ScreenHistoryLength)
 			{
@@ -326,13 +327,11 @@ namespace Zeus.UI
 					DestroyScreen();
 				}
 			}
-			else
-			{
-				yield return null;
-			}
+			// The new screen comes in a later frame (its prefab loads meanwhile), while isLoadingScreen tells so.
+			yield return null;
 
 			// Another screen was asked for meanwhile: that one is shown instead.
-			if (currentScreen != screenName)
+			if (screenLoading != screenName)
 			{
 				yield break;
 			}
@@ -359,6 +358,7 @@ namespace Zeus.UI
 			}
 
 			currentScreenObject = screen;
+			currentScreen = screenName;
 			screen.SetupScreen(state, this);
 			screen.StartScreen();
 
