@@ -192,11 +192,21 @@ namespace Player
             var deckCard = Resources.Load<UI.DeckCardController>("UIScreensTemp/DeckCard").gameObject;
             deckCard.AddComponent<Animator>();
             SetField(GetField(chestViewer, "cardPrefabLink"), "prefabLink", deckCard);
-            // So do the card and hero stats popups' cards.
+            // So do the card and hero stats popups' cards; the popups have a close button.
             foreach (string statsPopup in new[] { "UIScreensTemp/Popup/Deck_CardPopup", "UIScreensTemp/Popup/Deck_HeroPopup" })
             {
                 SetField(GetField(Resources.Load<GameObject>(statsPopup).GetComponent<Deck_CardStatsPopup>(), "cardControllerLink"), "prefabLink", deckCard);
+                new GameObject("CloseButton").AddComponent<Button>().transform.SetParent(Resources.Load<GameObject>(statsPopup).transform, false);
             }
+
+            // The deck screen's library scrolls: its content is in the scroll view that is the first child of "Library".
+            var deckScreen = Resources.Load<GameObject>("UIScreensTemp/DeckSelectionUI");
+            var library = new GameObject("Library");
+            library.transform.SetParent(deckScreen.transform, false);
+            var libraryScroll = new GameObject("LibraryScroll").AddComponent<ScrollRect>();
+            libraryScroll.transform.SetParent(library.transform, false);
+            libraryScroll.content = (RectTransform)GetField(deckScreen.GetComponent<UI.Screens.DeckSelectionUI>(), "libraryContent");
+            libraryScroll.content.SetParent(libraryScroll.transform, false);
 
             // The arena screen has a header and a name sprite for each arena (eight at most); its arenas' scroll view has its content.
             var arenaSelect = Resources.Load<GameObject>("UIScreensTemp/ArenaSelectUI").GetComponent<ArenaSelectUI>();
