@@ -25,11 +25,13 @@ namespace Game.Tests
 
         private static ProfileManager Profile => MonoSingletonAuto<ProfileManager>.Instance;
 
-        [Fact]
-        public void ARestartedPlayerGoesOnFromTheStoredStageAndEachStepStoresTheNext()
+        /// <summary>
+        /// A player who stopped before the given step starts again there: the backend's stored stage is set, and a new
+        /// TutorialController (as the Frontend scene makes it) runs the steps from it while the player plays.
+        /// </summary>
+        private void PlayFrom(int stage, System.Action<TutorialController, TutorialStep[]> play)
         {
             TutorialStep[] steps = Player.TutorialAssets.LoadSteps(Path.Combine(boot.DataDir, "Tutorial.json"));
-            int stage = System.Array.FindIndex(steps, s => s is TutorialStepPopup);
             string file = Path.Combine(boot.Root, "backend", Profile.GetUID() + ".json");
             JsonNode stored = JsonNode.Parse(File.ReadAllText(file));
             JsonNode before = stored["Profile"].DeepClone();
@@ -38,7 +40,6 @@ namespace Game.Tests
             Profile.RequestProfile();
             Assert.True(BootTests.Pump(() => Profile.GetProfile().TutorialStage == stage), "the profile holds the stored stage");
 
-            // The restart: a new TutorialController (as the Frontend scene makes it) starts at that step.
             var restarted = new GameObject("RestartedTutorial");
             restarted.SetActive(false);
             var controller = restarted.AddComponent<TutorialController>();
@@ -48,18 +49,7 @@ namespace Game.Tests
             try
             {
                 restarted.SetActive(true);
-                Assert.Equal(stage, controller.CurrentStep);
-                Assert.Equal(steps[stage].StepName, controller.CurrentStepName);
-                Assert.Equal(steps.Take(stage).Count(s => s.CountedStep), controller.InformedStep);
-                Assert.False(TutorialController.TutorialNotComplete(new Profile { TutorialStage = 10000 }), "the stage stored at the end is past the tutorial");
-
-                // The step (the name entry popup) ends as the player names themselves; the backend stores the next stage.
-                Assert.True(BootTests.Pump(() => Object.FindObjectOfType<NameEntryPopup>() != null), "the step's popup shows");
-                NameEntryPopup popup = Object.FindObjectOfType<NameEntryPopup>();
-                popup.OnNameFieldChanged("Zeusling");
-                popup.OnAcceptButtonClick();
-                Assert.True(BootTests.Pump(() => controller.CurrentStep == stage + 1 && Profile.GetProfile().TutorialStage == stage + 1), "the next stage is stored");
-                Assert.Equal(steps[stage + 1].StepName, controller.CurrentStepName);
+                play(controller, steps);
             }
             finally
             {
@@ -71,7 +61,113 @@ namespace Game.Tests
                 File.WriteAllText(file, stored.ToJsonString());
                 Profile.RequestProfile();
                 BootTests.Pump(() => Profile.GetProfile().TutorialStage == (int)before["TutorialStage"]);
+                FrontendTests.AtHome(boot);
             }
+        }
+
+        /// <summary>Runs frames until the step after the given one runs and the backend has stored its stage.</summary>
+        private static bool Stored(TutorialController controller, int stage)
+        {
+            return TutorialTests.RealTime(() => controller.CurrentStep == stage && Profile.GetProfile().TutorialStage == stage, 30);
+        }
+
+        [Fact]
+        public void ARestartedPlayerGoesOnFromTheStoredStageAndEachStepStoresTheNext()
+        {
+            int stage = System.Array.FindIndex(Player.TutorialAssets.LoadSteps(Path.Combine(boot.DataDir, "Tutorial.json")), s => s is TutorialStepPopup);
+            PlayFrom(stage, (controller, steps) =>
+            {
+                Assert.Equal(stage, controller.CurrentStep);
+                Assert.Equal(steps[stage].StepName, controller.CurrentStepName);
+                Assert.Equal(steps.Take(stage).Count(s => s.CountedStep), controller.InformedStep);
+                Assert.False(TutorialController.TutorialNotComplete(new Profile { TutorialStage = 10000 }), "the stage stored at the end is past the tutorial");
+
+                // The step (the name entry popup) ends as the player names themselves; the backend stores the next stage.
+                Assert.True(BootTests.Pump(() => Object.FindObjectOfType<NameEntryPopup>() != null), "the step's popup shows");
+                NameEntryPopup popup = Object.FindObjectOfType<NameEntryPopup>();
+                popup.OnNameFieldChanged("Zeusling");
+                popup.OnAcceptButtonClick();
+                Assert.True(Stored(controller, stage + 1), "the next stage is stored");
+                Assert.Equal(steps[stage + 1].StepName, controller.CurrentStepName);
+            });
+        }
+
+        /// <summary>
+        /// The frontend's steps between the battles, each ended as the README's typed commands end it (the Player's
+        /// taps): the hero swap, the tower upgrade and swap, the arenas and the wager up to the matchmaking, and the
+        /// completion ceremony, after which the tutorial's end is stored.
+        /// </summary>
+        [Fact]
+        public void TheFrontendStepsEachStoreTheNextStageUpToTheTutorialsEnd()
+        {
+            var taps = new Player.Taps(boot.GameServer);
+            void type(string line) => taps.Run(line);
+            void wait(double seconds) => TutorialTests.RealTime(() => false, seconds);
+            TutorialStep[] all = Player.TutorialAssets.LoadSteps(Path.Combine(boot.DataDir, "Tutorial.json"));
+            string deck = "UIManager/DeckSelectionUI/";
+
+            PlayFrom(System.Array.FindIndex(all, s => s is TutorialStepChangeHero), (controller, steps) =>
+            {
+                wait(2);
+                type("click Navbar/Deck");
+                wait(3);
+                type("drag " + deck + "Library/LibraryScroll/libraryContent/cardTemplate(Clone)[0] " + deck + "deckContent/cardTemplate(Clone)[0]");
+                wait(1);
+                int swap = controller.CurrentStep;
+                type("click Navbar/Home");
+                Assert.True(Stored(controller, swap + 1), "the hero swap stores the next stage");
+            });
+
+            PlayFrom(System.Array.FindIndex(all, s => s is TutorialStepUpgradeTower), (controller, steps) =>
+            {
+                int upgrade = controller.CurrentStep;
+                wait(2);
+                type("click Navbar/Deck");
+                wait(3);
+                type("click " + deck + "deckTowerContent/cardTemplate(Clone)[0]");
+                wait(1);
+                type("call PopupManager/Deck_CardPopup(Clone) Deck_CardStatsPopup.OnUpgradeButton");
+                Assert.True(TutorialTests.RealTime(() => Object.FindObjectOfType<CardUpgradeUI>() != null, 10), "the upgrade ceremony is shown");
+                wait(3);
+                type("call UIManager/CardUpgradeUI CardUpgradeUI.Close");
+                Assert.True(Stored(controller, upgrade + 1), "the tower upgrade stores the next stage");
+                Assert.Contains(Profile.Cards("tower"), card => card.FID == "towerBow_1");
+                wait(2);
+                type("drag " + deck + "deckTowerContent/cardTemplate(Clone)[1] " + deck + "deckTowerContent/cardTemplate(Clone)[0]");
+                wait(1);
+                type("tap");
+                wait(1);
+                type("click Navbar/Home");
+                Assert.True(Stored(controller, upgrade + 2), "the tower swap stores the next stage");
+            });
+
+            PlayFrom(System.Array.FindIndex(all, s => s is TutorialStepExplainArenas), (controller, steps) =>
+            {
+                int arenas = controller.CurrentStep;
+                wait(2);
+                type("click UIManager/NewStartupUI/MainMenu/MainButton");
+                type("call UIManager/NewStartupUI StartupUI.JoinGameButtonPressed");
+                Assert.True(Stored(controller, arenas + 1), "the battle button ends the arenas' step");
+                wait(2);
+                type("call UIManager/ArenaSelectUI ArenaSelectUI.NavigateBack");
+                wait(3);
+                type("click UIManager/NewStartupUI/MainMenu/MainButton");
+                type("call UIManager/NewStartupUI StartupUI.JoinGameButtonPressed");
+                wait(4);
+                type("tap");
+                wait(2);
+                type("tap");
+                wait(2);
+                type("call UIManager/ArenaSelectUI/ContentScrollRect/Content/ArenaItemTemplate(Clone)[1] ArenaItemController.JoinButtonPressed");
+                Assert.True(Stored(controller, arenas + 2), "the matchmaking ends the wager's step");
+                Object.FindObjectOfType<GameLaunchFlowController>().CancelMatchmaking();
+            });
+
+            PlayFrom(System.Array.FindIndex(all, s => s is TutorialStepProgress), (controller, steps) =>
+            {
+                Assert.True(TutorialTests.RealTime(() => Profile.GetProfile().TutorialStage == 10000, 30), "the tutorial's end is stored");
+                Assert.NotNull(Object.FindObjectOfType<TutorialCompletePopup>());
+            });
         }
     }
 }
