@@ -7,8 +7,7 @@ using Zeus.Simulation.Data;
 /// <summary>
 /// Lets a hand card (UnitSelectionButton) be dragged onto the battlefield: while dragging the card is marked as
 /// such; on release the point under the pointer is ray-tested against the lanes' colliders and the lane hit
-/// (an ICardDragReciever) is told the card was dragged onto it. A drag the card's ICardDragCanceller refuses is
-/// dropped.
+/// (an ICardDragReciever) is told the card was dragged onto it (as the hero power's card, a hero spell).
 /// </summary>
 [RequireComponent(typeof(UnitSelectionButton))]
 public class CardDragHandler : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
@@ -52,11 +51,6 @@ public class CardDragHandler : MonoBehaviour, IBeginDragHandler, IDragHandler, I
 		dragging = false;
 
 		int cardId = button.Card.Id;
-		ICardDragCanceller canceller = button;
-		if (canceller.ShouldCancel(cardId))
-		{
-			return;
-		}
 
 		Camera camera = Camera.main;
 		if (camera == null || eventData == null)

@@ -383,6 +383,7 @@ namespace Player
                 }
                 // The hero's card is the hero power's button.
                 gameplayUI.HeroCard.transform.SetParent(((GameObject)GetField(gameplayUI, "HeroPower")).transform, false);
+                gameplayUI.HeroCard.gameObject.AddComponent<CardDragHandler>();
                 // The hand's card: the template each card of the hand is copied from.
                 gameplayUI.unitSelectionTemplateButton.AddComponent<CardDragHandler>();
                 gameplayUI.unitSelectionTemplateButton.AddComponent<TutorialPointerMarker>();

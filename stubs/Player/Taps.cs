@@ -1,8 +1,8 @@
 // The typed commands, one a line, that stand in for a player's taps (a path names objects from a root down, by name;
 // name[n] is the n-th of the children of that name): tree [path] (active objects under path, with
 // their texts), click <path> [x y] (what a tap does, at screen point x y: the Button's onClick, the pointer
-// down and click handlers), tap [x y] (a tap on the screen, on nothing in particular), drag <path> <path> (an
-// object dragged onto another: its drag handlers, the other's drop handlers), type <text> (what is typed on the next
+// down and click handlers), tap [x y] (a tap on the screen, on nothing in particular), drag <path> <path> [x y] (an
+// object dragged onto another, let go at a point of the screen: its drag handlers, the other's drop handlers), type <text> (what is typed on the next
 // keyboard the game opens), graph <file> (a graph file of data/ run on a new object), prefab <file> (an object tree
 // of data/, its mesh UI buttons logging their clicks), call <path> <Component>.<Method> [args]
 // (what a button's wiring in a prefab would call; an argument that is a component is given by its object's path),
@@ -49,7 +49,7 @@ namespace Player
                         Input.Tap(words.Length > 2 ? new Vector2(Number(words[1]), Number(words[2])) : new Vector2(Screen.width / 2f, Screen.height / 2f));
                         return 0;
                     case "drag":
-                        Drag(Need(words, 1), Need(words, 2));
+                        Drag(Need(words, 1), Need(words, 2), words.Skip(3).Select(Number).ToArray());
                         return 0;
                     case "type":
                         // the text the next keyboard the game opens is given
@@ -221,11 +221,15 @@ namespace Player
             }
         }
 
-        private static void Drag(string path, string onto)
+        private static void Drag(string path, string onto, float[] point)
         {
             GameObject dragged = Find(path);
             GameObject target = Find(onto);
             var data = new PointerEventData(EventSystem.current) { pointerDrag = dragged };
+            if (point.Length == 2)
+            {
+                data.position = new Vector2(point[0], point[1]);
+            }
             foreach (IBeginDragHandler handler in dragged.GetComponents<IBeginDragHandler>())
             {
                 handler.OnBeginDrag(data);
