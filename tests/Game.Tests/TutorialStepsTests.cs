@@ -101,64 +101,48 @@ namespace Game.Tests
         public void TheFrontendStepsEachStoreTheNextStageUpToTheTutorialsEnd()
         {
             var taps = new Player.Taps(boot.GameServer);
-            void type(string line) => taps.Run(line);
-            void wait(double seconds) => TutorialTests.RealTime(() => false, seconds);
+            // the README's typed commands, a wait running frames for its seconds
+            void run(params string[] lines)
+            {
+                foreach (string line in lines)
+                {
+                    TutorialTests.RealTime(() => false, taps.Run(line));
+                }
+            }
             TutorialStep[] all = Player.TutorialAssets.LoadSteps(Path.Combine(boot.DataDir, "Tutorial.json"));
             string deck = "UIManager/DeckSelectionUI/";
+            string battle = "click UIManager/NewStartupUI/MainMenu/MainButton", join = "call UIManager/NewStartupUI StartupUI.JoinGameButtonPressed";
 
             PlayFrom(System.Array.FindIndex(all, s => s is TutorialStepChangeHero), (controller, steps) =>
             {
-                wait(2);
-                type("click Navbar/Deck");
-                wait(3);
-                type("drag " + deck + "Library/LibraryScroll/libraryContent/cardTemplate(Clone)[0] " + deck + "deckContent/cardTemplate(Clone)[0]");
-                wait(1);
                 int swap = controller.CurrentStep;
-                type("click Navbar/Home");
+                run("wait 2", "click Navbar/Deck", "wait 3",
+                    "drag " + deck + "Library/LibraryScroll/libraryContent/cardTemplate(Clone)[0] " + deck + "deckContent/cardTemplate(Clone)[0]", "wait 1",
+                    "click Navbar/Home");
                 Assert.True(Stored(controller, swap + 1), "the hero swap stores the next stage");
             });
 
             PlayFrom(System.Array.FindIndex(all, s => s is TutorialStepUpgradeTower), (controller, steps) =>
             {
                 int upgrade = controller.CurrentStep;
-                wait(2);
-                type("click Navbar/Deck");
-                wait(3);
-                type("click " + deck + "deckTowerContent/cardTemplate(Clone)[0]");
-                wait(1);
-                type("call PopupManager/Deck_CardPopup(Clone) Deck_CardStatsPopup.OnUpgradeButton");
+                run("wait 2", "click Navbar/Deck", "wait 3", "click " + deck + "deckTowerContent/cardTemplate(Clone)[0]", "wait 1",
+                    "call PopupManager/Deck_CardPopup(Clone) Deck_CardStatsPopup.OnUpgradeButton");
                 Assert.True(TutorialTests.RealTime(() => Object.FindObjectOfType<CardUpgradeUI>() != null, 10), "the upgrade ceremony is shown");
-                wait(3);
-                type("call UIManager/CardUpgradeUI CardUpgradeUI.Close");
+                run("wait 3", "call UIManager/CardUpgradeUI CardUpgradeUI.Close");
                 Assert.True(Stored(controller, upgrade + 1), "the tower upgrade stores the next stage");
                 Assert.Contains(Profile.Cards("tower"), card => card.FID == "towerBow_1");
-                wait(2);
-                type("drag " + deck + "deckTowerContent/cardTemplate(Clone)[1] " + deck + "deckTowerContent/cardTemplate(Clone)[0]");
-                wait(1);
-                type("tap");
-                wait(1);
-                type("click Navbar/Home");
+                run("wait 2", "drag " + deck + "deckTowerContent/cardTemplate(Clone)[1] " + deck + "deckTowerContent/cardTemplate(Clone)[0]", "wait 1",
+                    "tap", "wait 1", "click Navbar/Home");
                 Assert.True(Stored(controller, upgrade + 2), "the tower swap stores the next stage");
             });
 
             PlayFrom(System.Array.FindIndex(all, s => s is TutorialStepExplainArenas), (controller, steps) =>
             {
                 int arenas = controller.CurrentStep;
-                wait(2);
-                type("click UIManager/NewStartupUI/MainMenu/MainButton");
-                type("call UIManager/NewStartupUI StartupUI.JoinGameButtonPressed");
+                run("wait 2", battle, join);
                 Assert.True(Stored(controller, arenas + 1), "the battle button ends the arenas' step");
-                wait(2);
-                type("call UIManager/ArenaSelectUI ArenaSelectUI.NavigateBack");
-                wait(3);
-                type("click UIManager/NewStartupUI/MainMenu/MainButton");
-                type("call UIManager/NewStartupUI StartupUI.JoinGameButtonPressed");
-                wait(4);
-                type("tap");
-                wait(2);
-                type("tap");
-                wait(2);
-                type("call UIManager/ArenaSelectUI/ContentScrollRect/Content/ArenaItemTemplate(Clone)[1] ArenaItemController.JoinButtonPressed");
+                run("wait 2", "call UIManager/ArenaSelectUI ArenaSelectUI.NavigateBack", "wait 3", battle, join, "wait 4", "tap", "wait 2", "tap", "wait 2",
+                    "call UIManager/ArenaSelectUI/ContentScrollRect/Content/ArenaItemTemplate(Clone)[1] ArenaItemController.JoinButtonPressed");
                 Assert.True(Stored(controller, arenas + 2), "the matchmaking ends the wager's step");
                 Object.FindObjectOfType<GameLaunchFlowController>().CancelMatchmaking();
             });
