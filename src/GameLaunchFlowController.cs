@@ -98,8 +98,17 @@ public class GameLaunchFlowController : MonoBehaviour
 		{
 			return;
 		}
-		isTutorial = false;
 		this.arenaIndex = arenaIndex;
+		// The tutorial's arenas match the player with the tutorial's bot, in the client: its wagered battle
+		// (TutorialStepGameplayStub, showing the bot's name) is joined as the step showing the arenas ends.
+		Tutorial.TutorialController tutorial = Tutorial.TutorialController.Instance;
+		isTutorial = tutorial != null && (tutorial.CheckFlags(Tutorial.TutorialController.StateFlags.ShowTutorialArenas)
+			|| tutorial.CheckFlags(Tutorial.TutorialController.StateFlags.ShowBotNameOnIntro));
+		if (isTutorial)
+		{
+			StartCoroutine(LaunchGame(() => new TutorialServerConnection(Data.DataStore.Instance.GameData), null, arenaIndex));
+			return;
+		}
 		StartCoroutine(LaunchGame(() => new ServerConnection(), address, arenaIndex));
 	}
 
@@ -120,6 +129,10 @@ public class GameLaunchFlowController : MonoBehaviour
 		if (gameManager != null && gameManagerInitialised)
 		{
 			gameManager.BringInIntro(!isTutorial);
+			if (isTutorial)
+			{
+				connection.InformPreloadComplete();
+			}
 		}
 	}
 
@@ -163,6 +176,12 @@ public class GameLaunchFlowController : MonoBehaviour
 			yield break;
 		}
 
+		// The tutorial's game is the battle step's, which starts once the step before it has ended.
+		while (isTutorial && !AtTutorialBattle)
+		{
+			yield return null;
+		}
+
 		connection = makeConnection();
 		connection.OnFactionAssigned += faction => playerFaction = faction;
 		connection.OnPreloadAssetsStart += OnPreloadAssetsStart;
@@ -181,6 +200,15 @@ public class GameLaunchFlowController : MonoBehaviour
 			}
 		}
 		connection.TryConnect(host, port);
+	}
+
+	private static bool AtTutorialBattle
+	{
+		get
+		{
+			Tutorial.TutorialController tutorial = Tutorial.TutorialController.Instance;
+			return tutorial != null && tutorial.CurrentStep < tutorial.Steps.Length && tutorial.Steps[tutorial.CurrentStep] is GameplayTutorialStep;
+		}
 	}
 
 	private void OnJoinedGame()
@@ -245,15 +273,19 @@ public class GameLaunchFlowController : MonoBehaviour
 			// No matchmaking screen leaves before the tutorial's battle (UIExited): the battle comes in now. Another
 			// battle comes in once the matchmaking screen has left (its exit animation's end calls UIExited).
 			MatchmakingUIController matchmaking = FindObjectOfType<MatchmakingUIController>();
-			if (isTutorial)
-			{
-				gameManager.BringInIntro(false);
-			}
-			else if (matchmaking != null)
+			if (matchmaking != null)
 			{
 				matchmaking.StartExit();
 			}
-			connection.InformPreloadComplete();
+			else if (isTutorial)
+			{
+				gameManager.BringInIntro(false);
+			}
+			// The tutorial's wagered battle starts once its matchmaking screen has left (its gold pot filled).
+			if (!isTutorial || matchmaking == null)
+			{
+				connection.InformPreloadComplete();
+			}
 		}
 	}
 
@@ -347,7 +379,6 @@ public class GameLaunchFlowController : MonoBehaviour
 		int heroTroopCard = hero == null ? -1 : hero.SpawnHeroCardId;
 		deck.Cards = design.AllCards
 			.Where(card => (card.CardType == CardData.Type.Troop || card.CardType == CardData.Type.TargetedSpell) && card.Id != heroTroopCard)
-			.Take(8)
 			.Select(card => new CardReference { Id = card.Id, Level = 0, Qty = 1, data = card })
 			.ToArray();
 

@@ -116,6 +116,11 @@ namespace Player
                 case "updateTutorialStage":
                     profile["TutorialStage"] = (int)msg.Int(0);
                     result.Note("tutorial stage " + msg.Int(0));
+                    // the stage's reward (data/Backend.json's TutorialRewards): the wagered battle's pot, once it is won
+                    foreach (string reward in Strings(starting["TutorialRewards"]?[msg.Int(0).ToString()]))
+                    {
+                        Give(player, reward, result);
+                    }
                     return;
 
                 case "profileRename":

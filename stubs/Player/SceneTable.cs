@@ -44,7 +44,7 @@ namespace Player
             Resources.RegisterPrefab("UIScreensTemp/Popup/Deck_HeroPopup", typeof(Deck_HeroStatsPopup));
             Resources.RegisterPrefab("UIScreensTemp/CardUpgradeUI", typeof(CardUpgradeUI));
             Resources.RegisterPrefab("UIScreensTemp/ArenaSelectUI", typeof(ArenaSelectUI));
-            Resources.RegisterPrefab("UIScreensTemp/MatchmakingUI", typeof(MatchmakingUIController));
+            Resources.RegisterPrefab("UIScreensTemp/MatchmakingUI", typeof(MatchmakingUIController), typeof(NewMatchmakingController), typeof(GameOverController));
             Resources.RegisterPrefab("StoreAssets/Prefabs/Category/BlackMarket", typeof(BlackMarketRenderer));
             Resources.RegisterPrefab("StoreAssets/Prefabs/Category/SpecialOffers", typeof(CategoryRenderer), typeof(OfferTimer));
             Resources.RegisterPrefab("StoreAssets/Prefabs/Item/SpecialOfferItem", typeof(SpecialOfferRenderer));
@@ -66,6 +66,10 @@ namespace Player
                 badge.transform.SetParent(item.transform, false);
                 item.AddedValue.transform.SetParent(badge.transform, false);
             }
+
+            // The matchmaking screen shows the versus names and fills the wager's gold pot, whose coins fly in (its animation's
+            // event, StartGoldPotAnimation, is `call`ed).
+            SetField(Resources.Load<GameOverController>("UIScreensTemp/MatchmakingUI"), "animatedCoinPrefab", Resources.Load<Zeus.Views.AnimatedCoin>("Gameplay/Coin").gameObject);
 
             // The store's currency ceremony plays on its animator (whose events, StartCurrencyStream and OnCeremonyFinished, are `call`ed).
             ((Component)GetField(Resources.Load<StoreUI>("UIScreensTemp/Store UI"), "currencyPurchaseCeremony")).gameObject.AddComponent<Animator>();
@@ -391,6 +395,10 @@ namespace Player
                         Resources.WireBlankFields(component);
                     }
                 }
+                // The game over screen's gold layer pays the pot out (its animation's event, StartGoldPotAnimation, is `call`ed).
+                var payout = gameplayUI.gameOverUi.infrontGameLayer.AddComponent<GameOverController>();
+                Resources.WireBlankFields(payout);
+                SetField(payout, "animatedCoinPrefab", Resources.Load<Zeus.Views.AnimatedCoin>("Gameplay/Coin").gameObject);
                 // The hero's card is the hero power's button.
                 gameplayUI.HeroCard.transform.SetParent(((GameObject)GetField(gameplayUI, "HeroPower")).transform, false);
                 gameplayUI.HeroCard.gameObject.AddComponent<CardDragHandler>();
