@@ -46,13 +46,18 @@ namespace Game.Tests
             controller.Steps = steps;
             controller.tutorialUIObject = TutorialController.Instance.tutorialUIObject;
             TutorialController.StateFlags flags = TutorialController.Instance.GetFlags();
+            // the battles tell TutorialController.Instance their messages: the restarted one while it runs
+            System.Reflection.FieldInfo instance = typeof(TutorialController).GetField("_Instance", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+            object original = instance.GetValue(null);
             try
             {
+                instance.SetValue(null, controller);
                 restarted.SetActive(true);
                 play(controller, steps);
             }
             finally
             {
+                instance.SetValue(null, original);
                 Object.Destroy(restarted);
                 PopupManager.Instance.CloseAllPopups();
                 TutorialController.Instance.SetFlags(flags);
@@ -90,6 +95,77 @@ namespace Game.Tests
                 Assert.True(Stored(controller, stage + 1), "the next stage is stored");
                 Assert.Equal(steps[stage + 1].StepName, controller.CurrentStepName);
             });
+        }
+
+        /// <summary>
+        /// The third battle (TutorialStepGameplay3, the hero power's), joined from the home screen's Battle and played as
+        /// the Player's taps play it: the card the pointer drags, the hero power when the step waits for it; won, it
+        /// stores the next stage.
+        /// </summary>
+        [Fact]
+        public void TheHeroPowersBattleStoresTheNextStageOnceWon()
+        {
+            var taps = new Player.Taps(boot.GameServer);
+            TutorialStep[] all = Player.TutorialAssets.LoadSteps(Path.Combine(boot.DataDir, "Tutorial.json"));
+            PlayFrom(System.Array.FindIndex(all, s => s is TutorialStepGameplay3), (controller, steps) =>
+            {
+                int step = controller.CurrentStep;
+                TutorialTests.RealTime(() => false, taps.Run("wait 4"));
+                taps.Run("click UIManager/NewStartupUI/MainMenu/MainButton");
+                // the Battle button's wiring (StartupUI.JoinGameButtonPressed), its scene given the time it takes on a
+                // device: the step waits for the game's start once the launcher's scene is in
+                UnityEngine.SceneManagement.SceneManager.LoadSceneAsync("GameLauncher", UnityEngine.SceneManagement.LoadSceneMode.Additive);
+                Assert.True(TutorialTests.RealTime(() => Waiting(steps[step]) == "GameStarted", 10), "the step waits for its game");
+                Object.FindObjectOfType<GameLaunchFlowController>().JoinTutorialGame();
+                Assert.True(PlayedToItsEnd(taps, steps[step]), "the battle ends");
+                Assert.True(Stored(controller, step + 1), "the won battle stores the next stage");
+            });
+        }
+
+        private static string Waiting(TutorialStep step)
+        {
+            return (string)typeof(GameplayTutorialStep).GetField("waitForMessage", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(step);
+        }
+
+        /// <summary>
+        /// Plays the battle that has begun as the Player's taps play it, to its game over screen; then the chest comes in
+        /// and the player taps Continue.
+        /// </summary>
+        private static bool PlayedToItsEnd(Player.Taps taps, TutorialStep step)
+        {
+            Zeus.GameManager game = null;
+            Assert.True(TutorialTests.RealTime(() => (game = Object.FindObjectOfType<Zeus.GameManager>()) != null && game.CurrentFlowState == Zeus.GameManager.FlowState.Synchronised, 30), "the battle starts");
+            int frame = 0;
+            TutorialTests.RealTime(() =>
+            {
+                frame++;
+                if (frame % 15 == 0)
+                {
+                    taps.Run("tap");
+                }
+                if (frame % 30 == 0 && Waiting(step) == "HeroPowerPlayed")
+                {
+                    taps.Run("call GameplayUI/HeroPower/HeroCard UnitSelectionButton.OnClick");
+                    taps.Run("drag GameplayUI/HeroPower/HeroCard Lane 540 900");
+                }
+                else if (frame % 30 == 0 && Object.FindObjectsOfType<TutorialPointer>().FirstOrDefault(p => p.DraggedCard != null) is TutorialPointer pointer)
+                {
+                    // the card the pointer drags, played in the middle of the lane
+                    pointer.DraggedCard.GetComponentInParent<UnitSelectionButton>().OnClick();
+                    taps.Run("click Lane 540 900");
+                }
+                else if (frame % 30 == 0)
+                {
+                    TutorialTests.PlayThePointedCard(false);
+                }
+                return game.CurrentFlowState == Zeus.GameManager.FlowState.GameOver;
+            }, 180);
+            bool over = game.CurrentFlowState == Zeus.GameManager.FlowState.GameOver;
+            TutorialTests.RealTime(() => false, 4);
+            taps.Run("call GameOverUI GameOverUIController.DropChest");
+            TutorialTests.RealTime(() => false, 2);
+            taps.Run("call GameOverUI GameOverUIController.ContinueButtonPressed");
+            return over;
         }
 
         /// <summary>
