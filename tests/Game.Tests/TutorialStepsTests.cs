@@ -129,7 +129,7 @@ namespace Game.Tests
 
         /// <summary>
         /// Plays the battle that has begun as the Player's taps play it, to its game over screen; then the chest comes in
-        /// and the player taps Continue.
+        /// (the wagered battle's gold pot paying out first) and the player taps Continue.
         /// </summary>
         private static bool PlayedToItsEnd(Player.Taps taps, TutorialStep step)
         {
@@ -162,6 +162,11 @@ namespace Game.Tests
             }, 180);
             bool over = game.CurrentFlowState == Zeus.GameManager.FlowState.GameOver;
             TutorialTests.RealTime(() => false, 4);
+            if (step is TutorialStepGameplayStub)
+            {
+                taps.Run("call GameOverUI/infrontGameLayer GameOverController.StartGoldPotAnimation");
+                TutorialTests.RealTime(() => false, 1);
+            }
             taps.Run("call GameOverUI GameOverUIController.DropChest");
             TutorialTests.RealTime(() => false, 2);
             taps.Run("call GameOverUI GameOverUIController.ContinueButtonPressed");
@@ -171,7 +176,8 @@ namespace Game.Tests
         /// <summary>
         /// The frontend's steps between the battles, each ended as the README's typed commands end it (the Player's
         /// taps): the hero swap, the tower upgrade and swap, the arenas and the wager up to the matchmaking, and the
-        /// completion ceremony, after which the tutorial's end is stored.
+        /// wagered battle with its gold pot and reward, and the completion ceremony, after which the tutorial's end is
+        /// stored.
         /// </summary>
         [Fact]
         public void TheFrontendStepsEachStoreTheNextStageUpToTheTutorialsEnd()
@@ -220,7 +226,16 @@ namespace Game.Tests
                 run("wait 2", "call UIManager/ArenaSelectUI ArenaSelectUI.NavigateBack", "wait 3", battle, join, "wait 4", "tap", "wait 2", "tap", "wait 2",
                     "call UIManager/ArenaSelectUI/ContentScrollRect/Content/ArenaItemTemplate(Clone)[1] ArenaItemController.JoinButtonPressed");
                 Assert.True(Stored(controller, arenas + 2), "the matchmaking ends the wager's step");
-                Object.FindObjectOfType<GameLaunchFlowController>().CancelMatchmaking();
+
+                // The wagered battle (TutorialStepGameplayStub) is against the step's bot: the gold pot fills as the
+                // matchmaking screen leaves, the battle is won, the game over screen pays the pot out; the tutorial's
+                // reward reaches the profile.
+                long gold = Profile.Commodity("commodityGold");
+                run("wait 3", "call UIManager/MatchmakingUI GameOverController.StartGoldPotAnimation", "wait 1",
+                    "call UIManager/MatchmakingUI MatchmakingUIController.ReadyToExit");
+                Assert.True(PlayedToItsEnd(taps, steps[arenas + 2]), "the wagered battle ends");
+                Assert.True(TutorialTests.RealTime(() => Profile.GetProfile().TutorialStage > arenas + 2 && Profile.Commodity("commodityGold") == gold + 200, 30),
+                    "the won wagered battle stores the next stage, with the tutorial's reward");
             });
 
             PlayFrom(System.Array.FindIndex(all, s => s is TutorialStepProgress), (controller, steps) =>
