@@ -694,6 +694,7 @@ namespace Player
         {
             byte[] bytes = Encoding.UTF8.GetBytes(text);
             response.StatusCode = status;
+            response.KeepAlive = false;   // a stopped backend leaves no pooled connection that still answers
             response.ContentType = contentType + "; charset=utf-8";
             response.ContentLength64 = bytes.Length;
             response.OutputStream.Write(bytes, 0, bytes.Length);

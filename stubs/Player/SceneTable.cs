@@ -395,6 +395,11 @@ namespace Player
                         Resources.WireBlankFields(component);
                     }
                 }
+                // The tutorial's guards over the hand and the hero power are hidden until a step shows them.
+                foreach (string guard in new[] { "cardButtonGuard", "heroPowerButtonGuard", "bottom3CardGuard", "bottom1CardGuard", "top3CardGuard" })
+                {
+                    ((GameObject)GetField(gameplayUI, guard)).SetActive(false);
+                }
                 // The game over screen's gold layer pays the pot out (its animation's event, StartGoldPotAnimation, is `call`ed).
                 var payout = gameplayUI.gameOverUi.infrontGameLayer.AddComponent<GameOverController>();
                 Resources.WireBlankFields(payout);

@@ -98,7 +98,7 @@ namespace Game.Tests
             {
                 if (++frame % 30 == 0)
                 {
-                    TutorialTests.PlayThePointedCard(guards: false);
+                    TutorialTests.PlayThePointedCard(ownCards: true);
                 }
                 dealt.UnionWith(state.MyHand);
                 botPlayed |= state.Troops.Values.Any(troop => troop.Faction != state.PlayersFaction);

@@ -98,16 +98,19 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// The third battle (TutorialStepGameplay3, the hero power's), joined from the home screen's Battle and played as
-        /// the Player's taps play it: the card the pointer drags, the hero power when the step waits for it; won, it
-        /// stores the next stage.
+        /// The battles between the frontend's steps (TutorialStepGameplay3, the hero power's, 4 and 5), each joined from
+        /// the home screen's Battle and played as the Player's taps play it: the card the pointer drags, the hero power
+        /// when the step waits for it; won, it stores the next stage.
         /// </summary>
-        [Fact]
-        public void TheHeroPowersBattleStoresTheNextStageOnceWon()
+        [Theory]
+        [InlineData(typeof(TutorialStepGameplay3))]
+        [InlineData(typeof(TutorialStepGameplay4))]
+        [InlineData(typeof(TutorialStepGameplay5))]
+        public void ABattleOfTheTutorialStoresTheNextStageOnceWon(System.Type battle)
         {
             var taps = new Player.Taps(boot.GameServer);
             TutorialStep[] all = Player.TutorialAssets.LoadSteps(Path.Combine(boot.DataDir, "Tutorial.json"));
-            PlayFrom(System.Array.FindIndex(all, s => s is TutorialStepGameplay3), (controller, steps) =>
+            PlayFrom(System.Array.FindIndex(all, s => s.GetType() == battle), (controller, steps) =>
             {
                 int step = controller.CurrentStep;
                 TutorialTests.RealTime(() => false, taps.Run("wait 4"));
@@ -136,6 +139,7 @@ namespace Game.Tests
             Zeus.GameManager game = null;
             Assert.True(TutorialTests.RealTime(() => (game = Object.FindObjectOfType<Zeus.GameManager>()) != null && game.CurrentFlowState == Zeus.GameManager.FlowState.Synchronised, 30), "the battle starts");
             int frame = 0;
+            bool pointed = step is TutorialStepGameplayStub;   // (the wagered battle points at none)
             TutorialTests.RealTime(() =>
             {
                 frame++;
@@ -150,13 +154,15 @@ namespace Game.Tests
                 }
                 else if (frame % 30 == 0 && Object.FindObjectsOfType<TutorialPointer>().FirstOrDefault(p => p.DraggedCard != null) is TutorialPointer pointer)
                 {
+                    pointed = true;
                     // the card the pointer drags, played in the middle of the lane
                     pointer.DraggedCard.GetComponentInParent<UnitSelectionButton>().OnClick();
                     taps.Run("click Lane 540 900");
                 }
                 else if (frame % 30 == 0)
                 {
-                    TutorialTests.PlayThePointedCard(false);
+                    // the player's own cards once the step has pointed at its first
+                    TutorialTests.PlayThePointedCard(pointed);
                 }
                 return game.CurrentFlowState == Zeus.GameManager.FlowState.GameOver;
             }, 180);

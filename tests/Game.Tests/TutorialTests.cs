@@ -104,6 +104,7 @@ namespace Game.Tests
             seen.TowerViews = views.TowerViews.Count;
 
             int frame = 0;
+            bool pointed = false;
             RealTime(() =>
             {
                 frame++;
@@ -113,7 +114,9 @@ namespace Game.Tests
                 }
                 if (frame % 30 == 0)
                 {
-                    PlayThePointedCard();
+                    // the player's own cards once the step has pointed at its first
+                    pointed |= Object.FindObjectsOfType<TutorialPointer>().Any(p => p.DraggedCard != null);
+                    PlayThePointedCard(pointed);
                 }
                 foreach (KeyValuePair<int, Zeus.Simulation.SimTroopLite> troop in state.Troops)
                 {
@@ -168,15 +171,15 @@ namespace Game.Tests
 
         /// <summary>
         /// What a player's taps do when the tutorial points at a card of the hand (its pointer drags a copy of it): that
-        /// card, then the middle of the lane (the step snaps it where it wants it). When it points at none and no guard
-        /// covers the hand, the player plays the first troop of the hand they can afford, on their side.
+        /// card, then the middle of the lane (the step snaps it where it wants it). When it points at none, with ownCards and
+        /// no guard over the hand, the player plays the first troop of the hand they can afford, on their side.
         /// </summary>
-        internal static void PlayThePointedCard(bool guards = true)
+        internal static void PlayThePointedCard(bool ownCards)
         {
             TutorialPointer pointer = Object.FindObjectsOfType<TutorialPointer>().FirstOrDefault(p => p.DraggedCard != null);
             Zeus.UI.GameplayUI hud = Object.FindObjectOfType<Zeus.UI.GameplayUI>();
-            // (the tutorial's guards over the hand: blank objects, shown until a step hides them)
-            bool guarded = hud == null || guards && new[] { "cardButtonGuard", "bottom3CardGuard", "bottom1CardGuard", "top3CardGuard" }
+            // (the tutorial's guards over the hand: blank objects, hidden until a step shows them)
+            bool guarded = hud == null || !ownCards || new[] { "cardButtonGuard", "bottom3CardGuard", "bottom1CardGuard", "top3CardGuard" }
                 .Any(guard => ((GameObject)typeof(Zeus.UI.GameplayUI).GetField(guard, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(hud)).activeSelf);
             UnitSelectionButton card = pointer != null ? pointer.DraggedCard.GetComponentInParent<UnitSelectionButton>()
                 : guarded ? null : Object.FindObjectsOfType<UnitSelectionButton>().FirstOrDefault(c => c.Card != null && c.Card.CardType == Zeus.Simulation.CardData.Type.Troop && Game.State.CanAffordCard(c.Card.Cost));
