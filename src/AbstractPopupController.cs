@@ -20,7 +20,7 @@ public abstract class AbstractPopupController : MonoBehaviour
 	public bool CanExitWithNoResponse = true;
 
 	/// <summary>True once closing has begun.</summary>
-	public bool IsClosing { get; private set; }
+	public bool IsPopupClosing { get; private set; }
 
 	/// <summary>Removes the popup; the manager calls it when the popup closes.</summary>
 	public virtual void Close()
@@ -36,11 +36,11 @@ public abstract class AbstractPopupController : MonoBehaviour
 	/// <summary>The popup's close button: starts closing and has the manager close it.</summary>
 	public virtual void CloseButtonPressed()
 	{
-		if (IsClosing)
+		if (IsPopupClosing)
 		{
 			return;
 		}
-		IsClosing = true;
+		IsPopupClosing = true;
 		if (OnPopupClosingBegins != null)
 		{
 			OnPopupClosingBegins();
@@ -76,7 +76,7 @@ public abstract class AbstractPopupController : MonoBehaviour
 	/// <summary>The manager tells the listeners once the popup has closed.</summary>
 	public void NotifyClosed()
 	{
-		IsClosing = true;
+		IsPopupClosing = true;
 		if (OnPopupClosing != null)
 		{
 			OnPopupClosing();

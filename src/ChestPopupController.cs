@@ -164,7 +164,7 @@ public class ChestPopupController : AbstractPopupController
 
 	private void UpdateEarlyOpenStats()
 	{
-		if (IsClosing)
+		if (IsPopupClosing)
 		{
 			//being act on and exiting dont update the number
 			return;

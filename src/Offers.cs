@@ -25,7 +25,7 @@ public class BlackMarketBonusItem
     public CurrencyType GetCurrencyType()
     {
         bool isGold = CardFID.StartsWith("commodityGold");
-        return isGold ? CurrencyType.GOLD : CurrencyType.GEMS;
+        return isGold ? CurrencyType.Soft : CurrencyType.Hard;
     }
 }
 
@@ -53,7 +53,7 @@ public class BlackMarketOffer
         {
             return LocalisationManager.Instance.LookupString("matchmaking.arena.free");
         }
-        string currencySprite = CurrencyType == CurrencyType.GOLD? "<sprite name=\"IconCurrencySoft\"> ":"<sprite name=\"IconCurrencyHard\"> ";
+        string currencySprite = CurrencyType == CurrencyType.Soft? "<sprite name=\"IconCurrencySoft\"> ":"<sprite name=\"IconCurrencyHard\"> ";
         return $"{currencySprite}{LocalisationManager.Instance.FormatIntToString(Cost)}";
     }
     

@@ -129,7 +129,7 @@ namespace Zeus.Simulation
 			if (factionData.SpellChargeAccumulated >= factionData.MaxSpellCharge)
 			{
 				factionData.SpellChargeAccumulated = 0;
-				HeroPowerState state = factionData.IsHeroDeployed && !factionData.chargeWhilstDeployed ? HeroPowerState.NotAvailable : HeroPowerState.Available;
+				HeroPowerState state = factionData.IsHeroDeployed && !factionData.chargeWhilstDeployed ? HeroPowerState.Unavailable : HeroPowerState.Available;
 				combatListener.OnInteractiveCardChargeUpdate (factionData.SpellChargeAccumulated, factionData.MaxSpellCharge, faction, state );
 				return new ElixirSpent (true, 0);
 			}
@@ -142,11 +142,11 @@ namespace Zeus.Simulation
 			{
 				// own "missing ticks" to get to ready state and then return casting true with the "missing" ticks.
 				factionData.SpellChargeAccumulated -= factionData.MaxSpellCharge;
-				HeroPowerState state = factionData.IsHeroDeployed && !factionData.chargeWhilstDeployed ? HeroPowerState.NotAvailable : HeroPowerState.Available;
+				HeroPowerState state = factionData.IsHeroDeployed && !factionData.chargeWhilstDeployed ? HeroPowerState.Unavailable : HeroPowerState.Available;
 				combatListener.OnInteractiveCardChargeUpdate (factionData.SpellChargeAccumulated, factionData.MaxSpellCharge, faction, state);
 				return new ElixirSpent (true, missingCharge);
 			}
-			HeroPowerState state2 = factionData.IsHeroDeployed && !factionData.chargeWhilstDeployed ? HeroPowerState.NotAvailable : HeroPowerState.Available;
+			HeroPowerState state2 = factionData.IsHeroDeployed && !factionData.chargeWhilstDeployed ? HeroPowerState.Unavailable : HeroPowerState.Available;
 			combatListener.OnInteractiveCardChargeUpdate (factionData.SpellChargeAccumulated, factionData.MaxSpellCharge, faction,state2 );
 			return new ElixirSpent (false, 0);
 		}
