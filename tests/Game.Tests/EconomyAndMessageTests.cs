@@ -1,8 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
+using System.Reflection;
 using System.Threading;
 using Dravetor.Simulation;
 using FlatBuffers;
@@ -44,20 +43,35 @@ namespace Game.Tests
             return Math.Max(1, (int)Math.Ceiling(seconds * 1000.0 / ActionCommandQueue.TimeDeltaMillis));
         }
 
-        /// <summary>The message class the client's ServerMessageHandler switch decodes for a message id.</summary>
-        private static string ClientMessageFor(byte code)
+        /// <summary>What the client's end of a match (ServerMessageHandler) tells its ISimulationEventHandler.</summary>
+        public class Told : DispatchProxy
         {
-            var dir = new DirectoryInfo(AppContext.BaseDirectory);
-            while (!File.Exists(Path.Combine(dir.FullName, "src", "ServerMessageHandler.cs")))
+            public readonly List<(string name, object[] args)> Calls = new List<(string, object[])>();
+
+            protected override object Invoke(MethodInfo method, object[] args)
             {
-                dir = dir.Parent;
+                Calls.Add((method.Name, args));
+                return null;
             }
-            string source = File.ReadAllText(Path.Combine(dir.FullName, "src", "ServerMessageHandler.cs"));
-            var handler = Regex.Match(source, @"case\s+" + code + @"\s*:\s*(\w+)\(payload\)");
-            Assert.True(handler.Success, "the client handles message id " + code);
-            var body = Regex.Match(source, @"void\s+" + handler.Groups[1].Value + @"\s*\(ByteBuffer\s+\w+\)(.*?)(?:private|protected|public)\s",
-                RegexOptions.Singleline);
-            return Regex.Match(body.Groups[1].Value, @"(\w+)\.GetRootAs\w+\(").Groups[1].Value;
+        }
+
+        /// <summary>The client's connection, handed each message the simulation sends as its socket reader hands them.</summary>
+        private sealed class ClientEnd : ServerConnection
+        {
+            public readonly Told Told;
+
+            public ClientEnd()
+            {
+                SimulationEventHandler = DispatchProxy.Create<ISimulationEventHandler, Told>();
+                Told = (Told)SimulationEventHandler;
+            }
+
+            public object[] Receive(byte code, byte[] message, string call)
+            {
+                Told.Calls.Clear();
+                handleFramedMessage(code, new ByteBuffer(message));
+                return Told.Calls.FirstOrDefault(c => c.name == call).args;
+            }
         }
 
         [Fact]
@@ -170,8 +184,12 @@ namespace Game.Tests
             GameOverState? result = null;
             int towers1 = -1, towers2 = -1;
             match.SimulationHandler.onGameOver += (timer, r, p1, p2) => { result = r; towers1 = p1; towers2 = p2; };
-            var gameOverMessages = new List<byte[]>();
-            match.SimulationHandler.onSerialisedData += (code, bytes) => { if (code == EventCode.GameOver_v2) gameOverMessages.Add(bytes); };
+            var client = new ClientEnd();
+            var gameOverMessages = new List<GameOver_v2>();
+            match.SimulationHandler.onSerialisedData += (code, bytes) =>
+            {
+                if (client.Receive(code, bytes, nameof(ISimulationEventHandler.OnGameOver)) is object[] told) gameOverMessages.Add((GameOver_v2)told[0]);
+            };
 
             int ticks = 0;
             bool over = false;
@@ -186,13 +204,10 @@ namespace Game.Tests
             Assert.Equal(TicksFor(endsAtSecond), ticks);
             Assert.Equal((start - health1, start - health2), (towers1, towers2));
 
-            var buffer = new ByteBuffer(Assert.Single(gameOverMessages));
-            Assert.True(GameOver_v2.GameOver_v2BufferHasIdentifier(buffer));
-            GameOver_v2 message = GameOver_v2.GetRootAsGameOver_v2(buffer);
+            GameOver_v2 message = Assert.Single(gameOverMessages);
             Assert.Equal(Enum.Parse<GameOverResult>(expected.ToString()), message.Result);
             Assert.Equal((start - health1, start - health2, ticks), (message.TowersPlayer1, message.TowersPlayer2, message.TicksElapsed));
             Assert.Equal(endsAtSecond > 0, message.WasTimeOut);
-            Assert.Equal(nameof(GameOver_v2), ClientMessageFor(EventCode.GameOver_v2));
         }
 
         [Fact]
@@ -225,15 +240,14 @@ namespace Game.Tests
         {
             var match = Started(game => { });
             ZeusGameState state = match.GetGameState();
-            var sent = new List<(TroopSpawned message, SimTroop troop, int health, SimVector position)>();
+            var client = new ClientEnd();
+            var sent = new List<(object[] told, SimTroop troop, int health, SimVector position)>();
             match.SimulationHandler.onSerialisedData += (code, bytes) =>
             {
-                var buffer = new ByteBuffer(bytes);
-                if (code == EventCode.SpawnTroop && TroopSpawned.TroopSpawnedBufferHasIdentifier(buffer))
+                if (client.Receive(code, bytes, nameof(ISimulationEventHandler.OnSpawnedTroop)) is object[] told)
                 {
-                    TroopSpawned message = TroopSpawned.GetRootAsTroopSpawned(buffer);
-                    state.AllTroops.TryGetValue(message.Id, out SimTroop troop);
-                    sent.Add((message, troop, troop?.Hitpoints.GetCurrentHealth() ?? -1, troop?.position ?? SimVector.zero));
+                    state.AllTroops.TryGetValue((int)told[1], out SimTroop troop);
+                    sent.Add((told, troop, troop?.Hitpoints.GetCurrentHealth() ?? -1, troop?.position ?? SimVector.zero));
                 }
             };
             CardData card = state.GetFaction(Faction.Player1).Hand.Select(c => c.data)
@@ -243,13 +257,11 @@ namespace Game.Tests
             match.Simulation.Simulate();
 
             Assert.Equal(card.SpawnAmount, sent.Count);
-            foreach (var (message, troop, health, position) in sent)
+            foreach (var (told, troop, health, position) in sent)
             {
                 Assert.NotNull(troop);
-                Assert.Equal((Faction.Player1, card.CardId, troop.level, health, 0), (message.Faction, message.DataId, message.Level, message.Health, message.SourceId));
-                Assert.Equal((position.x, position.y), (message.Position.X, message.Position.Y));
+                Assert.Equal(new object[] { Faction.Player1, troop.id, position, troop.level, card.CardId, health, 0 }, told);
             }
-            Assert.Equal(nameof(TroopSpawned), ClientMessageFor(EventCode.SpawnTroop));
         }
     }
 }

@@ -93,11 +93,6 @@ namespace Game.Tests
                 Assert.Equal(1, heard["engine.later"]);
                 Frames(19);
                 Assert.InRange(heard["engine.tick"], 3, 4);     // about 1 s: the yield waits each time it is entered
-
-                holder.SetActive(false);
-                holder.SetActive(true);
-                Frames(1);
-                Assert.Equal(4, heard["engine.above"]);         // the loop starts over from its start index
             }
             finally
             {

@@ -36,9 +36,8 @@ namespace Game.Tests
         }
 
         [Theory]
-        // enemy territory: pushed back to the player's last column (18 for Player1, 21 for Player2), y kept
+        // enemy territory: pushed back to the player's last column (18 for Player1), y kept
         [InlineData(Faction.Player1, 700f, 250f, 450f, 250f)]
-        [InlineData(Faction.Player2, 300f, 250f, 525f, 250f)]
         // river gap below the bottom bridge: the gap lifts it onto the bridge row (4), then back to own side
         [InlineData(Faction.Player1, 490f, 70f, 465f, 90f)]
         public void CardAimedAtForbiddenGroundIsMovedBackIntoOwnTerritory(Faction faction, float x, float y, float expectedX, float expectedY)

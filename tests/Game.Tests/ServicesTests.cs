@@ -37,6 +37,10 @@ namespace Game.Tests
             return Amplitude.Instance.Events.Where(e => e.Name == "tutorial_progress").Select(e => (string)e.Properties["step_name"]).ToArray();
         }
 
+        /// <summary>
+        /// A start sends the funnel's steps in order, once each: a step passed is not sent again, and a funnel event
+        /// goes only through the funnel.
+        /// </summary>
         [Fact]
         public void AStartSendsTheTutorialsFunnelStepsInTheirOrderOnceEach()
         {
@@ -45,14 +49,9 @@ namespace Game.Tests
             Assert.Contains("00007_Game1Won", steps);
             Assert.Equal(steps.OrderBy(s => s, StringComparer.Ordinal).Distinct(), steps);
             Assert.Equal(Profile.GetAnalID().ToString(), Amplitude.Instance.UserId);
-        }
 
-        [Fact]
-        public void AFunnelStepAlreadyPassedIsNotSentAgainAndAFunnelEventGoesOnlyThroughTheFunnel()
-        {
-            int sent = FunnelSteps().Length;
             Analytics.Instance.SendFunnelEvent(AnalyticsEvents.Funnel.FunnelTrigger(FunnelEvents.Game1Started));
-            Assert.Equal(sent, FunnelSteps().Length);
+            Assert.Equal(steps.Length, FunnelSteps().Length);
             Assert.Throws<ArgumentException>(() => Analytics.Instance.Send(AnalyticsEvents.Funnel.FunnelTrigger(FunnelEvents.Game5Won)));
         }
 
