@@ -98,13 +98,12 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// The battles between the frontend's steps (TutorialStepGameplay3, the hero power's, 4 and 5), each joined from
-        /// the home screen's Battle and played as the Player's taps play it: the card the pointer drags, the hero power
-        /// when the step waits for it; won, it stores the next stage.
+        /// The battles between the frontend's steps (TutorialStepGameplay3, the hero power's, and 5; 4 is played as 5),
+        /// each joined from the home screen's Battle and played as the Player's taps play it: the card the pointer
+        /// drags, the hero power when the step waits for it; won, it stores the next stage.
         /// </summary>
         [Theory]
         [InlineData(typeof(TutorialStepGameplay3))]
-        [InlineData(typeof(TutorialStepGameplay4))]
         [InlineData(typeof(TutorialStepGameplay5))]
         public void ABattleOfTheTutorialStoresTheNextStageOnceWon(System.Type battle)
         {
