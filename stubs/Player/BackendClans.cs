@@ -62,6 +62,13 @@ namespace Player
             return cartels[id].AsObject();
         }
 
+        // The name of the player's clan as other players see it (a friend, a peeked profile, a gift); empty when in none.
+        private string CartelName(Account player)
+        {
+            string id = (string)player.Profile["CartelUID"];
+            return string.IsNullOrEmpty(id) || !(Cartels()[id] is JsonObject cartel) ? string.Empty : Uri.UnescapeDataString((string)cartel["Name"]);
+        }
+
         // A clan as MetaCartel (its overview and its details).
         private JsonObject CartelLine(JsonObject cartel)
         {
@@ -178,7 +185,7 @@ namespace Player
                     }
                     // the price, as the client's Tweaks (cartelCostToCreate) tell it
                     Take(player, (string)starting["CartelCostToCreate"]);
-                    string id = (1000 + cartels.Count + 1).ToString();
+                    string id = (cartels.Select(c => long.Parse(c.Key)).DefaultIfEmpty(1000).Max() + 1).ToString();
                     var cartel = new JsonObject
                     {
                         ["InternalID"] = id, ["Name"] = msg.Str(0), ["Motto"] = msg.Str(1) ?? string.Empty, ["Icon"] = long.Parse(msg.Str(2) ?? "0"),
@@ -213,16 +220,22 @@ namespace Player
                 }
 
                 case "findCartels":
-                case "findCartelsAdvanced":
                     result.Line("CartelOverviews", Overviews(cartels, c => Named(c, msg.Str(0))));
                     return;
 
+                case "findCartelsAdvanced":
+                    // AdvancedSearchFilters: region, minimum members, minimum trophies, open only (-1: any)
+                    result.Line("CartelOverviews", Overviews(cartels, c => Named(c, msg.Str(0)) && (msg.Int(0) < 0 || Int(c["Region"]) == msg.Int(0))
+                        && Members(c).Count >= msg.Int(1) && Long(CartelLine(c)["Trophies"]) >= msg.Int(2) && (msg.Int(3) == 0 || Int(c["Access"]) == 0)));
+                    return;
+
                 case "recommendedCartels":
-                    result.Line("CartelOverviews", Overviews(cartels, c => Int(c["Access"]) == 0));
+                    result.Line("CartelOverviews", Overviews(cartels, c => Int(c["Access"]) == 0 && Int(c["Language"]) == msg.Int(0)));
                     return;
 
                 case "findRandomCartels":
-                    result.Line("CartelOverviews", Overviews(cartels, c => true, (int)msg.Int(0)));
+                    result.Line("CartelOverviews", new JsonArray(cartels.Select(c => c.Value.AsObject()).OrderBy(c => random.Next()).Take((int)msg.Int(0))
+                        .Select(c => (JsonNode)CartelLine(c)).ToArray()));
                     return;
 
                 case "cartelData":
@@ -244,6 +257,10 @@ namespace Player
                     if (!string.IsNullOrEmpty((string)player.Profile["CartelUID"]))
                     {
                         throw new Refusal("GracefulFail", "alreadyInClan");
+                    }
+                    if (Trophies(player) < Int(cartel["RequiredTrophies"]))
+                    {
+                        throw new Refusal("GracefulFail", "notEnoughTrophies", cartel["RequiredTrophies"].ToString());
                     }
                     if (Int(cartel["Access"]) == 0)
                     {
@@ -311,8 +328,9 @@ namespace Player
                     Account target = Other(player, msg.ID(0), false);
                     JsonObject targetMember = MemberOf(cartel, target.Uid);
                     int rank = (int)msg.Int(0);
-                    // an officer changes the ranks below their own, up to the one below theirs
-                    if (targetMember == null || Int(member["Rank"]) > CoLeader || Int(targetMember["Rank"]) <= Int(member["Rank"]) || rank <= Int(member["Rank"]) && rank != Leader)
+                    // an officer changes the ranks below their own, up to the one below theirs; only the leader hands over the clan
+                    if (targetMember == null || Int(member["Rank"]) > CoLeader || Int(targetMember["Rank"]) <= Int(member["Rank"]) || rank <= Int(member["Rank"]) && rank != Leader
+                        || rank == Leader && Int(member["Rank"]) != Leader)
                     {
                         throw new Refusal("GracefulFail", "notAllowed");
                     }
@@ -473,10 +491,11 @@ namespace Player
                         ["Rank"] = i + 1, ["ClanID"] = long.Parse((string)c["InternalID"]), ["ClanEncodedName"] = (string)c["Name"],
                         ["ClanIcon"] = Long(c["Icon"]), ["ClanMembersCount"] = Int(c["NumMembers"]), ["ClanHonor"] = Long(c["Trophies"])
                     }).ToArray());
+                    int ours = ranked.FindIndex(c => (string)c["InternalID"] == own) + 1;
                     result.Line("LBClans", new JsonObject
                     {
-                        ["TopN"] = entries, ["AroundUs"] = new JsonArray(),
-                        ["OurClanPosition"] = ranked.FindIndex(c => (string)c["InternalID"] == own) + 1
+                        ["TopN"] = Board(entries, 0, LeaderboardTop), ["AroundUs"] = Board(entries, ours - 1 - LeaderboardAround, ours == 0 ? 0 : ours + LeaderboardAround),
+                        ["OurClanPosition"] = ours
                     });
                     return;
                 }

@@ -109,8 +109,20 @@ namespace Player
 
                 case "getProfile":
                 case "purchasePreValidate":
+                    return;
+
+                // the market's natural reset, once a day (after midnight, server time, as BlackMarketManager has it)
                 case "blackMarketLogin":
+                    if (Long(profile["LastNaturalBMReset"]) < new DateTimeOffset(DateTime.UtcNow.Date).ToUnixTimeSeconds())
+                    {
+                        profile["LastNaturalBMReset"] = NowSeconds();
+                        BlackMarket(player, true);
+                    }
+                    return;
+
+                // the debug option: the last natural reset a day back, so that the next login resets the market
                 case "debugBMresetTime":
+                    profile["LastNaturalBMReset"] = NowSeconds() - 24 * 3600;
                     return;
 
                 case "updateTutorialStage":
@@ -308,6 +320,12 @@ namespace Player
 
                 case "getFriends":
                     result.Line("Friends", FriendsLine(player));
+                    // FriendsManager's SocialSettings: the limits this backend keeps
+                    result.Line("SocialSettings", new JsonObject
+                    {
+                        ["coinsPerGift"] = Int(starting["CoinsPerGift"], 10), ["requestTroopTimeoutSec"] = Int(starting["CardRequestSeconds"], 3600),
+                        ["goldPerCard"] = starting["GoldPerDonatedCard"]?.DeepClone(), ["cardsToRequest"] = new JsonArray(starting["CardsPerRequest"]?.DeepClone())
+                    });
                     return;
 
                 // a player is in the game while their last command is at most five minutes old
@@ -319,7 +337,7 @@ namespace Player
                         ["ProfileIDs"] = new JsonArray(msg.IDs.Select(id => (JsonNode)id).ToArray()),
                         ["Statuses"] = new JsonArray(players.Select(p => (JsonNode)new JsonObject
                         {
-                            ["LastActiveTime"] = Long(p.State["LastActive"]), ["IsInGame"] = NowSeconds() - Long(p.State["LastActive"]) <= 300
+                            ["LastActiveTime"] = Long(p.State["LastActive"]), ["IsInGame"] = InGame(p)
                         }).ToArray())
                     });
                     return;
@@ -417,6 +435,11 @@ namespace Player
             return CardList(player, "trophy").Sum(card => Long(card["Value"]));
         }
 
+        private bool InGame(Account player)
+        {
+            return NowSeconds() - Long(player.State["LastActive"]) <= 300;
+        }
+
         private JsonObject Peek(Account other)
         {
             return new JsonObject
@@ -425,7 +448,7 @@ namespace Player
                 ["Name"] = Uri.UnescapeDataString((string)other.Profile["Name"]),
                 ["Avatar"] = (string)other.Profile["AvatarName"],
                 ["ChipCount"] = Trophies(other),
-                ["CartelName"] = string.Empty,
+                ["CartelName"] = CartelName(other),
                 ["Cards"] = new JsonArray(CardList(other, "creep").Select(card => (JsonNode)(string)card["FID"]).ToArray()),
                 ["Stats"] = other.Profile["Stats"]?.DeepClone()
             };
@@ -488,10 +511,10 @@ namespace Player
                     ["profileID"] = other.Uid,
                     ["name"] = (string)other.Profile["Name"],
                     ["avatar"] = (string)other.Profile["AvatarName"],
-                    ["clanName"] = string.Empty,
+                    ["clanName"] = CartelName(other),
                     ["trophies"] = Trophies(other),
                     ["friendType"] = (string)friend.Value == "friend" ? 0 : 2,
-                    ["online"] = false,
+                    ["online"] = InGame(other),
                     ["lastActive"] = Long(other.Profile["LastLogin"]),
                     ["claimDate"] = sent == 0 ? null : (JsonNode)(sent + 24 * 3600)
                 });
@@ -518,7 +541,9 @@ namespace Player
             JsonNode stats = player.Profile["Stats"];
             stats["GiftsSent"] = Int(stats["GiftsSent"]) + 1;
             Post(friend, MetaMessageTypeRequestedCard, InboxGifts, "commodityGold", Int(starting["CoinsPerGift"], 10).ToString(),
-                (string)player.Profile["AdminID"], Uri.UnescapeDataString((string)player.Profile["Name"]), (string)player.Profile["AvatarName"], string.Empty);
+                (string)player.Profile["AdminID"], Uri.UnescapeDataString((string)player.Profile["Name"]), (string)player.Profile["AvatarName"], CartelName(player));
+            // a friend's gift is taken from its sending on
+            Posts(friend).Last()["ClaimDate"] = NowSeconds();
             Save(friend);
         }
 
@@ -544,7 +569,7 @@ namespace Player
                 ? new JsonArray(ranked.Select((a, i) => (JsonNode)new JsonObject
                 {
                     ["PlayerAdminID"] = (string)a.Profile["AdminID"], ["PlayerEncodedName"] = (string)a.Profile["Name"],
-                    ["PlayerIcon"] = 0, ["PlayerHonor"] = Trophies(a), ["Rank"] = i + 1
+                    ["PlayerIcon"] = AvatarNumber(a), ["PlayerHonor"] = Trophies(a), ["Rank"] = i + 1
                 }).ToArray())
                 : new JsonArray(ranked.Select(a => (JsonNode)new JsonObject
                 {
@@ -552,8 +577,26 @@ namespace Player
                 }).ToArray());
             result.Line(global ? "LBGlobal" : "LBPersonal", new JsonObject
             {
-                ["OurPosition"] = ours, ["TopN"] = entries, ["AroundUs"] = entries.DeepClone(), ["LastUpdated"] = NowSeconds()
+                ["OurPosition"] = ours, ["TopN"] = Board(entries, 0, LeaderboardTop),
+                ["AroundUs"] = Board(entries, ours - 1 - LeaderboardAround, ours + LeaderboardAround), ["LastUpdated"] = NowSeconds()
             });
+        }
+
+        // A board shows its first entries, then those around the player's (or clan's) own rank.
+        private const int LeaderboardTop = 100, LeaderboardAround = 5;
+
+        // The entries of a ranked board from one index up to another (both kept within it).
+        private static JsonArray Board(JsonArray entries, int from, int to)
+        {
+            from = Math.Max(0, from);
+            return new JsonArray(entries.Skip(from).Take(Math.Min(entries.Count, to) - from).Select(e => e.DeepClone()).ToArray());
+        }
+
+        // The leaderboard's icon: the number of the player's avatar ("Avatars/" + PlayerIcon, as LeaderboardsUI loads it).
+        private static short AvatarNumber(Account player)
+        {
+            short number;
+            return short.TryParse(((string)player.Profile["AvatarName"] ?? string.Empty).Replace("Avatars/", string.Empty), out number) ? number : (short)0;
         }
 
         //==================================================================================
@@ -630,8 +673,9 @@ namespace Player
             if (!ready)
             {
                 long seconds = chest["LevelUpTime"] != null ? (long)chest["LevelUpTime"] - now : Int(def["levelUpTime"]);
-                // a gem for each started ten minutes (Tweaks' minutesPerGemConversion)
-                long gems = (seconds + 599) / 600;
+                // a gem for each started period of the Tweaks' minutesPerGemConversion
+                long period = 60L * Int(ReadJson(FindDataFile("Tweaks.JSON"))["minutesPerGemConversion"], 10);
+                long gems = (seconds + period - 1) / period;
                 Take(player, "commodityGem:" + gems);
                 result.Note("skipped for " + gems + " gems");
             }
@@ -751,7 +795,9 @@ namespace Player
         private bool Achieved(Account player, JsonObject template)
         {
             string[] names = Strings(template["Params"]).ToArray();
-            Func<int, string> value = i => (player.Profile["Stats"]?[names[i]] ?? player.Profile[names[i]])?.ToJsonString() ?? names[i];
+            // a statistic not yet counted is 0
+            Func<int, string> value = i => (player.Profile["Stats"]?[names[i]] ?? player.Profile[names[i]])?.ToJsonString()
+                ?? (double.TryParse(names[i], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double number) ? names[i] : "0");
             switch ((string)template["CompareMethod"])
             {
                 case "GreaterThan":

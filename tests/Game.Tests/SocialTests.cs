@@ -32,6 +32,14 @@ namespace Game.Tests
         /// <summary>The second player: a command sent as its own client would (login makes it, on a device of its own).</summary>
         private string uid = string.Empty;
         private long nonce;
+        private long[] ints;
+
+        /// <summary>A command of the second player with numbers (CardMessageMulti's Ints) besides its strings.</summary>
+        internal JsonNode Other(string cmd, long[] ints, params string[] strs)
+        {
+            this.ints = ints;
+            return Other(cmd, strs);
+        }
 
         internal JsonNode Other(string cmd, params string[] strs)
         {
@@ -43,6 +51,11 @@ namespace Game.Tests
             if (cmd == "respondToFriendRequest" || cmd == "actionPost" || cmd == "joinCartel" || cmd == "cartelAcceptReward")
             {
                 envelope["Msg"] = new JsonObject { ["Ints"] = new JsonArray(1), ["IDs"] = new JsonArray(strs.Select(s => (JsonNode)s).ToArray()) };
+            }
+            if (ints != null)
+            {
+                envelope["Msg"]["Ints"] = new JsonArray(ints.Select(i => (JsonNode)i).ToArray());
+                ints = null;
             }
             string body = http.PostAsync(boot.Backend.Url.TrimEnd('/') + "/cmd", new StringContent(envelope.ToJsonString(), Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync().Result;
             JsonNode reply = JsonNode.Parse(body);
@@ -72,6 +85,8 @@ namespace Game.Tests
         {
             Other("login", "1", "second-device");
             string code = (string)Other("getProfile")["Profile"]["AdminID"];
+            // An achievement not reached, of a statistic not yet counted (no gift sent): refused as the others are.
+            Assert.Equal("false", (string)Other("validateAchievement", "achGifts_1", "achievementGifts_1")["Response"]["Strs"][0]);
             long gold = (long)Other("getProfile")["Profile"]["Cards"]["commodity"].AsArray().First(c => (string)c["FID"] == "commodityGold")["Value"];
 
             // A code nobody has: the game's social error.
@@ -90,6 +105,13 @@ namespace Game.Tests
             Other("respondToFriendRequest", (string)request["InternalID"]);
             FriendsManager.Instance.GetFriends(null);
             Assert.True(BootTests.Pump(() => FriendsManager.Instance.GetFriend(code)?.friendType == FriendType.FRIEND), "they are friends");
+
+            // The friend's gift in the inbox lights the social badge (as the navbar does at a start).
+            Other("sendGold", Profile.AdminID());
+            var badge = new GameObject("badge");
+            badge.SetActive(false);
+            global::UI.Screens.SocialUI.SetInboxBadges(badge);
+            Assert.True(BootTests.Pump(() => badge.activeSelf), "the gift is waiting");
 
             // Gold sent (GiftsUI's request) waits in the friend's inbox until taken; once a day.
             bool? sent = null;
