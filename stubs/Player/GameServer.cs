@@ -93,6 +93,7 @@ namespace Player
             private bool started;
             private GameOverState? result;
             private int cardsPlayed;
+            private bool refused;
 
             public Match(GameServer server, Socket socket) : base(server.design, 0, new ZeusGameFlow(true), new ZeusMatchProperties())
             {
@@ -161,8 +162,10 @@ namespace Player
                         break;
                     case EventCode.PlayCard:
                         var card = Zeus.Messaging.PlayCard.GetRootAsPlayCard(payload);
-                        cardsPlayed += GetFaction(Faction.Player1).HandContainsCard(card.CardId) ? 1 : 0;
+                        // a card PlayCard refuses (not in the hand, no elixir) sends the hand back and is not played
+                        refused = false;
                         PlayCard(Faction.Player1, card.CardId, MessageConversion.Convert(card.Position));
+                        cardsPlayed += refused ? 0 : 1;
                         break;
                     case EventCode.RequestHeroPower:
                         var target = HeroPowerRequest.GetRootAsHeroPowerRequest(payload).GetTargetPosition(new Zeus.Messaging.GridVector());
@@ -232,6 +235,7 @@ namespace Player
             // The client's hand and next card (the bot reads its own from the game state).
             public override void UpdatePlayerDeck(Faction faction)
             {
+                refused = true;
                 if (faction != Faction.Player1)
                 {
                     return;
