@@ -63,6 +63,11 @@ public class CardDefinitionManager : MonoSingletonAuto<CardDefinitionManager>
         {
             CardDefinition ret = null;
             friendlyIDToCardDefinitionMap.TryGetValue(FID, out ret);
+            if (ret == null)
+            {
+                // a card's base name (a clan's card request names it) is its first level's
+                friendlyIDToCardDefinitionMap.TryGetValue(FID + "_0", out ret);
+            }
             return ret as T;
         }
 

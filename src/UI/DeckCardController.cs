@@ -9,8 +9,9 @@ namespace UI
 {
 	/// <summary>
 	/// A card in the deck screens, the card request list, the card stats popup and the chest summary:
-	/// shows a FrontendCardReference (art, level, cards towards the next level, elixir cost) and, when
-	/// interactive, is tapped (OnCardClick) or dragged onto another card to swap them (OnSwap).
+	/// shows a FrontendCardReference (art, level, cards towards the next level, elixir cost); it is tapped (OnCardClick:
+	/// the deck screen opens an interactive card's stats, the card request picks it) and, when interactive, dragged onto
+	/// another card to swap them (OnSwap).
 	/// </summary>
 	public class DeckCardController : MonoBehaviour, IPointerClickHandler, IBeginDragHandler, IDragHandler, IEndDragHandler, IDropHandler
 	{
@@ -208,7 +209,7 @@ namespace UI
 
 		public void OnPointerClick(PointerEventData eventData)
 		{
-			if (!Interactive || DontTap || dragging)
+			if (DontTap || dragging)
 				return;
 			if (OnCardClick != null)
 				OnCardClick(this);

@@ -256,6 +256,7 @@ namespace Player
             SetField(Resources.Load<GameObject>("LevelParts/Castle - Enemy").GetComponent<SimCastleView>(), "isSecondPlayer", true);
 
             AccountPopups();
+            ClanPopups();
 
             SceneManager.RegisterScene("Boot", () =>
             {
@@ -485,6 +486,32 @@ namespace Player
             Label(update, "button", null).text = "Update";
             var codeEntry = Resources.Load<LinkDeviceCodeEntryPopup>("UIScreensTemp/Popup/LinkDeviceCodeEntryPopup");
             Label((GameObject)GetField(codeEntry, "InvalidCodeSection"), "Text", "options.linkdevice.invalidcode");
+        }
+
+        /// <summary>
+        /// The clans' popups: the card request lists the deck's cards; the badge editor's colour pickers hold a colour
+        /// button each in their scrolls' contents; the region popup has a button for each region (wired to
+        /// RegionButtonPressed with the region's number).
+        /// </summary>
+        private static void ClanPopups()
+        {
+            var deckCard = Resources.Load<UI.DeckCardController>("UIScreensTemp/DeckCard").gameObject;
+            SetField(GetField(Resources.Load<UI.Screens.RequestCardsPopup>("UIScreensTemp/Popup/Clans/RequestCardsPopup"), "cardLink"), "prefabLink", deckCard);
+            var badgePopup = Resources.Load<UI.Screens.ClanBadgeConstructPopup>("UIScreensTemp/Popup/Clans/ClanBadgeConstructPopup");
+            foreach (ColorPicker picker in badgePopup.GetComponentsInChildren<ColorPicker>(true))
+            {
+                ((Component)GetField(picker, "colorItemTemplate")).gameObject.AddComponent<Button>();
+                var scroll = (ScrollRect)GetField(picker, "Scroll");
+                scroll.content = new GameObject("Content").AddComponent<RectTransform>();
+                scroll.content.SetParent(scroll.transform, false);
+            }
+            var regionPopup = Resources.Load<RegionSelect>("UIScreensTemp/Popup/Clans/ClanRegionPopup");
+            foreach (ClanRegion region in System.Enum.GetValues(typeof(ClanRegion)))
+            {
+                var button = new GameObject(region.ToString()).AddComponent<Button>();
+                button.transform.SetParent(regionPopup.transform, false);
+                Label(button.gameObject, "Label", "common.region." + region);
+            }
         }
 
         /// <summary>The top bar's options button, and its avatar: a button that opens the player's profile.</summary>

@@ -113,6 +113,10 @@ namespace UI.Screens
 
 		private void OnCardClick(DeckCardController card)
 		{
+			if (!card.Interactive)
+			{
+				return;
+			}
 			Deck_CardStatsPopup popup = card.cardType == DeckCardController.Type.Hero
 				? Deck_HeroStatsPopup.Create(card.cardReference)
 				: Deck_CardStatsPopup.Create(card.cardReference, card.cardType == DeckCardController.Type.Tower);
