@@ -3,16 +3,19 @@ using System.Text.Json.Nodes;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
+using ClanBadgeConstructPopup = global::UI.Screens.ClanBadgeConstructPopup;
 using ClansUI = global::UI.Screens.ClansUI;
+using DeckCardController = global::UI.DeckCardController;
 using Object = UnityEngine.Object;
+using RequestCardsPopup = global::UI.Screens.RequestCardsPopup;
 using UIManager = Zeus.UI.UIManager;
 
 namespace Game.Tests
 {
     /// <summary>
     /// Clans from the navbar's Social screen, with a second player of the backend stand-in (another device, over the
-    /// backend's own protocol): a clan created, found and applied to, the application accepted, a card asked for and
-    /// donated, a rank changed, the clan left.
+    /// backend's own protocol): a clan created with its badge and region, found and applied to, the application
+    /// accepted, a card asked for and donated, a card asked for by the client's popup, a rank changed, the clan left.
     /// </summary>
     [Collection("Game")]
     public class ClansTests
@@ -60,17 +63,30 @@ namespace Game.Tests
             PopupManager.Instance.CloseAllPopups();
             Assert.Null(Profile.CartelData);
 
-            // Created, taking no one freely, for its gems.
+            // Created, taking no one freely, for its gems, with a badge (its symbol and colours picked) and a region chosen.
             long gems = Profile.Gems();
             clans.CreateClanPressed();
             create = (CreateClanPopup)PopupManager.Instance.CurrentPopup;
             create.ClanTypeButtonPressed();
+            create.SelectBadgePressed();
+            var badge = (ClanBadgeConstructPopup)PopupManager.Instance.CurrentPopup;
+            badge.NextSymbolPressed();
+            foreach (ColorPicker picker in badge.GetComponentsInChildren<ColorPicker>())
+            {
+                picker.GetComponentsInChildren<UnityEngine.UI.Button>()[1].onClick.Invoke();
+            }
+            badge.ConfirmPressed();
+            create.ClanRegionButtonPressed();
+            ((RegionSelect)PopupManager.Instance.CurrentPopup).RegionButtonPressed((int)ClanRegion.Europe);
             TouchScreenKeyboard.Typed = "Dragons";
             create.transform.Find("ClanNameInput").GetComponent<TMPro.TMP_InputField>().OnPointerClick(new PointerEventData(EventSystem.current));
             create.CommitButtonPressed();
             ((GenericPopup)PopupManager.Instance.CurrentPopup).OnPrimaryButtonPressed();
             Assert.True(BootTests.Pump(() => Profile.CartelData != null), "the clan is created");
             Assert.Equal(gems - MetaConstsManager.metaConsts.cartelCostToCreate, Profile.Gems());
+            ClanBadge.BadgeData chosen = ClanBadge.BadgeData.FromLong(Profile.CartelData.Icon);
+            Assert.Equal(new[] { 1, 1, 1 }, new[] { (int)chosen.Symbol, chosen.BackgroundColor, chosen.SymbolColor });
+            Assert.Equal((int)ClanRegion.Europe, Profile.CartelData.Region);
             PopupManager.Instance.CloseAllPopups();
 
             // The second player finds it by name and applies; the application is accepted from the clan's list.
@@ -104,6 +120,18 @@ namespace Game.Tests
             Assert.Equal(asked + 1, Copies(claimed["Profile"]["Cards"], card));
             Profile.RequestCartelUpdateChat(0, error => clans.RefreshFeed());
             Assert.True(BootTests.Pump(() => Profile.Gold() == gold + 5), "the donor's gold is claimed");
+
+            // The leader asks for a card through its own popup: the request is the feed's, and shows on it.
+            clans.RequestButtonPressed();
+            var ask = (RequestCardsPopup)PopupManager.Instance.CurrentPopup;
+            DeckCardController wanted = ask.GetComponentsInChildren<DeckCardController>().First(c => c.cardReference.CardType == "creep");
+            wanted.OnPointerClick(new PointerEventData(EventSystem.current));
+            ask.RequestButtonPressed();
+            LadderTests.Answered();
+            JsonNode asking = other.Other("cartelUpdateChat")["CartelChat"]["Messages"].AsArray().Last();
+            Assert.Equal(Profile.GetAnalID(), (string)asking["ProfileID"]);
+            Assert.StartsWith(wanted.cardReference.FID.Split('_')[0] + "_", (string)asking["Strs"][0]);
+            Assert.Equal(2, Object.FindObjectsOfType<CardRequestEntry>().Length);
 
             // The leader makes the member an elder (LeadershipOptions' promotion); the member leaves.
             MetaCartelMember member = Profile.GetCartelMembers(true).Single(m => m.Rank == MetaCartelRank.Member);
