@@ -257,6 +257,7 @@ namespace Player
 
             AccountPopups();
             ClanPopups();
+            InfoPopups();
 
             SceneManager.RegisterScene("Boot", () =>
             {
@@ -512,6 +513,19 @@ namespace Player
                 button.transform.SetParent(regionPopup.transform, false);
                 Label(button.gameObject, "Label", "common.region." + region);
             }
+        }
+
+        /// <summary>
+        /// The info popups: the quests' info has a header sprite, a name sprite and their colours for each arena (eight
+        /// at most, as the arena screen).
+        /// </summary>
+        private static void InfoPopups()
+        {
+            var questInfo = Resources.Load<QuestScrollInfoPopup>("UIScreensTemp/Popup/QuestInfoScrollPopup");
+            SetField(questInfo, "ArenaHeaderSprites", Enumerable.Range(0, 8).Select(a => Resources.Load<Sprite>("ArenaHeader")).ToArray());
+            SetField(questInfo, "ArenaNameSprites", Enumerable.Range(0, 8).Select(a => Resources.Load<Sprite>("ArenaName")).ToArray());
+            SetField(questInfo, "ArenaNameColors", Enumerable.Range(0, 8).Select(a => Color.white).ToArray());
+            SetField(questInfo, "ArenaHeaderColors", Enumerable.Range(0, 8).Select(a => Color.white).ToArray());
         }
 
         /// <summary>The top bar's options button, and its avatar: a button that opens the player's profile.</summary>
