@@ -308,6 +308,11 @@ namespace Player
 
                 case "getFriends":
                     result.Line("Friends", FriendsLine(player));
+                    // the social limits (the client's SocialSettings), where the settings set them
+                    if (Setting("SocialSettings") != null)
+                    {
+                        result.Line("SocialSettings", Setting("SocialSettings").DeepClone());
+                    }
                     return;
 
                 // a player is in the game while their last command is at most five minutes old

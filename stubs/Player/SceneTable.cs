@@ -517,10 +517,14 @@ namespace Player
 
         /// <summary>
         /// The info popups: the quests' info has a header sprite, a name sprite and their colours for each arena (eight
-        /// at most, as the arena screen).
+        /// at most, as the arena screen); the black market's info and the full friends list's notice, their texts.
         /// </summary>
         private static void InfoPopups()
         {
+            var marketInfo = Resources.Load<BlackMarketInfoPopup>("UIScreensTemp/Popup/BlackMarketInfoPopup").gameObject;
+            Label(marketInfo, "Title", "store.blackmarket.info.title");
+            Label(marketInfo, "Body", "store.blackmarket.info.body");
+            Label(Resources.Load<UI.Screens.FriendListFullPopup>("UIScreensTemp/Popup/FriendListFullPopup").gameObject, "Body", "social.friends.full");
             var questInfo = Resources.Load<QuestScrollInfoPopup>("UIScreensTemp/Popup/QuestInfoScrollPopup");
             SetField(questInfo, "ArenaHeaderSprites", Enumerable.Range(0, 8).Select(a => Resources.Load<Sprite>("ArenaHeader")).ToArray());
             SetField(questInfo, "ArenaNameSprites", Enumerable.Range(0, 8).Select(a => Resources.Load<Sprite>("ArenaName")).ToArray());
