@@ -1,7 +1,10 @@
 // Stand-in for the Helpshift support SDK (Helpshift.HelpshiftSdk), the type of Boot.BootManager.help, as
 // RemoteNotificationsManager, ReportMessagePopup and TellUsWhyPopup call it. No support desk is reached: the calls
-// do nothing beyond keeping what they were given (conversation configs, device token, push payloads) for a test.
+// do nothing beyond keeping what they were given (conversation configs, device token, push payloads) for a test, and
+// logging a conversation's config.
+using System;
 using System.Collections.Generic;
+using System.Text.Json;
 
 namespace Helpshift
 {
@@ -38,6 +41,7 @@ namespace Helpshift
             {
                 conversations.Add(configMap == null ? new Dictionary<string, object>() : new Dictionary<string, object>(configMap));
             }
+            Console.WriteLine("[Helpshift] conversation " + JsonSerializer.Serialize(configMap));
         }
 
         public void registerDeviceToken(string deviceToken)
