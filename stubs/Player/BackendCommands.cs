@@ -321,11 +321,17 @@ namespace Player
                 case "getFriends":
                     result.Line("Friends", FriendsLine(player));
                     // FriendsManager's SocialSettings: the limits this backend keeps
-                    result.Line("SocialSettings", new JsonObject
+                    var social = new JsonObject
                     {
                         ["coinsPerGift"] = Int(starting["CoinsPerGift"], 10), ["requestTroopTimeoutSec"] = Int(starting["CardRequestSeconds"], 3600),
                         ["goldPerCard"] = starting["GoldPerDonatedCard"]?.DeepClone(), ["cardsToRequest"] = new JsonArray(starting["CardsPerRequest"]?.DeepClone())
-                    });
+                    };
+                    // and the others where the settings set them (maxFriends...)
+                    foreach (var limit in Setting("SocialSettings")?.AsObject() ?? new JsonObject())
+                    {
+                        social[limit.Key] = limit.Value?.DeepClone();
+                    }
+                    result.Line("SocialSettings", social);
                     return;
 
                 // a player is in the game while their last command is at most five minutes old

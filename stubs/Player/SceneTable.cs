@@ -256,6 +256,8 @@ namespace Player
             SetField(Resources.Load<GameObject>("LevelParts/Castle - Enemy").GetComponent<SimCastleView>(), "isSecondPlayer", true);
 
             AccountPopups();
+            ClanPopups();
+            InfoPopups();
 
             SceneManager.RegisterScene("Boot", () =>
             {
@@ -486,6 +488,49 @@ namespace Player
             Label(update, "button", null).text = "Update";
             var codeEntry = Resources.Load<LinkDeviceCodeEntryPopup>("UIScreensTemp/Popup/LinkDeviceCodeEntryPopup");
             Label((GameObject)GetField(codeEntry, "InvalidCodeSection"), "Text", "options.linkdevice.invalidcode");
+        }
+
+        /// <summary>
+        /// The clans' popups: the card request lists the deck's cards; the badge editor's colour pickers hold a colour
+        /// button each in their scrolls' contents; the region popup has a button for each region (wired to
+        /// RegionButtonPressed with the region's number).
+        /// </summary>
+        private static void ClanPopups()
+        {
+            var deckCard = Resources.Load<UI.DeckCardController>("UIScreensTemp/DeckCard").gameObject;
+            SetField(GetField(Resources.Load<UI.Screens.RequestCardsPopup>("UIScreensTemp/Popup/Clans/RequestCardsPopup"), "cardLink"), "prefabLink", deckCard);
+            var badgePopup = Resources.Load<UI.Screens.ClanBadgeConstructPopup>("UIScreensTemp/Popup/Clans/ClanBadgeConstructPopup");
+            foreach (ColorPicker picker in badgePopup.GetComponentsInChildren<ColorPicker>(true))
+            {
+                ((Component)GetField(picker, "colorItemTemplate")).gameObject.AddComponent<Button>();
+                var scroll = (ScrollRect)GetField(picker, "Scroll");
+                scroll.content = new GameObject("Content").AddComponent<RectTransform>();
+                scroll.content.SetParent(scroll.transform, false);
+            }
+            var regionPopup = Resources.Load<RegionSelect>("UIScreensTemp/Popup/Clans/ClanRegionPopup");
+            foreach (ClanRegion region in System.Enum.GetValues(typeof(ClanRegion)))
+            {
+                var button = new GameObject(region.ToString()).AddComponent<Button>();
+                button.transform.SetParent(regionPopup.transform, false);
+                Label(button.gameObject, "Label", "common.region." + region);
+            }
+        }
+
+        /// <summary>
+        /// The info popups: the quests' info has a header sprite, a name sprite and their colours for each arena (eight
+        /// at most, as the arena screen); the black market's info and the full friends list's notice, their texts.
+        /// </summary>
+        private static void InfoPopups()
+        {
+            var marketInfo = Resources.Load<BlackMarketInfoPopup>("UIScreensTemp/Popup/BlackMarketInfoPopup").gameObject;
+            Label(marketInfo, "Title", "store.blackmarket.info.title");
+            Label(marketInfo, "Body", "store.blackmarket.info.body");
+            Label(Resources.Load<UI.Screens.FriendListFullPopup>("UIScreensTemp/Popup/FriendListFullPopup").gameObject, "Body", "social.friends.full");
+            var questInfo = Resources.Load<QuestScrollInfoPopup>("UIScreensTemp/Popup/QuestInfoScrollPopup");
+            SetField(questInfo, "ArenaHeaderSprites", Enumerable.Range(0, 8).Select(a => Resources.Load<Sprite>("ArenaHeader")).ToArray());
+            SetField(questInfo, "ArenaNameSprites", Enumerable.Range(0, 8).Select(a => Resources.Load<Sprite>("ArenaName")).ToArray());
+            SetField(questInfo, "ArenaNameColors", Enumerable.Range(0, 8).Select(a => Color.white).ToArray());
+            SetField(questInfo, "ArenaHeaderColors", Enumerable.Range(0, 8).Select(a => Color.white).ToArray());
         }
 
         /// <summary>The top bar's options button, and its avatar: a button that opens the player's profile.</summary>
