@@ -1,11 +1,10 @@
-using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
 /// <summary>
 /// The arenas of the ladder, in order. Each arena has a trophy card (TrophyCardDefinition "trophyArena&lt;n&gt;",
 /// n its index) that the player holds once the arena is reached: the arenas are the ArenaDefinition assets under
-/// Resources "Arenas" when the build holds them, else one per trophy card of the card catalogue.
+/// Resources "Arenas".
 /// </summary>
 public class ArenaController
 {
@@ -61,29 +60,7 @@ public class ArenaController
 
     private static ArenaDefinition[] LoadArenas()
     {
-        ArenaDefinition[] assets = Resources.LoadAll<ArenaDefinition>(ArenasPath);
-        if (assets != null && assets.Length > 0)
-        {
-            return assets.OrderBy(a => a.index).ToArray();
-        }
-
-        var made = new List<ArenaDefinition>();
-        foreach (TrophyCardDefinition def in MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinitions<TrophyCardDefinition>())
-        {
-            int index = ArenaIndex(def.friendlyID);
-            if (index < 0 || made.Any(a => a.index == index))
-            {
-                continue;
-            }
-            var arena = ScriptableObject.CreateInstance<ArenaDefinition>();
-            arena.name = "Arena" + index;
-            arena.index = index;
-            // Arena 0 is the training ground; the ladder's first arena is open from rank 0 (the tutorial unlocks arena 2 first).
-            arena.rank = System.Math.Max(0, index - 1);
-            arena.isVisible = true;
-            made.Add(arena);
-        }
-        return made.OrderBy(a => a.index).ToArray();
+        return Resources.LoadAll<ArenaDefinition>(ArenasPath).OrderBy(a => a.index).ToArray();
     }
 
     // "trophyArena3" (or a levelled "trophyArena3_0") -> 3; -1 for another card

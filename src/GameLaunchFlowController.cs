@@ -211,10 +211,12 @@ public class GameLaunchFlowController : MonoBehaviour
 		}
 	}
 
+	// The seat's auth key is the one a matchmaker would hand out for the arena it matched: with no matchmaker, it
+	// names the player and the arena joined ("uid#arena"), whose wager and prize the game server has the backend settle.
 	private void OnJoinedGame()
 	{
 		PlayerDeck deck = GetPlayerDeck();
-		connection.RequestAssignPlayer(deck.Cards, deck.HeroCardId, deck.HeroLevel, deck.FrontTowerId, deck.FrontTowerLevel, deck.BackTowerId, deck.BackTowerLevel, MonoSingletonAuto<ProfileManager>.Instance.GetUID());
+		connection.RequestAssignPlayer(deck.Cards, deck.HeroCardId, deck.HeroLevel, deck.FrontTowerId, deck.FrontTowerLevel, deck.BackTowerId, deck.BackTowerLevel, MonoSingletonAuto<ProfileManager>.Instance.GetUID() + "#" + arenaIndex);
 	}
 
 	private void OnDisconnected(string reason)
@@ -387,11 +389,7 @@ public class GameLaunchFlowController : MonoBehaviour
 
 	private ArenaDefinition GetArena()
 	{
-		var arena = ScriptableObject.CreateInstance<ArenaDefinition>();
-		arena.name = "Arena" + arenaIndex;
-		arena.index = arenaIndex;
-		arena.isVisible = true;
-		return arena;
+		return ArenaController.Instance.GetArenaById(arenaIndex);
 	}
 
 	private OpponentDetails GetOpponentDetails()

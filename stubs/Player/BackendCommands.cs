@@ -883,6 +883,37 @@ namespace Player
         }
 
         //==================================================================================
+        // A match's start, from the game server stand-in: the arena joined (data/Arenas, the client's ArenaDefinition
+        // assets) takes its wager from the player's battle chips, and is kept for the match's result
+        //==================================================================================
+        public void MatchStart(string uid, int arena)
+        {
+            lock (gate)
+            {
+                Account player = Load(uid);
+                if (player == null)
+                {
+                    Log("match start for no player " + uid);
+                    return;
+                }
+                long wager = Long(Arena(arena)?["chipWager"]);
+                if (wager > 0)
+                {
+                    Take(player, "commodityBattleChip:" + wager);
+                }
+                player.State["MatchArena"] = arena;
+                Save(player);
+            }
+            Log("match start " + uid + " in arena " + arena);
+        }
+
+        // The arena of that index in data/Arenas, or null.
+        private JsonNode Arena(int index)
+        {
+            return Directory.GetFiles(Path.Combine(dataDir, "Arenas")).Select(ReadJson).FirstOrDefault(a => Int(a["index"]) == index);
+        }
+
+        //==================================================================================
         // A match's result, from the game server stand-in: the rewards of data/Backend.json's MatchRewards, and the
         // statistics and daily quests' progress (games won and played, troops deployed, towers destroyed)
         //==================================================================================
@@ -900,6 +931,14 @@ namespace Player
                 {
                     Give(player, reward, null);
                 }
+                // the arena of the match's start pays its prize for a win and gives the wager back for a draw
+                JsonNode arena = player.State["MatchArena"] == null ? null : Arena(Int(player.State["MatchArena"]));
+                long chips = result == "Win" ? Long(arena?["chipReward"]) : result == "Draw" ? Long(arena?["chipWager"]) : 0;
+                if (chips > 0)
+                {
+                    Give(player, "commodityBattleChip:" + chips, null);
+                }
+                player.State.Remove("MatchArena");
                 Rank(player);
                 Season(player);
                 JsonNode stats = player.Profile["Stats"];

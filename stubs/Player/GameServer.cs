@@ -194,9 +194,12 @@ namespace Player
             }
 
             // The client's seat and deck; the bot takes the other seat with the same deck, and both decks go back to the client.
+            // The auth key names the player and the arena joined ("uid#arena"): the backend takes the arena's wager.
             private void AssignPlayer(AssignPlayerRequest request)
             {
-                uid = request.Authkey;
+                string[] key = request.Authkey.Split('#');
+                uid = key[0];
+                server.backend.MatchStart(uid, key.Length > 1 ? int.Parse(key[1]) : 0);
                 int[] deck = new int[request.DeckLength];
                 int[] levels = new int[request.DeckLength];
                 for (int i = 0; i < deck.Length; i++)

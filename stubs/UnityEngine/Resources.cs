@@ -3,7 +3,8 @@
 // other art object is a blank one; a component or GameObject is a blank placeholder prefab: a new inactive
 // GameObject outside every scene holding that component, whose serialized UnityEngine.Object fields are filled
 // with blank child objects of the field's type (Instantiate gives an active copy). The same path and type give the
-// same object each time, as the engine's asset cache does.
+// same object each time, as the engine's asset cache does. LoadAll of a ScriptableObject type reads each JSON file
+// of that data/ folder as one asset of it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -148,22 +149,37 @@ namespace UnityEngine
             return found.ToArray();
         }
 
-        /// <summary>Text assets: the files of the data/ folder at that path; nothing else has assets to list.</summary>
+        /// <summary>Text assets: the files of the data/ folder at that path; ScriptableObject assets of a type: each
+        /// file there is one, its serialized fields read from the file's JSON (JsonUtility) and named after the file;
+        /// nothing else has assets to list.</summary>
         public static Object[] LoadAll(string path, Type systemTypeInstance)
         {
             List<Object> found = new List<Object>();
             Type type = systemTypeInstance ?? typeof(Object);
-            if (type != typeof(TextAsset) && type != typeof(Object)) return found.ToArray();
+            bool scriptable = typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract;
+            if (type != typeof(TextAsset) && type != typeof(Object) && !scriptable) return found.ToArray();
             string dir = Path.Combine(Engine.RepositoryRoot, "data", (path ?? "").Replace('\\', '/').Trim('/'));
             if (!Directory.Exists(dir)) return found.ToArray();
             foreach (string f in Directory.GetFiles(dir, "*", SearchOption.AllDirectories))
             {
                 string rel = Path.GetRelativePath(Path.Combine(Engine.RepositoryRoot, "data"), f).Replace('\\', '/');
                 string noExt = rel.Substring(0, rel.Length - Path.GetExtension(rel).Length);
-                Object o = Load(noExt, typeof(TextAsset));
+                Object o = scriptable ? LoadScriptable(noExt, type, f) : Load(noExt, typeof(TextAsset));
                 if (o != null) found.Add(o);
             }
             return found.ToArray();
+        }
+
+        // A ScriptableObject asset of a data file, as the engine deserializes it; cached as Load's are.
+        private static Object LoadScriptable(string path, Type type, string file)
+        {
+            string key = type.FullName + "|" + path;
+            if (cache.TryGetValue(key, out Object cached) && cached != null) return cached;
+            ScriptableObject asset = ScriptableObject.CreateInstance(type);
+            JsonUtility.FromJsonOverwrite(File.ReadAllText(file), asset);
+            asset.name = Path.GetFileName(path);
+            cache[key] = asset;
+            return asset;
         }
 
         public static ResourceRequest LoadAsync<T>(string path) where T : Object { return LoadAsync(path, typeof(T)); }

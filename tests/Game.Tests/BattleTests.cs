@@ -1,4 +1,6 @@
+using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
@@ -55,6 +57,19 @@ namespace Game.Tests
                 && !SceneManager.GetSceneByName("Gameplay").isLoaded && !SceneManager.GetSceneByName("GameLauncher").isLoaded, 30);
         }
 
+        /// <summary>The backend's stored profile holds that many battle chips, and the client's profile too.</summary>
+        private long HoldChips(long chips)
+        {
+            LadderTests.Answered();
+            string file = Path.Combine(boot.Root, "backend", Profile.GetUID() + ".json");
+            JsonNode stored = JsonNode.Parse(File.ReadAllText(file));
+            stored["Profile"]["Cards"]["commodity"].AsArray().Single(card => (string)card["FID"] == "commodityBattleChip")["Value"] = chips;
+            File.WriteAllText(file, stored.ToJsonString());
+            Profile.RequestProfile();
+            Assert.True(BootTests.Pump(() => Profile.Commodity("commodityBattleChip") == chips), "the chips are held");
+            return chips;
+        }
+
         /// <summary>On the deck screen the second tower is dragged onto the first; gives the tower card now first.</summary>
         private string SwapTheTowers()
         {
@@ -73,7 +88,8 @@ namespace Game.Tests
         [Fact]
         public void MatchOnTheGameServerEndsAndTheBackendPaysItsResult()
         {
-            long chips = Profile.Commodity("commodityBattleChip");
+            ArenaDefinition arena = ArenaController.Instance.GetArenaById(1);
+            long chips = HoldChips(System.Math.Max(Profile.Commodity("commodityBattleChip"), arena.chipWager));
             long trophies = Profile.Trophies();
             string frontTower = SwapTheTowers();
             Assert.Equal(frontTower, Profile.GetCards("tower")[0].FID);
@@ -110,11 +126,13 @@ namespace Game.Tests
                 .Select(card => (card.id, card.level)).ToList();
             Assert.All(dealt.Where(card => !card.data.DeploysHero), card => Assert.Contains((card.Id, card.Level), troops));
 
-            // The reward poll after GameFinished brings the result: a win's, a draw's or a loss's chips (MatchRewards).
-            Assert.True(TutorialTests.RealTime(() => Profile.Commodity("commodityBattleChip") > chips, 20), "the backend paid the result");
-            long won = Profile.Commodity("commodityBattleChip") - chips;
-            Assert.Contains(won, new long[] { 10, 5, 2 });
-            Assert.Equal(won == 10 ? trophies + 30 : trophies, Profile.Trophies());
+            // The reward poll after GameFinished brings the result: the arena joined took its wager, and pays its prize
+            // for a win or the wager back for a draw, as the match's account counts them.
+            MatchAccountData account = Game.GetMatchAccountData();
+            Assert.Equal(arena.chipWager, account.chipsSpent);
+            long expected = chips - account.chipsSpent + account.CalcChipsGained();
+            Assert.True(TutorialTests.RealTime(() => Profile.Commodity("commodityBattleChip") == expected, 20), "the backend paid the result");
+            Assert.Equal(account.CalcChipsGained() == arena.chipReward ? trophies + 30 : trophies, Profile.Trophies());
             // and the quests it moved on: the troops deployed
             Assert.True(QuestManager.Instance.findQuest("questDeployTroops").Progress > 0, "the deploy quest moved on");
 
@@ -133,6 +151,33 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AnArenasWonMatchPaysItsPrizeForItsWagerALostOneKeepsTheWagerAndTooFewChipsRefuseIt()
+        {
+            ArenaDefinition arena = ArenaController.Instance.GetArenaById(1);
+            Assert.True(arena.chipWager > 0 && arena.chipReward > arena.chipWager, "arena 1's wager and prize are its data's");
+            long chips = HoldChips(arena.chipWager);
+            string uid = Profile.GetUID();
+            foreach (string result in new[] { "Win", "Loss" })
+            {
+                boot.Backend.MatchStart(uid, arena.index);
+                boot.Backend.MatchResult(uid, result, 0, 0);
+                chips += result == "Win" ? arena.chipReward - arena.chipWager : -arena.chipWager;
+                Profile.RequestProfile();
+                Assert.True(BootTests.Pump(() => Profile.Commodity("commodityBattleChip") == chips), result + ": the chips are " + chips);
+            }
+
+            // short of the wager, the arena screen refuses the arena
+            HoldChips(arena.chipWager - 1);
+            ui.ShowNewScreen("ArenaSelectUI", null);
+            Assert.True(FrontendTests.ShownAlone(ui, "ArenaSelectUI"), "the arena screen is shown");
+            ArenaItemController item = Object.FindObjectsOfType<ArenaItemController>().Single(a => a.ArenaIndex == arena.index);
+            Assert.True(item.transform.Find("NotEnoughChipsPanel").gameObject.activeSelf, "not enough chips");
+            Assert.False(item.transform.Find("JoinButton").GetComponent<UnityEngine.UI.Button>().interactable, "its join is refused");
+            ui.OpenFromNavbar(UIManager.HomeScreenName);
+            Assert.True(FrontendTests.ShownAlone(ui, UIManager.HomeScreenName), "home again");
+        }
+
+        [Fact]
         public void CancelWhileJoiningReturnsHomeWithNoMatch()
         {
             long chips = Profile.Commodity("commodityBattleChip");
@@ -145,6 +190,7 @@ namespace Game.Tests
         [Fact]
         public void GameServerLostInTheBattleTakesThePlayerHome()
         {
+            HoldChips(System.Math.Max(Profile.Commodity("commodityBattleChip"), ArenaController.Instance.GetArenaById(1).chipWager));
             Join();
             Assert.True(Started(), "the match started");
             GameManager game = Game;

@@ -34,9 +34,11 @@ namespace Game.Tests
             Root = Path.Combine(Path.GetTempPath(), "zeus-boot-" + Guid.NewGuid().ToString("N"));
             DataDir = Path.Combine(Root, "data");
             Directory.CreateDirectory(DataDir);
-            foreach (string file in Directory.GetFiles(Path.GetDirectoryName(Design.Path("design.json"))))
+            string data = Path.GetDirectoryName(Design.Path("design.json"));
+            foreach (string file in Directory.GetFiles(data, "*", SearchOption.AllDirectories))
             {
-                File.Copy(file, Path.Combine(DataDir, Path.GetFileName(file)));
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(DataDir, Path.GetRelativePath(data, file))));
+                File.Copy(file, Path.Combine(DataDir, Path.GetRelativePath(data, file)));
             }
             QuickBattle(Path.Combine(DataDir, "design.json"));
             // enough gems for every purchase the tests make, in any order
