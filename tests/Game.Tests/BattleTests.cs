@@ -16,8 +16,8 @@ using UIManager = Zeus.UI.UIManager;
 namespace Game.Tests
 {
     /// <summary>
-    /// A battle against the game server stand-in over TCP, as the home screen's "Localhost" server choice and the
-    /// matchmaking screen start it: to the game over and the backend's result, or given up while joining, or cut off.
+    /// A battle against the game server stand-in over TCP, as the matchmaking screen starts it (the game server of the server settings):
+    /// to the game over and the backend's result, or given up while joining, or cut off.
     /// </summary>
     [Collection("Game")]
     public class BattleTests
@@ -35,14 +35,13 @@ namespace Game.Tests
 
         private static GameManager Game => Object.FindObjectOfType<GameManager>();
 
-        /// <summary>The launcher scene comes in and joins the game server of the debug choice "Localhost".</summary>
+        /// <summary>The launcher scene comes in and joins the game server of the server settings.</summary>
         private static GameLaunchFlowController Join()
         {
-            Object.FindObjectOfType<StartupUI>().OnServerSelected(DebugMenuController.IndexForAddress("Localhost"));
             SceneManager.LoadSceneAsync("GameLauncher", LoadSceneMode.Additive);
             GameLaunchFlowController launcher = null;
             Assert.True(BootTests.Pump(() => (launcher = Object.FindObjectOfType<GameLaunchFlowController>()) != null), "the launcher is loaded");
-            launcher.JoinGame(1);
+            launcher.JoinMatchmaking(1);
             return launcher;
         }
 
