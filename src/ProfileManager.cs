@@ -64,6 +64,7 @@ public class ProfileManager : MonoSingletonAuto<ProfileManager>
         server.RegisterResponseHandler("NewCards", ApplyNewCards);
         server.RegisterResponseHandler("Rewards", ApplyRewards);
         server.RegisterResponseHandler("Messages", ApplyMessages);
+        server.RegisterResponseHandler("IngameNotifications", line => MonoSingletonAuto<IngameNotificationsManager>.Instance.ReceiveIngameNotifications(JsonMapper.ToObject<ResponseIngameNotifications>(line.ToJson())));
         server.RegisterResponseHandler("TransferCode", ApplyTransferCode);
         server.RegisterResponseHandler("CartelData", ApplyCartelData);
         server.RegisterResponseHandler("CartelMembers", ApplyCartelMembers);

@@ -262,6 +262,14 @@ namespace Player
                 reply["Nonce"] = player.Nonce;
                 reply["ServerTime"] = Now();
                 reply["Profile"] = player.Profile.DeepClone();
+                // a clan member is known as one from the start (ClansManager.IsInAClan)
+                JsonObject cartels = Cartels();
+                string clan = (string)player.Profile["CartelUID"];
+                JsonObject member = string.IsNullOrEmpty(clan) || !(cartels[clan] is JsonObject cartel) ? null : MemberOf(cartel, player.Uid);
+                if (member != null)
+                {
+                    reply["CartelMember"] = MemberLine(member);
+                }
                 reply["Response"] = Response(TermsDue(player) ? new[] { isNew ? "new" : "returning", "terms" } : new[] { isNew ? "new" : "returning" });
                 outcome = "POST cmd login " + who + " -> " + (isNew ? "new player " : "returning player ") + player.Uid;
                 return reply.ToJsonString();

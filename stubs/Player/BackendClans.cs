@@ -450,6 +450,10 @@ namespace Player
                     string donor = (string)player.Profile["AdminID"];
                     request["Donors"][donor] = Int(request["Donors"][donor]) + 1;
                     member["TroopDonations"] = Int(member["TroopDonations"]) + 1;
+                    // the asker's notification: the donor, the request and its card, one copy
+                    Account asker = Other(player, (string)request["ProfileID"], false);
+                    Notify(asker, 0, new[] { (string)player.Profile["Name"], (string)request["InternalID"], (string)request["Strs"][0] }, new long[] { 1 });
+                    Save(asker);
                     result.Line("CartelChat", FeedLine(cartel));
                     result.Note(card["FID"] + " donated to " + request["Name"]);
                     break;

@@ -264,11 +264,22 @@ namespace Player
                     return;
 
                 case "consumeIngameNotifications":
-                    return;
+                {
+                    var consumed = new HashSet<string>(msg.IDs);
+                    JsonArray notifications = IngameNotifications(player);
+                    foreach (JsonNode notification in notifications.Where(n => consumed.Contains((string)n["InternalID"])).ToList())
+                    {
+                        notifications.Remove(notification);
+                    }
+                    break;
+                }
 
                 case "ingameNotifications":
-                    result.Line("IngameNotifications", new JsonObject { ["Hash"] = 0, ["Notifications"] = new JsonArray() });
+                {
+                    JsonArray notifications = IngameNotifications(player);
+                    result.Line("IngameNotifications", new JsonObject { ["Hash"] = notifications.ToJsonString().GetHashCode(), ["Notifications"] = notifications.DeepClone() });
                     return;
+                }
 
                 case "CheckApplicationStatus":
                     result.Response(string.IsNullOrEmpty((string)profile["PendingApplication"]) ? "false" : "true");
@@ -433,6 +444,29 @@ namespace Player
                 ["MsgType"] = type,
                 ["Strs"] = new JsonArray(strs.Select(text => (JsonNode)Uri.EscapeDataString(text ?? string.Empty)).ToArray()),
                 ["Flags"] = group
+            });
+        }
+
+        private static JsonArray IngameNotifications(Account player)
+        {
+            if (!(player.State["IngameNotifications"] is JsonArray notifications))
+            {
+                player.State["IngameNotifications"] = notifications = new JsonArray();
+            }
+            return notifications;
+        }
+
+        // An in-game notification (ResponseIngameNotification), kept until the player's client consumes it. IngameNotifType:
+        // 0 cards sent by a clan mate to the player's card request (ChatMessage), 1 a quest's progress moved (QuestsUpdated).
+        private void Notify(Account to, int type, string[] strs, long[] ints)
+        {
+            IngameNotifications(to).Add(new JsonObject
+            {
+                ["InternalID"] = "n" + to.NextIID++,
+                ["TimeStamp"] = NowSeconds(),
+                ["NotifType"] = type,
+                ["Strs"] = new JsonArray(strs.Select(text => (JsonNode)text).ToArray()),
+                ["Ints"] = new JsonArray(ints.Select(i => (JsonNode)i).ToArray())
             });
         }
 
@@ -1001,7 +1035,13 @@ namespace Player
                     string type = (string)quest["Type"];
                     int done = type == "WIN_GAMES" ? (result == "Win" ? 1 : 0) : type == "PLAY_GAMES" ? 1
                         : type == "DEPLOY_RANDOM" ? cardsPlayed : type == "DESTROY_TOWERS" ? towersDestroyed : 0;
+                    int before = Int(quest["Progress"]);
                     quest["Progress"] = Math.Min(Int(quest["Progress"]) + done, Int(quest["TargetAmount"]));
+                    if (Int(quest["Progress"]) > before)
+                    {
+                        // the quest's progress, from and to, for the player's next notifications poll
+                        Notify(player, 1, new[] { (string)quest["UID"] }, new long[] { before, Int(quest["Progress"]) });
+                    }
                 }
                 Save(player);
             }

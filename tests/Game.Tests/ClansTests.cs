@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 using UnityEngine;
@@ -15,7 +16,8 @@ namespace Game.Tests
     /// <summary>
     /// Clans from the navbar's Social screen, with a second player of the backend stand-in (another device, over the
     /// backend's own protocol): a clan created with its badge and region, found and applied to, the application
-    /// accepted, a card asked for and donated, a card asked for by the client's popup, a rank changed, the clan left.
+    /// accepted, a card asked for and donated, a card asked for by the client's popup and donated (the asker notified in
+    /// game), a rank changed, the clan left.
     /// </summary>
     [Collection("Game")]
     public class ClansTests
@@ -124,7 +126,7 @@ namespace Game.Tests
             // The leader asks for a card through its own popup: the request is the feed's, and shows on it.
             clans.RequestButtonPressed();
             var ask = (RequestCardsPopup)PopupManager.Instance.CurrentPopup;
-            DeckCardController wanted = ask.GetComponentsInChildren<DeckCardController>().First(c => c.cardReference.CardType == "creep");
+            DeckCardController wanted = ask.GetComponentsInChildren<DeckCardController>().First(c => c.cardReference.CardType == "creep" && c.cardReference.FID.StartsWith(card + "_"));
             wanted.OnPointerClick(new PointerEventData(EventSystem.current));
             ask.RequestButtonPressed();
             LadderTests.Answered();
@@ -132,6 +134,39 @@ namespace Game.Tests
             Assert.Equal(Profile.GetAnalID(), (string)asking["ProfileID"]);
             Assert.StartsWith(wanted.cardReference.FID.Split('_')[0] + "_", (string)asking["Strs"][0]);
             Assert.Equal(2, Object.FindObjectsOfType<CardRequestEntry>().Length);
+
+            // The member donates to it; past the tutorial (as the in-game notifications want), the donation comes to the
+            // leader's notifications, polled from the top bar; its notification shows it, and its end consumes it.
+            string file = Path.Combine(boot.Root, "backend", Profile.GetUID() + ".json");
+            JsonNode stored = JsonNode.Parse(File.ReadAllText(file));
+            JsonNode stage = stored["Profile"]["TutorialStage"].DeepClone();
+            stored["Profile"]["TutorialStage"] = 10000;
+            // (the quests that the matches above moved on notified too)
+            stored.AsObject().Remove("IngameNotifications");
+            File.WriteAllText(file, stored.ToJsonString());
+            Profile.RequestProfile();
+            LadderTests.Answered();
+            JsonNode donor = other.Other("getProfile")["Profile"];
+            other.Other("cartelDonateTroops", (string)donor["Cards"]["creep"].AsArray().First(c => ((string)c["FID"]).StartsWith(card + "_") && (long)c["VS"] > 0)["IID"], (string)asking["InternalID"]);
+            NotificationController notification = MonoSingleton<GlobalMenuController>.Instance.getNotificationController();
+            var text = notification.transform.Find("NotifText").GetComponent<TMPro.TextMeshProUGUI>();
+            try
+            {
+                MonoSingletonAuto<IngameNotificationsManager>.Instance.StartChatFeedPolling();
+                Assert.True(BootTests.Pump(() => text.text.StartsWith((string)donor["Name"] + " sent you 1 ")), "the donation is shown");
+                notification.NotificationAnimationComplete();
+                Assert.True(BootTests.Pump(() => JsonNode.Parse(File.ReadAllText(file))["IngameNotifications"].AsArray().Count == 0), "it is consumed");
+                MonoSingletonAuto<IngameNotificationsManager>.Instance.StopChatFeedPolling();
+            }
+            finally
+            {
+                LadderTests.Answered();
+                stored = JsonNode.Parse(File.ReadAllText(file));
+                stored["Profile"]["TutorialStage"] = stage;
+                File.WriteAllText(file, stored.ToJsonString());
+                Profile.RequestProfile();
+                LadderTests.Answered();
+            }
 
             // The leader makes the member an elder (LeadershipOptions' promotion); the member leaves.
             MetaCartelMember member = Profile.GetCartelMembers(true).Single(m => m.Rank == MetaCartelRank.Member);

@@ -48,7 +48,7 @@ namespace Game.Tests
                 ["UID"] = uid, ["Nonce"] = ++nonce, ["Cmd"] = cmd,
                 ["Msg"] = new JsonObject { ["Strs"] = new JsonArray(strs.Select(s => (JsonNode)s).ToArray()) }
             };
-            if (cmd == "respondToFriendRequest" || cmd == "actionPost" || cmd == "joinCartel" || cmd == "cartelAcceptReward")
+            if (cmd == "respondToFriendRequest" || cmd == "actionPost" || cmd == "joinCartel" || cmd == "cartelAcceptReward" || cmd == "cartelDonateTroops")
             {
                 envelope["Msg"] = new JsonObject { ["Ints"] = new JsonArray(1), ["IDs"] = new JsonArray(strs.Select(s => (JsonNode)s).ToArray()) };
             }
