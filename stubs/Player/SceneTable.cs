@@ -303,6 +303,8 @@ namespace Player
                 SetField(globalMenu, "newsButton", BadgedButton<NewsButtonController>(topBar, "NewsButton"));
                 SetField(globalMenu, "achievementButton", BadgedButton<AchievementButtonController>(topBar, "AchievementButton"));
                 Resources.WireBlankFields(globalMenu);
+                // (its quest notification's progress bar has its filling part, deeper than the blank fields go)
+                Resources.WireBlankFields(((QuestNotificaton)GetField(GetField(globalMenu, "notificationController"), "questNotificaton")).progressBar);
                 TopBarButtons(globalMenu);
 
                 // The navbar: a button for each top-level screen, in the order its code counts them; badges on the buttons.
