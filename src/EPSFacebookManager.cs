@@ -2,8 +2,7 @@ using System;
 using Facebook.Unity;
 
 /// <summary>
-/// The game's Facebook sign-in and requests. No Facebook account is linked on this player: login reports not
-/// signed in, and the status stays NOT_LINKED.
+/// The game's Facebook sign-in and requests, through the Facebook SDK (started at the first login).
 /// </summary>
 public static class EPSFacebookManager
 {
@@ -30,28 +29,43 @@ public static class EPSFacebookManager
 
 	public static FBStatus GetFacebookStatus()
 	{
-		return FBStatus.NOT_LINKED;
+		return FB.IsLoggedIn ? FBStatus.CONNECTED : FBStatus.NOT_LINKED;
 	}
 
 	public static bool IsLoggedIn()
 	{
-		return false;
+		return FB.IsLoggedIn;
 	}
 
 	public static string UserId()
 	{
-		return string.Empty;
+		return FB.IsLoggedIn ? AccessToken.CurrentAccessToken.UserId : string.Empty;
 	}
 
 	public static void PerformEPSFacebookLogin(Action<bool> onComplete)
 	{
-		if (onComplete != null)
+		if (!FB.IsInitialized)
 		{
-			onComplete(false);
+			FB.Init(delegate { PerformEPSFacebookLogin(onComplete); });
+			return;
 		}
+		FB.LogInWithReadPermissions(new[] { "public_profile", "email", "user_friends" }, delegate(ILoginResult result)
+		{
+			if (onComplete != null)
+			{
+				onComplete(FB.IsLoggedIn);
+			}
+		});
 	}
 
 	public static void PostInvite(string message, Action<IAppRequestResult> onComplete)
 	{
+		FB.AppRequest(message, callback: delegate(IAppRequestResult result)
+		{
+			if (onComplete != null)
+			{
+				onComplete(result);
+			}
+		});
 	}
 }

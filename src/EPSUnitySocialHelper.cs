@@ -2,8 +2,8 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// The platform's game services (sign-in, achievements), brought up by the Boot scene and kept for the whole game.
-/// On this player no service is signed in: sign-in reports not signed in and achievement progress is not reported.
+/// The platform's game services (sign-in, achievements) through Unity's Social API, brought up by the Boot scene and
+/// kept for the whole game.
 /// </summary>
 public sealed class EPSUnitySocialHelper : MonoSingleton<EPSUnitySocialHelper>
 {
@@ -24,20 +24,23 @@ public sealed class EPSUnitySocialHelper : MonoSingleton<EPSUnitySocialHelper>
 
 	public bool IsUserAuthenticated()
 	{
-		return false;
+		return Social.localUser.authenticated;
 	}
 
 	public void SignIn(Action<bool, bool, string> onSignedIn, InitCallbackStage stage = InitCallbackStage.AfterInitComplete, bool silent = false)
 	{
-		if (onSignedIn != null)
+		Social.localUser.Authenticate(delegate(bool success)
 		{
-			onSignedIn(false, false, null);
-		}
+			if (onSignedIn != null)
+			{
+				onSignedIn(success, false, success ? GetUserID() : null);
+			}
+		});
 	}
 
 	public string GetUserID()
 	{
-		return string.Empty;
+		return Social.localUser.id;
 	}
 
 	public void SetAchievementRemaps(string[] keys)
@@ -47,10 +50,13 @@ public sealed class EPSUnitySocialHelper : MonoSingleton<EPSUnitySocialHelper>
 
 	public void ReportAchievementProgress(string achievementId, double progress, ReportAchievementDelegate onReport)
 	{
-		if (onReport != null)
+		Social.ReportProgress(achievementId, progress, delegate(bool success)
 		{
-			onReport(false);
-		}
+			if (onReport != null)
+			{
+				onReport(success);
+			}
+		});
 	}
 
 	public void ReportAchievementProgress(string achievementId, int newStep, int maxStep, ReportAchievementDelegate onReport)
@@ -60,5 +66,6 @@ public sealed class EPSUnitySocialHelper : MonoSingleton<EPSUnitySocialHelper>
 
 	public void ShowAchievementUI()
 	{
+		Social.ShowAchievementsUI();
 	}
 }

@@ -1,12 +1,18 @@
 // Stand-in for the Facebook SDK for Unity (Facebook.Unity) as the game's files use it: QuestRefreshPopup and InviteUI
 // have `using Facebook.Unity;`, and InviteUI reads the IAppRequestResult that EPSFacebookManager.PostInvite hands
-// back (RequestID, To). EPSFacebookManager itself reports not signed in and calls nothing else of the SDK.
+// back (RequestID, To). The SDK's calls that EPSFacebookManager makes are in FB.cs.
 using System.Collections.Generic;
 
 namespace Facebook.Unity
 {
+    /// <summary>The answer to an SDK call: whether the user cancelled it.</summary>
+    public interface IResult
+    {
+        bool Cancelled { get; }
+    }
+
     /// <summary>The answer to an app request (an invite): its id and the ids of the friends it went to.</summary>
-    public interface IAppRequestResult
+    public interface IAppRequestResult : IResult
     {
         string RequestID { get; }
         IEnumerable<string> To { get; }
