@@ -109,8 +109,20 @@ namespace Player
 
                 case "getProfile":
                 case "purchasePreValidate":
+                    return;
+
+                // the market's natural reset, once a day (after midnight, server time, as BlackMarketManager has it)
                 case "blackMarketLogin":
+                    if (Long(profile["LastNaturalBMReset"]) < new DateTimeOffset(DateTime.UtcNow.Date).ToUnixTimeSeconds())
+                    {
+                        profile["LastNaturalBMReset"] = NowSeconds();
+                        BlackMarket(player, true);
+                    }
+                    return;
+
+                // the debug option: the last natural reset a day back, so that the next login resets the market
                 case "debugBMresetTime":
+                    profile["LastNaturalBMReset"] = NowSeconds() - 24 * 3600;
                     return;
 
                 case "updateTutorialStage":
@@ -308,11 +320,18 @@ namespace Player
 
                 case "getFriends":
                     result.Line("Friends", FriendsLine(player));
-                    // the social limits (the client's SocialSettings), where the settings set them
-                    if (Setting("SocialSettings") != null)
+                    // FriendsManager's SocialSettings: the limits this backend keeps
+                    var social = new JsonObject
                     {
-                        result.Line("SocialSettings", Setting("SocialSettings").DeepClone());
+                        ["coinsPerGift"] = Int(starting["CoinsPerGift"], 10), ["requestTroopTimeoutSec"] = Int(starting["CardRequestSeconds"], 3600),
+                        ["goldPerCard"] = starting["GoldPerDonatedCard"]?.DeepClone(), ["cardsToRequest"] = new JsonArray(starting["CardsPerRequest"]?.DeepClone())
+                    };
+                    // and the others where the settings set them (maxFriends...)
+                    foreach (var limit in Setting("SocialSettings")?.AsObject() ?? new JsonObject())
+                    {
+                        social[limit.Key] = limit.Value?.DeepClone();
                     }
+                    result.Line("SocialSettings", social);
                     return;
 
                 // a player is in the game while their last command is at most five minutes old
@@ -324,7 +343,7 @@ namespace Player
                         ["ProfileIDs"] = new JsonArray(msg.IDs.Select(id => (JsonNode)id).ToArray()),
                         ["Statuses"] = new JsonArray(players.Select(p => (JsonNode)new JsonObject
                         {
-                            ["LastActiveTime"] = Long(p.State["LastActive"]), ["IsInGame"] = NowSeconds() - Long(p.State["LastActive"]) <= 300
+                            ["LastActiveTime"] = Long(p.State["LastActive"]), ["IsInGame"] = InGame(p)
                         }).ToArray())
                     });
                     return;
@@ -422,6 +441,11 @@ namespace Player
             return CardList(player, "trophy").Sum(card => Long(card["Value"]));
         }
 
+        private bool InGame(Account player)
+        {
+            return NowSeconds() - Long(player.State["LastActive"]) <= 300;
+        }
+
         private JsonObject Peek(Account other)
         {
             return new JsonObject
@@ -430,7 +454,7 @@ namespace Player
                 ["Name"] = Uri.UnescapeDataString((string)other.Profile["Name"]),
                 ["Avatar"] = (string)other.Profile["AvatarName"],
                 ["ChipCount"] = Trophies(other),
-                ["CartelName"] = string.Empty,
+                ["CartelName"] = CartelName(other),
                 ["Cards"] = new JsonArray(CardList(other, "creep").Select(card => (JsonNode)(string)card["FID"]).ToArray()),
                 ["Stats"] = other.Profile["Stats"]?.DeepClone()
             };
@@ -493,10 +517,10 @@ namespace Player
                     ["profileID"] = other.Uid,
                     ["name"] = (string)other.Profile["Name"],
                     ["avatar"] = (string)other.Profile["AvatarName"],
-                    ["clanName"] = string.Empty,
+                    ["clanName"] = CartelName(other),
                     ["trophies"] = Trophies(other),
                     ["friendType"] = (string)friend.Value == "friend" ? 0 : 2,
-                    ["online"] = false,
+                    ["online"] = InGame(other),
                     ["lastActive"] = Long(other.Profile["LastLogin"]),
                     ["claimDate"] = sent == 0 ? null : (JsonNode)(sent + 24 * 3600)
                 });
@@ -523,7 +547,9 @@ namespace Player
             JsonNode stats = player.Profile["Stats"];
             stats["GiftsSent"] = Int(stats["GiftsSent"]) + 1;
             Post(friend, MetaMessageTypeRequestedCard, InboxGifts, "commodityGold", Int(starting["CoinsPerGift"], 10).ToString(),
-                (string)player.Profile["AdminID"], Uri.UnescapeDataString((string)player.Profile["Name"]), (string)player.Profile["AvatarName"], string.Empty);
+                (string)player.Profile["AdminID"], Uri.UnescapeDataString((string)player.Profile["Name"]), (string)player.Profile["AvatarName"], CartelName(player));
+            // a friend's gift is taken from its sending on
+            Posts(friend).Last()["ClaimDate"] = NowSeconds();
             Save(friend);
         }
 
@@ -549,7 +575,7 @@ namespace Player
                 ? new JsonArray(ranked.Select((a, i) => (JsonNode)new JsonObject
                 {
                     ["PlayerAdminID"] = (string)a.Profile["AdminID"], ["PlayerEncodedName"] = (string)a.Profile["Name"],
-                    ["PlayerIcon"] = 0, ["PlayerHonor"] = Trophies(a), ["Rank"] = i + 1
+                    ["PlayerIcon"] = AvatarNumber(a), ["PlayerHonor"] = Trophies(a), ["Rank"] = i + 1
                 }).ToArray())
                 : new JsonArray(ranked.Select(a => (JsonNode)new JsonObject
                 {
@@ -557,8 +583,26 @@ namespace Player
                 }).ToArray());
             result.Line(global ? "LBGlobal" : "LBPersonal", new JsonObject
             {
-                ["OurPosition"] = ours, ["TopN"] = entries, ["AroundUs"] = entries.DeepClone(), ["LastUpdated"] = NowSeconds()
+                ["OurPosition"] = ours, ["TopN"] = Board(entries, 0, LeaderboardTop),
+                ["AroundUs"] = Board(entries, ours - 1 - LeaderboardAround, ours + LeaderboardAround), ["LastUpdated"] = NowSeconds()
             });
+        }
+
+        // A board shows its first entries, then those around the player's (or clan's) own rank.
+        private const int LeaderboardTop = 100, LeaderboardAround = 5;
+
+        // The entries of a ranked board from one index up to another (both kept within it).
+        private static JsonArray Board(JsonArray entries, int from, int to)
+        {
+            from = Math.Max(0, from);
+            return new JsonArray(entries.Skip(from).Take(Math.Min(entries.Count, to) - from).Select(e => e.DeepClone()).ToArray());
+        }
+
+        // The leaderboard's icon: the number of the player's avatar ("Avatars/" + PlayerIcon, as LeaderboardsUI loads it).
+        private static short AvatarNumber(Account player)
+        {
+            short number;
+            return short.TryParse(((string)player.Profile["AvatarName"] ?? string.Empty).Replace("Avatars/", string.Empty), out number) ? number : (short)0;
         }
 
         //==================================================================================
@@ -635,8 +679,9 @@ namespace Player
             if (!ready)
             {
                 long seconds = chest["LevelUpTime"] != null ? (long)chest["LevelUpTime"] - now : Int(def["levelUpTime"]);
-                // a gem for each started ten minutes (Tweaks' minutesPerGemConversion)
-                long gems = (seconds + 599) / 600;
+                // a gem for each started period of the Tweaks' minutesPerGemConversion
+                long period = 60L * Int(ReadJson(FindDataFile("Tweaks.JSON"))["minutesPerGemConversion"], 10);
+                long gems = (seconds + period - 1) / period;
                 Take(player, "commodityGem:" + gems);
                 result.Note("skipped for " + gems + " gems");
             }
@@ -756,7 +801,9 @@ namespace Player
         private bool Achieved(Account player, JsonObject template)
         {
             string[] names = Strings(template["Params"]).ToArray();
-            Func<int, string> value = i => (player.Profile["Stats"]?[names[i]] ?? player.Profile[names[i]])?.ToJsonString() ?? names[i];
+            // a statistic not yet counted is 0
+            Func<int, string> value = i => (player.Profile["Stats"]?[names[i]] ?? player.Profile[names[i]])?.ToJsonString()
+                ?? (double.TryParse(names[i], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double number) ? names[i] : "0");
             switch ((string)template["CompareMethod"])
             {
                 case "GreaterThan":
@@ -888,6 +935,37 @@ namespace Player
         }
 
         //==================================================================================
+        // A match's start, from the game server stand-in: the arena joined (data/Arenas, the client's ArenaDefinition
+        // assets) takes its wager from the player's battle chips, and is kept for the match's result
+        //==================================================================================
+        public void MatchStart(string uid, int arena)
+        {
+            lock (gate)
+            {
+                Account player = Load(uid);
+                if (player == null)
+                {
+                    Log("match start for no player " + uid);
+                    return;
+                }
+                long wager = Long(Arena(arena)?["chipWager"]);
+                if (wager > 0)
+                {
+                    Take(player, "commodityBattleChip:" + wager);
+                }
+                player.State["MatchArena"] = arena;
+                Save(player);
+            }
+            Log("match start " + uid + " in arena " + arena);
+        }
+
+        // The arena of that index in data/Arenas, or null.
+        private JsonNode Arena(int index)
+        {
+            return Directory.GetFiles(Path.Combine(dataDir, "Arenas")).Select(ReadJson).FirstOrDefault(a => Int(a["index"]) == index);
+        }
+
+        //==================================================================================
         // A match's result, from the game server stand-in: the rewards of data/Backend.json's MatchRewards, and the
         // statistics and daily quests' progress (games won and played, troops deployed, towers destroyed)
         //==================================================================================
@@ -905,6 +983,14 @@ namespace Player
                 {
                     Give(player, reward, null);
                 }
+                // the arena of the match's start pays its prize for a win and gives the wager back for a draw
+                JsonNode arena = player.State["MatchArena"] == null ? null : Arena(Int(player.State["MatchArena"]));
+                long chips = result == "Win" ? Long(arena?["chipReward"]) : result == "Draw" ? Long(arena?["chipWager"]) : 0;
+                if (chips > 0)
+                {
+                    Give(player, "commodityBattleChip:" + chips, null);
+                }
+                player.State.Remove("MatchArena");
                 Rank(player);
                 Season(player);
                 JsonNode stats = player.Profile["Stats"];
