@@ -322,7 +322,7 @@ public class ProfileManager : MonoSingletonAuto<ProfileManager>
     public string GetActiveHeroName()
     {
         var hero = GetActiveHeroCard();
-        return hero == null ? string.Empty : BaseFriendlyID(hero.FID);
+        return hero == null ? string.Empty : LocalisationManager.Instance.LookupString(MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<HeroCardDefinition>(hero.FID).friendlyName);
     }
 
     private static string BaseFriendlyID(string friendlyID)
