@@ -2,12 +2,14 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
+using WyrmTale;
 using Xunit;
 using Zeus;
 using Zeus.Simulation;
 using Zeus.UI;
 using DeckCardController = global::UI.DeckCardController;
 using DeckSelectionUI = global::UI.Screens.DeckSelectionUI;
+using Faction = Zeus.Messaging.Faction;
 using StartupUI = global::UI.Screens.StartupUI;
 using UIManager = Zeus.UI.UIManager;
 
@@ -130,6 +132,43 @@ namespace Game.Tests
             Assert.True(BootTests.Pump(() => Profile.GetFriendlyCards("achievementGames_1").Any()), "the achievement is validated");
             Assert.Equal(gems + 5, Profile.Gems());
             PopupManager.Instance.CloseAllPopups();
+        }
+
+        /// <summary>
+        /// The new player's deck, as the launcher sends it to the game server, keeps the hand and the next card full
+        /// (the server draws before the played card goes back) while the hero is on the field and holds its card.
+        /// </summary>
+        [Fact]
+        public void ANewPlayersDeckFillsTheHandWhileItsHeroIsOnTheField()
+        {
+            int[] deck = Profile.GetCards("creep").Take(DeckSelectionUI.DeckTroops)
+                .Select(card => MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<GameCardDefinition>(card.FID).id).ToArray();
+            var match = new Match(Design.Load(json =>
+            {
+                JSON game = Design.Entry(json, "games", 0);
+                game["startingCardCurrency"] = 100;
+                game["maxCardCurrency"] = 100;
+            }), deck);
+            match.Start();
+            FactionData player = match.GetGameState().GetFaction(Faction.Player1);
+            int handSize = player.Hand.Count;
+
+            // the hero's card as soon as it is in the hand, then each other card in turn
+            int playedWithTheHeroOut = 0;
+            for (int play = 0; play < 3 * deck.Length && playedWithTheHeroOut < deck.Length; play++)
+            {
+                bool heroOut = player.IsHeroDeployed;
+                CardReference card = player.Hand.FirstOrDefault(c => c.data.DeploysHero) ?? player.Hand[0];
+                match.PlayCard(Faction.Player1, card.Id, new GridVector(150, 240));
+                for (int tick = 0; tick < 3; tick++)
+                {
+                    match.RunSimulation(AZeusGame.RunBehaviour.Sleep);
+                }
+                Assert.Equal(handSize, player.Hand.Count);
+                Assert.NotNull(player.NextCard);
+                playedWithTheHeroOut += heroOut ? 1 : 0;
+            }
+            Assert.Equal(deck.Length, playedWithTheHeroOut);
         }
 
         [Fact]

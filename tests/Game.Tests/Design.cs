@@ -54,17 +54,21 @@ namespace Game.Tests
     }
 
     /// <summary>
-    /// A match as the game server hosts one: both decks set from the design data's cards, game mode 0.
+    /// A match as the game server hosts one: both decks set from the design data's cards (or the given ones), game mode 0.
     /// </summary>
     public class Match : AZeusGame
     {
         public static readonly int[] Deck = { 1, 2, 3, 4, 5, 6 };
 
-        public Match(IDesignDataLite design) : base(design, 0, new ZeusGameFlow(true), new ZeusMatchProperties())
+        public Match(IDesignDataLite design) : this(design, Deck)
+        {
+        }
+
+        public Match(IDesignDataLite design, int[] deck) : base(design, 0, new ZeusGameFlow(true), new ZeusMatchProperties())
         {
             foreach (var faction in new[] { Faction.Player1, Faction.Player2 })
             {
-                SetPlayerDeck(faction, Deck, new int[Deck.Length], 30, 0, 10, 0, 11, 0);
+                SetPlayerDeck(faction, deck, new int[deck.Length], 30, 0, 10, 0, 11, 0);
             }
         }
 
