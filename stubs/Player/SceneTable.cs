@@ -361,6 +361,7 @@ namespace Player
                 views.inputLane = inputLane;
                 SetField(views, "shieldPrefab", Resources.Load<Zeus.Views.ShieldCollectionView>("Gameplay/Shield").gameObject);
                 SetField(views, "bridgeViewPrefab", Resources.Load<Zeus.Views.BridgeView>("Gameplay/Bridges").gameObject);
+                SetField(views, "islandClashFX", Resources.Load<ParticleSystem>("Gameplay/IslandClash").gameObject);
 
                 // The HUD: hand, elixir, timer, towers.
                 var hud = new GameObject("GameplayUI");
