@@ -6,6 +6,7 @@
 //   GET  /data/<file>  a data file of data/ (the name in any case); 404 when there is none
 //   GET  /dlc          the DLC file {Url, Version}
 //   GET  /dlc/<v>/<platform>/manifest.json, /dlc/<v>/<platform>/<bundle>: the asset bundles (data/AssetBundles.json)
+//   GET  /tips/<image> a loading tip's image (data/LoadingTips.JSON, whose images are served under this address)
 //   POST /cmd          {"UID", "Nonce", "Cmd", "Msg": {Strs, Ints, IDs}} ->
 //                      {"Nonce", "ServerTime", "Profile"?, "NewCards"?, "Rewards"?, <other lines>?, "Response"?,
 //                       "Error"?: {"Type": GracefulFail|SocialError|LinkError, "Key", "Text"?}}
@@ -132,6 +133,16 @@ namespace Player
                     return;
                 }
                 string text = File.ReadAllText(file);
+                if (string.Equals(name, "LoadingTips.JSON", StringComparison.OrdinalIgnoreCase))
+                {
+                    // each tip's image is served here, under tips/
+                    JsonArray tips = JsonNode.Parse(text).AsArray();
+                    foreach (JsonNode tip in tips)
+                    {
+                        tip["imageUrl"] = Url + "tips/" + (string)tip["imageUrl"];
+                    }
+                    text = tips.ToJsonString();
+                }
                 Log("GET data " + name + " -> 200 (" + text.Length + " bytes)");
                 Answer(context.Response, 200, "application/json", text);
                 return;
@@ -159,6 +170,22 @@ namespace Player
                 }
                 Log("GET dlc " + rest + " -> 404");
                 Answer(context.Response, 404, "text/plain", "no DLC content " + rest);
+                return;
+            }
+
+            if (request.HttpMethod == "GET" && path.StartsWith("tips/", StringComparison.Ordinal))
+            {
+                // a loading tip's image that data/LoadingTips.JSON names answers its name (the stand-in texture stays blank)
+                string image = Uri.UnescapeDataString(path.Substring("tips/".Length));
+                string tipsFile = FindDataFile("LoadingTips.JSON");
+                if (tipsFile != null && JsonNode.Parse(File.ReadAllText(tipsFile)).AsArray().Any(tip => (string)tip["imageUrl"] == image))
+                {
+                    Log("GET tips " + image + " -> 200");
+                    Answer(context.Response, 200, "application/octet-stream", image);
+                    return;
+                }
+                Log("GET tips " + image + " -> 404");
+                Answer(context.Response, 404, "text/plain", "no tip image " + image);
                 return;
             }
 
