@@ -364,6 +364,8 @@ public class BlackMarketItem : MonoBehaviour {
 	}
 
 	private void OnGatchaDataReceived() {
+		// The top bar shows what the chest gave.
+		MonoSingleton<GlobalMenuController>.Instance.UpdateBackendControlledData();
 		string[] rewardCards = MonoSingletonAuto<ProfileManager>.Instance.VeryRawRewards != null ?
 			MonoSingletonAuto<ProfileManager>.Instance.VeryRawRewards.FriendlyIDs : null;
 		if (rewardCards == null) {

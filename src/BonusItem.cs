@@ -136,6 +136,8 @@ public class BonusItem : MonoBehaviour
 
     private void OnGatchaDataReceived()
     {
+        // The top bar shows what the chest gave.
+        MonoSingleton<GlobalMenuController>.Instance.UpdateBackendControlledData();
         var rawCardIds = MonoSingletonAuto<ProfileManager>.Instance.VeryRawRewards != null ? MonoSingletonAuto<ProfileManager>.Instance.VeryRawRewards.FriendlyIDs : null;
 
         if ((rawCardIds == null))

@@ -189,6 +189,8 @@ public class CreateClanPopup : AbstractPopupController
 
             if (!error)
             {
+                // The top bar shows the gems the clan took.
+                MonoSingleton<GlobalMenuController>.Instance.UpdateBackendControlledData();
                 ShowClanCreationCeremony(data.Icon, data.Name);
             }
         });
