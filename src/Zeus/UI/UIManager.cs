@@ -118,11 +118,12 @@ namespace Zeus.UI
 
 		private IEnumerator ReturnFromGameRoutine()
 		{
+			// The screen left for the battle goes once the frontend is back: a step waiting for the home screen waits for the new one.
+			currentScreen = string.Empty;
 			while (SceneManager.GetSceneByName("Gameplay").isLoaded || SceneManager.GetSceneByName("GameLauncher").isLoaded)
 			{
 				yield return null;
 			}
-			currentScreen = string.Empty;
 			history.Clear();
 			yield return EnterFrontend();
 		}
