@@ -359,7 +359,7 @@ public class GameLaunchFlowController : MonoBehaviour
 
 	/// <summary>
 	/// The tutorial's deck, from the design data: its hero card, the hero's two tower cards, and the troop and
-	/// spell cards (the hero's own troop comes with the hero), at level 0.
+	/// spell cards (a hero's own troop comes with its hero), at level 0.
 	/// </summary>
 	private PlayerDeck GetTutorialDeck()
 	{
@@ -376,9 +376,8 @@ public class GameLaunchFlowController : MonoBehaviour
 		deck.FrontTowerId = frontTower == null ? 0 : frontTower.Id;
 		deck.BackTowerId = backTower == null ? 0 : backTower.Id;
 
-		int heroTroopCard = hero == null ? -1 : hero.SpawnHeroCardId;
 		deck.Cards = design.AllCards
-			.Where(card => (card.CardType == CardData.Type.Troop || card.CardType == CardData.Type.TargetedSpell) && card.Id != heroTroopCard)
+			.Where(card => (card.CardType == CardData.Type.Troop || card.CardType == CardData.Type.TargetedSpell) && !card.DeploysHero)
 			.Select(card => new CardReference { Id = card.Id, Level = 0, Qty = 1, data = card })
 			.ToArray();
 

@@ -376,8 +376,8 @@ namespace Player
                 gameOver.SetActive(false);
                 gameplayUI.gameOverUi = gameOver.AddComponent<GameOverUIController>();
                 // The hero's card art and its power's ready effect, by hero id (the design data's heroes).
-                gameplayUI.HeroCards = new[] { "HeroCards/Hero-0" };
-                SetField(gameplayUI, "HeroPowerReadyPrefabs", new[] { Resources.Load<ParticleSystem>("Gameplay/HeroPowerReady").gameObject });
+                gameplayUI.HeroCards = new[] { "HeroCards/Hero-0", "HeroCards/Hero-1" };
+                SetField(gameplayUI, "HeroPowerReadyPrefabs", new[] { Resources.Load<ParticleSystem>("Gameplay/HeroPowerReady").gameObject, Resources.Load<ParticleSystem>("Gameplay/HeroPowerReady").gameObject });
                 SetField(gameplayUI, "SpellCastUIPrefab", Resources.Load<SpellUI>("Gameplay/SpellCastUI").gameObject);
 
                 // The two heroes of the versus screen, that the game over screen shows again.

@@ -57,19 +57,30 @@ namespace Game.Tests
                 && !SceneManager.GetSceneByName("Gameplay").isLoaded && !SceneManager.GetSceneByName("GameLauncher").isLoaded, 30);
         }
 
-        /// <summary>On the deck screen the second tower is dragged onto the first; gives the tower card now first.</summary>
-        private string SwapTheTowers()
+        /// <summary>
+        /// On the deck screen the second tower is dragged onto the first, and the library's hero onto the deck's; gives
+        /// the tower card now first and the hero card now in the deck.
+        /// </summary>
+        private (string tower, string hero) SwapTheTowersAndTheHero()
         {
             ui.OpenFromNavbar("DeckSelectionUI");
             Assert.True(FrontendTests.ShownAlone(ui, "DeckSelectionUI"), "the deck screen is shown");
             DeckCardController[] towers = Object.FindObjectOfType<DeckSelectionUI>().deckTowerContent.GetComponentsInChildren<DeckCardController>();
-            var drag = new PointerEventData(EventSystem.current) { pointerDrag = towers[1].gameObject };
-            towers[1].OnBeginDrag(drag);
-            towers[0].OnDrop(drag);
-            towers[1].OnEndDrag(drag);
+            Drag(towers[1], towers[0]);
+            DeckCardController[] heroes = Object.FindObjectsOfType<DeckCardController>().Where(card => card.cardReference != null && card.cardReference.CardType == "hero").ToArray();
+            DeckCardController hero = heroes.First(card => card.cardReference.FID != Profile.GetActiveHeroCard().FID);
+            Drag(hero, heroes.Single(card => card.cardReference.FID == Profile.GetActiveHeroCard().FID));
             ui.OpenFromNavbar(UIManager.HomeScreenName);
             Assert.True(FrontendTests.ShownAlone(ui, UIManager.HomeScreenName), "home again");
-            return towers[1].cardReference.FID;
+            return (towers[1].cardReference.FID, hero.cardReference.FID);
+        }
+
+        private static void Drag(DeckCardController card, DeckCardController onto)
+        {
+            var drag = new PointerEventData(EventSystem.current) { pointerDrag = card.gameObject };
+            card.OnBeginDrag(drag);
+            onto.OnDrop(drag);
+            card.OnEndDrag(drag);
         }
 
         [Fact]
@@ -77,8 +88,10 @@ namespace Game.Tests
         {
             long chips = Profile.Commodity("commodityBattleChip");
             long trophies = Profile.Trophies();
-            string frontTower = SwapTheTowers();
+            string heroBefore = Profile.GetActiveHeroCard().FID;
+            (string frontTower, string hero) = SwapTheTowersAndTheHero();
             Assert.Equal(frontTower, Profile.GetCards("tower")[0].FID);
+            Assert.Equal(hero, Profile.GetActiveHeroCard().FID);
             // the day's quests afresh (the quest panel's debug option)
             Assert.True(QuestManager.Instance.refreshQuests(), "the quests are asked for");
             Assert.True(BootTests.Pump(() => QuestManager.Instance.findQuest("questDeployTroops") != null && QuestManager.Instance.findQuest("questDeployTroops").Progress == 0),
@@ -87,7 +100,12 @@ namespace Game.Tests
             Assert.True(Started(), "the match started");
 
             ClientState state = Game.State;
-            // The deck the player left: the swapped tower stands on the front plot.
+            // The deck the player left: the swapped hero (a hero of its own in the design data) is the one the server
+            // plays, and the swapped tower stands on the front plot.
+            System.Func<string, int> heroOf = fid => Data.DataStore.Instance.GameData.GetDatabaseEntry<CardData>(
+                MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<GameCardDefinition>(fid).id).CardId;
+            Assert.Equal(heroOf(hero), state.MyHero);
+            Assert.NotEqual(heroOf(heroBefore), state.MyHero);
             int frontTowerCard = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<GameCardDefinition>(frontTower).id;
             Assert.Equal(new[] { Data.DataStore.Instance.GameData.GetDatabaseEntry<CardData>(frontTowerCard).Name },
                 state.Towers.Where(tower => tower.Faction == state.PlayersFaction
