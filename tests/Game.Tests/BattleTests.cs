@@ -4,12 +4,14 @@ using System.Text.Json.Nodes;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
+using WyrmTale;
 using Xunit;
 using Zeus;
 using Zeus.Simulation;
 using Zeus.UI;
 using DeckCardController = global::UI.DeckCardController;
 using DeckSelectionUI = global::UI.Screens.DeckSelectionUI;
+using Faction = Zeus.Messaging.Faction;
 using StartupUI = global::UI.Screens.StartupUI;
 using UIManager = Zeus.UI.UIManager;
 
@@ -69,19 +71,30 @@ namespace Game.Tests
             return chips;
         }
 
-        /// <summary>On the deck screen the second tower is dragged onto the first; gives the tower card now first.</summary>
-        private string SwapTheTowers()
+        /// <summary>
+        /// On the deck screen the second tower is dragged onto the first, and the library's hero onto the deck's; gives
+        /// the tower card now first and the hero card now in the deck.
+        /// </summary>
+        private (string tower, string hero) SwapTheTowersAndTheHero()
         {
             ui.OpenFromNavbar("DeckSelectionUI");
             Assert.True(FrontendTests.ShownAlone(ui, "DeckSelectionUI"), "the deck screen is shown");
             DeckCardController[] towers = Object.FindObjectOfType<DeckSelectionUI>().deckTowerContent.GetComponentsInChildren<DeckCardController>();
-            var drag = new PointerEventData(EventSystem.current) { pointerDrag = towers[1].gameObject };
-            towers[1].OnBeginDrag(drag);
-            towers[0].OnDrop(drag);
-            towers[1].OnEndDrag(drag);
+            Drag(towers[1], towers[0]);
+            DeckCardController[] heroes = Object.FindObjectsOfType<DeckCardController>().Where(card => card.cardReference != null && card.cardReference.CardType == "hero").ToArray();
+            DeckCardController hero = heroes.First(card => card.cardReference.FID != Profile.GetActiveHeroCard().FID);
+            Drag(hero, heroes.Single(card => card.cardReference.FID == Profile.GetActiveHeroCard().FID));
             ui.OpenFromNavbar(UIManager.HomeScreenName);
             Assert.True(FrontendTests.ShownAlone(ui, UIManager.HomeScreenName), "home again");
-            return towers[1].cardReference.FID;
+            return (towers[1].cardReference.FID, hero.cardReference.FID);
+        }
+
+        private static void Drag(DeckCardController card, DeckCardController onto)
+        {
+            var drag = new PointerEventData(EventSystem.current) { pointerDrag = card.gameObject };
+            card.OnBeginDrag(drag);
+            onto.OnDrop(drag);
+            card.OnEndDrag(drag);
         }
 
         [Fact]
@@ -90,8 +103,10 @@ namespace Game.Tests
             ArenaDefinition arena = ArenaController.Instance.GetArenaById(1);
             long chips = HoldChips(System.Math.Max(Profile.Commodity("commodityBattleChip"), arena.chipWager));
             long trophies = Profile.Trophies();
-            string frontTower = SwapTheTowers();
+            string heroBefore = Profile.GetActiveHeroCard().FID;
+            (string frontTower, string hero) = SwapTheTowersAndTheHero();
             Assert.Equal(frontTower, Profile.GetCards("tower")[0].FID);
+            Assert.Equal(hero, Profile.GetActiveHeroCard().FID);
             // the day's quests afresh (the quest panel's debug option)
             Assert.True(QuestManager.Instance.refreshQuests(), "the quests are asked for");
             Assert.True(BootTests.Pump(() => QuestManager.Instance.findQuest("questDeployTroops") != null && QuestManager.Instance.findQuest("questDeployTroops").Progress == 0),
@@ -100,7 +115,12 @@ namespace Game.Tests
             Assert.True(Started(), "the match started");
 
             ClientState state = Game.State;
-            // The deck the player left: the swapped tower stands on the front plot.
+            // The deck the player left: the swapped hero (a hero of its own in the design data) is the one the server
+            // plays, and the swapped tower stands on the front plot.
+            System.Func<string, int> heroOf = fid => Data.DataStore.Instance.GameData.GetDatabaseEntry<CardData>(
+                MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<GameCardDefinition>(fid).id).CardId;
+            Assert.Equal(heroOf(hero), state.MyHero);
+            Assert.NotEqual(heroOf(heroBefore), state.MyHero);
             int frontTowerCard = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<GameCardDefinition>(frontTower).id;
             Assert.Equal(new[] { Data.DataStore.Instance.GameData.GetDatabaseEntry<CardData>(frontTowerCard).Name },
                 state.Towers.Where(tower => tower.Faction == state.PlayersFaction
@@ -147,6 +167,43 @@ namespace Game.Tests
             Assert.True(BootTests.Pump(() => Profile.GetFriendlyCards("achievementGames_1").Any()), "the achievement is validated");
             Assert.Equal(gems + 5, Profile.Gems());
             PopupManager.Instance.CloseAllPopups();
+        }
+
+        /// <summary>
+        /// The new player's deck, as the launcher sends it to the game server, keeps the hand and the next card full
+        /// (the server draws before the played card goes back) while the hero is on the field and holds its card.
+        /// </summary>
+        [Fact]
+        public void ANewPlayersDeckFillsTheHandWhileItsHeroIsOnTheField()
+        {
+            int[] deck = Profile.GetCards("creep").Take(DeckSelectionUI.DeckTroops)
+                .Select(card => MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<GameCardDefinition>(card.FID).id).ToArray();
+            var match = new Match(Design.Load(json =>
+            {
+                JSON game = Design.Entry(json, "games", 0);
+                game["startingCardCurrency"] = 100;
+                game["maxCardCurrency"] = 100;
+            }), deck);
+            match.Start();
+            FactionData player = match.GetGameState().GetFaction(Faction.Player1);
+            int handSize = player.Hand.Count;
+
+            // the hero's card as soon as it is in the hand, then each other card in turn
+            int playedWithTheHeroOut = 0;
+            for (int play = 0; play < 3 * deck.Length && playedWithTheHeroOut < deck.Length; play++)
+            {
+                bool heroOut = player.IsHeroDeployed;
+                CardReference card = player.Hand.FirstOrDefault(c => c.data.DeploysHero) ?? player.Hand[0];
+                match.PlayCard(Faction.Player1, card.Id, new GridVector(150, 240));
+                for (int tick = 0; tick < 3; tick++)
+                {
+                    match.RunSimulation(AZeusGame.RunBehaviour.Sleep);
+                }
+                Assert.Equal(handSize, player.Hand.Count);
+                Assert.NotNull(player.NextCard);
+                playedWithTheHeroOut += heroOut ? 1 : 0;
+            }
+            Assert.Equal(deck.Length, playedWithTheHeroOut);
         }
 
         [Fact]
