@@ -102,9 +102,9 @@ namespace Game.Tests
             Assert.True(BootTests.Pump(() => Profile.GetCartelMembers(true).Count == 2), "both are members");
             PopupManager.Instance.CloseAllPopups();
 
-            // The member asks for a common card that the donor has a copy of; the donation moves a copy from the donor to
-            // the asker, and pays the donor (5 gold a common card).
-            string card = Profile.Cards("creep").First(c => c.VS >= 1
+            // The member asks for a common card that the donor has a copy of (one with a next level, as the request popup
+            // lists); the donation moves a copy from the donor to the asker, and pays the donor (5 gold a common card).
+            string card = Profile.Cards("creep").First(c => c.VS >= 1 && new FrontendCardReference(c).NextLevelCost != 0
                 && MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<GameCardDefinition>(c.FID).rarity == "common").FID.Split('_')[0];
             long asked = Copies(other.Other("getProfile")["Profile"]["Cards"], card);
             long held = Profile.Cards("creep").Where(c => c.FID.StartsWith(card + "_")).Sum(c => (long)c.VS);
