@@ -24,7 +24,6 @@ public class GameLaunchFlowController : MonoBehaviour
 
 	public const string LauncherSceneName = "GameLauncher";
 	public const string GameplaySceneName = "Gameplay";
-	public const string FrontendSceneName = "Frontend";
 
 	/// <summary>Who the player meets, as the matchmaker (or the tutorial) names them.</summary>
 	[Serializable]

@@ -7,14 +7,6 @@ public sealed class LightProbeHelper : MonoBehaviour
 {
 	private static LightProbeHelper assigned;
 
-	/// <summary>
-	/// The helper whose light probes are in use, or null.
-	/// </summary>
-	public static LightProbeHelper Assigned
-	{
-		get { return assigned; }
-	}
-
 	public void Assign()
 	{
 		assigned = this;

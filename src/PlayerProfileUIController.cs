@@ -28,11 +28,6 @@ public class PlayerProfileUIController : AbstractPopupController
 	private bool isMe;
 	private MetaProfilePeek profilePeek;
 
-	public bool IsMe
-	{
-		get { return isMe; }
-	}
-
 	/// <summary>The profile shown, or null for the player's own profile read from ProfileManager.</summary>
 	public MetaProfilePeek ProfilePeek
 	{

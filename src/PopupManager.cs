@@ -24,11 +24,6 @@ public class PopupManager : MonoSingletonAuto<PopupManager>
 	/// <summary>The popup shown on top (null when none is open).</summary>
 	public AbstractPopupController CurrentPopup { get; private set; }
 
-	public int QueuedPopups
-	{
-		get { return queue.Count; }
-	}
-
 	public static void LaunchPopup(AbstractPopupController popup, bool addToQueueIfPopupOpen = true, bool popupEntranceWouldShield = true)
 	{
 		if (popup == null)

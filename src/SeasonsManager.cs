@@ -170,12 +170,6 @@ public class SeasonsManager
         needToShowCeremony = false;
     }
 
-    /// <summary>Whether the ceremony waits to be shown.</summary>
-    public bool UnlockCeremonyQueued
-    {
-        get { return needToShowCeremony; }
-    }
-
     /// <summary>Launches the events unlock tutorial if it waits; true when it did (the screen shows nothing else then).</summary>
     public bool InvokeUnlockCeremony()
     {

@@ -122,22 +122,6 @@ namespace ZALVATIA
 			return null;
 		}
 
-		public void RemoveGraphNode(GraphNode node)
-		{
-			if (node == null || !nodes.Remove(node))
-			{
-				return;
-			}
-			for (int i = 0; i < node.InputConnectors.Count; i++)
-			{
-				for (int j = 0; j < nodes.Count; j++)
-				{
-					nodes[j].RemoveOutputConnectionsToInput(node.InputConnectors[i]);
-				}
-			}
-			node.Dispose();
-		}
-
 		/// <summary>
 		/// Initialises every node, works out the dependencies of the nodes that track them and sets up an
 		/// execution path for every entry node.

@@ -28,19 +28,6 @@ namespace ZALVATIA
 			actions.Add(action);
 		}
 
-		public static bool HasSubscribers(Type type, string propertyName)
-		{
-			for (Type t = type; t != null; t = t.BaseType)
-			{
-				Dictionary<string, List<Action<object>>> properties;
-				if (subscribers.TryGetValue(t, out properties) && properties.ContainsKey(propertyName))
-				{
-					return true;
-				}
-			}
-			return false;
-		}
-
 		public static void Notify(object source, string propertyName)
 		{
 			if (source == null || propertyName == null)

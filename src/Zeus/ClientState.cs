@@ -341,10 +341,6 @@ namespace Zeus {
 			return null;
 		}
 
-		public SimObstacleLite GetMyCastle() {
-			return GetCastle(PlayersFaction);
-		}
-
 		public SimObstacleLite GetEnemyCastle() {
 			return GetCastle(PlayersFaction.Enemy());
 		}

@@ -26,21 +26,6 @@ namespace com.adjust.sdk
         public static string DeviceToken { get; private set; }
         public static string Referrer { get; private set; }
 
-        public static List<AdjustEvent> TrackedEvents
-        {
-            get { lock (Gate) { return new List<AdjustEvent>(trackedEvents); } }
-        }
-
-        public static Dictionary<string, string> SessionPartnerParameters
-        {
-            get { lock (Gate) { return new Dictionary<string, string>(sessionPartnerParameters); } }
-        }
-
-        public static Dictionary<string, string> SessionCallbackParameters
-        {
-            get { lock (Gate) { return new Dictionary<string, string>(sessionCallbackParameters); } }
-        }
-
         /// <summary>Forgets all that was kept (for tests).</summary>
         public static void ResetKept()
         {

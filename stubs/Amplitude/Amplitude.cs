@@ -38,12 +38,6 @@ public class Amplitude
         get { return instance ?? (instance = new Amplitude()); }
     }
 
-    /// <summary>Drops the instance and all it kept (for tests).</summary>
-    public static void ResetInstance()
-    {
-        instance = null;
-    }
-
     public string ApiKey { get; private set; }
     public string UserId { get; private set; }
     public string DeviceId { get; private set; }
@@ -54,11 +48,6 @@ public class Amplitude
     public List<LoggedEvent> Events
     {
         get { lock (gate) { return new List<LoggedEvent>(events); } }
-    }
-
-    public List<LoggedRevenue> Revenues
-    {
-        get { lock (gate) { return new List<LoggedRevenue>(revenues); } }
     }
 
     public Dictionary<string, object> UserProperties

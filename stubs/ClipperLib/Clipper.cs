@@ -44,16 +44,6 @@ namespace ClipperLibUnity
             return true;
         }
 
-        public bool AddPaths(List<List<IntPoint>> paths, PolyType polyType, bool closed)
-        {
-            bool added = false;
-            foreach (List<IntPoint> path in paths)
-            {
-                added |= AddPath(path, polyType, closed);
-            }
-            return added;
-        }
-
         public bool Execute(ClipType clipType, List<List<IntPoint>> solution, PolyFillType subjFillType, PolyFillType clipFillType)
         {
             solution.Clear();

@@ -15,16 +15,10 @@ namespace DG.Tweening
     public class DOTween
     {
         public static bool useSafeMode = true;
-        public static bool showUnityEditorReport;
         public static float timeScale = 1f;
-        public static bool useSmoothDeltaTime;
         public static LogBehaviour logBehaviour;
-        public static bool defaultAutoPlay = true;
         public static bool defaultAutoKill = true;
-        public static LoopType defaultLoopType = LoopType.Restart;
-        public static bool defaultRecyclable;
         public static Ease defaultEaseType = Ease.OutQuad;
-        public static UpdateType defaultUpdateType = UpdateType.Normal;
 
         // Made at its end: the setter gets the end value now; From() puts the start value back.
         internal static TweenerCore<T, T, TOptions> Make<T, TOptions>(DOGetter<T> getter, DOSetter<T> setter, T endValue, float duration) where TOptions : struct
@@ -73,27 +67,18 @@ namespace DG.Tweening
         public static Sequence Sequence() { return new Sequence(); }
 
         public static DOTween Init(bool? recycleAllByDefault = null, bool? useSafeMode = null, LogBehaviour? logBehaviour = null) { return new DOTween(); }
-        public static void SetTweensCapacity(int tweenersCapacity, int sequencesCapacity) { }
         public static int Clear(bool destroy = false) { return 0; }
-        public static void ClearCachedTweens() { }
         public static int Validate() { return 0; }
 
         // Every tween is finished when made, so the global controls find none running.
         public static int Complete(object targetOrId, bool withCallbacks = false) { return 0; }
-        public static int CompleteAll(bool withCallbacks = false) { return 0; }
         public static int Kill(object targetOrId, bool complete = false) { return 0; }
         public static int KillAll(bool complete = false) { return 0; }
         public static int Pause(object targetOrId) { return 0; }
-        public static int PauseAll() { return 0; }
         public static int Play(object targetOrId) { return 0; }
-        public static int PlayAll() { return 0; }
         public static int Restart(object targetOrId, bool includeDelay = true, float changeDelayTo = -1) { return 0; }
-        public static int RestartAll(bool includeDelay = true) { return 0; }
         public static int Rewind(object targetOrId, bool includeDelay = true) { return 0; }
-        public static int RewindAll(bool includeDelay = true) { return 0; }
         public static int TogglePause(object targetOrId) { return 0; }
-        public static bool IsTweening(object targetOrId, bool alsoCheckIfIsPlaying = false) { return false; }
-        public static int TotalPlayingTweens() { return 0; }
     }
 
     public static class ShortcutExtensions
@@ -103,27 +88,14 @@ namespace DG.Tweening
         // ---- Transform ----
         public static TweenerCore<Vector3, Vector3, VectorOptions> DOMove(this Transform target, Vector3 endValue, float duration, bool snapping = false) { return On(DOTween.To(() => target.position, x => target.position = x, endValue, duration), target); }
         public static TweenerCore<Vector3, Vector3, VectorOptions> DOMoveX(this Transform target, float endValue, float duration, bool snapping = false) { return On(DOTween.To(() => target.position, x => target.position = x, new Vector3(endValue, target.position.y, target.position.z), duration), target); }
-        public static TweenerCore<Vector3, Vector3, VectorOptions> DOMoveY(this Transform target, float endValue, float duration, bool snapping = false) { return On(DOTween.To(() => target.position, x => target.position = x, new Vector3(target.position.x, endValue, target.position.z), duration), target); }
-        public static TweenerCore<Vector3, Vector3, VectorOptions> DOMoveZ(this Transform target, float endValue, float duration, bool snapping = false) { return On(DOTween.To(() => target.position, x => target.position = x, new Vector3(target.position.x, target.position.y, endValue), duration), target); }
-        public static TweenerCore<Vector3, Vector3, VectorOptions> DOLocalMove(this Transform target, Vector3 endValue, float duration, bool snapping = false) { return On(DOTween.To(() => target.localPosition, x => target.localPosition = x, endValue, duration), target); }
-        public static TweenerCore<Vector3, Vector3, VectorOptions> DOLocalMoveX(this Transform target, float endValue, float duration, bool snapping = false) { return On(DOTween.To(() => target.localPosition, x => target.localPosition = x, new Vector3(endValue, target.localPosition.y, target.localPosition.z), duration), target); }
-        public static TweenerCore<Vector3, Vector3, VectorOptions> DOLocalMoveY(this Transform target, float endValue, float duration, bool snapping = false) { return On(DOTween.To(() => target.localPosition, x => target.localPosition = x, new Vector3(target.localPosition.x, endValue, target.localPosition.z), duration), target); }
         public static TweenerCore<Vector3, Vector3, VectorOptions> DORotate(this Transform target, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast) { return On(DOTween.To(() => target.eulerAngles, x => target.rotation = Quaternion.Euler(x), endValue, duration), target); }
-        public static TweenerCore<Vector3, Vector3, VectorOptions> DOLocalRotate(this Transform target, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast) { return On(DOTween.To(() => target.localEulerAngles, x => target.localRotation = Quaternion.Euler(x), endValue, duration), target); }
         public static TweenerCore<Vector3, Vector3, VectorOptions> DOScale(this Transform target, Vector3 endValue, float duration) { return On(DOTween.To(() => target.localScale, x => target.localScale = x, endValue, duration), target); }
         public static TweenerCore<Vector3, Vector3, VectorOptions> DOScale(this Transform target, float endValue, float duration) { return DOScale(target, new Vector3(endValue, endValue, endValue), duration); }
         public static TweenerCore<Vector3, Vector3, VectorOptions> DOPunchScale(this Transform target, Vector3 punch, float duration, int vibrato = 10, float elasticity = 1f) { return On(DOTween.Punch(() => target.localScale, x => target.localScale = x, punch, duration, vibrato, elasticity), target); }
-        public static TweenerCore<Vector3, Vector3, VectorOptions> DOPunchPosition(this Transform target, Vector3 punch, float duration, int vibrato = 10, float elasticity = 1f, bool snapping = false) { return On(DOTween.Punch(() => target.localPosition, x => target.localPosition = x, punch, duration, vibrato, elasticity), target); }
-        public static TweenerCore<Vector3, Vector3, VectorOptions> DOShakePosition(this Transform target, float duration, float strength = 1f, int vibrato = 10, float randomness = 90f, bool snapping = false, bool fadeOut = true) { return On(DOTween.Shake(() => target.localPosition, x => target.localPosition = x, duration, strength, vibrato, randomness), target); }
-        public static TweenerCore<Vector3, Vector3, VectorOptions> DOShakeScale(this Transform target, float duration, float strength = 1f, int vibrato = 10, float randomness = 90f, bool fadeOut = true) { return On(DOTween.Shake(() => target.localScale, x => target.localScale = x, duration, strength, vibrato, randomness), target); }
 
         // ---- controls by target ----
         public static int DOComplete(this Component target, bool withCallbacks = false) { return DOTween.Complete(target, withCallbacks); }
         public static int DOKill(this Component target, bool complete = false) { return DOTween.Kill(target, complete); }
-        public static int DOPause(this Component target) { return DOTween.Pause(target); }
-        public static int DOPlay(this Component target) { return DOTween.Play(target); }
-        public static int DORestart(this Component target, bool includeDelay = true) { return DOTween.Restart(target, includeDelay); }
-        public static int DORewind(this Component target, bool includeDelay = true) { return DOTween.Rewind(target, includeDelay); }
         public static int DOComplete(this Material target, bool withCallbacks = false) { return DOTween.Complete(target, withCallbacks); }
         public static int DOKill(this Material target, bool complete = false) { return DOTween.Kill(target, complete); }
 
@@ -131,7 +103,6 @@ namespace DG.Tweening
         public static TweenerCore<Color, Color, ColorOptions> DOColor(this Material target, Color endValue, float duration) { return On(DOTween.To(() => target.color, x => target.color = x, endValue, duration), target); }
         public static TweenerCore<Color, Color, ColorOptions> DOColor(this Material target, Color endValue, string property, float duration) { return On(DOTween.To(() => target.GetColor(property), x => target.SetColor(property, x), endValue, duration), target); }
         public static TweenerCore<Color, Color, ColorOptions> DOFade(this Material target, float endValue, float duration) { return On(DOTween.ToAlpha(() => target.color, x => target.color = x, endValue, duration), target); }
-        public static TweenerCore<float, float, FloatOptions> DOFloat(this Material target, float endValue, string property, float duration) { return On(DOTween.To(() => target.GetFloat(property), x => target.SetFloat(property, x), endValue, duration), target); }
         public static TweenerCore<Color, Color, ColorOptions> DOColor(this SpriteRenderer target, Color endValue, float duration) { return On(DOTween.To(() => target.color, x => target.color = x, endValue, duration), target); }
         public static TweenerCore<Color, Color, ColorOptions> DOFade(this SpriteRenderer target, float endValue, float duration) { return On(DOTween.ToAlpha(() => target.color, x => target.color = x, endValue, duration), target); }
 
@@ -140,16 +111,8 @@ namespace DG.Tweening
         public static TweenerCore<Color, Color, ColorOptions> DOColor(this Graphic target, Color endValue, float duration) { return On(DOTween.To(() => target.color, x => target.color = x, endValue, duration), target); }
         public static TweenerCore<Color, Color, ColorOptions> DOFade(this Graphic target, float endValue, float duration) { return On(DOTween.ToAlpha(() => target.color, x => target.color = x, endValue, duration), target); }
         public static TweenerCore<float, float, FloatOptions> DOFillAmount(this Image target, float endValue, float duration) { return On(DOTween.To(() => target.fillAmount, x => target.fillAmount = x, endValue, duration), target); }
-        public static TweenerCore<float, float, FloatOptions> DOValue(this Slider target, float endValue, float duration, bool snapping = false) { return On(DOTween.To(() => target.value, x => target.value = x, endValue, duration), target); }
-        public static TweenerCore<string, string, StringOptions> DOText(this Text target, string endValue, float duration, bool richTextEnabled = true, ScrambleMode scrambleMode = ScrambleMode.None, string scrambleChars = null) { return On(DOTween.To(() => target.text, x => target.text = x, endValue, duration), target); }
         public static TweenerCore<Vector2, Vector2, VectorOptions> DOAnchorPos(this RectTransform target, Vector2 endValue, float duration, bool snapping = false) { return On(DOTween.To(() => target.anchoredPosition, x => target.anchoredPosition = x, endValue, duration), target); }
-        public static TweenerCore<Vector2, Vector2, VectorOptions> DOAnchorPosX(this RectTransform target, float endValue, float duration, bool snapping = false) { return On(DOTween.To(() => target.anchoredPosition, x => target.anchoredPosition = x, new Vector2(endValue, target.anchoredPosition.y), duration), target); }
-        public static TweenerCore<Vector2, Vector2, VectorOptions> DOAnchorPosY(this RectTransform target, float endValue, float duration, bool snapping = false) { return On(DOTween.To(() => target.anchoredPosition, x => target.anchoredPosition = x, new Vector2(target.anchoredPosition.x, endValue), duration), target); }
         public static TweenerCore<Vector2, Vector2, VectorOptions> DOSizeDelta(this RectTransform target, Vector2 endValue, float duration, bool snapping = false) { return On(DOTween.To(() => target.sizeDelta, x => target.sizeDelta = x, endValue, duration), target); }
-        public static TweenerCore<Vector2, Vector2, VectorOptions> DONormalizedPos(this ScrollRect target, Vector2 endValue, float duration, bool snapping = false) { return On(DOTween.To(() => target.normalizedPosition, x => target.normalizedPosition = x, endValue, duration), target); }
-        public static TweenerCore<float, float, FloatOptions> DOVerticalNormalizedPos(this ScrollRect target, float endValue, float duration, bool snapping = false) { return On(DOTween.To(() => target.verticalNormalizedPosition, x => target.verticalNormalizedPosition = x, endValue, duration), target); }
-        public static TweenerCore<float, float, FloatOptions> DOHorizontalNormalizedPos(this ScrollRect target, float endValue, float duration, bool snapping = false) { return On(DOTween.To(() => target.horizontalNormalizedPosition, x => target.horizontalNormalizedPosition = x, endValue, duration), target); }
     }
 
-    public enum ScrambleMode { None = 0, All = 1, Uppercase = 2, Lowercase = 3, Numerals = 4, Custom = 5 }
 }

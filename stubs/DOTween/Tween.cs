@@ -36,8 +36,6 @@ namespace DG.Tweening
         internal Action applyStart;
 
         public object id;
-        public string stringId;
-        public int intId = -999;
         public object target;
         public float timeScale = 1f;
         public bool isBackwards;
@@ -97,16 +95,10 @@ namespace DG.Tweening
         {
             public T2 startValue;
             public T2 endValue;
-            public T2 changeValue;
-            public TPlugOptions plugOptions;
             public DOGetter<T1> getter;
             public DOSetter<T1> setter;
 
             internal TweenerCore() { }
-
-            public TweenerCore<T1, T2, TPlugOptions> ChangeEndValue(T2 newEndValue, bool snapStartValue = false) { endValue = newEndValue; return this; }
-            public TweenerCore<T1, T2, TPlugOptions> ChangeStartValue(T2 newStartValue, float newDuration = -1) { startValue = newStartValue; return this; }
-            public TweenerCore<T1, T2, TPlugOptions> ChangeValues(T2 newStartValue, T2 newEndValue, float newDuration = -1) { startValue = newStartValue; endValue = newEndValue; return this; }
         }
     }
 
@@ -117,10 +109,8 @@ namespace DG.Tweening
         public struct NoOptions : IPlugOptions { public void Reset() { } }
         public struct VectorOptions : IPlugOptions { public AxisConstraint axisConstraint; public bool snapping; public void Reset() { axisConstraint = AxisConstraint.None; snapping = false; } }
         public struct ColorOptions : IPlugOptions { public bool alphaOnly; public void Reset() { alphaOnly = false; } }
-        public struct QuaternionOptions : IPlugOptions { public RotateMode rotateMode; public AxisConstraint axisConstraint; public UnityEngine.Vector3 up; public void Reset() { rotateMode = RotateMode.Fast; } }
         public struct RectOptions : IPlugOptions { public bool snapping; public void Reset() { snapping = false; } }
         public struct StringOptions : IPlugOptions { public bool richTextEnabled; public void Reset() { richTextEnabled = false; } }
-        public struct Vector3ArrayOptions : IPlugOptions { public AxisConstraint axisConstraint; public bool snapping; public float[] durations; public void Reset() { durations = null; } }
     }
 
     // The settings and callbacks, chainable as DOTween's are.
@@ -158,17 +148,9 @@ namespace DG.Tweening
         public static T From<T>(this T t) where T : Tweener { if (t != null && t.applyStart != null) t.applyStart(); return t; }
         public static T From<T>(this T t, bool isRelative) where T : Tweener { return From(t); }
 
-        public static TweenerCore<float, float, FloatOptions> SetOptions(this TweenerCore<float, float, FloatOptions> t, bool snapping) { if (t != null) t.plugOptions.snapping = snapping; return t; }
-
         public static Sequence Append(this Sequence s, Tween t) { return s?.Add(t); }
-        public static Sequence Prepend(this Sequence s, Tween t) { return s?.Add(t); }
         public static Sequence Join(this Sequence s, Tween t) { return s?.Add(t); }
         public static Sequence Insert(this Sequence s, float atPosition, Tween t) { return s?.Add(t); }
-        public static Sequence AppendInterval(this Sequence s, float interval) { if (s != null) s.duration += interval; return s; }
-        public static Sequence PrependInterval(this Sequence s, float interval) { if (s != null) s.duration += interval; return s; }
-        public static Sequence AppendCallback(this Sequence s, TweenCallback callback) { s?.RunNow(callback, false); return s; }
-        public static Sequence PrependCallback(this Sequence s, TweenCallback callback) { s?.RunNow(callback, false); return s; }
-        public static Sequence InsertCallback(this Sequence s, float atPosition, TweenCallback callback) { s?.RunNow(callback, false); return s; }
     }
 
     // The controls; a finished tween has nothing left to do.
@@ -177,8 +159,6 @@ namespace DG.Tweening
         public static void Complete(this Tween t) { Complete(t, false); }
         public static void Complete(this Tween t, bool withCallbacks) { }
         public static void Flip(this Tween t) { if (t != null) t.isBackwards = !t.isBackwards; }
-        public static void ForceInit(this Tween t) { }
-        public static void Goto(this Tween t, float to, bool andPlay = false) { }
 
         public static void Kill(this Tween t, bool complete = false)
         {
@@ -189,26 +169,16 @@ namespace DG.Tweening
 
         public static T Pause<T>(this T t) where T : Tween { if (t != null) t.paused = true; return t; }
         public static T Play<T>(this T t) where T : Tween { if (t != null) t.paused = false; return t; }
-        public static void PlayBackwards(this Tween t) { }
-        public static void PlayForward(this Tween t) { }
         public static void Restart(this Tween t, bool includeDelay = true, float changeDelayTo = -1) { }
         public static void Rewind(this Tween t, bool includeDelay = true) { }
-        public static void SmoothRewind(this Tween t) { }
         public static void TogglePause(this Tween t) { if (t != null) t.paused = !t.paused; }
 
-        public static int CompletedLoops(this Tween t) { return t != null && t.complete ? Math.Max(1, t.loops) : 0; }
         public static float Delay(this Tween t) { return t != null ? t.delay : 0; }
         public static float Duration(this Tween t, bool includeLoops = true) { return t != null ? t.duration : 0; }
         public static float Elapsed(this Tween t, bool includeLoops = true) { return t != null && t.complete ? t.duration : 0; }
-        public static float ElapsedPercentage(this Tween t, bool includeLoops = true) { return t != null && t.complete ? 1f : 0f; }
         public static bool IsActive(this Tween t) { return t != null && !t.killed; }
-        public static bool IsBackwards(this Tween t) { return t != null && t.isBackwards; }
         public static bool IsComplete(this Tween t) { return t != null && t.complete; }
         public static bool IsInitialized(this Tween t) { return t != null; }
-        public static bool IsPlaying(this Tween t) { return t != null && !t.killed && !t.complete && !t.paused; }
         public static int Loops(this Tween t) { return t != null ? t.loops : 0; }
-
-        public static UnityEngine.YieldInstruction WaitForCompletion(this Tween t) { return null; }
-        public static UnityEngine.YieldInstruction WaitForKill(this Tween t) { return null; }
     }
 }

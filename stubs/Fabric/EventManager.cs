@@ -54,6 +54,5 @@ namespace Fabric
             return true;
         }
         public bool PostEvent(string eventName, EventAction eventAction, object parameter, GameObject parentGameObject) { return true; }
-        public bool IsEventActive(string eventName, GameObject parentGameObject) { return false; }
     }
 }

@@ -57,14 +57,9 @@ namespace Facebook.Unity
             }
         }
 
-        /// <summary>A call the user did not complete: cancelled, no request id, sent to no one.</summary>
+        /// <summary>A call the user did not complete: no request id, sent to no one.</summary>
         private sealed class Result : ILoginResult, IAppRequestResult
         {
-            public bool Cancelled
-            {
-                get { return !IsLoggedIn; }
-            }
-
             public string RequestID
             {
                 get { return null; }

@@ -5,10 +5,9 @@ using System.Collections.Generic;
 
 namespace Facebook.Unity
 {
-    /// <summary>The answer to an SDK call: whether the user cancelled it.</summary>
+    /// <summary>The answer to an SDK call.</summary>
     public interface IResult
     {
-        bool Cancelled { get; }
     }
 
     /// <summary>The answer to an app request (an invite): its id and the ids of the friends it went to.</summary>

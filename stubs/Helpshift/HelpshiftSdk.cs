@@ -23,18 +23,6 @@ namespace Helpshift
 
         public string DeviceToken { get; private set; }
 
-        /// <summary>The configs of every showConversation, in order.</summary>
-        public List<Dictionary<string, object>> Conversations
-        {
-            get { lock (gate) { return new List<Dictionary<string, object>>(conversations); } }
-        }
-
-        /// <summary>The payloads of every handlePushNotification, in order.</summary>
-        public List<Dictionary<string, object>> PushNotifications
-        {
-            get { lock (gate) { return new List<Dictionary<string, object>>(pushNotifications); } }
-        }
-
         public void showConversation(Dictionary<string, object> configMap)
         {
             lock (gate)

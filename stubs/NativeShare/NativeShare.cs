@@ -18,11 +18,6 @@ public static class NativeShare
     private static readonly object Gate = new object();
     private static readonly List<ShareRequest> shares = new List<ShareRequest>();
 
-    public static List<ShareRequest> ShareRequests
-    {
-        get { lock (Gate) { return new List<ShareRequest>(shares); } }
-    }
-
     public static void Share(string body, string filePath = null, string url = null, string subject = "", string mimeType = "text/html", bool chooser = false, string chooserText = "Select sharing app")
     {
         lock (Gate)

@@ -57,12 +57,6 @@ public class OneSignal
 
     public static event SubscriptionObserver subscriptionObserver;
 
-    /// <summary>The observers the game added (for a test that wants to report a subscription change).</summary>
-    public static SubscriptionObserver SubscriptionObservers
-    {
-        get { return subscriptionObserver; }
-    }
-
     public static UnityBuilder StartInit(string appId, string googleProjectNumber)
     {
         return new UnityBuilder { AppId = appId, GoogleProjectNumber = googleProjectNumber };

@@ -187,10 +187,6 @@ namespace Player
                     SeasonCashIn(player, result);
                     return;
 
-                case "Advert":
-                    Advert(player, msg, result);
-                    return;
-
                 case "fetchQuests":
                     result.Line("Quests", QuestsLine(player, true));
                     return;
@@ -849,32 +845,7 @@ namespace Player
                 case "IsFalse":
                     return value(0) != "true";
                 default:
-                    return true;
-            }
-        }
-
-        private void Advert(Account player, Message msg, Result result)
-        {
-            switch (msg.Str(0))
-            {
-                case "FreeGold":
-                    Give(player, "commodityGold:" + Int(starting["AdvertGold"], 20), result);
-                    return;
-                case "TimeOffChest":
-                {
-                    JsonObject chest = FindCard(player, msg.ID(0));
-                    if (chest == null || chest["LevelUpTime"] == null)
-                    {
-                        throw new Refusal("GracefulFail", "noSuchChest", msg.ID(0));
-                    }
-                    chest["LevelUpTime"] = (long)chest["LevelUpTime"] - Int(starting["AdvertChestSeconds"], 1800);
-                    return;
-                }
-                case "FreeChest":
-                    PullFreeGacha(player, "miscFreeGacha_0", result);
-                    return;
-                default:
-                    throw new Refusal("GracefulFail", "unknownAdvert", msg.Str(0));
+                    return false;
             }
         }
 
@@ -1211,7 +1182,7 @@ namespace Player
             if (renew && (quests.Count == 0 || quests.OfType<JsonObject>().Any(q => (long)q["RefreshTime"] <= now)))
             {
                 quests.Clear();
-                foreach (JsonObject template in starting["Quests"].AsArray().OfType<JsonObject>().Take(Int(starting["QuestsPerDay"], 3)))
+                foreach (JsonObject template in starting["Quests"].AsArray().OfType<JsonObject>().OrderBy(t => random.Next()).Take(Int(starting["QuestsPerDay"], 3)))
                 {
                     quests.Add(NewQuest(template));
                 }

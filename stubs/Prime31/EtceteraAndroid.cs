@@ -17,11 +17,6 @@ namespace Prime31
         private static readonly object Gate = new object();
         private static readonly List<EmailRequest> emails = new List<EmailRequest>();
 
-        public static List<EmailRequest> EmailRequests
-        {
-            get { lock (Gate) { return new List<EmailRequest>(emails); } }
-        }
-
         public static void showEmailComposer(string toAddress, string subject, string text, bool isHTML)
         {
             lock (Gate)

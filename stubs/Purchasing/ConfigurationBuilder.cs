@@ -43,12 +43,6 @@ namespace UnityEngine.Purchasing
             get { return productSet; }
         }
 
-        /// <summary>The public key given through Configure&lt;IGooglePlayConfiguration&gt;().SetPublicKey.</summary>
-        public string GooglePlayPublicKey
-        {
-            get { return googlePlay.PublicKey; }
-        }
-
         public static ConfigurationBuilder Instance(IPurchasingModule first, params IPurchasingModule[] rest)
         {
             return new ConfigurationBuilder(first);

@@ -46,18 +46,6 @@ namespace UnityEngine.Purchasing
             get { lock (Gate) { return new List<string>(purchaseRequests); } }
         }
 
-        /// <summary>Paid purchases the game left pending (ProcessPurchase answered Pending) and has not confirmed.</summary>
-        public static List<Product> PendingPurchases
-        {
-            get { lock (Gate) { return new List<Product>(pendingPurchases); } }
-        }
-
-        /// <summary>Paid purchases completed by ProcessPurchase or by ConfirmPendingPurchase.</summary>
-        public static List<Product> ConfirmedPurchases
-        {
-            get { lock (Gate) { return new List<Product>(confirmedPurchases); } }
-        }
-
         /// <summary>
         /// Makes the next InitiatePurchase succeed: the product gets a transaction id and a receipt whose "Payload" holds
         /// the signed data ("json") and "signature" that IAPManager reads. Defaults are made up when not given.
@@ -67,15 +55,6 @@ namespace UnityEngine.Purchasing
             lock (Gate)
             {
                 armedPayments.Enqueue(new[] { signedData, signature });
-            }
-        }
-
-        /// <summary>Price and titles the store reports for a product initialised after this call (default: empty).</summary>
-        public static void SetMetadata(string productId, ProductMetadata productMetadata)
-        {
-            lock (Gate)
-            {
-                metadata[productId] = productMetadata;
             }
         }
 

@@ -15,8 +15,6 @@ namespace TMPro
     [Flags]
     public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, Underline = 4, LowerCase = 8, UpperCase = 16, SmallCaps = 32, Strikethrough = 64, Superscript = 128, Subscript = 256, Highlight = 512 }
 
-    public enum FontWeight { Thin = 100, ExtraLight = 200, Light = 300, Regular = 400, Medium = 500, SemiBold = 600, Bold = 700, Heavy = 800, Black = 900 }
-
     public enum TextAlignmentOptions
     {
         TopLeft = 257, Top = 258, TopRight = 260, TopJustified = 264, TopFlush = 272, TopGeoAligned = 288,
@@ -29,24 +27,18 @@ namespace TMPro
 
     public enum HorizontalAlignmentOptions { Left = 1, Center = 2, Right = 4, Justified = 8, Flush = 16, Geometry = 32 }
     public enum VerticalAlignmentOptions { Top = 256, Middle = 512, Bottom = 1024, Baseline = 2048, Geometry = 4096, Capline = 8192 }
-    public enum TextOverflowModes { Overflow = 0, Ellipsis = 1, Masking = 2, Truncate = 3, ScrollRect = 4, Page = 5, Linked = 6 }
-    public enum TextureMappingOptions { Character = 0, Line = 1, Paragraph = 2, MatchAspect = 3 }
 
     public abstract class TMP_Asset : ScriptableObject
     {
         public int hashCode;
         public Material material;
-        public int materialHashCode;
     }
 
     public class TMP_FontAsset : TMP_Asset
     {
         public TMP_FontAsset() { material = new Material(new Shader("TextMeshPro/Distance Field")); }
 
-        public List<TMP_FontAsset> fallbackFontAssetTable { get; set; } = new List<TMP_FontAsset>();
-        public Font sourceFontFile { get; set; }
         public bool HasCharacter(char character) { return true; }
-        public bool HasCharacters(string text) { return true; }
     }
 
     public abstract class TMP_Text : MaskableGraphic
@@ -75,65 +67,24 @@ namespace TMPro
 
         public TMP_FontAsset font { get { return m_fontAsset; } set { if (m_fontAsset == value) return; m_fontAsset = value; if (value != null) m_sharedMaterial = value.material; SetAllDirty(); } }
         public virtual Material fontSharedMaterial { get { return m_sharedMaterial != null ? m_sharedMaterial : (m_fontAsset != null ? m_fontAsset.material : null); } set { m_sharedMaterial = value; SetMaterialDirty(); } }
-        public virtual Material[] fontSharedMaterials { get { return new[] { fontSharedMaterial }; } set { if (value != null && value.Length > 0) fontSharedMaterial = value[0]; } }
         public Material fontMaterial { get { if (m_sharedMaterial == null) m_sharedMaterial = new Material(fontSharedMaterial); return m_sharedMaterial; } set { m_sharedMaterial = value; } }
-        public virtual Material[] fontMaterials { get { return new[] { fontMaterial }; } set { if (value != null && value.Length > 0) fontMaterial = value[0]; } }
 
         public float fontSize { get { return m_fontSize; } set { m_fontSize = value; havePropertiesChanged = true; SetVerticesDirty(); } }
         public float fontScale => 1f;
-        public FontWeight fontWeight { get; set; } = FontWeight.Regular;
         public float pixelsPerUnit => 1f;
         public bool enableAutoSizing { get; set; }
-        public float fontSizeMin { get; set; } = 18f;
-        public float fontSizeMax { get; set; } = 72f;
         public FontStyles fontStyle { get { return m_fontStyle; } set { m_fontStyle = value; havePropertiesChanged = true; } }
-        public bool isUsingBold => (m_fontStyle & FontStyles.Bold) != 0;
         public TextAlignmentOptions alignment { get { return m_textAlignment; } set { m_textAlignment = value; havePropertiesChanged = true; } }
         public HorizontalAlignmentOptions horizontalAlignment { get { return (HorizontalAlignmentOptions)((int)m_textAlignment & 0xFF); } set { m_textAlignment = (TextAlignmentOptions)(((int)m_textAlignment & 0xFF00) | (int)value); } }
         public VerticalAlignmentOptions verticalAlignment { get { return (VerticalAlignmentOptions)((int)m_textAlignment & 0xFF00); } set { m_textAlignment = (TextAlignmentOptions)(((int)m_textAlignment & 0xFF) | (int)value); } }
 
         public float alpha { get { return color.a; } set { Color c = color; c.a = value; color = c; } }
-        public Color32 faceColor { get; set; } = new Color32(255, 255, 255, 255);
-        public Color32 outlineColor { get; set; } = new Color32(0, 0, 0, 255);
-        public float outlineWidth { get; set; }
-        public bool enableVertexGradient { get; set; }
         public bool overrideColorTags { get; set; }
-        public bool tintAllSprites { get; set; }
-        public float characterSpacing { get; set; }
-        public float wordSpacing { get; set; }
         public float lineSpacing { get; set; }
-        public float paragraphSpacing { get; set; }
-        public float characterWidthAdjustment { get; set; }
-        public bool enableWordWrapping { get; set; } = true;
-        public float wordWrappingRatios { get; set; } = 0.4f;
-        public TextOverflowModes overflowMode { get; set; }
-        public bool isTextOverflowing => false;
-        public int firstOverflowCharacterIndex => -1;
-        public TMP_Text linkedTextComponent { get; set; }
-        public bool isTextTruncated => false;
-        public bool enableKerning { get; set; } = true;
-        public bool extraPadding { get; set; }
         public bool richText { get; set; } = true;
-        public bool parseCtrlCharacters { get; set; } = true;
-        public bool isOverlay { get; set; }
-        public bool isOrthographic { get; set; } = true;
-        public bool enableCulling { get; set; }
-        public bool ignoreVisibility { get; set; }
-        public TextureMappingOptions horizontalMapping { get; set; }
-        public TextureMappingOptions verticalMapping { get; set; }
-        public int maxVisibleCharacters { get; set; } = 99999;
-        public int maxVisibleWords { get; set; } = 99999;
-        public int maxVisibleLines { get; set; } = 99999;
-        public bool useMaxVisibleDescender { get; set; } = true;
-        public int pageToDisplay { get; set; } = 1;
         public Vector4 margin { get; set; }
         public bool havePropertiesChanged { get; set; }
-        public bool isVolumetricText { get; set; }
-        public bool isRightToLeftText { get; set; }
-        public bool autoSizeTextContainer { get; set; }
-        public bool isTextObjectScaleStatic { get; set; }
         public Bounds bounds => new Bounds(Vector3.zero, new Vector3(preferredWidth, preferredHeight, 0));
-        public Bounds textBounds => bounds;
         public float flexibleHeight => -1;
         public float flexibleWidth => -1;
         public float minWidth => 0;
@@ -154,8 +105,6 @@ namespace TMPro
         }
 
         public float preferredHeight => m_text.Length == 0 ? 0 : m_text.Split('\n').Length * m_fontSize * 1.2f;
-        public float renderedWidth => preferredWidth;
-        public float renderedHeight => preferredHeight;
 
         public void SetText(string text) { this.text = text; }
         public void SetText(string text, bool syncTextInputBox) { this.text = text; }
@@ -194,8 +143,6 @@ namespace TMPro
             return sb.ToString();
         }
 
-        public string GetParsedText() { return System.Text.RegularExpressions.Regex.Replace(m_text, "<[^>]*>", ""); }
-
         public Vector2 GetPreferredValues() { return new Vector2(preferredWidth, preferredHeight); }
         public Vector2 GetPreferredValues(float width, float height) { return GetPreferredValues(); }
         public Vector2 GetPreferredValues(string text) { string t = m_text; m_text = text ?? ""; Vector2 v = GetPreferredValues(); m_text = t; return v; }
@@ -206,10 +153,6 @@ namespace TMPro
         public virtual void ForceMeshUpdate() { havePropertiesChanged = false; }
         public virtual void ForceMeshUpdate(bool ignoreActiveState) { ForceMeshUpdate(); }
         public virtual void ForceMeshUpdate(bool ignoreActiveState, bool forceTextReparsing) { ForceMeshUpdate(); }
-        public virtual void UpdateMeshPadding() { }
-        public virtual void UpdateVertexData() { }
-        public virtual void ClearMesh() { }
-        public virtual void ComputeMarginSize() { }
         public virtual void CalculateLayoutInputHorizontal() { }
         public virtual void CalculateLayoutInputVertical() { }
     }
@@ -249,12 +192,9 @@ namespace TMPro
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
         [Serializable] public class SelectionEvent : UnityEvent<string> { }
-        [Serializable] public class TextSelectionEvent : UnityEvent<string, int, int> { }
-        [Serializable] public class TouchScreenKeyboardEvent : UnityEvent<TouchScreenKeyboard.Status> { }
 
         [SerializeField] protected TMP_Text m_TextComponent;
         [SerializeField] protected Graphic m_Placeholder;
-        [SerializeField] protected RectTransform m_TextViewport;
         [SerializeField] protected string m_Text = string.Empty;
         [SerializeField] private int m_CharacterLimit;
         [SerializeField] private TMP_InputValidator m_InputValidator;
@@ -268,9 +208,7 @@ namespace TMPro
 
         public TMP_Text textComponent { get { return m_TextComponent; } set { m_TextComponent = value; UpdateLabel(); } }
         public Graphic placeholder { get { return m_Placeholder; } set { m_Placeholder = value; UpdateLabel(); } }
-        public RectTransform textViewport { get { return m_TextViewport; } set { m_TextViewport = value; } }
         public int characterLimit { get { return m_CharacterLimit; } set { m_CharacterLimit = Math.Max(0, value); if (m_CharacterLimit > 0 && m_Text.Length > m_CharacterLimit) text = m_Text.Substring(0, m_CharacterLimit); } }
-        public TMP_InputValidator inputValidator { get { return m_InputValidator; } set { m_InputValidator = value; } }
         public ContentType contentType { get; set; }
         public InputType inputType { get; set; }
         public LineType lineType { get; set; }
@@ -281,32 +219,19 @@ namespace TMPro
         public bool multiLine => lineType != LineType.SingleLine;
         public char asteriskChar { get; set; } = '*';
         public bool shouldHideMobileInput { get; set; }
-        public bool shouldHideSoftKeyboard { get; set; }
         public bool isFocused => focused;
-        public bool resetOnDeActivation { get; set; } = true;
-        public bool restoreOriginalTextOnEscape { get; set; } = true;
-        public bool onFocusSelectAll { get; set; } = true;
         public int caretPosition { get; set; }
         public int stringPosition { get; set; }
         public int selectionAnchorPosition { get; set; }
         public int selectionFocusPosition { get; set; }
-        public int selectionStringAnchorPosition { get; set; }
-        public int selectionStringFocusPosition { get; set; }
         public float caretBlinkRate { get; set; } = 0.85f;
         public int caretWidth { get; set; } = 1;
         public Color caretColor { get; set; } = new Color(50f / 255f, 50f / 255f, 50f / 255f, 1f);
         public Color selectionColor { get; set; } = new Color(168f / 255f, 206f / 255f, 1f, 192f / 255f);
-        public float pointSize { get { return m_TextComponent != null ? m_TextComponent.fontSize : 0; } set { if (m_TextComponent != null) m_TextComponent.fontSize = value; } }
-        public TMP_FontAsset fontAsset { get { return m_TextComponent != null ? m_TextComponent.font : null; } set { if (m_TextComponent != null) m_TextComponent.font = value; } }
         public OnValidateInput onValidateInput { get; set; }
         public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
         public SubmitEvent onSubmit { get { return m_OnSubmit; } set { m_OnSubmit = value; } }
-        public SelectionEvent onSelect { get { return m_OnSelect; } set { m_OnSelect = value; } }
-        public SelectionEvent onDeselect { get { return m_OnDeselect; } set { m_OnDeselect = value; } }
-        public TextSelectionEvent onTextSelection { get; set; } = new TextSelectionEvent();
-        public TextSelectionEvent onEndTextSelection { get; set; } = new TextSelectionEvent();
         public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-        public TouchScreenKeyboardEvent onTouchScreenKeyboardStatusChanged { get; set; } = new TouchScreenKeyboardEvent();
         public TouchScreenKeyboard touchScreenKeyboard => null;
 
         public string text { get { return m_Text; } set { SetText(value, true); } }
@@ -377,8 +302,6 @@ namespace TMPro
 
         public void MoveTextEnd(bool shift) { caretPosition = m_Text.Length; }
         public void MoveTextStart(bool shift) { caretPosition = 0; }
-        public void MoveToEndOfLine(bool shift, bool ctrl) { caretPosition = m_Text.Length; }
-        public void MoveToStartOfLine(bool shift, bool ctrl) { caretPosition = 0; }
 
         public override void OnSelect(BaseEventData eventData) { base.OnSelect(eventData); ActivateInputField(); }
         public override void OnDeselect(BaseEventData eventData) { DeactivateInputField(); base.OnDeselect(eventData); }

@@ -73,13 +73,10 @@ namespace UnityEngine.UI
         }
 
         public int currentVertCount => verts.Count;
-        public int currentIndexCount => indices.Count;
 
         public void Clear() { verts.Clear(); indices.Clear(); }
         public void Dispose() { Clear(); }
 
-        public void PopulateUIVertex(ref UIVertex vertex, int i) { vertex = verts[i]; }
-        public void SetUIVertex(UIVertex vertex, int i) { verts[i] = vertex; }
 
         public void AddVert(UIVertex v) { verts.Add(v); }
         public void AddVert(Vector3 position, Color32 color, Vector2 uv0) { AddVert(position, color, uv0, Vector2.zero, Vector3.back, new Vector4(1, 0, 0, -1)); }
@@ -90,20 +87,6 @@ namespace UnityEngine.UI
         }
 
         public void AddTriangle(int idx0, int idx1, int idx2) { indices.Add(idx0); indices.Add(idx1); indices.Add(idx2); }
-
-        public void AddUIVertexQuad(UIVertex[] verts)
-        {
-            int start = currentVertCount;
-            for (int i = 0; i < 4; i++) AddVert(verts[i]);
-            AddTriangle(start, start + 1, start + 2);
-            AddTriangle(start + 2, start + 3, start);
-        }
-
-        public void AddUIVertexStream(List<UIVertex> verts, List<int> indices)
-        {
-            if (verts != null) this.verts.AddRange(verts);
-            if (indices != null) this.indices.AddRange(indices);
-        }
 
         public void AddUIVertexTriangleStream(List<UIVertex> verts)
         {
@@ -118,18 +101,6 @@ namespace UnityEngine.UI
             if (stream == null) return;
             stream.Clear();
             foreach (int i in indices) stream.Add(verts[i]);
-        }
-
-        public void FillMesh(Mesh mesh)
-        {
-            mesh.Clear();
-            Vector3[] p = new Vector3[verts.Count];
-            Color32[] c = new Color32[verts.Count];
-            for (int i = 0; i < p.Length; i++) { p[i] = verts[i].position; c[i] = verts[i].color; }
-            mesh.vertices = p;
-            mesh.colors32 = c;
-            mesh.triangles = indices.ToArray();
-            mesh.RecalculateBounds();
         }
     }
 
@@ -149,7 +120,6 @@ namespace UnityEngine.UI
 
         public virtual Color color { get { return m_Color; } set { if (m_Color == value) return; m_Color = value; SetVerticesDirty(); } }
         public virtual bool raycastTarget { get { return m_RaycastTarget; } set { m_RaycastTarget = value; } }
-        public Vector4 raycastPadding { get; set; }
         public int depth => -1;
         public virtual Material defaultMaterial => defaultGraphicMaterial;
         public virtual Material material { get { return m_Material != null ? m_Material : defaultMaterial; } set { if (m_Material == value) return; m_Material = value; SetMaterialDirty(); } }
@@ -173,12 +143,6 @@ namespace UnityEngine.UI
         public event UnityAction onDirtyVertices;
         public event UnityAction onDirtyMaterial;
 
-        public void RegisterDirtyLayoutCallback(UnityAction action) { onDirtyLayout += action; }
-        public void UnregisterDirtyLayoutCallback(UnityAction action) { onDirtyLayout -= action; }
-        public void RegisterDirtyVerticesCallback(UnityAction action) { onDirtyVertices += action; }
-        public void UnregisterDirtyVerticesCallback(UnityAction action) { onDirtyVertices -= action; }
-        public void RegisterDirtyMaterialCallback(UnityAction action) { onDirtyMaterial += action; }
-        public void UnregisterDirtyMaterialCallback(UnityAction action) { onDirtyMaterial -= action; }
 
         public virtual void SetAllDirty() { SetLayoutDirty(); SetVerticesDirty(); SetMaterialDirty(); }
         public virtual void SetLayoutDirty() { onDirtyLayout?.Invoke(); }
@@ -218,7 +182,6 @@ namespace UnityEngine.UI
         protected override void OnDidApplyAnimationProperties() { SetAllDirty(); }
 
         public virtual void SetNativeSize() { }
-        public virtual void OnCullingChanged() { }
         public virtual bool Raycast(Vector2 sp, Camera eventCamera) { return isActiveAndEnabled && raycastTarget; }
         public Vector2 PixelAdjustPoint(Vector2 point) { return point; }
         public Rect GetPixelAdjustedRect() { RectTransform rt = rectTransform; return rt != null ? rt.rect : new Rect(); }
@@ -235,67 +198,34 @@ namespace UnityEngine.UI
             if (useAlpha) c.a = targetColor.a;
             r.SetColor(c);
         }
-
-        public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { CanvasRenderer r = canvasRenderer; if (r != null) r.SetAlpha(alpha); }
     }
 
     public abstract class MaskableGraphic : Graphic, IClippable, IMaskable, IMaterialModifier
     {
-        [Serializable]
-        public class CullStateChangedEvent : UnityEvent<bool> { }
 
-        [SerializeField] private bool m_Maskable = true;
-        [SerializeField] private CullStateChangedEvent m_OnCullStateChanged = new CullStateChangedEvent();
 
-        public bool maskable { get { return m_Maskable; } set { m_Maskable = value; } }
-        public bool isMaskingGraphic { get; set; }
-        public CullStateChangedEvent onCullStateChanged { get { return m_OnCullStateChanged; } set { m_OnCullStateChanged = value; } }
 
         public virtual Material GetModifiedMaterial(Material baseMaterial) { return baseMaterial; }
         public virtual void RecalculateClipping() { }
         public virtual void RecalculateMasking() { }
         public virtual void Cull(Rect clipRect, bool validRect) { }
         public virtual void SetClipRect(Rect clipRect, bool validRect) { }
-        public virtual void SetClipSoftness(Vector2 clipSoftness) { }
     }
 
     public class Image : MaskableGraphic, ILayoutElement
     {
         public enum Type { Simple = 0, Sliced = 1, Tiled = 2, Filled = 3 }
-        public enum FillMethod { Horizontal = 0, Vertical = 1, Radial90 = 2, Radial180 = 3, Radial360 = 4 }
-        public enum OriginHorizontal { Left = 0, Right = 1 }
-        public enum OriginVertical { Bottom = 0, Top = 1 }
-        public enum Origin90 { BottomLeft = 0, TopLeft = 1, TopRight = 2, BottomRight = 3 }
-        public enum Origin180 { Bottom = 0, Left = 1, Top = 2, Right = 3 }
-        public enum Origin360 { Bottom = 0, Right = 1, Top = 2, Left = 3 }
 
         [SerializeField] private Sprite m_Sprite;
         [NonSerialized] private Sprite m_OverrideSprite;
         [SerializeField] private Type m_Type = Type.Simple;
-        [SerializeField] private bool m_PreserveAspect;
-        [SerializeField] private bool m_FillCenter = true;
-        [SerializeField] private FillMethod m_FillMethod = FillMethod.Radial360;
         [SerializeField] private float m_FillAmount = 1f;
-        [SerializeField] private bool m_FillClockwise = true;
-        [SerializeField] private int m_FillOrigin;
-        [SerializeField] private bool m_UseSpriteMesh;
-        [SerializeField] private float m_PixelsPerUnitMultiplier = 1f;
 
         public Sprite sprite { get { return m_Sprite; } set { if (m_Sprite == value) return; m_Sprite = value; SetAllDirty(); } }
         public Sprite overrideSprite { get { return activeSprite; } set { m_OverrideSprite = value; SetAllDirty(); } }
         private Sprite activeSprite => m_OverrideSprite != null ? m_OverrideSprite : m_Sprite;
         public Type type { get { return m_Type; } set { m_Type = value; SetVerticesDirty(); } }
-        public bool preserveAspect { get { return m_PreserveAspect; } set { m_PreserveAspect = value; SetVerticesDirty(); } }
-        public bool fillCenter { get { return m_FillCenter; } set { m_FillCenter = value; SetVerticesDirty(); } }
-        public FillMethod fillMethod { get { return m_FillMethod; } set { m_FillMethod = value; m_FillOrigin = 0; SetVerticesDirty(); } }
         public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); SetVerticesDirty(); } }
-        public bool fillClockwise { get { return m_FillClockwise; } set { m_FillClockwise = value; SetVerticesDirty(); } }
-        public int fillOrigin { get { return m_FillOrigin; } set { m_FillOrigin = value; SetVerticesDirty(); } }
-        public bool useSpriteMesh { get { return m_UseSpriteMesh; } set { m_UseSpriteMesh = value; SetVerticesDirty(); } }
-        public float pixelsPerUnitMultiplier { get { return m_PixelsPerUnitMultiplier; } set { m_PixelsPerUnitMultiplier = Math.Max(0.01f, value); } }
-        public float alphaHitTestMinimumThreshold { get; set; }
-        public float eventAlphaThreshold { get { return 1 - alphaHitTestMinimumThreshold; } set { alphaHitTestMinimumThreshold = 1 - value; } }
-        public bool hasBorder { get { Sprite s = activeSprite; return s != null && (s.border.x != 0 || s.border.y != 0 || s.border.z != 0 || s.border.w != 0); } }
         public float pixelsPerUnit => (activeSprite != null ? activeSprite.pixelsPerUnit : 100f) / 100f;
 
         public override Texture mainTexture
@@ -361,8 +291,6 @@ namespace UnityEngine.UI
         }
     }
 
-    public enum HorizontalWrapMode { Wrap = 0, Overflow = 1 }
-    public enum VerticalWrapMode { Truncate = 0, Overflow = 1 }
 
     public class Text : MaskableGraphic, ILayoutElement
     {
@@ -389,14 +317,7 @@ namespace UnityEngine.UI
         public int fontSize { get { return m_FontSize; } set { m_FontSize = value; SetVerticesDirty(); } }
         public FontStyle fontStyle { get { return m_FontStyle; } set { m_FontStyle = value; SetVerticesDirty(); } }
         public TextAnchor alignment { get { return m_Alignment; } set { m_Alignment = value; SetVerticesDirty(); } }
-        public bool alignByGeometry { get; set; }
-        public bool supportRichText { get; set; } = true;
-        public bool resizeTextForBestFit { get; set; }
-        public int resizeTextMinSize { get; set; } = 10;
-        public int resizeTextMaxSize { get; set; } = 40;
         public float lineSpacing { get; set; } = 1f;
-        public HorizontalWrapMode horizontalOverflow { get; set; }
-        public VerticalWrapMode verticalOverflow { get; set; }
         public float pixelsPerUnit => 1f;
 
         public override Texture mainTexture => font != null && font.material != null && font.material.mainTexture != null ? font.material.mainTexture : base.mainTexture;
@@ -421,7 +342,5 @@ namespace UnityEngine.UI
         }
 
         public virtual float preferredHeight => m_Text.Split('\n').Length * m_FontSize * lineSpacing;
-
-        public void FontTextureChanged() { SetAllDirty(); }
     }
 }

@@ -9,33 +9,24 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
-    public enum AnimatorCullingMode { AlwaysAnimate = 0, CullUpdateTransforms = 1, CullCompletely = 2 }
-    public enum AnimatorUpdateMode { Normal = 0, AnimatePhysics = 1, UnscaledTime = 2 }
     public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8, Clamp = 1 }
 
     public class AnimatorControllerParameter
     {
         public string name { get; set; } = "";
         public AnimatorControllerParameterType type { get; set; }
-        public float defaultFloat { get; set; }
-        public int defaultInt { get; set; }
-        public bool defaultBool { get; set; }
         public int nameHash => Animator.StringToHash(name);
     }
 
     public class AnimationClip : Object
     {
         public float length { get; set; }
-        public float frameRate { get; set; } = 60f;
         public WrapMode wrapMode { get; set; }
         public bool isLooping => wrapMode == WrapMode.Loop;
-        public bool legacy { get; set; }
-        public void SampleAnimation(GameObject go, float time) { }
     }
 
     public class RuntimeAnimatorController : Object
     {
-        public AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
     }
 
     public struct AnimatorStateInfo
@@ -51,15 +42,11 @@ namespace UnityEngine
         public float normalizedTime { get; }
         public float length => 0f;
         public float speed => 1f;
-        public float speedMultiplier => 1f;
         public bool loop => false;
         public int fullPathHash => Animator.StringToHash("Base Layer." + stateName);
-        public int shortNameHash => Animator.StringToHash(stateName);
         public int nameHash => fullPathHash;
-        public int tagHash => 0;
 
         public bool IsName(string name) { return name == stateName || name == "Base Layer." + stateName; }
-        public bool IsTag(string tag) { return false; }
     }
 
     public struct AnimatorClipInfo
@@ -77,16 +64,8 @@ namespace UnityEngine
 
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public float speed { get; set; } = 1f;
-        public bool applyRootMotion { get; set; }
-        public AnimatorCullingMode cullingMode { get; set; }
-        public AnimatorUpdateMode updateMode { get; set; }
-        public bool keepAnimatorControllerStateOnDisable { get; set; }
         public bool isInitialized => true;
-        public bool hasBoundPlayables => false;
-        public bool isHuman => false;
-        public int layerCount => 1;
         public int parameterCount => 0;
-        public bool fireEvents { get; set; } = true;
 
         // The controller's parameters: there is no controller asset, so none.
         public AnimatorControllerParameter[] parameters => new AnimatorControllerParameter[0];
@@ -129,11 +108,9 @@ namespace UnityEngine
         public void Play(int stateNameHash) { }
         public void Play(int stateNameHash, int layer) { }
         public void Play(int stateNameHash, int layer, float normalizedTime) { }
-        public void PlayInFixedTime(string stateName, int layer, float fixedTime) { Enter(StripLayer(stateName)); }
         public void CrossFade(string stateName, float normalizedTransitionDuration) { Enter(StripLayer(stateName)); }
         public void CrossFade(string stateName, float normalizedTransitionDuration, int layer) { Enter(StripLayer(stateName)); }
         public void CrossFade(string stateName, float normalizedTransitionDuration, int layer, float normalizedTimeOffset) { Enter(StripLayer(stateName)); }
-        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration) { Enter(StripLayer(stateName)); }
 
         private static string StripLayer(string s)
         {
@@ -143,21 +120,10 @@ namespace UnityEngine
         }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo(CurrentState, 1f); }
-        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo("", 0f); }
         public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex) { return new AnimatorClipInfo[0]; }
-        public AnimatorClipInfo[] GetNextAnimatorClipInfo(int layerIndex) { return new AnimatorClipInfo[0]; }
-        public int GetCurrentAnimatorClipInfoCount(int layerIndex) { return 0; }
-        public bool IsInTransition(int layerIndex) { return false; }
-        public bool HasState(int layerIndex, int stateID) { return false; }
-        public float GetLayerWeight(int layerIndex) { return layerWeights.TryGetValue(layerIndex, out float w) ? w : (layerIndex == 0 ? 1f : 0f); }
         public void SetLayerWeight(int layerIndex, float weight) { layerWeights[layerIndex] = weight; }
-        public string GetLayerName(int layerIndex) { return layerIndex == 0 ? "Base Layer" : ""; }
-        public int GetLayerIndex(string layerName) { return layerName == "Base Layer" ? 0 : -1; }
-        public AnimatorControllerParameter GetParameter(int index) { throw new IndexOutOfRangeException("Index must be between 0 and 0"); }
         public void Rebind() { values.Clear(); state = ""; stateFrame = -1; }
         public void Update(float deltaTime) { }
-        public void StopPlayback() { }
-        public void StartPlayback() { }
     }
 
     [Serializable]
@@ -195,8 +161,6 @@ namespace UnityEngine
 
         public int length => m_Curve.Count;
         public Keyframe this[int index] => m_Curve[index];
-        public WrapMode preWrapMode { get; set; }
-        public WrapMode postWrapMode { get; set; }
 
         public float Evaluate(float time)
         {
@@ -229,16 +193,8 @@ namespace UnityEngine
             return m_Curve.Count - 1;
         }
 
-        public int MoveKey(int index, Keyframe key) { m_Curve.RemoveAt(index); return AddKey(key); }
-        public void RemoveKey(int index) { m_Curve.RemoveAt(index); }
-        public void SmoothTangents(int index, float weight) { }
 
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            return new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
-        }
-
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
         {
             return new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
         }

@@ -82,7 +82,6 @@ namespace UnityEngine
 
         public static bool isEditor => false;
         public static bool isPlaying => true;
-        public static bool isMobilePlatform => platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer;
 
         /// <summary>The app version: $ZEUS_APP_VERSION, else "1.0.0" (settable: stand-in only).</summary>
         public static string version { get; set; } = Environment.GetEnvironmentVariable("ZEUS_APP_VERSION") is string v && v.Length > 0 ? v : "1.0.0";
@@ -93,7 +92,6 @@ namespace UnityEngine
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 
         public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; } = true;
 
         /// <summary>The link OpenURL was last given.</summary>
         public static string LastURL { get; private set; }

@@ -36,11 +36,7 @@ namespace UnityEngine
 
         public AssetBundle() { }
 
-        public bool isStreamedSceneAssetBundle => false;
-
         public bool Contains(string name) { return false; }
-        public string[] GetAllAssetNames() { return new string[0]; }
-        public string[] GetAllScenePaths() { return new string[0]; }
 
         public Object LoadAsset(string name) { return Resources.LoadAssetPath(name, typeof(Object)); }
         public Object LoadAsset(string name, Type type) { return Resources.LoadAssetPath(name, type); }
@@ -57,7 +53,6 @@ namespace UnityEngine
         public AssetBundleRequest LoadAllAssetsAsync<T>() where T : Object { return new AssetBundleRequest(new Object[0]); }
 
         public void Unload(bool unloadAllLoadedObjects) { loaded.Remove(this); }
-        public static void UnloadAllAssetBundles(bool unloadAllObjects) { loaded.Clear(); }
         public static IEnumerable<AssetBundle> GetAllLoadedAssetBundles() { return loaded.ToArray(); }
 
         private static AssetBundle Load() { AssetBundle b = new AssetBundle(); loaded.Add(b); return b; }
@@ -66,7 +61,6 @@ namespace UnityEngine
         public static AssetBundle LoadFromMemory(byte[] binary) { return binary != null ? Load() : null; }
         public static AssetBundleCreateRequest LoadFromFileAsync(string path) { return new AssetBundleCreateRequest(LoadFromFile(path)); }
         public static AssetBundleCreateRequest LoadFromFileAsync(string path, uint crc) { return new AssetBundleCreateRequest(LoadFromFile(path)); }
-        public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] binary) { return new AssetBundleCreateRequest(LoadFromMemory(binary)); }
     }
 
     public class AssetBundleRequest : AsyncOperation
@@ -92,14 +86,8 @@ namespace UnityEngine
     public static class Caching
     {
         public static bool ready => true;
-        public static bool compressionEnabled { get; set; } = true;
-        public static long maximumAvailableDiskSpace { get; set; } = long.MaxValue;
-        public static long spaceOccupied => 0;
 
         public static bool IsVersionCached(string url, Hash128 hash) { return false; }
         public static bool IsVersionCached(string url, int version) { return false; }
-        public static bool ClearCache() { return true; }
-        public static bool ClearCachedVersion(string assetBundleName, Hash128 hash) { return true; }
-        public static bool ClearAllCachedVersions(string assetBundleName) { return true; }
     }
 }

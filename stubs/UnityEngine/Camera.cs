@@ -7,7 +7,6 @@ namespace UnityEngine
 {
     public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
     public enum TransparencySortMode { Default = 0, Perspective = 1, Orthographic = 2, CustomAxis = 3 }
-    public enum DepthTextureMode { None = 0, Depth = 1, DepthNormals = 2, MotionVectors = 4 }
 
     public class Camera : Behaviour
     {
@@ -22,16 +21,11 @@ namespace UnityEngine
         public float depth { get; set; }
         public int cullingMask { get; set; } = -1;
         public int eventMask { get; set; } = -1;
-        public float[] layerCullDistances { get; set; } = new float[32];
         public bool layerCullSpherical { get; set; }
         public bool useOcclusionCulling { get; set; } = true;
-        public bool allowHDR { get; set; }
-        public bool allowMSAA { get; set; } = true;
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
         public TransparencySortMode transparencySortMode { get; set; }
-        public Vector3 transparencySortAxis { get; set; } = new Vector3(0, 0, 1);
-        public DepthTextureMode depthTextureMode { get; set; }
         public RenderTexture targetTexture { get; set; }
         public int targetDisplay { get; set; }
 
@@ -43,10 +37,7 @@ namespace UnityEngine
             set { viewport = new Rect(value.x / ScreenWidth, value.y / ScreenHeight, value.width / ScreenWidth, value.height / ScreenHeight); }
         }
 
-        public int pixelWidth => (int)pixelRect.width;
-        public int pixelHeight => (int)pixelRect.height;
         public float aspect { get { return aspectOverride ?? (pixelRect.height > 0 ? pixelRect.width / pixelRect.height : 1f); } set { aspectOverride = value; } }
-        public void ResetAspect() { aspectOverride = null; }
 
         private float ScreenWidth => targetTexture != null ? targetTexture.width : Math.Max(1, Screen.width);
         private float ScreenHeight => targetTexture != null ? targetTexture.height : Math.Max(1, Screen.height);
@@ -64,18 +55,6 @@ namespace UnityEngine
         }
 
         public static Camera current => main;
-        public static int allCamerasCount => allCameras.Length;
-
-        public static Camera[] allCameras
-        {
-            get
-            {
-                List<Camera> l = new List<Camera>();
-                foreach (Camera c in FindObjectsOfType<Camera>())
-                    if (c != null && c.enabled && c.gameObject != null && c.gameObject.activeInHierarchy) l.Add(c);
-                return l.ToArray();
-            }
-        }
 
         private Vector3 Position => transform != null ? transform.position : Vector3.zero;
         private Quaternion Rotation => transform != null ? transform.rotation : Quaternion.identity;
@@ -116,24 +95,7 @@ namespace UnityEngine
 
         public Ray ScreenPointToRay(Vector3 position) { return ViewportPointToRay(ScreenToViewportPoint(position)); }
 
-        public Matrix4x4 worldToCameraMatrix => Matrix4x4.Scale(new Vector3(1, 1, -1)) * Matrix4x4.TRS(Position, Rotation, Vector3.one).inverse;
-
-        public Matrix4x4 projectionMatrix
-        {
-            get
-            {
-                if (!orthographic) return Matrix4x4.Perspective(fieldOfView, aspect, nearClipPlane, farClipPlane);
-                float h = orthographicSize, w = h * aspect;
-                return Matrix4x4.Ortho(-w, w, -h, h, nearClipPlane, farClipPlane);
-            }
-            set { }
-        }
-
-        public void ResetProjectionMatrix() { }
         public void Render() { }
-        public void RenderWithShader(Shader shader, string replacementTag) { }
-        public void SetReplacementShader(Shader shader, string replacementTag) { }
-        public void ResetReplacementShader() { }
         public void CopyFrom(Camera other)
         {
             if (other == null) return;

@@ -18,8 +18,6 @@ namespace UnityEngine.Events
         protected Delegate[] Snapshot() { return listeners.ToArray(); }
 
         public void RemoveAllListeners() { listeners.Clear(); }
-        public int GetPersistentEventCount() { return 0; }
-        public int ListenerCount => listeners.Count;
     }
 
     [Serializable]

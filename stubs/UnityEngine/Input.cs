@@ -7,17 +7,13 @@ namespace UnityEngine
 {
     public enum TouchPhase { Began = 0, Moved = 1, Stationary = 2, Ended = 3, Canceled = 4 }
     public enum TouchType { Direct = 0, Indirect = 1, Stylus = 2 }
-    public enum DeviceOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, FaceUp = 5, FaceDown = 6 }
-    public enum IMECompositionMode { Auto = 0, On = 1, Off = 2 }
 
     public struct Touch
     {
         public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 rawPosition { get; set; }
         public Vector2 deltaPosition { get; set; }
         public float deltaTime { get; set; }
-        public int tapCount { get; set; }
         public TouchPhase phase { get; set; }
         public float pressure { get; set; }
         public float maximumPossiblePressure { get; set; }
@@ -50,23 +46,13 @@ namespace UnityEngine
         }
 
         public static Vector3 mousePosition { get; set; }
-        public static Vector2 mouseScrollDelta => Vector2.zero;
-        public static bool mousePresent => true;
         public static int touchCount => 0;
         public static Touch[] touches => new Touch[0];
         public static bool touchSupported => false;
         public static bool touchPressureSupported => false;
-        public static bool multiTouchEnabled { get; set; } = true;
-        public static bool simulateMouseWithTouches { get; set; } = true;
-        public static bool anyKey => false;
         public static bool anyKeyDown => false;
-        public static string inputString => "";
         public static Vector3 acceleration => Vector3.zero;
         public static Gyroscope gyro => gyroscope;
-        public static DeviceOrientation deviceOrientation => DeviceOrientation.Portrait;
-        public static IMECompositionMode imeCompositionMode { get; set; }
-        public static string compositionString => "";
-        public static Vector2 compositionCursorPos { get; set; }
 
         public static Touch GetTouch(int index) { throw new ArgumentException("Index out of bounds."); }
         public static bool GetMouseButton(int button) { return button == 0 && Time.frameCount == tapFrame; }
@@ -78,12 +64,6 @@ namespace UnityEngine
         public static bool GetKeyDown(string name) { return false; }
         public static bool GetKeyUp(KeyCode key) { return false; }
         public static bool GetKeyUp(string name) { return false; }
-        public static bool GetButton(string buttonName) { return false; }
-        public static bool GetButtonDown(string buttonName) { return false; }
-        public static bool GetButtonUp(string buttonName) { return false; }
-        public static float GetAxis(string axisName) { return 0f; }
-        public static float GetAxisRaw(string axisName) { return 0f; }
-        public static void ResetInputAxes() { }
     }
 
     public enum TouchScreenKeyboardType { Default = 0, ASCIICapable = 1, NumbersAndPunctuation = 2, URL = 3, NumberPad = 4, PhonePad = 5, NamePhonePad = 6, EmailAddress = 7, Social = 9, Search = 10 }
@@ -105,7 +85,6 @@ namespace UnityEngine
         public Status status => Status.Done;
         public static bool visible => false;
         public static bool isSupported => false;
-        public static bool hideInput { get; set; }
         public static Rect area => new Rect(0, 0, 0, 0);
 
         public static TouchScreenKeyboard Open(string text) { return new TouchScreenKeyboard(text); }

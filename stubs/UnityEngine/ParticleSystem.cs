@@ -7,9 +7,6 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     public enum ParticleSystemStopBehavior { StopEmittingAndClear = 0, StopEmitting = 1 }
-    public enum ParticleSystemSimulationSpace { Local = 0, World = 1, Custom = 2 }
-    public enum ParticleSystemScalingMode { Hierarchy = 0, Local = 1, Shape = 2 }
-    public enum ParticleSystemStopAction { None = 0, Disable = 1, Destroy = 2, Callback = 3 }
     public enum ParticleSystemCurveMode { Constant = 0, Curve = 1, TwoCurves = 2, TwoConstants = 3 }
 
     public class ParticleSystem : Component
@@ -25,18 +22,12 @@ namespace UnityEngine
         internal MinMaxCurve startSpeed_ = new MinMaxCurve(5f);
         internal MinMaxCurve startSize_ = new MinMaxCurve(1f);
         internal MinMaxCurve startDelay_ = new MinMaxCurve(0f);
-        internal MinMaxCurve startRotation_ = new MinMaxCurve(0f);
-        internal MinMaxCurve gravityModifier_ = new MinMaxCurve(0f);
         internal MinMaxGradient startColor_ = new MinMaxGradient(Color.white);
         internal float simulationSpeed_ = 1f;
         internal bool playOnAwake_ = true;
         internal int maxParticles_ = 1000;
-        internal ParticleSystemSimulationSpace simulationSpace_;
-        internal ParticleSystemScalingMode scalingMode_ = ParticleSystemScalingMode.Local;
-        internal ParticleSystemStopAction stopAction_;
         internal bool emissionEnabled_ = true;
         internal MinMaxCurve rateOverTime_ = new MinMaxCurve(10f);
-        internal MinMaxCurve rateOverDistance_ = new MinMaxCurve(0f);
 
         public struct MinMaxCurve
         {
@@ -76,18 +67,12 @@ namespace UnityEngine
             public bool loop { get { return ps.loop_; } set { ps.loop_ = value; } }
             public bool playOnAwake { get { return ps.playOnAwake_; } set { ps.playOnAwake_ = value; } }
             public MinMaxCurve startLifetime { get { return ps.startLifetime_; } set { ps.startLifetime_ = value; } }
-            public float startLifetimeMultiplier { get { return ps.startLifetime_.constantMax; } set { ps.startLifetime_ = value; } }
             public MinMaxCurve startSpeed { get { return ps.startSpeed_; } set { ps.startSpeed_ = value; } }
             public MinMaxCurve startSize { get { return ps.startSize_; } set { ps.startSize_ = value; } }
             public MinMaxCurve startDelay { get { return ps.startDelay_; } set { ps.startDelay_ = value; } }
-            public MinMaxCurve startRotation { get { return ps.startRotation_; } set { ps.startRotation_ = value; } }
-            public MinMaxCurve gravityModifier { get { return ps.gravityModifier_; } set { ps.gravityModifier_ = value; } }
             public MinMaxGradient startColor { get { return ps.startColor_; } set { ps.startColor_ = value; } }
             public float simulationSpeed { get { return ps.simulationSpeed_; } set { ps.simulationSpeed_ = value; } }
             public int maxParticles { get { return ps.maxParticles_; } set { ps.maxParticles_ = value; } }
-            public ParticleSystemSimulationSpace simulationSpace { get { return ps.simulationSpace_; } set { ps.simulationSpace_ = value; } }
-            public ParticleSystemScalingMode scalingMode { get { return ps.scalingMode_; } set { ps.scalingMode_ = value; } }
-            public ParticleSystemStopAction stopAction { get { return ps.stopAction_; } set { ps.stopAction_ = value; } }
         }
 
         public struct EmissionModule
@@ -96,11 +81,7 @@ namespace UnityEngine
             internal EmissionModule(ParticleSystem ps) { this.ps = ps; }
 
             public bool enabled { get { return ps.emissionEnabled_; } set { ps.emissionEnabled_ = value; } }
-            public MinMaxCurve rateOverTime { get { return ps.rateOverTime_; } set { ps.rateOverTime_ = value; } }
-            public float rateOverTimeMultiplier { get { return ps.rateOverTime_.constantMax; } set { ps.rateOverTime_ = value; } }
-            public MinMaxCurve rateOverDistance { get { return ps.rateOverDistance_; } set { ps.rateOverDistance_ = value; } }
             public MinMaxCurve rate { get { return ps.rateOverTime_; } set { ps.rateOverTime_ = value; } }
-            public int burstCount => 0;
         }
 
         public struct EmitParams
@@ -122,20 +103,14 @@ namespace UnityEngine
         public float startSpeed { get { return startSpeed_.constantMax; } set { startSpeed_ = value; } }
         public float startSize { get { return startSize_.constantMax; } set { startSize_ = value; } }
         public Color startColor { get { return startColor_.colorMax; } set { startColor_ = value; } }
-        public float playbackSpeed { get { return simulationSpeed_; } set { simulationSpeed_ = value; } }
         public bool enableEmission { get { return emissionEnabled_; } set { emissionEnabled_ = value; } }
         public float emissionRate { get { return rateOverTime_.constantMax; } set { rateOverTime_ = value; } }
         public int maxParticles { get { return maxParticles_; } set { maxParticles_ = value; } }
         public bool playOnAwake { get { return playOnAwake_; } set { playOnAwake_ = value; } }
-        public uint randomSeed { get; set; }
-        public bool useAutoRandomSeed { get; set; } = true;
         public float time { get; set; }
 
         public bool isPlaying => playing && !paused && (loop_ || Time.time < playStart + duration_ + startDelay_.constantMax);
-        public bool isEmitting => isPlaying && emissionEnabled_;
         public bool isPaused => paused;
-        public bool isStopped => !playing;
-        public int particleCount => isPlaying ? count : 0;
 
         private IEnumerable<ParticleSystem> Systems(bool withChildren)
         {

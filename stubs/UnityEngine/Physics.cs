@@ -8,13 +8,9 @@ namespace UnityEngine
     public enum QueryTriggerInteraction { UseGlobal = 0, Ignore = 1, Collide = 2 }
     public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
     public enum RigidbodyConstraints { None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64, FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126 }
-    public enum CollisionDetectionMode { Discrete = 0, Continuous = 1, ContinuousDynamic = 2 }
 
     public class PhysicMaterial : Object
     {
-        public float bounciness { get; set; }
-        public float dynamicFriction { get; set; } = 0.6f;
-        public float staticFriction { get; set; } = 0.6f;
     }
 
     public class Collider : Component
@@ -47,7 +43,6 @@ namespace UnityEngine
         }
 
         public Vector3 ClosestPoint(Vector3 position) { return bounds.ClosestPoint(position); }
-        public Vector3 ClosestPointOnBounds(Vector3 position) { return bounds.ClosestPoint(position); }
 
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
         {
@@ -63,13 +58,6 @@ namespace UnityEngine
         public Vector3 center { get; set; }
         public Vector3 size { get; set; } = Vector3.one;
         protected override Bounds LocalBounds => new Bounds(center, size);
-    }
-
-    public class SphereCollider : Collider
-    {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
-        protected override Bounds LocalBounds => new Bounds(center, new Vector3(radius * 2, radius * 2, radius * 2));
     }
 
     public class MeshCollider : Collider
@@ -96,13 +84,11 @@ namespace UnityEngine
         public Vector3 angularVelocity { get; set; }
         public float mass { get; set; } = 1f;
         public float drag { get; set; }
-        public float angularDrag { get; set; } = 0.05f;
         public bool useGravity { get; set; } = true;
         public bool isKinematic { get; set; }
         public bool detectCollisions { get; set; } = true;
         public bool freezeRotation { get; set; }
         public RigidbodyConstraints constraints { get; set; }
-        public CollisionDetectionMode collisionDetectionMode { get; set; }
         public Vector3 position { get { return transform != null ? transform.position : Vector3.zero; } set { if (transform != null) transform.position = value; } }
         public Quaternion rotation { get { return transform != null ? transform.rotation : Quaternion.identity; } set { if (transform != null) transform.rotation = value; } }
 
@@ -110,12 +96,7 @@ namespace UnityEngine
         public void AddForce(Vector3 force, ForceMode mode) { }
         public void AddTorque(Vector3 torque) { }
         public void AddTorque(Vector3 torque, ForceMode mode) { }
-        public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius) { }
-        public void MovePosition(Vector3 position) { this.position = position; }
-        public void MoveRotation(Quaternion rot) { rotation = rot; }
         public void Sleep() { }
-        public void WakeUp() { }
-        public bool IsSleeping() { return false; }
     }
 
     public struct ContactPoint
@@ -136,8 +117,6 @@ namespace UnityEngine
         public ContactPoint[] contacts { get; internal set; } = new ContactPoint[0];
         public Vector3 impulse { get; internal set; }
         public Vector3 relativeVelocity { get; internal set; }
-        public ContactPoint GetContact(int index) { return contacts[index]; }
-        public int contactCount => contacts.Length;
     }
 
     public struct RaycastHit
@@ -158,15 +137,11 @@ namespace UnityEngine
         public Collider collider => m_Collider;
         public Transform transform => m_Collider != null ? m_Collider.transform : null;
         public Rigidbody rigidbody => m_Collider != null ? m_Collider.attachedRigidbody : null;
-        public Vector2 textureCoord => Vector2.zero;
-        public int triangleIndex => -1;
     }
 
     public static class Physics
     {
         public const int DefaultRaycastLayers = -5;
-        public const int IgnoreRaycastLayer = 4;
-        public const int AllLayers = -1;
 
         public static Vector3 gravity { get; set; } = new Vector3(0, -9.81f, 0);
         public static bool queriesHitTriggers { get; set; } = true;
@@ -209,24 +184,7 @@ namespace UnityEngine
             return hits.ToArray();
         }
 
-        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance, int layerMask)
-        {
-            RaycastHit[] hits = RaycastAll(ray, maxDistance, layerMask);
-            int n = Math.Min(hits.Length, results.Length);
-            Array.Copy(hits, results, n);
-            return n;
-        }
-
-        public static Collider[] OverlapSphere(Vector3 position, float radius)
-        {
-            List<Collider> result = new List<Collider>();
-            foreach (Collider c in Object.FindObjectsOfType<Collider>())
-                if (c != null && c.enabled && c.gameObject != null && c.gameObject.activeInHierarchy && c.bounds.SqrDistance(position) <= radius * radius) result.Add(c);
-            return result.ToArray();
-        }
-
         public static void IgnoreCollision(Collider a, Collider b) { }
         public static void IgnoreCollision(Collider a, Collider b, bool ignore) { }
-        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore) { }
     }
 }

@@ -9,8 +9,6 @@ namespace UnityEngine
     public enum BlendWeights { OneBone = 1, TwoBones = 2, FourBones = 4 }
     public enum ShadowProjection { CloseFit = 0, StableFit = 1 }
     public enum ShadowQuality { Disable = 0, HardOnly = 1, All = 2 }
-    public enum ShadowResolution { Low = 0, Medium = 1, High = 2, VeryHigh = 3 }
-    public enum ColorSpace { Uninitialized = -1, Gamma = 0, Linear = 1 }
 
     public static class QualitySettings
     {
@@ -23,10 +21,8 @@ namespace UnityEngine
         public static AnisotropicFiltering anisotropicFiltering { get; set; } = AnisotropicFiltering.Enable;
         public static int antiAliasing { get; set; }
         public static bool softVegetation { get; set; }
-        public static bool softParticles { get; set; }
         public static ShadowProjection shadowProjection { get; set; }
         public static ShadowQuality shadows { get; set; } = ShadowQuality.All;
-        public static ShadowResolution shadowResolution { get; set; }
         public static int shadowCascades { get; set; } = 1;
         public static float shadowDistance { get; set; } = 40f;
         public static BlendWeights blendWeights { get; set; } = BlendWeights.TwoBones;
@@ -34,14 +30,7 @@ namespace UnityEngine
         public static float lodBias { get; set; } = 1f;
         public static int maximumLODLevel { get; set; }
         public static int particleRaycastBudget { get; set; } = 256;
-        public static bool realtimeReflectionProbes { get; set; }
-        public static bool billboardsFaceCameraPosition { get; set; }
-        public static int asyncUploadTimeSlice { get; set; } = 2;
-        public static int asyncUploadBufferSize { get; set; } = 4;
-        public static ColorSpace activeColorSpace => ColorSpace.Gamma;
-        public static ColorSpace desiredColorSpace => ColorSpace.Gamma;
 
-        public static int GetQualityLevel() { return level; }
         public static void SetQualityLevel(int index) { SetQualityLevel(index, true); }
         public static void SetQualityLevel(int index, bool applyExpensiveChanges) { level = Math.Max(0, Math.Min(names.Length - 1, index)); }
         public static void IncreaseLevel() { SetQualityLevel(level + 1); }
@@ -73,8 +62,6 @@ namespace UnityEngine
             return default(T);
         }
         public void SetStatic<T>(string fieldName, T val) { }
-        public IntPtr GetRawObject() { return IntPtr.Zero; }
-        public IntPtr GetRawClass() { return IntPtr.Zero; }
         public void Dispose() { }
     }
 

@@ -99,23 +99,6 @@ namespace UnityEngine
             lock (gate) return key != null && Values.ContainsKey(key);
         }
 
-        public static void DeleteKey(string key)
-        {
-            lock (gate)
-            {
-                if (key != null && Values.Remove(key)) changed = true;
-            }
-        }
-
-        public static void DeleteAll()
-        {
-            lock (gate)
-            {
-                Values.Clear();
-                changed = true;
-            }
-        }
-
         public static void Save()
         {
             lock (gate)

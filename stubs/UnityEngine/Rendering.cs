@@ -38,9 +38,6 @@ namespace UnityEngine
         public virtual int height { get { return h; } set { h = value; } }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public TextureWrapMode wrapMode { get; set; }
-        public int anisoLevel { get; set; } = 1;
-        public float mipMapBias { get; set; }
-        public Vector2 texelSize => new Vector2(1f / width, 1f / height);
         public IntPtr GetNativeTexturePtr() { return new IntPtr(GetInstanceID()); }
     }
 
@@ -54,11 +51,8 @@ namespace UnityEngine
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear) : this(width, height) { format = textureFormat; }
 
         public TextureFormat format { get; private set; }
-        public int mipmapCount => 1;
         public bool isReadable => true;
 
-        public static Texture2D whiteTexture => new Texture2D(4, 4) { name = "white" };
-        public static Texture2D blackTexture => new Texture2D(4, 4) { name = "black" };
 
         private Color[] Pixels()
         {
@@ -66,30 +60,12 @@ namespace UnityEngine
             return pixels;
         }
 
-        public Color GetPixel(int x, int y)
-        {
-            Color[] p = Pixels();
-            x = Mathf.Clamp(x, 0, w - 1);
-            y = Mathf.Clamp(y, 0, h - 1);
-            return p[y * w + x];
-        }
-
-        public Color GetPixelBilinear(float u, float v) { return GetPixel((int)(u * w), (int)(v * h)); }
-
         public void SetPixel(int x, int y, Color color)
         {
             if (x < 0 || y < 0 || x >= w || y >= h) return;
             Pixels()[y * w + x] = color;
         }
 
-        public Color[] GetPixels() { return (Color[])Pixels().Clone(); }
-        public Color32[] GetPixels32()
-        {
-            Color[] p = Pixels();
-            Color32[] r = new Color32[p.Length];
-            for (int i = 0; i < p.Length; i++) r[i] = p[i];
-            return r;
-        }
 
         public void SetPixels(Color[] colors)
         {
@@ -102,12 +78,6 @@ namespace UnityEngine
             for (int j = 0; j < blockHeight; j++)
                 for (int i = 0; i < blockWidth; i++)
                     if (j * blockWidth + i < colors.Length) SetPixel(x + i, y + j, colors[j * blockWidth + i]);
-        }
-
-        public void SetPixels32(Color32[] colors)
-        {
-            Color[] p = Pixels();
-            for (int i = 0; i < p.Length && i < colors.Length; i++) p[i] = colors[i];
         }
 
         public void Apply() { }
@@ -151,18 +121,6 @@ namespace UnityEngine
             return false;
         }
 
-        public byte[] EncodeToPNG() { return new byte[0]; }
-        public byte[] EncodeToJPG() { return new byte[0]; }
-        public byte[] GetRawTextureData() { return new byte[w * h * 4]; }
-        public void LoadRawTextureData(byte[] data) { }
-        public void Compress(bool highQuality) { }
-
-        public Rect[] PackTextures(Texture2D[] textures, int padding, int maximumAtlasSize)
-        {
-            Rect[] r = new Rect[textures.Length];
-            for (int i = 0; i < r.Length; i++) r[i] = new Rect(0, 0, 1, 1);
-            return r;
-        }
 
         private static int BigEndian(byte[] d, int o) { return (d[o] << 24) | (d[o + 1] << 16) | (d[o + 2] << 8) | d[o + 3]; }
     }
@@ -177,17 +135,12 @@ namespace UnityEngine
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
         public int antiAliasing { get; set; } = 1;
-        public bool useMipMap { get; set; }
-        public bool autoGenerateMips { get; set; }
         public static RenderTexture active { get; set; }
 
         public bool Create() { return true; }
         public void Release() { }
-        public bool IsCreated() { return true; }
-        public void DiscardContents() { }
         public static RenderTexture GetTemporary(int width, int height) { return new RenderTexture(width, height, 0); }
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer) { return new RenderTexture(width, height, depthBuffer); }
-        public static void ReleaseTemporary(RenderTexture temp) { }
     }
 
     public class Sprite : Object
@@ -196,14 +149,11 @@ namespace UnityEngine
 
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Rect textureRect => rect;
-        public Vector2 textureRectOffset => Vector2.zero;
         public Vector2 pivot { get; private set; }
         public Vector4 border { get; private set; }
         public float pixelsPerUnit { get; private set; }
         public bool packed => false;
         public Bounds bounds => new Bounds(Vector3.zero, new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0));
-        public Texture2D associatedAlphaSplitTexture => null;
         public Vector2[] uv => new[] { new Vector2(0, 1), new Vector2(1, 1), new Vector2(1, 0), new Vector2(0, 0) };
         public Vector2[] vertices => new Vector2[4];
         public ushort[] triangles => new ushort[] { 0, 1, 2, 2, 3, 0 };
@@ -236,28 +186,12 @@ namespace UnityEngine
 
         public bool isSupported => true;
         public int renderQueue { get; set; } = 2000;
-        public int maximumLOD { get; set; }
-        public static int globalMaximumLOD { get; set; }
 
         // Every name is found: a blank shader of that name.
         public static Shader Find(string name) { return new Shader(name); }
 
-        public static int PropertyToID(string name)
-        {
-            lock (ids)
-            {
-                if (!ids.TryGetValue(name, out int id)) { id = ids.Count + 1; ids[name] = id; }
-                return id;
-            }
-        }
-
-        public static void SetGlobalFloat(string name, float value) { }
-        public static void SetGlobalColor(string name, Color value) { }
-        public static void SetGlobalTexture(string name, Texture value) { }
-        public static void SetGlobalVector(string name, Vector4 value) { }
         public static void EnableKeyword(string keyword) { }
         public static void DisableKeyword(string keyword) { }
-        public static void WarmupAllShaders() { }
     }
 
     public class Material : Object
@@ -279,12 +213,9 @@ namespace UnityEngine
 
         public Shader shader { get; set; }
         public int renderQueue { get; set; } = 2000;
-        public int passCount => 1;
-        public bool enableInstancing { get; set; }
 
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-        public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
         public Vector2 mainTextureScale { get { return GetTextureScale("_MainTex"); } set { SetTextureScale("_MainTex", value); } }
 
         public string[] shaderKeywords
@@ -320,20 +251,11 @@ namespace UnityEngine
         public Texture GetTexture(string name) { return Get<Texture>(name, null); }
         public Texture GetTexture(int nameID) { return Get<Texture>(Key(nameID), null); }
         public void SetTextureOffset(string name, Vector2 value) { props[name + "_ST.o"] = value; }
-        public Vector2 GetTextureOffset(string name) { return Get(name + "_ST.o", Vector2.zero); }
         public void SetTextureScale(string name, Vector2 value) { props[name + "_ST.s"] = value; }
         public Vector2 GetTextureScale(string name) { return Get(name + "_ST.s", Vector2.one); }
-        public void SetMatrix(string name, Matrix4x4 value) { props[name] = value; }
-        public void SetFloatArray(string name, float[] values) { props[name] = values; }
-        public void SetColorArray(string name, Color[] values) { props[name] = values; }
-        public void SetVectorArray(string name, Vector4[] values) { props[name] = values; }
 
         public void EnableKeyword(string keyword) { keywords.Add(keyword); }
         public void DisableKeyword(string keyword) { keywords.Remove(keyword); }
-        public bool IsKeywordEnabled(string keyword) { return keywords.Contains(keyword); }
-        public bool SetPass(int pass) { return true; }
-        public void SetOverrideTag(string tag, string val) { props["tag:" + tag] = val; }
-        public string GetTag(string tag, bool searchFallbacks) { return Get<string>("tag:" + tag, ""); }
 
         public void CopyPropertiesFromMaterial(Material mat)
         {
@@ -345,8 +267,6 @@ namespace UnityEngine
 
         public void Lerp(Material start, Material end, float t) { CopyPropertiesFromMaterial(t < 0.5f ? start : end); }
     }
-
-    public enum MeshTopology { Triangles = 0, Quads = 2, Lines = 3, LineStrip = 4, Points = 5 }
 
     public class Mesh : Object
     {
@@ -395,9 +315,6 @@ namespace UnityEngine
         }
 
         public void SetVertices(List<Vector3> inVertices) { verts = inVertices.ToArray(); }
-        public void GetVertices(List<Vector3> outVertices) { outVertices.Clear(); outVertices.AddRange(verts); }
-        public void SetNormals(List<Vector3> inNormals) { normals = inNormals.ToArray(); }
-        public void SetTangents(List<Vector4> inTangents) { tangents = inTangents.ToArray(); }
         public void SetColors(List<Color> inColors) { colors = inColors.ToArray(); }
         public void SetColors(List<Color32> inColors) { colors32 = inColors.ToArray(); }
 
@@ -414,33 +331,13 @@ namespace UnityEngine
             SetUVs(channel, l);
         }
 
-        public void GetUVs(int channel, List<Vector2> uvs)
-        {
-            uvs.Clear();
-            uvs.AddRange(channel == 0 ? uv : channel == 1 ? uv2 : channel == 2 ? uv3 : uv4);
-        }
-
         public void SetTriangles(int[] tris, int submesh) { subMeshCount = Math.Max(subMeshCount, submesh + 1); subMeshes[submesh] = (int[])tris.Clone(); }
         public void SetTriangles(int[] tris, int submesh, bool calculateBounds) { SetTriangles(tris, submesh); }
         public void SetTriangles(List<int> tris, int submesh) { SetTriangles(tris.ToArray(), submesh); }
         public void SetTriangles(List<int> tris, int submesh, bool calculateBounds) { SetTriangles(tris.ToArray(), submesh); }
         public int[] GetTriangles(int submesh) { return submesh < subMeshes.Count ? (int[])subMeshes[submesh].Clone() : new int[0]; }
-        public void SetIndices(int[] indices, MeshTopology topology, int submesh) { SetTriangles(indices, submesh); }
-        public int[] GetIndices(int submesh) { return GetTriangles(submesh); }
 
-        public void RecalculateBounds()
-        {
-            if (verts.Length == 0) { bounds = new Bounds(); return; }
-            Bounds b = new Bounds(verts[0], Vector3.zero);
-            foreach (Vector3 v in verts) b.Encapsulate(v);
-            bounds = b;
-        }
-
-        public void RecalculateNormals() { normals = new Vector3[verts.Length]; }
-        public void RecalculateTangents() { tangents = new Vector4[verts.Length]; }
         public void MarkDynamic() { }
-        public void UploadMeshData(bool markNoLongerReadable) { }
-        public void Optimize() { }
     }
 
     public class MeshFilter : Component
@@ -468,8 +365,6 @@ namespace UnityEngine
     namespace Rendering
     {
         public enum ShadowCastingMode { Off = 0, On = 1, TwoSided = 2, ShadowsOnly = 3 }
-        public enum CompareFunction { Disabled = 0, Never = 1, Less = 2, Equal = 3, LessEqual = 4, Greater = 5, NotEqual = 6, GreaterEqual = 7, Always = 8 }
-        public enum BlendMode { Zero = 0, One = 1, DstColor = 2, SrcColor = 3, OneMinusDstColor = 4, SrcAlpha = 5, OneMinusSrcColor = 6, DstAlpha = 7, OneMinusDstAlpha = 8, SrcAlphaSaturate = 9, OneMinusSrcAlpha = 10 }
         public enum LightProbeUsage { Off = 0, BlendProbes = 1 }
         public enum ReflectionProbeUsage { Off = 0, BlendProbes = 1 }
     }
@@ -526,37 +421,24 @@ namespace UnityEngine
         public Rendering.LightProbeUsage lightProbeUsage { get; set; }
         public Rendering.ReflectionProbeUsage reflectionProbeUsage { get; set; }
         public int lightmapIndex { get; set; } = -1;
-        public bool allowOcclusionWhenDynamic { get; set; } = true;
 
     }
 
     public class MeshRenderer : Renderer
     {
-        public Mesh additionalVertexStreams { get; set; }
     }
-
-    public enum SpriteDrawMode { Simple = 0, Sliced = 1, Tiled = 2 }
 
     public class SpriteRenderer : Renderer
     {
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
         public bool flipX { get; set; }
-        public bool flipY { get; set; }
-        public SpriteDrawMode drawMode { get; set; }
         public Vector2 size { get; set; } = Vector2.one;
     }
 
     public class SkinnedMeshRenderer : Renderer
     {
         public Mesh sharedMesh { get; set; }
-        public Transform[] bones { get; set; } = new Transform[0];
-        public Transform rootBone { get; set; }
-        public bool updateWhenOffscreen { get; set; }
-        public Bounds localBounds { get; set; }
-        public float GetBlendShapeWeight(int index) { return 0f; }
-        public void SetBlendShapeWeight(int index, float value) { }
-        public void BakeMesh(Mesh mesh) { }
     }
 
     public struct CharacterInfo
@@ -567,15 +449,10 @@ namespace UnityEngine
         public int advance;
         public int glyphWidth;
         public int glyphHeight;
-        public int bearing;
         public int minX;
         public int maxX;
         public int minY;
         public int maxY;
-        public Vector2 uvBottomLeft;
-        public Vector2 uvBottomRight;
-        public Vector2 uvTopLeft;
-        public Vector2 uvTopRight;
         public float width;
         public Rect uv;
         public Rect vert;
@@ -595,7 +472,6 @@ namespace UnityEngine
         public int ascent => fontSize;
         public int lineHeight => fontSize + fontSize / 4;
         public bool dynamic => true;
-        public string[] fontNames { get; set; } = new string[0];
         public CharacterInfo[] characterInfo { get; set; } = new CharacterInfo[0];
 
         public delegate void FontTextureRebuildCallback();
@@ -618,8 +494,6 @@ namespace UnityEngine
             return true;
         }
 
-        public static Font CreateDynamicFontFromOSFont(string fontname, int size) { return new Font(fontname) { fontSize = size }; }
-        public static string[] GetOSInstalledFontNames() { return new string[0]; }
     }
 
     public class TextAsset : Object

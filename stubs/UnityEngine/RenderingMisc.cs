@@ -15,10 +15,7 @@ namespace UnityEngine
         public Color color { get; set; } = Color.white;
         public float intensity { get; set; } = 1f;
         public float range { get; set; } = 10f;
-        public float spotAngle { get; set; } = 30f;
-        public float bounceIntensity { get; set; } = 1f;
         public LightShadows shadows { get; set; }
-        public float shadowStrength { get; set; } = 1f;
         public int cullingMask { get; set; } = -1;
     }
 
@@ -27,7 +24,6 @@ namespace UnityEngine
         private static byte B(float v) { return (byte)Mathf.Clamp(Mathf.RoundToInt(Mathf.Clamp01(v) * 255f), 0, 255); }
 
         public static string ToHtmlStringRGB(Color color) { return B(color.r).ToString("X2") + B(color.g).ToString("X2") + B(color.b).ToString("X2"); }
-        public static string ToHtmlStringRGBA(Color color) { return ToHtmlStringRGB(color) + B(color.a).ToString("X2"); }
 
         private static readonly Dictionary<string, Color> named = new Dictionary<string, Color>(StringComparer.OrdinalIgnoreCase)
         {
@@ -40,23 +36,6 @@ namespace UnityEngine
         };
 
         // "#RGB", "#RGBA", "#RRGGBB", "#RRGGBBAA" or a colour name.
-        public static bool TryParseHtmlString(string htmlString, out Color color)
-        {
-            color = Color.black;
-            if (string.IsNullOrEmpty(htmlString)) return false;
-            if (htmlString[0] != '#') return named.TryGetValue(htmlString, out color);
-            string h = htmlString.Substring(1);
-            if (h.Length == 3 || h.Length == 4)
-            {
-                string e = "";
-                foreach (char c in h) e += new string(c, 2);
-                h = e;
-            }
-            if ((h.Length != 6 && h.Length != 8) || !uint.TryParse(h, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out uint v)) return false;
-            if (h.Length == 6) v = (v << 8) | 0xFF;
-            color = new Color(((v >> 24) & 0xFF) / 255f, ((v >> 16) & 0xFF) / 255f, ((v >> 8) & 0xFF) / 255f, (v & 0xFF) / 255f);
-            return true;
-        }
     }
 
     // Layers by name, numbered in the order first asked for; "Default" is 0.
@@ -83,8 +62,6 @@ namespace UnityEngine
         }
 
         public static string IDToName(int id) { lock (names) return id >= 0 && id < names.Count ? names[id] : "<unknown layer>"; }
-        public static int GetLayerValueFromID(int id) { return id; }
-        public static int GetLayerValueFromName(string name) { return NameToID(name); }
         public static bool IsValid(int id) { lock (names) return id >= 0 && id < names.Count; }
     }
 
@@ -93,7 +70,6 @@ namespace UnityEngine
         public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor) { }
         public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor, float depth) { }
         public static void Flush() { }
-        public static void InvalidateState() { }
     }
 
     public static class StaticBatchingUtility

@@ -38,12 +38,10 @@ namespace UnityEngine
         }
 
         public static string deviceModel => "PC";
-        public static string deviceName => Environment.MachineName;
         public static string operatingSystem => RuntimeInformation.OSDescription + (Environment.Is64BitOperatingSystem ? " 64bit" : "");
         public static int systemMemorySize => (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024));
         public static int processorCount => Environment.ProcessorCount;
         public static int processorFrequency => 2000;
-        public static string graphicsDeviceName => "Null Device";
         public static int maxTextureSize => 4096;
     }
 }

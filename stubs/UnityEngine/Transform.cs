@@ -185,11 +185,6 @@ namespace UnityEngine
             return current;
         }
 
-        public void DetachChildren()
-        {
-            foreach (Transform child in m_children.ToArray()) child.SetParent(null, true);
-        }
-
         public int GetSiblingIndex()
         {
             return m_parent != null ? Engine.IndexOf(m_parent.m_children, this) : Engine.RootIndex(this);

@@ -9,13 +9,9 @@ namespace UnityEngine
 {
     public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
 
-    [Flags]
-    public enum AdditionalCanvasShaderChannels { None = 0, TexCoord1 = 1, TexCoord2 = 2, TexCoord3 = 4, Normal = 8, Tangent = 16 }
-
     public class RectTransform : Transform
     {
         public enum Axis { Horizontal = 0, Vertical = 1 }
-        public enum Edge { Left = 0, Right = 1, Top = 2, Bottom = 3 }
 
         private Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
         private Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);
@@ -118,19 +114,6 @@ namespace UnityEngine
             sizeDelta = sd;
         }
 
-        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-        {
-            int axis = edge == Edge.Top || edge == Edge.Bottom ? 1 : 0;
-            bool end = edge == Edge.Top || edge == Edge.Right;
-            float anchor = end ? 1f : 0f;
-            Vector2 amin = m_AnchorMin, amax = m_AnchorMax, sd = m_SizeDelta, ap = anchoredPosition;
-            if (axis == 0) { amin.x = anchor; amax.x = anchor; sd.x = size; } else { amin.y = anchor; amax.y = anchor; sd.y = size; }
-            m_AnchorMin = amin; m_AnchorMax = amax; m_SizeDelta = sd;
-            float pos = end ? -inset - size * (1f - (axis == 0 ? m_Pivot.x : m_Pivot.y)) : inset + size * (axis == 0 ? m_Pivot.x : m_Pivot.y);
-            if (axis == 0) ap.x = pos; else ap.y = pos;
-            anchoredPosition = ap;
-        }
-
         public void GetLocalCorners(Vector3[] fourCornersArray)
         {
             if (fourCornersArray == null || fourCornersArray.Length < 4) { Debug.LogError("Calling GetLocalCorners with an array that is null or has less than 4 elements."); return; }
@@ -147,8 +130,6 @@ namespace UnityEngine
             GetLocalCorners(fourCornersArray);
             for (int i = 0; i < 4; i++) fourCornersArray[i] = TransformPoint(fourCornersArray[i]);
         }
-
-        public void ForceUpdateRectTransforms() { }
     }
 
     public static class RectTransformUtility
@@ -196,9 +177,6 @@ namespace UnityEngine
         }
 
         public static Vector2 PixelAdjustPoint(Vector2 point, Transform elementTransform, Canvas canvas) { return point; }
-        public static Rect PixelAdjustRect(RectTransform rectTransform, Canvas canvas) { return rectTransform != null ? rectTransform.rect : new Rect(); }
-        public static void FlipLayoutOnAxis(RectTransform rect, int axis, bool keepPositioning, bool recursive) { }
-        public static void FlipLayoutAxes(RectTransform rect, bool keepPositioning, bool recursive) { }
     }
 
     [RequireComponent(typeof(RectTransform))]
@@ -214,39 +192,10 @@ namespace UnityEngine
         public int sortingOrder { get; set; }
         public string sortingLayerName { get; set; } = "Default";
         public int sortingLayerID { get; set; }
-        public int renderOrder => sortingOrder;
         public float scaleFactor { get; set; } = 1f;
         public float referencePixelsPerUnit { get; set; } = 100f;
-        public bool pixelPerfect { get; set; }
         public bool overridePixelPerfect { get; set; }
         public int targetDisplay { get; set; }
-        public float normalizedSortingGridSize { get; set; } = 0.1f;
-        public AdditionalCanvasShaderChannels additionalShaderChannels { get; set; }
-
-        public bool isRootCanvas
-        {
-            get
-            {
-                Transform p = transform != null ? transform.parent : null;
-                return p == null || p.GetComponentInParent<Canvas>() == null;
-            }
-        }
-
-        public Canvas rootCanvas
-        {
-            get
-            {
-                Canvas root = this;
-                Transform t = transform != null ? transform.parent : null;
-                while (t != null)
-                {
-                    Canvas c = t.GetComponent<Canvas>();
-                    if (c != null) root = c;
-                    t = t.parent;
-                }
-                return root;
-            }
-        }
 
         public Rect pixelRect
         {
@@ -258,8 +207,6 @@ namespace UnityEngine
         }
 
         public static void ForceUpdateCanvases() { if (willRenderCanvases != null) willRenderCanvases(); }
-        public static Material GetDefaultCanvasMaterial() { return new Material(new Shader("UI/Default")); }
-        public static Material GetETC1SupportedCanvasMaterial() { return GetDefaultCanvasMaterial(); }
     }
 
     // Its alpha, interactable and blocksRaycasts reach the widgets below it (Selectable.IsInteractable).
@@ -278,42 +225,18 @@ namespace UnityEngine
         private Color color = Color.white;
         private readonly List<Material> materials = new List<Material>();
 
-        public bool cull { get; set; }
-        public bool hasMoved => false;
-        public int absoluteDepth => 0;
-        public int relativeDepth => 0;
-        public bool hasPopInstruction { get; set; }
         public int materialCount { get { return materials.Count; } set { while (materials.Count < value) materials.Add(null); while (materials.Count > value) materials.RemoveAt(materials.Count - 1); } }
-        public int popMaterialCount { get; set; }
-        public bool cullTransparentMesh { get; set; }
 
         public void SetColor(Color color) { this.color = color; }
         public Color GetColor() { return color; }
         public void SetAlpha(float alpha) { color.a = alpha; }
-        public float GetAlpha() { return color.a; }
-        public float GetInheritedAlpha()
-        {
-            float a = color.a;
-            Transform t = transform;
-            while (t != null)
-            {
-                CanvasGroup g = t.GetComponent<CanvasGroup>();
-                if (g != null && g.enabled) { a *= g.alpha; if (g.ignoreParentGroups) break; }
-                t = t.parent;
-            }
-            return a;
-        }
 
         public void SetMaterial(Material material, int index) { materialCount = Math.Max(materialCount, index + 1); materials[index] = material; }
         public void SetMaterial(Material material, Texture texture) { SetMaterial(material, 0); }
         public Material GetMaterial() { return materials.Count > 0 ? materials[0] : null; }
         public Material GetMaterial(int index) { return index < materials.Count ? materials[index] : null; }
         public void SetTexture(Texture texture) { }
-        public void SetAlphaTexture(Texture texture) { }
-        public void SetMesh(Mesh mesh) { }
         public void Clear() { }
-        public void EnableRectClipping(Rect rect) { }
-        public void DisableRectClipping() { }
     }
 
     public static class Gizmos
@@ -325,9 +248,7 @@ namespace UnityEngine
         public static void DrawRay(Vector3 from, Vector3 direction) { }
         public static void DrawSphere(Vector3 center, float radius) { }
         public static void DrawWireSphere(Vector3 center, float radius) { }
-        public static void DrawCube(Vector3 center, Vector3 size) { }
         public static void DrawWireCube(Vector3 center, Vector3 size) { }
-        public static void DrawIcon(Vector3 center, string name) { }
     }
 
     public class GUIStyle
@@ -340,7 +261,6 @@ namespace UnityEngine
         public Font font { get; set; }
         public FontStyle fontStyle { get; set; }
         public TextAnchor alignment { get; set; }
-        public bool wordWrap { get; set; }
         public bool richText { get; set; } = true;
 
         public static implicit operator GUIStyle(string str) { return new GUIStyle { name = str ?? "" }; }
@@ -351,7 +271,6 @@ namespace UnityEngine
     {
         public static Color color { get; set; } = Color.white;
         public static Color backgroundColor { get; set; } = Color.white;
-        public static Color contentColor { get; set; } = Color.white;
         public static bool enabled { get; set; } = true;
         public static int depth { get; set; }
         public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
@@ -362,8 +281,6 @@ namespace UnityEngine
         public static void Box(Rect position, string text, GUIStyle style) { }
         public static bool Button(Rect position, string text) { return false; }
         public static bool Button(Rect position, string text, GUIStyle style) { return false; }
-        public static void DrawTexture(Rect position, Texture image) { }
-        public static string TextField(Rect position, string text) { return text; }
     }
 
     public enum TextAnchor { UpperLeft = 0, UpperCenter = 1, UpperRight = 2, MiddleLeft = 3, MiddleCenter = 4, MiddleRight = 5, LowerLeft = 6, LowerCenter = 7, LowerRight = 8 }

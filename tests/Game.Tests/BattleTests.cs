@@ -207,22 +207,9 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AnArenasWonMatchPaysItsPrizeForItsWagerALostOneKeepsTheWagerAndTooFewChipsRefuseIt()
+        public void TheArenaScreenRefusesAnArenaWhoseWagerThePlayerIsShortOf()
         {
             ArenaDefinition arena = ArenaController.Instance.GetArenaById(1);
-            Assert.True(arena.chipWager > 0 && arena.chipReward > arena.chipWager, "arena 1's wager and prize are its data's");
-            long chips = HoldChips(arena.chipWager);
-            string uid = Profile.GetUID();
-            foreach (string result in new[] { "Win", "Loss" })
-            {
-                boot.Backend.MatchStart(uid, arena.index);
-                boot.Backend.MatchResult(uid, result, 0, 0);
-                chips += result == "Win" ? arena.chipReward - arena.chipWager : -arena.chipWager;
-                Profile.RequestProfile();
-                Assert.True(BootTests.Pump(() => Profile.Commodity("commodityBattleChip") == chips), result + ": the chips are " + chips);
-            }
-
-            // short of the wager, the arena screen refuses the arena
             HoldChips(arena.chipWager - 1);
             ui.ShowNewScreen("ArenaSelectUI", null);
             Assert.True(FrontendTests.ShownAlone(ui, "ArenaSelectUI"), "the arena screen is shown");

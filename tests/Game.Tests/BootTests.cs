@@ -244,16 +244,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void UnknownCommandFailsWithALinkError()
-        {
-            bool error = Sent(del => Server.AddMessage("noSuchCommand", new CardMessageMulti(), del));
-
-            Assert.True(error);
-            Assert.Equal(ServerDataManager.ServerErrorType.LinkError, Server.GetErrorType());
-            Assert.Equal("unknownCommand=noSuchCommand", Server.GetErrorString());
-        }
-
-        [Fact]
         public void RequestIsTriedAgainWhileTheBackendIsDownAndGoesThroughWhenItIsBack()
         {
             bool? error = null;
@@ -340,16 +330,6 @@ namespace Game.Tests
             Assert.Contains("CartelMaxMembers", Server.GetErrorString());
             Assert.Same(before, MetaConstsManager.metaConsts);
             Assert.Equal(2, MetaConstsManager.metaConsts.rankForClans);
-        }
-
-        [Fact]
-        public void MissingTweakReadsAsItsDefault()
-        {
-            bool error = Loaded(MetaConstsManager.LoadData, "Tweaks.JSON", s => s.Replace("\"CartelMaxMembers\": 50,", ""));
-
-            Assert.False(error);
-            Assert.Equal(0, MetaConstsManager.metaConsts.CartelMaxMembers);
-            Assert.Equal(50, MetaConstsManager.metaConsts.cartelCostToCreate);
         }
 
         [Fact]

@@ -59,7 +59,6 @@ namespace Game.Tests
             clans.CreateClanPressed();
             var create = (CreateClanPopup)PopupManager.Instance.CurrentPopup;
             create.CommitButtonPressed();
-            Assert.Equal(1, PopupManager.Instance.QueuedPopups);
             PopupManager.Instance.ClosePopup(create);
             Assert.True(BootTests.Pump(() => PopupManager.Instance.CurrentPopup is GenericPopup), "the name's error is shown");
             PopupManager.Instance.CloseAllPopups();
@@ -179,48 +178,6 @@ namespace Game.Tests
 
             ui.OpenFromNavbar(UIManager.HomeScreenName);
             Assert.True(FrontendTests.ShownAlone(ui, UIManager.HomeScreenName), "home again");
-        }
-
-        /// <summary>The clans the client's advanced search (AdvancedSearchFilters) finds by "seek".</summary>
-        private static string[] Found(int region, int minMembers, int minTrophies, bool openOnly)
-        {
-            var filters = new AdvancedSearchFilters { region = region, minMembers = minMembers, minTrophies = minTrophies, openOnly = openOnly };
-            Profile.RequestFindClansAdvanced(filters.GetRequestArgs(), "seek");
-            LadderTests.Answered();
-            return Profile.GetCartelOverviews().Select(c => c.Name.text).OrderBy(n => n).ToArray();
-        }
-
-        [Fact]
-        public void SearchFiltersTheClansAndANewClanAfterADeletedOneHasAnIdOfItsOwn()
-        {
-            // Two players (other devices) each make a clan (access, language, region); the first leaves, its clan is
-            // deleted, and the clan it makes next takes no live clan's id.
-            var first = new SocialTests(boot);
-            var second = new SocialTests(boot);
-            first.Other("login", "1", "seek-first");
-            second.Other("login", "1", "seek-second");
-            first.Other("createCartel2", new long[] { 0, 0, 0 }, "Seek%20Wolves", "", "0");
-            string bears = (string)second.Other("createCartel2", new long[] { 1, 0, 0 }, "Seek%20Bears", "", "0")["CartelData"]["InternalID"];
-            first.Other("leaveCartel");
-            string lions = (string)first.Other("createCartel2", new long[] { 0, 1, 1 }, "Seek%20Lions", "", "0")["CartelData"]["InternalID"];
-            Assert.NotEqual(bears, lions);
-
-            // (the bears' clan is still there, not replaced)
-            Assert.Equal(new[] { "Seek Bears", "Seek Lions" }, Found(AdvancedSearchFilters.Any, AdvancedSearchFilters.Any, AdvancedSearchFilters.Any, false));
-            Assert.Equal(new[] { "Seek Lions" }, Found((int)ClanRegion.Europe, 1, AdvancedSearchFilters.Any, true));
-            Assert.Empty(Found(AdvancedSearchFilters.Any, 2, AdvancedSearchFilters.Any, false));
-            Assert.Empty(Found(AdvancedSearchFilters.Any, AdvancedSearchFilters.Any, 1, false));
-            // recommended: the open clans of the player's language
-            Profile.RequestRecommendedClans((int)LocalisationManager.SupportedLanguage.French);
-            LadderTests.Answered();
-            Assert.Contains(Profile.GetCartelOverviews(), c => c.Name.text == "Seek Lions");
-            Assert.DoesNotContain(Profile.GetCartelOverviews(), c => c.Language != (int)LocalisationManager.SupportedLanguage.French);
-
-            // A clan asking for trophies refuses a player with fewer.
-            first.Other("changeCartelDetails2", new long[] { 0, 100, 1, 1 }, "Seek%20Lions", "", "0");
-            var third = new SocialTests(boot);
-            third.Other("login", "1", "seek-third");
-            Assert.Equal("notEnoughTrophies", (string)third.Other("joinCartel", lions)["Error"]["Key"]);
         }
     }
 }

@@ -33,28 +33,34 @@ namespace Game.Tests
         [Fact]
         public void FinishedQuestIsClaimedForItsRewardAndAnotherIsReplacedForGems()
         {
-            // the day's quests afresh, the deploy quest finished (the quest panel's debug options)
+            // the day's quests afresh (three of data/Backend.json's four, drawn), one paying gold or gems finished
+            // (the quest panel's debug options)
             QuestManager.Instance.refreshQuests();
-            Assert.True(BootTests.Pump(() => QuestManager.Instance.findQuest("questDeployTroops") != null), "the quests are fetched");
-            QuestManager.Instance.forceUpdateQuest("questDeployTroops", 20, false, false, 1);
-            Assert.True(BootTests.Pump(() => QuestManager.Instance.findQuest("questDeployTroops").Progress == 20), "the quest is finished");
+            Assert.True(BootTests.Pump(() => QuestManager.Instance.getQuests() != null), "the quests are fetched");
+            Quest finished = QuestManager.Instance.getQuests().First(q => q.Reward.StartsWith("commodity"));
+            QuestManager.Instance.forceUpdateQuest(finished.UID, finished.TargetAmount, false, false, 1);
+            Assert.True(BootTests.Pump(() => QuestManager.Instance.findQuest(finished.UID).Progress == finished.TargetAmount), "the quest is finished");
             ui.OpenFromNavbar("SocialTabs/EventsUI");
             Assert.True(FrontendTests.ShownAlone(ui, "SocialTabs/EventsUI"), "the events screen is shown");
             Object.FindObjectOfType<EventsUI>().OnTabSelected(EventsUI.QUESTS_TAB_IX);
-            long gems = Profile.Gems();
+            long gems = Profile.Gems(), gold = Profile.Gold();
 
-            Press(Item("questDeployTroops"), "claimButton");
-            Assert.True(BootTests.Pump(() => QuestManager.Instance.findQuest("questDeployTroops").Claimed), "the quest is claimed");
-            Assert.Equal(gems + 5, Profile.Gems());
+            Press(Item(finished.UID), "claimButton");
+            Assert.True(BootTests.Pump(() => QuestManager.Instance.findQuest(finished.UID).Claimed), "the quest is claimed");
+            int reward = int.Parse(finished.Reward.Split(':')[1]);
+            Assert.Equal(finished.Reward.StartsWith("commodityGem") ? (gems + reward, gold) : (gems, gold + reward), (Profile.Gems(), Profile.Gold()));
+            gems = Profile.Gems();
 
-            // Another is replaced for the swap's gems.
-            DailyQuestItem towers = Item("questDestroyTowers");
-            Press(towers, "refreshButton");
+            // Another is replaced for the swap's gems by the one not drawn.
+            string[] held = QuestManager.Instance.getQuests().Select(q => q.UID).ToArray();
+            DailyQuestItem other = Item(held.First(uid => uid != finished.UID));
+            string replaced = other.currentQuest.UID;
+            Press(other, "refreshButton");
             Press((QuestRefreshPopup)PopupManager.Instance.CurrentPopup, "acceptButton");
-            Assert.True(BootTests.Pump(() => QuestManager.Instance.findQuest("questDestroyTowers") == null), "the quest is replaced");
-            Assert.Equal(gems + 5 - QuestManager.Instance.getQuestSwapCost(), Profile.Gems());
-            towers.ExitAnimationFinished();
-            Assert.Equal("questPlayGames", towers.currentQuest.UID);
+            Assert.True(BootTests.Pump(() => QuestManager.Instance.findQuest(replaced) == null), "the quest is replaced");
+            Assert.Equal(gems - QuestManager.Instance.getQuestSwapCost(), Profile.Gems());
+            other.ExitAnimationFinished();
+            Assert.DoesNotContain(other.currentQuest.UID, held);
 
             ui.OpenFromNavbar(UIManager.HomeScreenName);
             Assert.True(BootTests.Pump(() => ui.currentScreen == UIManager.HomeScreenName && !ui.isLoadingScreen()), "home again");

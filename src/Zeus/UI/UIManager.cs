@@ -82,11 +82,6 @@ namespace Zeus.UI
 			get { return screenHistory; }
 		}
 
-		public ScreenBase CurrentScreenObject
-		{
-			get { return currentScreenObject; }
-		}
-
 		private void Awake()
 		{
 			if (UIRoot == null)

@@ -55,12 +55,6 @@ namespace Zeus.UI
             get { return errorList; }
         }
 
-        public void AddError(string error)
-        {
-            errorList.Enqueue(error);
-            NotifyPropertyChanged("ErrorList");
-        }
-
         public string FetchError()
         {
             return errorList.Count > 0 ? errorList.Dequeue() : string.Empty;

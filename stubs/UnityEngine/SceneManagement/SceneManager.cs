@@ -31,11 +31,6 @@ namespace UnityEngine.SceneManagement
 
         public bool IsValid() { return Info != null; }
 
-        public GameObject[] GetRootGameObjects()
-        {
-            return Info == null ? new GameObject[0] : Engine.RootsOf(m_Handle).ToArray();
-        }
-
         public static bool operator ==(Scene lhs, Scene rhs) { return lhs.m_Handle == rhs.m_Handle; }
         public static bool operator !=(Scene lhs, Scene rhs) { return lhs.m_Handle != rhs.m_Handle; }
         public override bool Equals(object other) { return other is Scene s && s.m_Handle == m_Handle; }
@@ -144,14 +139,6 @@ namespace UnityEngine.SceneManagement
         public static Scene GetActiveScene()
         {
             return activeScene != null ? new Scene(activeScene.handle) : default(Scene);
-        }
-
-        public static bool SetActiveScene(Scene scene)
-        {
-            SceneInfo info = Info(scene.handle);
-            if (info == null || !info.loaded || info.handle == DontDestroyOnLoadHandle) return false;
-            SetActive(info);
-            return true;
         }
 
         private static void SetActive(SceneInfo info)
