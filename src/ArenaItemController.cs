@@ -66,6 +66,7 @@ public class ArenaItemController : MonoBehaviour {
 
 	public void SetCenterPosition(Vector3 center) {
 		centerPosition = center;
+		PositionChanged();
 	}
 
 	public float DistanceToCenter() {

@@ -119,7 +119,7 @@ public class ArenaSelectUI : ScreenBase {
 			arenaLookup[item.index] = arenaItem;
 
 			//Choose which arena is most advantageous for the player
-			if (rankOk && item.rank > selectedRank && !item.isComingSoon && chipOk)
+			if (rankOk && item.rank >= selectedRank && !item.isComingSoon && chipOk)
 			{
 				selectedRank = Math.Max(selectedRank, item.rank);
 				selectedIx = item.index;

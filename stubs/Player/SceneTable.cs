@@ -212,11 +212,16 @@ namespace Player
             libraryScroll.content = (RectTransform)GetField(deckScreen.GetComponent<UI.Screens.DeckSelectionUI>(), "libraryContent");
             libraryScroll.content.SetParent(libraryScroll.transform, false);
 
-            // The arena screen has a header and a name sprite for each arena (eight at most); its arenas' scroll view has its content.
+            // The arena screen has a header and a name sprite for each arena (eight at most); its arenas' scroll view has its
+            // content, which lays the arenas in a row, and sits right of the screen's centre by the screen's centering offset
+            // (120), so that the arena it slides to stands at the centre.
             var arenaSelect = Resources.Load<GameObject>("UIScreensTemp/ArenaSelectUI").GetComponent<ArenaSelectUI>();
             var arenaScroll = (ScrollRect)GetField(arenaSelect, "ContentScrollRect");
+            arenaScroll.transform.localPosition = new Vector3(120f, 0f, 0f);
             arenaScroll.content = new GameObject("Content").AddComponent<RectTransform>();
+            arenaScroll.content.gameObject.AddComponent<HorizontalLayoutGroup>();
             arenaScroll.content.SetParent(arenaScroll.transform, false);
+            ((Component)GetField(arenaSelect, "ArenaItemTemplate")).gameObject.AddComponent<RectTransform>();
             SetField(arenaSelect, "ArenaHeaderSprites", Enumerable.Range(0, 8).Select(a => Resources.Load<Sprite>("ArenaHeader")).ToArray());
             SetField(arenaSelect, "ArenaNameSprites", Enumerable.Range(0, 8).Select(a => Resources.Load<Sprite>("ArenaName")).ToArray());
 
@@ -288,7 +293,10 @@ namespace Player
                 popups.Overlay.transform.SetParent(popups.transform, false);
                 popups.Overlay.SetActive(false);
                 popups.Overlay.AddComponent<Button>().onClick.AddListener(() => popups.CurrentPopup.OverlayPressed());
-                var uiManager = new GameObject("UIManager").AddComponent<UIManager>();
+                // The screens' root is the frontend's Canvas (its plane distance places a screen's centre in the world).
+                var uiRoot = new GameObject("UIManager");
+                uiRoot.AddComponent<Canvas>();
+                var uiManager = uiRoot.AddComponent<UIManager>();
                 // The camera of the UI's world-space effects (a card stream), off until one plays.
                 uiManager.UIWorldCamera = new GameObject("UI World Camera").AddComponent<Camera>();
                 uiManager.UIWorldCamera.gameObject.SetActive(false);

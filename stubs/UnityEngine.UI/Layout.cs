@@ -1,7 +1,7 @@
 // Stand-in for the uGUI layout, masking, effect and canvas components (UnityEngine.UI: LayoutGroup and its kinds,
 // LayoutElement, ContentSizeFitter, AspectRatioFitter, LayoutRebuilder, LayoutUtility, Mask, RectMask2D,
-// BaseMeshEffect, Shadow, Outline, CanvasScaler, GraphicRaycaster): they hold their settings; no layout pass,
-// clipping or raycast runs (rects keep the values the code gives them).
+// BaseMeshEffect, Shadow, Outline, CanvasScaler, GraphicRaycaster): they hold their settings; no layout pass (but a
+// HorizontalLayoutGroup's row at a canvas update), clipping or raycast runs (rects keep the values the code gives them).
 using System;
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
@@ -73,10 +73,21 @@ namespace UnityEngine.UI
         public bool reverseArrangement { get; set; }
     }
 
+    // A canvas update (Canvas.ForceUpdateCanvases) lays its children in a row from its left padding, each at its width.
     public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup
     {
+        protected override void OnEnable() { Canvas.willRenderCanvases += SetLayoutHorizontal; }
+        protected override void OnDisable() { Canvas.willRenderCanvases -= SetLayoutHorizontal; }
         public override void CalculateLayoutInputVertical() { }
-        public override void SetLayoutHorizontal() { }
+        public override void SetLayoutHorizontal()
+        {
+            float x = rectTransform.rect.xMin + padding.left;
+            foreach (RectTransform child in rectChildren)
+            {
+                child.localPosition = new Vector3(x + child.rect.width * child.pivot.x, child.localPosition.y, child.localPosition.z);
+                x += child.rect.width + spacing;
+            }
+        }
         public override void SetLayoutVertical() { }
     }
 

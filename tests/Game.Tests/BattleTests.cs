@@ -222,6 +222,13 @@ namespace Game.Tests
                 Assert.True(BootTests.Pump(() => Profile.Commodity("commodityBattleChip") == chips), result + ": the chips are " + chips);
             }
 
+            // holding the wager, the arena screen centres the arena and shows its Join alone
+            ui.ShowNewScreen("ArenaSelectUI", null);
+            Assert.True(FrontendTests.ShownAlone(ui, "ArenaSelectUI"), "the arena screen is shown");
+            Assert.Equal(new[] { arena.index }, Object.FindObjectsOfType<ArenaItemController>().Where(a => a.transform.Find("JoinButton").gameObject.activeSelf).Select(a => a.ArenaIndex));
+            ui.OpenFromNavbar(UIManager.HomeScreenName);
+            Assert.True(FrontendTests.ShownAlone(ui, UIManager.HomeScreenName), "home again");
+
             // short of the wager, the arena screen refuses the arena
             HoldChips(arena.chipWager - 1);
             ui.ShowNewScreen("ArenaSelectUI", null);
