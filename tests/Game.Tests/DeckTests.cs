@@ -30,6 +30,13 @@ namespace Game.Tests
             DeckCardController swordsman = Object.FindObjectsOfType<DeckCardController>().Single(c => c.cardReference != null && c.cardReference.FID == "creepOrcBerserker_0");
             MetaCard card = Profile.FindCard(swordsman.cardReference.IID);
             long gold = Profile.Gold();
+            // the navbar's Deck badge counts the cards ready to upgrade: the swordsman, until its last level (once the
+            // new cards, whose badge it gives way to, are seen)
+            Profile.NewCards.Clear();
+            NavbarController navbar = Object.FindObjectOfType<NavbarController>();
+            System.Func<int> badge = () => navbar.DeckUpgradeIcon.activeSelf ? int.Parse(navbar.DeckUpgradeIcon.GetComponentInChildren<TMPro.TextMeshProUGUI>().text) : 0;
+            navbar.UpdateBackendControlledData();
+            int ready = badge();
             long copies = (long)card.VS;
 
             swordsman.OnPointerClick(new PointerEventData(EventSystem.current));
@@ -53,6 +60,8 @@ namespace Game.Tests
             Assert.True(FrontendTests.ShownAlone(ui, "DeckSelectionUI"), "back on the deck screen");
             ui.OpenFromNavbar(UIManager.HomeScreenName);
             Assert.True(FrontendTests.ShownAlone(ui, UIManager.HomeScreenName), "home again");
+            navbar.UpdateBackendControlledData();
+            Assert.Equal(ready - 1, badge());
         }
     }
 }
