@@ -243,8 +243,13 @@ namespace Player
                     return;
 
                 case "cartelMembers":
-                    result.Line("CartelMembers", MembersLine(Cartel(cartels, msg.ID(0))));
+                {
+                    JsonArray members = MembersLine(Cartel(cartels, msg.ID(0)));
+                    // and when each was last active, as the clan's info shows it
+                    result.Line("PlayersActivity", ActivityLine(player, members.Select(m => (string)m["ProfileID"]).ToArray()));
+                    result.Line("CartelMembers", members);
                     return;
+                }
 
                 case "cartelMember":
                     OwnCartel(cartels, player, out member);
@@ -418,10 +423,10 @@ namespace Player
                         CardList(player, "misc").Add(request);
                     }
                     request["LevelUpTime"] = NowSeconds() + Int(starting["CardRequestSeconds"], 3600);
-                    // the card asked for (the asker's, at its level); the cards received and still wanted
-                    string card = CardList(player, "creep").Select(c => (string)c["FID"]).FirstOrDefault(fid => BaseName(fid) == msg.Str(0)) ?? msg.Str(0) + "_0";
+                    // the card asked for (by its base name, as the client asks); the cards received and still wanted
+                    string card = msg.Str(0);
                     // as many as the client's SocialSettings (cardsToRequest) ask of the card's rarity
-                    int wanted = Int(starting["CardsPerRequest"][(string)Definition(card)?["rarity"] ?? string.Empty]);
+                    int wanted = Int(starting["CardsPerRequest"][(string)Definition(card + "_0")?["rarity"] ?? string.Empty]);
                     if (wanted <= 0)
                     {
                         throw new Refusal("GracefulFail", "cannotRequest", card);
@@ -469,12 +474,12 @@ namespace Player
                     string card = request == null ? null : (string)request["Strs"][0];
                     if (msg.Int(0) != 0 && request != null && (string)request["ProfileID"] == (string)player.Profile["AnalID"] && Long(request["Unclaimed"]) > 0)
                     {
-                        Give(player, card + ":" + Long(request["Unclaimed"]), result);
+                        Give(player, card + "_0:" + Long(request["Unclaimed"]), result);
                         request["Unclaimed"] = 0;
                     }
                     else if (msg.Int(0) == 0 && request?["Donors"][donor] != null)
                     {
-                        long gold = Long(starting["GoldPerDonatedCard"][(string)Definition(card)?["rarity"] ?? string.Empty]) * Long(request["Donors"][donor]);
+                        long gold = Long(starting["GoldPerDonatedCard"][(string)Definition(card + "_0")?["rarity"] ?? string.Empty]) * Long(request["Donors"][donor]);
                         Give(player, "commodityGold:" + gold, result);
                         request["Donors"].AsObject().Remove(donor);
                     }

@@ -347,18 +347,8 @@ namespace Player
 
                 // a player is in the game while their last command is at most five minutes old
                 case "playersActivityStatus":
-                {
-                    Account[] players = msg.IDs.Select(id => Other(player, id, true)).ToArray();
-                    result.Line("PlayersActivity", new JsonObject
-                    {
-                        ["ProfileIDs"] = new JsonArray(msg.IDs.Select(id => (JsonNode)id).ToArray()),
-                        ["Statuses"] = new JsonArray(players.Select(p => (JsonNode)new JsonObject
-                        {
-                            ["LastActiveTime"] = Long(p.State["LastActive"]), ["IsInGame"] = InGame(p)
-                        }).ToArray())
-                    });
+                    result.Line("PlayersActivity", ActivityLine(player, msg.IDs));
                     return;
-                }
 
                 case "peekProfile":
                     result.Line("ProfilePeek", Peek(Other(player, msg.IDs.FirstOrDefault(), true)));
@@ -405,6 +395,19 @@ namespace Player
         // Friends, gifts and leaderboards: other players stored on this backend, found by admin id (the invite code),
         // uid or analytics id. State.Friends: uid -> "friend" or "sent" (a request waiting); State.Posts: the inbox.
         //==================================================================================
+        private JsonObject ActivityLine(Account player, IEnumerable<string> ids)
+        {
+            Account[] players = ids.Select(id => Other(player, id, true)).ToArray();
+            return new JsonObject
+            {
+                ["ProfileIDs"] = new JsonArray(ids.Select(id => (JsonNode)id).ToArray()),
+                ["Statuses"] = new JsonArray(players.Select(p => (JsonNode)new JsonObject
+                {
+                    ["LastActiveTime"] = Long(p.State["LastActive"]), ["IsInGame"] = InGame(p)
+                }).ToArray())
+            };
+        }
+
         private Account Other(Account player, string id, bool self)
         {
             string code = (id ?? string.Empty).ToUpperInvariant();

@@ -101,6 +101,11 @@ namespace Game.Tests
             ((ApplicationListPopup)PopupManager.Instance.CurrentPopup).GetComponentInChildren<ApplicationEntry>().OnAcceptPressed();
             Assert.True(BootTests.Pump(() => Profile.GetCartelMembers(true).Count == 2), "both are members");
             PopupManager.Instance.CloseAllPopups();
+            // The clan's info tells when each member was last active, the new member too (just now).
+            clans.InfoButtonPressed();
+            LadderTests.Answered();
+            Assert.All(Profile.GetCartelMembers(true), m => Assert.True(Profile.GetServerTime() - FriendsManager.Instance.GetActivityStatus(m.ProfileID).LastActiveTime.Time() < System.TimeSpan.FromHours(1), m.Name + " was active"));
+            PopupManager.Instance.CloseAllPopups();
 
             // The member asks for a common card that the donor has a copy of (one with a next level, as the request popup
             // lists); the donation moves a copy from the donor to the asker, and pays the donor (5 gold a common card).
@@ -132,7 +137,7 @@ namespace Game.Tests
             LadderTests.Answered();
             JsonNode asking = other.Other("cartelUpdateChat")["CartelChat"]["Messages"].AsArray().Last();
             Assert.Equal(Profile.GetAnalID(), (string)asking["ProfileID"]);
-            Assert.StartsWith(wanted.cardReference.FID.Split('_')[0] + "_", (string)asking["Strs"][0]);
+            Assert.Equal(wanted.cardReference.FID.Split('_')[0], (string)asking["Strs"][0]);
             Assert.Equal(2, Object.FindObjectsOfType<CardRequestEntry>().Length);
 
             // The member donates to it; past the tutorial (as the in-game notifications want), the donation comes to the
