@@ -121,7 +121,8 @@ public class LeaguesManager
         get { return definitions.PerkLevels.Length - 1; }
     }
 
-    private const string LeagueEntrySeenKey = "HasSeenLeagueEntry";
+    /// <summary>Set once the league entry popup has shown.</summary>
+    public const string LeagueEntrySeenKey = "HasSeenLeagueEntry";
 
     /// <summary>League popups held back until a screen can show them (the league entry popup), oldest first.</summary>
     private readonly List<Func<AbstractPopupController>> delayedPopups = new List<Func<AbstractPopupController>>();
@@ -169,7 +170,6 @@ public class LeaguesManager
             {
                 // the player's first league: its entry popup waits for the next screen
                 delayedPopups.Add(LeaguesUnlockedPopup.Create);
-                PlayerPrefsHelper.WriteBool(LeagueEntrySeenKey, true);
             }
             ActiveLeague = league;
         }

@@ -14,6 +14,11 @@ public class LeaguesUnlockedPopup : AbstractPopupController
 		return Instantiate(Resources.Load<LeaguesUnlockedPopup>(prefabPath));
 	}
     
+	private void Start()
+	{
+		PlayerPrefsHelper.WriteBool(LeaguesManager.LeagueEntrySeenKey, true);
+	}
+
 	public void OnAcceptButtonClick()
 	{
 		CloseButtonPressed();
