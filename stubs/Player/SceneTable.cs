@@ -120,6 +120,15 @@ namespace Player
                 SetField(item.getRandomReward(), "rewardAmount", rewardAmount);
             }
 
+            // The quest panel's texts: the quest chest's quests left (or its collection), the time to the next quests; the
+            // replace popup's price.
+            SetField(questPanel, "completeQuestsKey", "quest.chest.remaining");
+            SetField(questPanel, "collectedQuestChestKey", "quest.chest.collected");
+            SetField(questPanel, "RefreshKey", "quest.refresh.timer");
+            var questRefresh = Resources.Load<QuestRefreshPopup>("UIScreensTemp/Popup/QuestRefreshPopup");
+            SetField(questRefresh, "keyFreeReplace", "quest.replace.free");
+            SetField(questRefresh, "keyCostReplace", "quest.replace.cost");
+
             // The events screen's tabs show its panels: the league, the season, the friends' leaderboard and the quests. The
             // league's, the season's and the friends' lists fade in on their canvas groups; the league panel has an icon per league.
             var eventsScreen = Resources.Load<EventsUI>("UIScreensTemp/SocialTabs/EventsUI");
@@ -132,6 +141,9 @@ namespace Player
             var friendsBoard = (UI.Screens.FriendsLeaderboard)GetField(eventsScreen, "friendsLeaderboardPanel");
             ((Component)GetField(friendsBoard, "ContentScrollRect")).gameObject.AddComponent<CanvasGroup>();
             SetField(eventsScreen, "Panels", new[] { leaguesPanel.gameObject, seasonPanel.gameObject, friendsBoard.gameObject, questPanel.gameObject });
+            // (the league's and the season's "reach arena n" text is on their locked image)
+            Inside(leaguesPanel, "ReachXToUnlockLabel", "LockedImage");
+            Inside(seasonPanel, "ReachXToUnlockLabel", "LockedImage");
 
             // The clans screen's windows are made from its templates, which are not shown. Its leaderboard lists its clans in
             // its scroll's content, which fades in on its canvas group.
@@ -147,6 +159,7 @@ namespace Player
                 scroll.content = ((GameObject)GetField(GetField(clansScreen, window), "ContentScroll")).AddComponent<RectTransform>();
             }
             var clanBoardScroll = (ScrollRect)GetField(GetField(clansScreen, "ClansLeaderboardPanelTemplate"), "ContentScrollRect");
+            Inside(GetField(clansScreen, "ClansLeaderboardPanelTemplate"), "ReachXToUnlockLabel", "LockedImage");
             clanBoardScroll.content = new GameObject("Content").AddComponent<RectTransform>();
             clanBoardScroll.content.SetParent(clanBoardScroll.transform, false);
             clanBoardScroll.content.gameObject.AddComponent<CanvasGroup>();
@@ -313,6 +326,12 @@ namespace Player
                 Resources.WireBlankFields(globalMenu);
                 // (its quest notification's progress bar has its filling part, deeper than the blank fields go)
                 Resources.WireBlankFields(((QuestNotificaton)GetField(GetField(globalMenu, "notificationController"), "questNotificaton")).progressBar);
+                // (its message's text is in its message, the quest's title, progress and bar in the quest's)
+                Inside(GetField(globalMenu, "notificationController"), "NotifText", "NotifObject");
+                foreach (string part in new[] { "titleText", "progressText", "progressBar" })
+                {
+                    Inside(GetField(GetField(globalMenu, "notificationController"), "questNotificaton"), part, "notificationObject");
+                }
                 TopBarButtons(globalMenu);
 
                 // The navbar: a button for each top-level screen, in the order its code counts them; badges on the buttons.
@@ -557,6 +576,12 @@ namespace Player
             label.transform.SetParent(parent.transform, false);
             label.LocalisedKey = key ?? string.Empty;
             return label;
+        }
+
+        /// <summary>A text (or bar) moved into the object that the code shows and hides with it, as the prefab holds it.</summary>
+        private static void Inside(object owner, string text, string panel)
+        {
+            ((Component)GetField(owner, text)).transform.SetParent(((GameObject)GetField(owner, panel)).transform, false);
         }
 
         /// <summary>A serialized field's value, as the scene or prefab file holds it.</summary>

@@ -154,7 +154,7 @@ namespace Game.Tests
             JsonNode donor = other.Other("getProfile")["Profile"];
             other.Other("cartelDonateTroops", (string)donor["Cards"]["creep"].AsArray().First(c => ((string)c["FID"]).StartsWith(card + "_") && (long)c["VS"] > 0)["IID"], (string)asking["InternalID"]);
             NotificationController notification = MonoSingleton<GlobalMenuController>.Instance.getNotificationController();
-            var text = notification.transform.Find("NotifText").GetComponent<TMPro.TextMeshProUGUI>();
+            var text = notification.transform.Find("NotifObject/NotifText").GetComponent<TMPro.TextMeshProUGUI>();
             try
             {
                 MonoSingletonAuto<IngameNotificationsManager>.Instance.StartChatFeedPolling();
