@@ -395,6 +395,7 @@ namespace Player
         // Friends, gifts and leaderboards: other players stored on this backend, found by admin id (the invite code),
         // uid or analytics id. State.Friends: uid -> "friend" or "sent" (a request waiting); State.Posts: the inbox.
         //==================================================================================
+        // The line PlayersActivity: when each of these players was last active, and whether they are in the game now.
         private JsonObject ActivityLine(Account player, IEnumerable<string> ids)
         {
             Account[] players = ids.Select(id => Other(player, id, true)).ToArray();

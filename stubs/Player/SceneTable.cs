@@ -326,12 +326,15 @@ namespace Player
                 Resources.WireBlankFields(globalMenu);
                 // (its quest notification's progress bar has its filling part, deeper than the blank fields go)
                 Resources.WireBlankFields(((QuestNotificaton)GetField(GetField(globalMenu, "notificationController"), "questNotificaton")).progressBar);
-                // (its message's text is in its message, the quest's title, progress and bar in the quest's)
+                // (its message's text is in its message, the quest's title, progress and bar in the quest's; each hidden
+                // until a notification shows it)
                 Inside(GetField(globalMenu, "notificationController"), "NotifText", "NotifObject");
                 foreach (string part in new[] { "titleText", "progressText", "progressBar" })
                 {
                     Inside(GetField(GetField(globalMenu, "notificationController"), "questNotificaton"), part, "notificationObject");
                 }
+                ((GameObject)GetField(GetField(globalMenu, "notificationController"), "NotifObject")).SetActive(false);
+                ((GameObject)GetField(GetField(GetField(globalMenu, "notificationController"), "questNotificaton"), "notificationObject")).SetActive(false);
                 TopBarButtons(globalMenu);
 
                 // The navbar: a button for each top-level screen, in the order its code counts them; badges on the buttons.
