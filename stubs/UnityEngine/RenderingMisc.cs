@@ -1,8 +1,7 @@
 // Stand-in for smaller UnityEngine rendering services (Light, ColorUtility, SortingLayer, GL, StaticBatchingUtility):
-// lights and layers hold their values, colours convert to and from HTML notation, GL and batching do nothing.
+// lights and layers hold their values, colours convert to HTML notation, GL and batching do nothing.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -24,18 +23,6 @@ namespace UnityEngine
         private static byte B(float v) { return (byte)Mathf.Clamp(Mathf.RoundToInt(Mathf.Clamp01(v) * 255f), 0, 255); }
 
         public static string ToHtmlStringRGB(Color color) { return B(color.r).ToString("X2") + B(color.g).ToString("X2") + B(color.b).ToString("X2"); }
-
-        private static readonly Dictionary<string, Color> named = new Dictionary<string, Color>(StringComparer.OrdinalIgnoreCase)
-        {
-            { "red", Color.red }, { "cyan", Color.cyan }, { "blue", Color.blue }, { "darkblue", new Color(0, 0, 0.63f) },
-            { "lightblue", new Color(0.68f, 0.85f, 0.9f) }, { "purple", new Color(0.5f, 0, 0.5f) }, { "yellow", new Color(1, 1, 0) },
-            { "lime", new Color(0, 1, 0) }, { "fuchsia", new Color(1, 0, 1) }, { "white", Color.white }, { "silver", new Color(0.75f, 0.75f, 0.75f) },
-            { "grey", new Color(0.5f, 0.5f, 0.5f) }, { "black", Color.black }, { "orange", new Color(1, 0.65f, 0) }, { "brown", new Color(0.65f, 0.16f, 0.16f) },
-            { "maroon", new Color(0.5f, 0, 0) }, { "green", new Color(0, 0.5f, 0) }, { "olive", new Color(0.5f, 0.5f, 0) }, { "navy", new Color(0, 0, 0.5f) },
-            { "teal", new Color(0, 0.5f, 0.5f) }, { "aqua", new Color(0, 1, 1) }, { "magenta", new Color(1, 0, 1) }
-        };
-
-        // "#RGB", "#RGBA", "#RRGGBB", "#RRGGBBAA" or a colour name.
     }
 
     // Layers by name, numbered in the order first asked for; "Default" is 0.

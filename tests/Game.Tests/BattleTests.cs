@@ -207,9 +207,18 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheArenaScreenRefusesAnArenaWhoseWagerThePlayerIsShortOf()
+        public void TheArenaScreenShowsTheJoinOfTheArenaItSelectsAndRefusesAnArenaWhoseWagerThePlayerIsShortOf()
         {
             ArenaDefinition arena = ArenaController.Instance.GetArenaById(1);
+            // holding the wager, the arena screen centres the arena and shows its Join alone
+            HoldChips(arena.chipWager);
+            ui.ShowNewScreen("ArenaSelectUI", null);
+            Assert.True(FrontendTests.ShownAlone(ui, "ArenaSelectUI"), "the arena screen is shown");
+            Assert.Equal(new[] { arena.index }, Object.FindObjectsOfType<ArenaItemController>().Where(a => a.transform.Find("JoinButton").gameObject.activeSelf).Select(a => a.ArenaIndex));
+            ui.OpenFromNavbar(UIManager.HomeScreenName);
+            Assert.True(FrontendTests.ShownAlone(ui, UIManager.HomeScreenName), "home again");
+
+            // short of the wager, the arena screen refuses the arena
             HoldChips(arena.chipWager - 1);
             ui.ShowNewScreen("ArenaSelectUI", null);
             Assert.True(FrontendTests.ShownAlone(ui, "ArenaSelectUI"), "the arena screen is shown");
