@@ -90,6 +90,7 @@ namespace Player
             private Socket socket;
             private readonly List<byte> received = new List<byte>();
             private string uid;
+            private int arena;
             private bool started;
             private GameOverState? result;
             private int cardsPlayed;
@@ -197,12 +198,12 @@ namespace Player
             }
 
             // The client's seat and deck; the bot takes the other seat with the same deck, and both decks go back to the client.
-            // The auth key names the player and the arena joined ("uid#arena"): the backend takes the arena's wager.
+            // The auth key names the player and the arena joined ("uid#arena"), whose wager the backend takes as the match starts.
             private void AssignPlayer(AssignPlayerRequest request)
             {
                 string[] key = request.Authkey.Split('#');
                 uid = key[0];
-                server.backend.MatchStart(uid, key.Length > 1 ? int.Parse(key[1]) : 0);
+                arena = key.Length > 1 ? int.Parse(key[1]) : 0;
                 int[] deck = new int[request.DeckLength];
                 int[] levels = new int[request.DeckLength];
                 for (int i = 0; i < deck.Length; i++)
@@ -230,6 +231,7 @@ namespace Player
 
             public override void SyncAndStart(bool addHeroCard)
             {
+                server.backend.MatchStart(uid, arena);
                 base.SyncAndStart(addHeroCard);
                 Send(EventCode.SyncAndStart, new byte[0]);
                 started = true;

@@ -109,7 +109,7 @@ namespace Game.Tests
             Assert.Equal(hero, Profile.GetActiveHeroCard().FID);
             // the day's quests afresh (the quest panel's debug option)
             Assert.True(QuestManager.Instance.refreshQuests(), "the quests are asked for");
-            Assert.True(BootTests.Pump(() => QuestManager.Instance.findQuest("questDeployTroops") != null && QuestManager.Instance.findQuest("questDeployTroops").Progress == 0),
+            Assert.True(BootTests.Pump(() => QuestManager.Instance.getQuests() != null && QuestManager.Instance.getQuests().All(q => q.Progress == 0)),
                 "the quests are new");
             Join();
             Assert.True(Started(), "the match started");
@@ -152,8 +152,8 @@ namespace Game.Tests
             long expected = chips - account.chipsSpent + account.CalcChipsGained();
             Assert.True(TutorialTests.RealTime(() => Profile.Commodity("commodityBattleChip") == expected, 20), "the backend paid the result");
             Assert.Equal(account.CalcChipsGained() == arena.chipReward ? trophies + 30 : trophies, Profile.Trophies());
-            // and the quests it moved on: the troops deployed
-            Assert.True(QuestManager.Instance.findQuest("questDeployTroops").Progress > 0, "the deploy quest moved on");
+            // and the quests it moved on (three of four drawn: the games played or the troops deployed among them)
+            Assert.True(QuestManager.Instance.getQuests().Any(q => q.Progress > 0), "a quest moved on");
 
             Object.FindObjectOfType<GameOverUIController>().ContinueButtonPressed();
             Assert.True(BackHome(), "Continue returns home");
@@ -232,7 +232,7 @@ namespace Game.Tests
         [Fact]
         public void CancelWhileJoiningReturnsHomeWithNoMatch()
         {
-            long chips = Profile.Commodity("commodityBattleChip");
+            long chips = HoldChips(ArenaController.Instance.GetArenaById(1).chipWager);
             Join().CancelMatchmaking();
             Assert.True(BackHome(), "cancel returns home");
             Assert.Null(Game);
