@@ -33,11 +33,12 @@ namespace Game.Tests
         [Fact]
         public void FinishedQuestIsClaimedForItsRewardAndAnotherIsReplacedForGems()
         {
-            // the day's quests afresh (three of data/Backend.json's four, drawn), one paying gold or gems finished
-            // (the quest panel's debug options)
+            // the day's quests afresh (three of data/Backend.json's four, drawn; the first is the quest chest's), one of
+            // the others paying gold or gems finished (the quest panel's debug options)
             QuestManager.Instance.refreshQuests();
-            Assert.True(BootTests.Pump(() => QuestManager.Instance.getQuests() != null), "the quests are fetched");
-            Quest finished = QuestManager.Instance.getQuests().First(q => q.Reward.StartsWith("commodity"));
+            LadderTests.Answered();
+            Quest[] listed = QuestManager.Instance.getQuests().Skip(1).ToArray();
+            Quest finished = listed.First(q => q.Reward.StartsWith("commodity"));
             QuestManager.Instance.forceUpdateQuest(finished.UID, finished.TargetAmount, false, false, 1);
             Assert.True(BootTests.Pump(() => QuestManager.Instance.findQuest(finished.UID).Progress == finished.TargetAmount), "the quest is finished");
             ui.OpenFromNavbar("SocialTabs/EventsUI");
@@ -53,7 +54,7 @@ namespace Game.Tests
 
             // Another is replaced for the swap's gems by the one not drawn.
             string[] held = QuestManager.Instance.getQuests().Select(q => q.UID).ToArray();
-            DailyQuestItem other = Item(held.First(uid => uid != finished.UID));
+            DailyQuestItem other = Item(listed.First(q => q != finished).UID);
             string replaced = other.currentQuest.UID;
             Press(other, "refreshButton");
             Press((QuestRefreshPopup)PopupManager.Instance.CurrentPopup, "acceptButton");
