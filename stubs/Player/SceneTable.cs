@@ -74,6 +74,12 @@ namespace Player
             // The store's currency ceremony plays on its animator (whose events, StartCurrencyStream and OnCeremonyFinished, are `call`ed).
             ((Component)GetField(Resources.Load<StoreUI>("UIScreensTemp/Store UI"), "currencyPurchaseCeremony")).gameObject.AddComponent<Animator>();
 
+            // The tutorial's speech bubbles change a shown text on their animator (its event, TextSwap, is `call`ed).
+            foreach (string bubble in new[] { "Tutorial/DialogueFromLeft", "Tutorial/DialogueFromRight" })
+            {
+                Resources.Load<TutorialCharacterAndText>(bubble).gameObject.AddComponent<Animator>();
+            }
+
             // The black market card popup fans out five cards, each turned by its AnimatedCardRot.
             var bmCardPopup = Resources.Load<BlackMarketCardPurchasePopup>("UIScreensTemp/Popup/BlackMarketCardPurchasePopup");
             var fannedCards = Enumerable.Range(0, 5).Select(i => new GameObject("Card" + i).AddComponent<Image>()).ToArray();
@@ -472,6 +478,8 @@ namespace Player
             var nameEntry = Resources.Load<NameEntryPopup>("UIScreensTemp/Popup/NameEntryPopup");
             Label(nameEntry.gameObject, "Title", "name.entry.title");
             SetField(nameEntry, "randomUserNames", new[] { "Warlord", "Ranger", "Berserker" });
+            // (its field's value change, the text the code sets too, is wired to OnNameFieldChanged)
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(nameEntry.input.onValueChanged, nameEntry.OnNameFieldChanged);
             // (the tutorial's pointer at the name field, then at the accept button)
             var accept = new GameObject("AcceptButton").AddComponent<RectTransform>();
             accept.SetParent(nameEntry.transform, false);

@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine.Object: the base of every engine object. Holds the name and an instance id, compares
 // equal to null once destroyed (as the engine's objects do), and gives Destroy (at the end of the frame),
 // DestroyImmediate, DontDestroyOnLoad, Instantiate (a clone of the object with its components, fields and children)
-// and FindObjectOfType(s) over the objects of the loaded scenes.
+// and FindObjectOfType(s) over the objects of the loaded scenes (FindObjectsOfType sorted by instance id, as the
+// engine's: the newest first).
 using System;
 using System.Collections.Generic;
 
@@ -171,12 +172,15 @@ namespace UnityEngine
         {
             List<T> found = new List<T>();
             foreach (Object o in Engine.FindObjects(typeof(T), false, false)) found.Add((T)o);
+            found.Sort((a, b) => a.GetInstanceID().CompareTo(b.GetInstanceID()));
             return found.ToArray();
         }
 
         public static Object[] FindObjectsOfType(Type type)
         {
-            return new List<Object>(Engine.FindObjects(type, false, false)).ToArray();
+            List<Object> found = new List<Object>(Engine.FindObjects(type, false, false));
+            found.Sort((a, b) => a.GetInstanceID().CompareTo(b.GetInstanceID()));
+            return found.ToArray();
         }
     }
 }

@@ -87,12 +87,14 @@ namespace Game.Tests
                 Assert.Equal(steps.Take(stage).Count(s => s.CountedStep), controller.InformedStep);
                 Assert.False(TutorialController.TutorialNotComplete(new Profile { TutorialStage = 10000 }), "the stage stored at the end is past the tutorial");
 
-                // The step (the name entry popup) ends as the player names themselves; the backend stores the next stage.
-                Assert.True(BootTests.Pump(() => Object.FindObjectOfType<NameEntryPopup>() != null), "the step's popup shows");
-                NameEntryPopup popup = Object.FindObjectOfType<NameEntryPopup>();
-                popup.OnNameFieldChanged("Zeusling");
+                // The step (the name entry popup) ends as the player takes the name it proposes, untyped; the backend
+                // stores the next stage.
+                NameEntryPopup popup = null;
+                Assert.True(BootTests.Pump(() => (popup = Object.FindObjectOfType<NameEntryPopup>()) != null && popup.input.text.Length > 0), "the step's popup shows, proposing a name");
+                string proposed = popup.input.text;
                 popup.OnAcceptButtonClick();
                 Assert.True(Stored(controller, stage + 1), "the next stage is stored");
+                Assert.Equal(proposed, Profile.GetName());
                 Assert.Equal(steps[stage + 1].StepName, controller.CurrentStepName);
             });
         }
