@@ -180,6 +180,13 @@ public class GameLaunchFlowController : MonoBehaviour
 		{
 			yield return null;
 		}
+		// The screen left for the battle is not current while it lasts: a step begun at its game over that waits for the
+		// home screen (the arenas' TutorialStepExplainArenas) takes the one shown after it.
+		Zeus.UI.UIManager uiManager = FindObjectOfType<Zeus.UI.UIManager>();
+		if (uiManager != null)
+		{
+			uiManager.currentScreen = string.Empty;
+		}
 
 		connection = makeConnection();
 		connection.OnFactionAssigned += faction => playerFaction = faction;

@@ -123,6 +123,14 @@ namespace Game.Tests
                 Object.FindObjectOfType<GameLaunchFlowController>().JoinTutorialGame();
                 Assert.True(PlayedToItsEnd(taps, steps[step]), "the battle ends");
                 Assert.True(Stored(controller, step + 1), "the won battle stores the next stage");
+                if (battle == typeof(TutorialStepGameplay5))
+                {
+                    // the arenas' step, begun at the game over, takes the Battle of the home screen shown after it
+                    Assert.True(FrontendTests.ShownAlone(Object.FindObjectOfType<Zeus.UI.UIManager>(), Zeus.UI.UIManager.HomeScreenName), "home again");
+                    TutorialTests.RealTime(() => false, taps.Run("wait 2"));
+                    taps.Run("click UIManager/NewStartupUI/MainMenu/MainButton");
+                    Assert.True(Stored(controller, step + 2), "the arenas' step stores the next stage");
+                }
             });
         }
 
