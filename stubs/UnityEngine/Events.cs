@@ -38,8 +38,6 @@ namespace UnityEngine.Events
         protected Delegate[] Snapshot() { return listeners.ToArray(); }
 
         public void RemoveAllListeners() { listeners.Clear(); }
-        public int GetPersistentEventCount() { return persistentCalls.Count; }
-        public int ListenerCount => listeners.Count;
     }
 
     [Serializable]
