@@ -116,11 +116,9 @@ namespace Game.Tests
                 int step = controller.CurrentStep;
                 TutorialTests.RealTime(() => false, taps.Run("wait 4"));
                 taps.Run("click UIManager/NewStartupUI/MainMenu/MainButton");
-                // the Battle button's wiring (StartupUI.JoinGameButtonPressed), its scene given the time it takes on a
-                // device: the step waits for the game's start once the launcher's scene is in
-                UnityEngine.SceneManagement.SceneManager.LoadSceneAsync("GameLauncher", UnityEngine.SceneManagement.LoadSceneMode.Additive);
-                Assert.True(TutorialTests.RealTime(() => Waiting(steps[step]) == "GameStarted", 10), "the step waits for its game");
-                Object.FindObjectOfType<GameLaunchFlowController>().JoinTutorialGame();
+                // the Battle button's wiring, the battle's assets already loaded: the step, which polls for the launcher's
+                // scene, takes the game's start
+                taps.Run("call UIManager/NewStartupUI StartupUI.JoinGameButtonPressed");
                 Assert.True(PlayedToItsEnd(taps, steps[step]), "the battle ends");
                 Assert.True(Stored(controller, step + 1), "the won battle stores the next stage");
                 if (battle == typeof(TutorialStepGameplay5))

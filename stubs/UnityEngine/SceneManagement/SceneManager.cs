@@ -1,9 +1,10 @@
 // Stand-in for UnityEngine.SceneManagement (SceneManager, Scene, LoadSceneMode): scenes are built by code the
 // Player registers (SceneManager.RegisterScene, stand-in only; registration order is the build index). A load
-// takes effect at the start of the next frame (PlayerLoop.Step), an async load or unload a frame later (a frame to
-// load, one to activate), in the order they were asked for: Single mode destroys the root objects of the
-// loaded scenes (not the DontDestroyOnLoad ones); the objects the build action creates belong to the new scene
-// and get Awake/OnEnable once it is built, then sceneLoaded runs.
+// takes effect at the start of the next frame (PlayerLoop.Step), an async load ten frames later (a third of a
+// second, as a small scene takes on a device: the game's steps that poll for a scene every tenth of a second see it
+// in before the next one comes), an async unload two frames later, in the order they were asked for: Single mode
+// destroys the root objects of the loaded scenes (not the DontDestroyOnLoad ones); the objects the build action
+// creates belong to the new scene and get Awake/OnEnable once it is built, then sceneLoaded runs.
 using System;
 using System.Collections.Generic;
 
@@ -210,7 +211,7 @@ namespace UnityEngine.SceneManagement
             }
             SceneInfo info = NewScene(table[buildIndex].Key, buildIndex);
             loadedScenes.Add(info);
-            pending.Add(new Pending { scene = info, buildIndex = buildIndex, mode = mode, operation = op, frame = Time.frameCount + (op != null ? 2 : 1) });
+            pending.Add(new Pending { scene = info, buildIndex = buildIndex, mode = mode, operation = op, frame = Time.frameCount + (op != null ? 10 : 1) });
             op?.SetProgress(0f);
             return true;
         }
