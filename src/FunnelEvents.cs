@@ -17,17 +17,6 @@ public enum FunnelEvents
     DeployedWarCannon,
     Game1Won,
 
-    // The first chest
-    Chest1PopupShown,
-    Chest1UnlockPrompted,
-    Chest1Opened,
-    Gacha1Finished,
-
-    // The frontend: the core loop popup, the battle button and the arenas
-    CoreLoopShown,
-    FirstBattlePressed,
-    WagerExplanation,
-
     // Game 2: elixir
     Game2BattlePrompted,
     Game2BattlePressed,
@@ -37,6 +26,13 @@ public enum FunnelEvents
     FirstTroopDeployed,
     Game2Won,
     Chest2Presented,
+
+    // The first chest (the one won in game 2) and the core loop popup
+    Chest1PopupShown,
+    Chest1UnlockPrompted,
+    Chest1Opened,
+    Gacha1Finished,
+    CoreLoopShown,
 
     // Upgrading a card in the deck screen
     UpgradeInDeckPrompted,
@@ -103,5 +99,9 @@ public enum FunnelEvents
     TroopPlacementExplained,
     GoblinBomberDeployPrompt,
     GoblinBomberDeployed,
-    Game5Won
+    Game5Won,
+
+    // The frontend after game 5: the battle button and the arenas
+    FirstBattlePressed,
+    WagerExplanation
 }
