@@ -212,7 +212,7 @@ public class AchievementManager
                     param000 = Template.Params[0];
                 }
 
-                if ((bool)param000)
+                if (bool.Parse(param000.ToString()))
                 {
                     ask = true;
                 }
@@ -224,7 +224,7 @@ public class AchievementManager
                     param001 = Template.Params[0];
                 }
 
-                if ((bool)param001 == false)
+                if (bool.Parse(param001.ToString()) == false)
                 {
                     ask = true;
                 }
@@ -273,6 +273,10 @@ public class AchievementManager
         MonoSingletonAuto<ProfileManager>.Instance.RequestValidateAchievement(achievement.ID, achievement.AchievementCardID,
             error =>
             {
+                if (error && onFailedDel != null)
+                {
+                    onFailedDel();
+                }
             },
 
             line =>
