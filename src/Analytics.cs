@@ -335,7 +335,7 @@ public class Analytics : MonoSingletonAuto<Analytics>
 
     private int MakeUnix(DateTime time)
     {
-        return Mathf.RoundToInt((float)(time - unixEpoch).TotalSeconds);
+        return (int)Math.Round((time - unixEpoch).TotalSeconds);
     }
 
     DateTime FromUnix(int time)
@@ -484,12 +484,12 @@ public class Analytics : MonoSingletonAuto<Analytics>
 
             if (response.TryGetValue("OnboardingPostIdleTime", out tempObj))
             {
-                OnboardingPostIdleTime = (float)tempObj;
+                OnboardingPostIdleTime = Convert.ToSingle(tempObj);
             }
 
             if (response.TryGetValue("OnboardingIdlePulseTime", out tempObj))
             {
-                OnboardingIdlePulseTime = (float)tempObj;
+                OnboardingIdlePulseTime = Convert.ToSingle(tempObj);
             }
 
             if (response.TryGetValue("standard", out events))
