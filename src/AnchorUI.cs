@@ -51,8 +51,8 @@ public class AnchorUI : UIBehaviour
 		this.anchorTo.GetWorldCorners(array);
 		float num = array[2].x - array[0].x;
 		float num2 = array[2].y - array[0].y;
-		position.x = this.anchorTo.position.x + num * this.anchorNormPosition.x;
-		position.y = this.anchorTo.position.y + num2 * this.anchorNormPosition.y;
+		position.x = array[0].x + num * this.anchorNormPosition.x;
+		position.y = array[0].y + num2 * this.anchorNormPosition.y;
 		this.rectTransform.position = position;
 	}
 }
