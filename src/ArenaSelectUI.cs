@@ -332,7 +332,8 @@ public class ArenaSelectUI : ScreenBase {
 			// Reset the available card/quest/prize lists
 
 			int playerRank = ProfileManager.Instance.GetProfile().PlayerRank;
-			bool rankOk = playerRank >= arenas[index].rank;
+			ArenaDefinition selectedArena = arenas.First(a => a.index == index);
+			bool rankOk = playerRank >= selectedArena.rank;
 
 			for (int i = 0; i < AvailableCardList.transform.childCount; i++) {
 				GameObject child = AvailableCardList.transform.GetChild(i).gameObject;
@@ -341,10 +342,10 @@ public class ArenaSelectUI : ScreenBase {
 				}
 			}
 
-			CardPanel.gameObject.SetActive(arenas[index].cardsAvailable != null);
+			CardPanel.gameObject.SetActive(selectedArena.cardsAvailable != null);
 
-			if (arenas[index].cardsAvailable != null) {
-				foreach (string cardName in arenas[index].cardsAvailable) {
+			if (selectedArena.cardsAvailable != null) {
+				foreach (string cardName in selectedArena.cardsAvailable) {
 					FrontendCardReference cardRef = new FrontendCardReference(cardName + @"_0"); // Always display the first level of card
 					if (cardRef.Disabled) {
 						continue;
@@ -417,6 +418,7 @@ public class ArenaSelectUI : ScreenBase {
 
 		// We've kicked off a matchmaking request. Ending the coroutine allows them to start new requests if that fails
 		isJoiningGame = false;
+		buttonAlreadyPressed = false;
 	}
 
 	private IEnumerator TutorialGame() {
