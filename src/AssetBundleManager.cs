@@ -90,7 +90,7 @@ public class AssetBundleManager : UnitySingleton<AssetBundleManager>
         cdnVersion = dlcData.Version;
         cdnBaseURL = dlcData.Url;
         cdnBaseURL += cdnVersion;
-        cdnBaseURL += "/Android";
+        cdnBaseURL += "/" + GetPlatformPath();
 
         string manifestUrl = Path.Combine(cdnBaseURL, "manifest.json");
 
@@ -393,7 +393,7 @@ public class AssetBundleManager : UnitySingleton<AssetBundleManager>
 
                 yield return www.SendWebRequest();
 
-                bundle = DownloadHandlerAssetBundle.GetContent(www);
+                bundle = (www.isNetworkError || www.isHttpError) ? null : DownloadHandlerAssetBundle.GetContent(www);
 
                 loadedBundles[bundleItem.assetBundle] = bundle;
             }
