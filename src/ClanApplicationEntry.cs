@@ -30,7 +30,7 @@ public class ClanApplicationEntry : ClanFeedEntry
 		return this;
     }
 
-    public bool IsValid()
+    public override bool IsValid()
     {
 	    bool expired = Message.TimeStamp.Time() < ProfileManager.Instance.GetServerTime().AddHours(- MetaConstsManager.metaConsts.applicationDurationHours);
 	    return !expired;
