@@ -98,7 +98,8 @@ public class CreateClanPopup : AbstractPopupController
         clanBadgePreview.Init(clanToEdit.Icon);
         clanBadgePreview.SetAndStretchToParentSize(BadgePreviewContainer);
 
-        LanguageLabel.sprite = ClanLanguageSprites.GetSpriteByName(ClansManager.Instance.GetLanguageLabel((LocalisationManager.SupportedLanguage)clanToEdit.Language));
+        ClanLanguage = (LocalisationManager.SupportedLanguage)clanToEdit.Language;
+        LanguageLabel.sprite = ClanLanguageSprites.GetSpriteByName(ClansManager.Instance.GetLanguageLabel(ClanLanguage));
         ClanNameInput.text = clanToEdit.Name;
         ClanDescriptionInput.text = clanToEdit.Motto;
     }
