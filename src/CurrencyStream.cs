@@ -31,7 +31,7 @@ public class CurrencyStream : MonoBehaviour
 
 		private void Update ()
 		{
-			if (animationPlaying && cachedCurrencyTotal != label.text)
+			if (animationPlaying && label && cachedCurrencyTotal != label.text)
 			{
 				cachedCurrencyTotal = label.text = LocalisationManager.Instance.FormatIntToString(currentCurrency);
 			}
@@ -92,9 +92,20 @@ public class CurrencyStream : MonoBehaviour
 			{
 				realNumberOfCoins = coinNumber;
 			}
+			if (realNumberOfCoins == 0)
+			{
+				animationPlaying = false;
+				if (overideLabelAtStart && label)
+					label.text = LocalisationManager.Instance.FormatIntToString(currentCurrency);
+				if (OnAnimationFinished != null)
+					OnAnimationFinished();
+				MonoSingleton<GlobalMenuController>.Instance.ShowNavBar(0.4f);
+				Destroy(gameObject);
+				return;
+			}
 			flyTime = currencyDuration;
 			animationPlaying = true;
-			if(overideLabelAtStart)
+			if(overideLabelAtStart && label)
 				label.text = LocalisationManager.Instance.FormatIntToString(currentCurrency);
 
 			targetCurrency = currentCurrency+totalCurrency;
@@ -119,7 +130,8 @@ public class CurrencyStream : MonoBehaviour
 
 					              if (index == realNumberOfCoins)
 					              {
-						              label.text = LocalisationManager.Instance.FormatIntToString(targetCurrency);
+						              if (label)
+							              label.text = LocalisationManager.Instance.FormatIntToString(targetCurrency);
 						              animationPlaying = false;
 						              if (OnAnimationFinished != null)
 							              OnAnimationFinished();
