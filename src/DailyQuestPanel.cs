@@ -97,7 +97,7 @@ public class DailyQuestPanel : MonoBehaviour
         if (refreshTimer != null) {
             refreshTimer.SetText(LocalisationManager.Instance.LookupString(RefreshKey, LocalisationManager.Instance.MakeTimeSingular(MonoSingletonAuto<QuestManager>.Instance.getRemaningRefreshTime())));
         }
-        if (DebugOptions.activeSelf) {
+        if (DebugOptions != null && DebugOptions.activeSelf) {
             updateDebugTimers ();
         }
     }
