@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using ZALVATIA;
 using Math = System.Math;
 using UnityEngine;
@@ -339,7 +340,7 @@ public sealed class DeviceSettings : MonoSingletonAuto<DeviceSettings>
 			{
 				string[] parts = entry.Split('|');
 				int endLevel = int.Parse(parts[0]);
-				float value = float.Parse(parts[1]);
+				float value = float.Parse(parts[1], CultureInfo.InvariantCulture);
 				for (int j = startLevel; j < endLevel + 1; j++)
 				{
 					gameLODBias[j] = value;
