@@ -7,8 +7,8 @@ namespace Dravetor.AssetManagement
     [Serializable]
     public class AssetBundleItem
     {
-        [SerializeField] public readonly string assetBundle;
-        [SerializeField] public readonly uint crc;
+        [SerializeField] public string assetBundle;
+        [SerializeField] public uint crc;
         [SerializeField] public string[] assetPaths;
         [SerializeField] public string hash;
         [SerializeField] public int size;
