@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 /// <summary>
 /// Dynamic, user-specified expression evaluator.
@@ -155,7 +156,7 @@ public class DynamicExpressionEval : ExpressionEvalBase
       {
         while( ( operatorStack.Count > 0 )
           &&
-          ( _operatorsString.IndexOf( firstCharacter ) < _operatorsString.IndexOf( operatorStack.Peek() ) ) )
+          ( _operatorsString.IndexOf( firstCharacter ) <= _operatorsString.IndexOf( operatorStack.Peek() ) ) )
         {
           commandList.Add( new ExprCommand( ExprCommand.cmd.pop_operator ) );
           commandList.Add( new ExprCommand( ExprCommand.cmd.push_operand ) );
@@ -175,7 +176,7 @@ public class DynamicExpressionEval : ExpressionEvalBase
         Func< float > getter;
         if( !getterMap.TryGetValue( firstCharacter, out getter ) )
         {
-          float fvalue = float.Parse( token );
+          float fvalue = float.Parse( token, CultureInfo.InvariantCulture );
           getter = new Func< float >( () => fvalue ); // just make a function that returns value
           // Record the numerical literal availability for root.PRValue()
           if( previousToken != INVALID )
