@@ -61,7 +61,7 @@ public class FadingImageOnCurve : MonoBehaviour {
                 Color newColour = intendedColour;
                 newColour.a = Mathf.Clamp01(alphaOverTime.Evaluate(timer));
                 foreach (var img in images)
-                    img.color = newColour;
+                    img.color = new Color(img.color.r, img.color.g, img.color.b, newColour.a);
             }
         }
     }
