@@ -61,7 +61,20 @@ public class FreeChestController : ChestController
 	
 	protected override void UpdateSubView() 
     {
-        if (isAdChest || isOpening)
+        if (isAdChest)
+        {
+            TimeSpan adDiff1 = UnlockTime - MonoSingletonAuto<ProfileManager>.Instance.GetServerTime();
+            TimeSpan adDiff2 = UnlockTime2 - MonoSingletonAuto<ProfileManager>.Instance.GetServerTime();
+            if (adDiff1.TotalSeconds > 0 && adDiff2.TotalSeconds > 0)
+            {
+                return;
+            }
+            isAdChest = false;
+            AdvertRoot.SetActive(false);
+            FreeRoot.SetActive(true);
+        }
+
+        if (isOpening)
         {
             return;
         }
