@@ -231,7 +231,8 @@ public class FrontendCardReference
 	{
 
 		Level = -1;
-		Qty = card.Value;
+		if (card != null)
+			Qty = card.Value;
 
         switch (definition.friendlyID)
         {
