@@ -479,18 +479,26 @@ public class GameOverUIController : MonoBehaviour
 
         if (gameOver.Result.DidFactionWin(playersFaction))
         {
-            PlayerHeroController.Play(VSScreenHeroController.State.WinIdle);
-            OpponentHeroController.Play(VSScreenHeroController.State.LostIdle);
+            PlayHero(PlayerHeroController, VSScreenHeroController.State.WinIdle);
+            PlayHero(OpponentHeroController, VSScreenHeroController.State.LostIdle);
         }
         else if (gameOver.Result.DidFactionLose(playersFaction))
         {
-            PlayerHeroController.Play(VSScreenHeroController.State.LostIdle);
-            OpponentHeroController.Play(VSScreenHeroController.State.WinIdle);
+            PlayHero(PlayerHeroController, VSScreenHeroController.State.LostIdle);
+            PlayHero(OpponentHeroController, VSScreenHeroController.State.WinIdle);
         }
         else
         {
-            PlayerHeroController.Play(VSScreenHeroController.State.DrawIdle);
-            OpponentHeroController.Play(VSScreenHeroController.State.DrawIdle);
+            PlayHero(PlayerHeroController, VSScreenHeroController.State.DrawIdle);
+            PlayHero(OpponentHeroController, VSScreenHeroController.State.DrawIdle);
+        }
+    }
+
+    private static void PlayHero(VSScreenHeroController controller, VSScreenHeroController.State state)
+    {
+        if (controller != null)
+        {
+            controller.Play(state);
         }
     }
 
@@ -565,20 +573,20 @@ public class GameOverUIController : MonoBehaviour
     public void PlayCharacterPlayerWin()
     {
         logger.Debug("Play character win");
-        PlayerHeroController.Play(VSScreenHeroController.State.Win);
-        OpponentHeroController.Play(VSScreenHeroController.State.Lost);
+        PlayHero(PlayerHeroController, VSScreenHeroController.State.Win);
+        PlayHero(OpponentHeroController, VSScreenHeroController.State.Lost);
     }
     public void PlayCharacterEnemyWin()
     {
         logger.Debug("Play character lose");
-        PlayerHeroController.Play(VSScreenHeroController.State.Lost);
-        OpponentHeroController.Play(VSScreenHeroController.State.Win);
+        PlayHero(PlayerHeroController, VSScreenHeroController.State.Lost);
+        PlayHero(OpponentHeroController, VSScreenHeroController.State.Win);
     }
     public void PlayCharacterDraw()
     {
         logger.Debug("Play character draw");
-        PlayerHeroController.Play(VSScreenHeroController.State.Draw);
-        OpponentHeroController.Play(VSScreenHeroController.State.Draw);
+        PlayHero(PlayerHeroController, VSScreenHeroController.State.Draw);
+        PlayHero(OpponentHeroController, VSScreenHeroController.State.Draw);
     }
     #endregion
     public void NotifyGameFinished()
