@@ -258,7 +258,10 @@ public class GameplayTutorialUI : MonoBehaviour
 			return;
 		}
 		if(showOverPopup) {
-			var canvas = (persistentText.transform.parent.gameObject.AddComponent(typeof(Canvas)) as Canvas);
+			var canvas = persistentText.transform.parent.GetComponent<Canvas>();
+			if(canvas == null) {
+				canvas = (persistentText.transform.parent.gameObject.AddComponent(typeof(Canvas)) as Canvas);
+			}
 			canvas.overrideSorting = true;
 			canvas.sortingLayerName = "Popup UI Fx";
 		}
