@@ -110,11 +110,11 @@ public class InWorldProgressBar : ProgressBar
             {
                 for (int i = 0; i < progressBarRenderers.Length; i++)
                 {
-                    progressBarRenderers[i].color = new Color(0f, 0f, 0f, alpha);
+                    progressBarRenderers[i].color = new Color(barTint.r, barTint.g, barTint.b, alpha);
                 }
                 for (int i = 0; i < backgroundRenderers.Length; i++)
                 {
-                    backgroundRenderers[i].color = new Color(0f, 0f, 0f, alpha);
+                    backgroundRenderers[i].color = new Color(backgroundRenderers[i].color.r, backgroundRenderers[i].color.g, backgroundRenderers[i].color.b, alpha);
                 }
             }
 
