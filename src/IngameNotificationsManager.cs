@@ -200,7 +200,7 @@ public class IngameNotificationsManager : MonoSingletonAuto<IngameNotificationsM
 	private void ClaimCards(ResponseIngameNotification messageID)
 	{
 		MetaID chatMessageID = new MetaID((string)messageID.Strs[1]);
-		MonoSingletonAuto<ProfileManager>.Instance.RequestCartelAcceptReward(true, messageID.InternalID, delegate(bool err)
+		MonoSingletonAuto<ProfileManager>.Instance.RequestCartelAcceptReward(true, chatMessageID, delegate(bool err)
 		{
 			if (err)
 			{
