@@ -31,7 +31,7 @@ public class InviteCodeValidator : TMP_InputValidator
         lastPos = pos;
         lastChar = ch;
 
-        string digits = text.ToUpper()
+        string digits = text.Insert(pos, ch.ToString()).ToUpper()
             .Replace("-",string.Empty);
         
         if (text.Length >= 13)
@@ -51,6 +51,7 @@ public class InviteCodeValidator : TMP_InputValidator
         }
         
         text =sb.ToString();
+        pos = text.Length;
         Debug.LogFormat("Set text to {0}",text);
         return ch;
     }
