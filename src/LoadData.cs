@@ -251,6 +251,11 @@ public class CardDefinitionManager : MonoSingletonAuto<CardDefinitionManager>
         foreach (var kvp in costsMap)
         {
             var remainder = kvp.Value - MonoSingletonAuto<ProfileManager>.Instance.Commodity(kvp.Key);
+
+            if (remainder > 0)
+            {
+                costStrings.Add(kvp.Key + ":" + MetaConstsManager.CommodityToHard(kvp.Key, (int)remainder));
+            }
         }
 
         return MergeCommoditiesMap(costStrings);
@@ -316,7 +321,8 @@ public class CardDefinitionManager : MonoSingletonAuto<CardDefinitionManager>
 
         cont.AddDefinitions(defs);
         cardDefinitionTypeToCardDefinitionMaps[tDef] = cont; 
-        cardTypeToCardDefinitionMaps[cardType] = cont;
+        if (!cardTypeToCardDefinitionMaps.ContainsKey(cardType))
+            cardTypeToCardDefinitionMaps[cardType] = cont;
 
         this.cardDefinitionContainers.AddUnique(cont);
     }
