@@ -35,7 +35,7 @@ public class LocalNotificationsManager : MonoSingleton<LocalNotificationsManager
 
     public void EnableNotifications(bool value)
     {
-        if (value)
+        if (!value)
         {
             EPSNotificationManager.Instance.StopNotificationDispatch(true);
             EPSNotificationManager.Instance.EnableScheduling(false);
@@ -229,14 +229,14 @@ public class LocalNotificationsManager : MonoSingleton<LocalNotificationsManager
                         .localisedName);
             double timeUntilUnlock = 0;
 
-            if (card.LevelUpTime.Time().Hour > 9 && card.LevelUpTime.Time().Hour < 22)
+            if (card.LevelUpTime.Time().Hour >= 9 && card.LevelUpTime.Time().Hour < 22)
             {
                 timeUntilUnlock = (card.LevelUpTime.Time() - MonoSingletonAuto<ProfileManager>.Instance.GetServerTime())
                     .TotalSeconds;
             }
             else
             {
-                timeUntilUnlock = MakeStaticTimeInSeconds(card.LevelUpTime.Time(), 9);
+                timeUntilUnlock = MakeStaticTimeInSeconds(card.LevelUpTime.Time().Hour >= 22 ? card.LevelUpTime.Time().AddDays(1) : card.LevelUpTime.Time(), 9);
             }
 
             var notification =

@@ -132,7 +132,7 @@ namespace Game.Tests
                 // as when the game goes to the background: the device's notifications are scheduled anew
                 EPSNotificationManager.Instance.EnableScheduling(true);
                 AndroidNotification notified = AndroidNotificationCenter.Scheduled.Single(n => n.Text == "Your Silver Chest is ready to open.");
-                DateTime expected = unlock.Hour > 9 && unlock.Hour < 22 ? DateTime.Now + (unlock - Profile.GetServerTime()) : unlock.Date.AddHours(9);
+                DateTime expected = unlock.Hour >= 9 && unlock.Hour < 22 ? DateTime.Now + (unlock - Profile.GetServerTime()) : unlock.Date.AddDays(unlock.Hour >= 22 ? 1 : 0).AddHours(9);
                 Assert.InRange((notified.FireTime - (expected < DateTime.Now ? DateTime.Now : expected)).TotalSeconds, -5, 5);
             });
         }
