@@ -77,11 +77,11 @@ public class LocalisationManager : MonoSingletonAuto<LocalisationManager>
                 language = BackupLanguage;
             }
 
-            Apply(language);
-            if (language == BackupLanguage)
+            if (Apply(BackupLanguage))
             {
                 backupTexts = texts;
             }
+            Apply(language);
             SupportedLanguage chosen;
             if (Enum.TryParse(PlayerPrefs.GetString(LanguageKey, string.Empty), out chosen))
             {
