@@ -1,3 +1,4 @@
+using System.Globalization;
 using EData;
 
 public class MetaABTestFloat : MetaABTest
@@ -12,7 +13,7 @@ public class MetaABTestFloat : MetaABTest
 		data = new Efloat[array.Length];
 		for (int i = 0; i < array.Length; i++)
 		{
-			data[i] = float.Parse(array[i]);
+			data[i] = float.Parse(array[i], CultureInfo.InvariantCulture);
 		}
 	}
 
