@@ -95,7 +95,7 @@ public static class MetaConstsManager
             //iterate until value > range[i*2]
             if (ranges[i] > value)
             {
-                return Lerp(ranges[i], ranges[i - 2], ranges[i + 1], ranges[i - 1], value);
+                return i == 0 ? ranges[i + 1] : Lerp(ranges[i], ranges[i - 2], ranges[i + 1], ranges[i - 1], value);
             }
         }
 
@@ -109,7 +109,7 @@ public static class MetaConstsManager
             //iterate until value > range[i*2]
             if( ranges[i] > value )
             {
-                return Lerp(ranges[i], ranges[i-2], ranges[i+1], ranges[i-1], value);
+                return i == 0 ? ranges[i+1] : Lerp(ranges[i], ranges[i-2], ranges[i+1], ranges[i-1], value);
             }
         }
 
