@@ -241,7 +241,7 @@ public class OfferManager : MonoSingletonAuto<OfferManager>
 
         var offerToTestIs = offerEnumerator.Current;
         var offerData = GetOffer(offerToTestIs);
-        var triggerFailed = EvaluateOfferTrigger(offerData);
+        var triggerFailed = offerData != null && EvaluateOfferTrigger(offerData);
 
         if (enumeratedOffer == offerToTestIs && triggerFailed == false)
             enumeratedOffer = string.Empty;
