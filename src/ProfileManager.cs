@@ -1008,7 +1008,7 @@ public class ProfileManager : MonoSingletonAuto<ProfileManager>
         }
         var ids = JsonMapper.ToObject<string[]>(line.ToJson());
         // the profile line of the same reply is applied first when it comes before; look the cards up at the end
-        newCards = ids.Select(id => FindCard(id) ?? new MetaCard { IID = id }).ToList();
+        newCards = ids.Select(id => FindCard(new MetaID(id)) ?? new MetaCard { IID = id }).ToList();
     }
 
     private void ApplyMessages(JsonData line)
