@@ -47,6 +47,7 @@ public class QuestManager : MonoSingletonAuto<QuestManager>
             }
             else
             {
+                loadingQuests = false;
                 Debug.LogError("loadQuests Error!!!");
             }
         }, null);
