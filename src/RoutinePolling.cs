@@ -22,7 +22,7 @@ public static class RoutinePolling
         if (PausePolling)
             return;
 
-        if (!string.IsNullOrEmpty(type))
+        if (!string.IsNullOrEmpty(type) && type != lightPoll)
             return;
 
         type = lightPoll;
