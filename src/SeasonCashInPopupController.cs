@@ -75,7 +75,8 @@ public class SeasonCashInPopupController : AbstractPopupController
 
         ProfileManager.Instance.RequestSeasonCashIn(err =>
         {
-
+            if (!responseReceived)
+                Destroy(gameObject);
         }, data =>
         {
             var obj = EPSJson.ToObject<Dictionary<string, object>>(data["DataObject"].ToString(), EPSJson.JsonLib.MiniJson);
