@@ -114,7 +114,7 @@ public class SeasonProgressPopupController : AbstractPopupController
 
         float chipsPerSecond = (newHighscore - oldHighscore) / duration;
         long chipValue = oldHighscore;
-        while (currIndex != newTier + 1)
+        while (currIndex != newTier + 1 && nextTierDef != null)
         {
             float startTime = Time.time;
 
