@@ -102,9 +102,18 @@ public class ServerConnection : ServerMessageHandler
 
 		if ( clientSocket != null )
 		{
-			clientSocket.Shutdown( SocketShutdown.Both );
+			try
+			{
+				clientSocket.Shutdown( SocketShutdown.Both );
+			}
+			catch ( ObjectDisposedException )
+			{
+			}
 			clientSocket.Close();
 		}
+
+		payloadStream = null;
+		headerStream.Position = 0;
 
 		clientSocket = new Socket( addressFamily, SocketType.Stream, ProtocolType.Tcp );
 
@@ -151,13 +160,20 @@ public class ServerConnection : ServerMessageHandler
 			hostname = "127.0.0.1";
 		}
 
-		IPAddress ip = IPAddress.Parse( hostname );
-		addressFamily = ip.AddressFamily;
-
-		clientSocket = new Socket( addressFamily, SocketType.Stream, ProtocolType.Tcp );
+		payloadStream = null;
+		headerStream.Position = 0;
 
 		try
 		{
+			IPAddress ip;
+			if ( !IPAddress.TryParse( hostname, out ip ) )
+			{
+				ip = Dns.GetHostAddresses( hostname )[0];
+			}
+			addressFamily = ip.AddressFamily;
+
+			clientSocket = new Socket( addressFamily, SocketType.Stream, ProtocolType.Tcp );
+
 			logger.Debug( "Trying to connect to: " + hostname + ":" + port );
 			clientSocket.Connect( hostname, port );
 		}
