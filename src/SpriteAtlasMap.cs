@@ -35,7 +35,7 @@ public class SpriteAtlasMap : ScriptableObject, ISerializationCallbackReceiver {
 		spriteMap = new Dictionary<string, Sprite> (count);
 
 		for (int i = 0; i < count; i++) {
-			spriteMap.Add (spriteKeys [i], spriteVals[i]);
+			spriteMap [spriteKeys [i]] = spriteVals[i];
 		}
 
 		spriteKeys = null;
