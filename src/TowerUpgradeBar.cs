@@ -32,7 +32,7 @@ public class TowerUpgradeBar : MonoBehaviour {
         activationDuration = durationMillis / 1000f;
         upgradeBar.gameObject.SetActive(true);
         isActive = true;
-        onUpgradeEnded += onUpgradeEndedCallback;
+        onUpgradeEnded = onUpgradeEndedCallback;
         this.towerId = towerId;
     }
 }
