@@ -205,7 +205,7 @@ namespace Tutorial
             var numSteps = 0;
             foreach (TutorialStep ts in Steps)
             {
-                if (ts.CountedStep)
+                if (ts != null && ts.CountedStep)
                     numSteps++;
             }
 
