@@ -77,7 +77,7 @@ namespace Tutorial
 				else
 				{
 					pointerInstance.State = TutorialPointer.States.None;
-					TutorialController.Instance.tutorialGameplayUI.ShowCharacterText(dialogueDesc1, false, true);
+					TutorialController.Instance.tutorialGameplayUI.ShowCharacterText(dialogueDesc2, false, true);
 					yield return WaitForTap();
 					break;
 				}
