@@ -127,7 +127,10 @@ public class TutorialCharacterAndText : MonoBehaviour
 			rendererController.UpdateSortingLayers(layerName);
 		}
 
-		var canvas = (CharacterText.transform.parent.gameObject.AddComponent(typeof(Canvas)) as Canvas);
+		var canvas = CharacterText.transform.parent.gameObject.GetComponent<Canvas>();
+		if(canvas == null) {
+			canvas = (CharacterText.transform.parent.gameObject.AddComponent(typeof(Canvas)) as Canvas);
+		}
 		canvas.overrideSorting = true;
 		canvas.sortingLayerName = layerName;
 	}
@@ -136,7 +139,7 @@ public class TutorialCharacterAndText : MonoBehaviour
 		var parent = CharacterText.transform.parent.gameObject.GetComponent<Canvas>();
 		if(parent != null)
 		{
-			Destroy(parent);
+			DestroyImmediate(parent);
 		}
 	}
 
