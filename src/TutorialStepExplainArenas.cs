@@ -67,11 +67,14 @@ public class TutorialStepExplainArenas : Tutorial.FrontendTutorialStep
 		bool finished = false;
 		Button button = FindObjectOfType<StartupUI>().BattleButton;
 
-		button.onClick.AddListener(() =>
+		UnityEngine.Events.UnityAction onBattleClicked = null;
+		onBattleClicked = () =>
 		{
+			button.onClick.RemoveListener(onBattleClicked);
 			finished = true;
 			button.interactable = false;
-		});
+		};
+		button.onClick.AddListener(onBattleClicked);
 
 		if (pointerInstance == null)
 		{
