@@ -71,6 +71,7 @@ public class TutorialStepGameplay4 : GameplayTutorialStep, IUnitSnappingTutorial
         TutorialPointer pointerInstance = FindObjectOfType<TutorialPointer>();
         if (pointerInstance != null) {
             Destroy(pointerInstance.gameObject);
+            pointerInstance = null;
         }
 
         if (pointerInstance == null)
@@ -384,12 +385,15 @@ public class TutorialStepGameplay4 : GameplayTutorialStep, IUnitSnappingTutorial
         button.interactable = false;
         yield return new WaitForSeconds(1f);
 
-        button.onClick.AddListener(() =>
+        UnityAction onBattleClicked = null;
+        onBattleClicked = () =>
         {
+            button.onClick.RemoveListener(onBattleClicked);
             MonoSingletonAuto<Analytics>.Instance.SendFunnelEvent(AnalyticsEvents.Funnel.FunnelTrigger(FunnelEvents.Game4BattlePressed));
             finished = true;
             button.interactable = false;
-        });
+        };
+        button.onClick.AddListener(onBattleClicked);
 
         if (pointerInstance == null)
         {
