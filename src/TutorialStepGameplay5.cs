@@ -61,6 +61,7 @@ public class TutorialStepGameplay5 : GameplayTutorialStep, IUnitSnappingTutorial
         gameOverState = GameOverState.None;
         var pointerInstance = FindObjectOfType<TutorialPointer>();
         Destroy(pointerInstance);
+        pointerInstance = null;
         if (pointerInstance == null)
         {
             pointerInstance = Instantiate(pointerPrefab);
@@ -332,12 +333,15 @@ public class TutorialStepGameplay5 : GameplayTutorialStep, IUnitSnappingTutorial
         button.interactable = false;
 
         yield return new WaitForSeconds(1f);
-        button.onClick.AddListener(() =>
+        UnityEngine.Events.UnityAction onBattleClicked = null;
+        onBattleClicked = () =>
         {
+            button.onClick.RemoveListener(onBattleClicked);
             MonoSingletonAuto<Analytics>.Instance.SendFunnelEvent(AnalyticsEvents.Funnel.FunnelTrigger(FunnelEvents.Game5BattlePressed), null);
             finished = true;
             button.interactable = false;
-        });
+        };
+        button.onClick.AddListener(onBattleClicked);
 
         if (pointerInstance == null)
         {
