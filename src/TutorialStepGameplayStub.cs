@@ -70,7 +70,7 @@ public class TutorialStepGameplayStub : GameplayTutorialStep
 			{
 				waitForMessage = "StartGoldAnimation";
 				while (waitForMessage != null) { yield return null; }
-				MonoSingletonAuto<Analytics>.Instance.SendFunnelEvent(AnalyticsEvents.Funnel.FunnelTrigger(GoldFillingAnimation), null);
+				MonoSingletonAuto<Analytics>.Instance.SendFunnelEvent(AnalyticsEvents.Funnel.FunnelTrigger(PresentVictoryGoldFilling), null);
 			}
 
 			MonoSingletonAuto<Analytics>.Instance.SendFunnelEvent(AnalyticsEvents.Funnel.FunnelTrigger(PresentVictoryScreen), null);
