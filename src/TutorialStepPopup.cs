@@ -77,12 +77,13 @@ public class TutorialStepPopup : FrontendTutorialStep
 					});
 				}
 
+				AbstractPopupController launchedPopup = popup;
 				while (popup != null)
 				{
 					popup.tutorialUpdate(this);
 					yield return null;
 				}
-				popup.tutorialExit(this);
+				launchedPopup.tutorialExit(this);
                 MonoSingletonAuto<Analytics>.Instance.SendFunnelEvent(AnalyticsEvents.Funnel.FunnelTrigger(CloseEvent), null);
 
                 foreach (RegularChestController chest in chests)
