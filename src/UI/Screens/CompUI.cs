@@ -102,17 +102,18 @@ namespace UI.Screens
             friendsLeaderboardPanel.gameObject.SetActive(MetaConstsManager.metaConsts.friendsLBEnabled);
             leaderboardsPanel.gameObject.SetActive(MetaConstsManager.metaConsts.globalLBEnabled);
 
+            int startTabIndex = LEAGUES_TAB_IX;
             if (!MetaConstsManager.metaConsts.leaguesEnabled && MetaConstsManager.metaConsts.globalLBEnabled)
             {
-                CurrentTabIndex = GLOBAL_LB_TAB_IX;
+                startTabIndex = GLOBAL_LB_TAB_IX;
             }
 
             if (!MetaConstsManager.metaConsts.leaguesEnabled && !MetaConstsManager.metaConsts.globalLBEnabled)
             {
-                CurrentTabIndex = FRIENDS_TAB_IX;
+                startTabIndex = FRIENDS_TAB_IX;
             }
 
-            OnTabSelected(LEAGUES_TAB_IX);
+            OnTabSelected(startTabIndex);
 
             RequestProfileUpdate();
         }
