@@ -81,7 +81,7 @@ namespace UI.Screens
 			List<MetaCard> towers = profile.GetCards("tower");
 			for (int i = 0; i < towers.Count; i++)
 			{
-				AddCard(towers[i], deckTowerContent, i < DeckTowers);
+				AddCard(towers[i], i < DeckTowers ? deckTowerContent : libraryContent, i < DeckTowers);
 			}
 
 			List<MetaCard> troops = profile.GetCards("creep");
