@@ -109,6 +109,12 @@ namespace UI.Screens
                 if (this == null)
                     return;
 
+                if (error)
+                {
+                    ShowProgressSpinner(false);
+                    ScrollCanvasGroup.alpha = 1f;
+                }
+
                 if (!error)
                 {
                     friendsList = FriendsManager.Instance.Friends;
