@@ -115,6 +115,7 @@ namespace UI.Screens
             }
 
             var sendGiftToIds = new HashSet<string>(GiftsManager.Instance.GetGifts().Where(g => !g.systemGift && g.senderID != null).Select(g => g.senderID));
+            Clear();
             gifts = allGifts.Where(acceptableGift).
                              OrderByDescending(x => x.claimDate.Time()).
                              ToList();
@@ -386,7 +387,7 @@ namespace UI.Screens
             long startingCurrency = entry.GetGift().GetGiftType() == CardType.COINS ? ProfileManager.Instance.Gold() : ProfileManager.Instance.Gems();
             GiftsManager.Instance.OnAcceptFriendGift(entry.GetGift(), delegate
             {
-                StartGoldStream(entry.goldImgTransform, currencyStreamTimeAll, currencyTravelTimeAll, coinNumberAll, totalGoldAvailable, startingCurrency);
+                StartGoldStream(entry.goldImgTransform, currencyStreamTimeAll, currencyTravelTimeAll, coinNumberAll, entry.GetGift().cardCount, startingCurrency);
                 if (entry.GetGift().GetGiftType() == CardType.COINS)
                 {
                     totalGoldAvailable = (long)Mathf.Max(0, totalGoldAvailable - entry.GetGift().cardCount);
