@@ -361,7 +361,7 @@ namespace UI.Screens
 							bool entryErr = FriendsManager.Instance.OnAcceptGift(entry.GetGift());
 							syncError = syncError || entryErr;
 							entry.transform.SetParent(null);
-							Destroy(entry);
+							Destroy(entry.gameObject);
 						}
 						totalGoldAvailable = 0;
 						AcceptAllBtn.gameObject.SetActive(false);
@@ -371,7 +371,7 @@ namespace UI.Screens
 							currencyStreamTimeAll,
 							currencyTravelTimeAll,
 							coinNumberAll,
-							friendGifts.Sum(e => e.GetGift().cardCount),
+							acceptableGifts.Sum(e => e.GetGift().cardCount),
 							startingCurrency
 						);
                         NoNewMessagesLabel.gameObject.SetActive(isScrollEmpty());
