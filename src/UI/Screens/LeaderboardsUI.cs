@@ -91,6 +91,8 @@ namespace UI.Screens
 				if (error)
 				{
 					Logger.Warn((object)"Failed to fetch leaderboards");
+					if (this != null && Spinner != null)
+						Spinner.SetActive(false);
 				}
 				else
 				{
