@@ -90,6 +90,10 @@ namespace UI.Screens
                 if (error)
                 {
                     Logger.Warn("Failed to fetch leaderboards");
+                    if (this != null && Spinner != null)
+                    {
+                        Spinner.SetActive(false);
+                    }
                 }
                 else
                 {
