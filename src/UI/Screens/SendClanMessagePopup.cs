@@ -28,9 +28,10 @@ namespace UI.Screens {
 			}
 		} 
 		public void SendButtonPressed() {
-			if (MessageText.text.Trim().Length != 0) {
-				string trimmedMessage = MessageText.text.Substring(0,
-				                                                   Math.Min(MessageText.text.Length,
+			string messageText = MessageText.text.Replace("\u200B", "");
+			if (messageText.Trim().Length != 0) {
+				string trimmedMessage = messageText.Substring(0,
+				                                                   Math.Min(messageText.Length,
 				                                                            FriendsManager.Instance.
 				                                                                GetSocialSettings().maxChatMessageLength));
 				callback(trimmedMessage);
