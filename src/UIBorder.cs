@@ -867,6 +867,14 @@ public sealed class UIBorder : UIDecorator, IAtlas
 							}
 							else
 							{
+								if (Application.isPlaying)
+								{
+									UnityEngine.Object.Destroy(this.sharedMaterial);
+								}
+								else
+								{
+									UnityEngine.Object.DestroyImmediate(this.sharedMaterial);
+								}
 								this.sharedMaterial = new Material(this.atlasOverrideMaterial);
 							}
 							this.sharedMaterial.mainTexture = mainTexture;
