@@ -762,6 +762,22 @@ public sealed class UIBorderDrawer
 
 							meshUV2s.Add(new Vector2(gap0_u, step_y));
 							meshUV2s.Add(new Vector2(gap1_u, step_y));
+
+							if (mirrorHorizontally || mirrorVertically)
+							{
+								float mid_u = 0.5f * (gap0_u + gap1_u);
+								float mid_v = 0.5f * (gap0_v + gap1_v);
+
+								meshUV2s.Add(new Vector2(mid_u, step_v));
+								meshUV2s.Add(new Vector2(mid_u, gap0_v));
+								meshUV2s.Add(new Vector2(mid_u, gap1_v));
+								meshUV2s.Add(new Vector2(mid_u, step_y));
+
+								meshUV2s.Add(new Vector2(step_u, mid_v));
+								meshUV2s.Add(new Vector2(gap0_u, mid_v));
+								meshUV2s.Add(new Vector2(gap1_u, mid_v));
+								meshUV2s.Add(new Vector2(step_x, mid_v));
+							}
 						}
 
 						if (dataIN.fill)
@@ -786,7 +802,7 @@ public sealed class UIBorderDrawer
 		dataOUT.meshUVs = meshUVs;
 		dataOUT.meshUV2s = meshUV2s;
 
-		if (meshTriangles.Count > 0)
+		if (meshTriangles.Count > 0 || meshVertices.Count == 0)
 			dataOUT.meshTriangles = meshTriangles;
 	}
 }
