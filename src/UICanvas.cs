@@ -31,7 +31,7 @@ public sealed class UICanvas : UIPanel
 			float finalY = 0f;
 			if (element.HorizontalOffset == UIElement.OffsetType.Left)
 			{
-				finalX = element.OffsetX;
+				finalX = UIUtility.AdjustForDefinition(element.OffsetX);
 			}
 			else
 			{
@@ -39,7 +39,7 @@ public sealed class UICanvas : UIPanel
 			}
 			if (element.VerticalOffset == UIElement.OffsetType.Top)
 			{
-				finalY = element.OffsetY;
+				finalY = UIUtility.AdjustForDefinition(element.OffsetY);
 			}
 			else
 			{
