@@ -408,7 +408,7 @@ public sealed class UIClipper
             // Definitely no intersection in the bounds, so there is no clip area left.
             return new Vector2[0];
         }
-        else if (rectMinX >= existingMinX && rectMaxX <= existingMaxX && rectMinY >= existingMinY && rectMaxY <= existingMaxY)
+        else if (GetClipMethod() == ClipMethod.Simple && rectMinX >= existingMinX && rectMaxX <= existingMaxX && rectMinY >= existingMinY && rectMaxY <= existingMaxY)
         {
             // New rect fits entirely within the other, nothing more to do but return the new rectangle because we know now it's a clipping against a subspace of a clipped space.
             return clipRect;
@@ -928,7 +928,7 @@ public sealed class UIClipper
             // Definitely no intersection in the bounds, so the element is totally clipped.
             return ClipStatus.Total;
         }
-        else if (elementMinX >= rectMinX && elementMaxX <= rectMaxX && elementMinY >= rectMinY && elementMaxY <= rectMaxY)
+        else if (GetClipMethod() == ClipMethod.Simple && elementMinX >= rectMinX && elementMaxX <= rectMaxX && elementMinY >= rectMinY && elementMaxY <= rectMaxY)
         {
             // Element fits entirely within the clipping, no clip.
             return ClipStatus.None;
