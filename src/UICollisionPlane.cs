@@ -95,7 +95,7 @@ public class UICollisionPlane : MonoBehaviour
                         if (Math.Abs(localPoint.x - center.x) <= extents.x / 2.0f && Math.Abs(localPoint.y - center.y) < extents.y / 2.0f)
                         {
                             hit.distance = distance;
-                            hit.point = localPoint + elementTransform.position;
+                            hit.point = location;
                             hit.element = element;
                             hit.sortValue = hit.point.z;
 
