@@ -171,8 +171,7 @@ public class UIDragControl : UIControl
 			Vector2 	normalisedPosition = Vector2.zero;
 			if (constrainToDragParent)
 			{
-				if (dragRootElement)
-					dragParent = dragRootElement.Parent;
+				dragParent = DragTarget.Parent;
 			}
 			else
 			{
@@ -211,8 +210,7 @@ public class UIDragControl : UIControl
 			Vector2 	normalisedPosition = Vector2.zero;
 			if (constrainToDragParent)
 			{
-				if (dragRootElement)
-					dragParent = dragRootElement.Parent;
+				dragParent = DragTarget.Parent;
 			}
 			else
 			{
@@ -338,6 +336,11 @@ public class UIDragControl : UIControl
 		UIElement dragElement = DragTarget;
 		dragStartPosition.x = clickPosition.x + this.transform.position.x - (this.RenderTransform.pivot.x * RenderSize.width) - dragElement.Offset.x;
 		dragStartPosition.y = clickPosition.y - this.transform.position.y - (this.RenderTransform.pivot.y * RenderSize.height) - dragElement.Offset.y;
+		if (releaseTimer > 0)
+		{
+			dragElement.ZIndex = oldZIndex;
+			releaseTimer = 0;
+		}
 		oldZIndex = dragElement.ZIndex;
 		dragElement.ZIndex += dragZOffset;
         previousDragPosition = clickPosition;
@@ -461,6 +464,10 @@ public class UIDragControl : UIControl
 	protected override void OnRelease(Vector2 releasePosition)
 	{
 		base.OnRelease(releasePosition);
+		if (!releaseReset || releaseDuration <= 0)
+		{
+			DragTarget.ZIndex = oldZIndex;
+		}
 		
 		// we need to apply an offset to make the UI not jump back in place quickly
 		if (releaseReset)
@@ -476,6 +483,10 @@ public class UIDragControl : UIControl
 	protected override void OnLeave(Vector2 releasePosition)
 	{
 		base.OnLeave(releasePosition);
+		if (!releaseReset || releaseDuration <= 0)
+		{
+			DragTarget.ZIndex = oldZIndex;
+		}
 		
 		// we need to apply an offset to make the UI not jump back in place quickly
 		if (releaseReset)
