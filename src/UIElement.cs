@@ -567,7 +567,7 @@ public class UIElement : MonoBehaviour
 			}
 			foreach (string property in new string[] { "HorizontalAlignment", "VerticalAlignment", "Row", "Column", "RowSpan", "ColumnSpan", "Dock", "HorizontalOffset", "VerticalOffset", "OffsetX", "OffsetY" })
 			{
-				new PropertyChangedSubscriber<UIElement>(property).Do(x => x.Invalidate(InvalidateFlags.Size));
+				new PropertyChangedSubscriber<UIElement>(property).Do(x => x.Invalidate(InvalidateFlags.ArrangeSelf | InvalidateFlags.Size));
 			}
 			foreach (string property in new string[] { "Angle", "Rotation", "Scale", "Offset", "Pivot" })
 			{
