@@ -366,7 +366,7 @@ public sealed class UIFont
 				info = fontInfoHD;
 
 				dynamicFontSize = dynamicFontSizeHD;
-				dynamicFontScaler = (dynamicFontSizeHD / dynamicFontSizeSD);
+				dynamicFontScaler = ((float)dynamicFontSizeHD / dynamicFontSizeSD);
 			}
 			else
 			{
@@ -571,7 +571,7 @@ public sealed class UIFont
 		int index = name.IndexOf("resources/", StringComparison.OrdinalIgnoreCase);
 		if (index != -1)
 		{
-			return System.IO.Path.GetFileNameWithoutExtension(name.Substring(index + "resources".Length + 1));
+			return System.IO.Path.ChangeExtension(name.Substring(index + "resources".Length + 1), null);
 		}
 
 		return string.Empty;
