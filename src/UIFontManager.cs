@@ -142,7 +142,7 @@ public sealed class UIFontManager : MonoSingletonAuto<UIFontManager>
 		float minY = float.PositiveInfinity;
 		int cval;
 
-		if (characters.Length > 1)
+		if (characters.Length > 1 && !(characters.Length == 2 && char.IsSurrogatePair(characters, 0)))
 		{
 #if UNITY_IOS
 		cval = Animator.StringToHash(characters);
@@ -291,6 +291,10 @@ public sealed class UIFontManager : MonoSingletonAuto<UIFontManager>
 				charID = str.GetHashCode() | int.MinValue;
 #endif
 			}
+			index = last;
+		}
+		else if (len == 1)
+		{
 			index = last;
 		}
 
