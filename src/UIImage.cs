@@ -626,6 +626,10 @@ public sealed class UIImage : UIElement, IAtlas
 				}
 				else if (!sharedMaterial || sharedMaterial.GetInstanceID() != baseMaterial.GetInstanceID())
 				{
+					if (sharedMaterial)
+					{
+						GameObject.Destroy(sharedMaterial);
+					}
 					sharedMaterial = new Material(baseMaterial);
 				}
 
