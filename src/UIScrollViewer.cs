@@ -992,6 +992,7 @@ public sealed class UIScrollViewer : UIControl
                 Vector3[] meshVertices2 = new Vector3[cnt * 4];
                 Color[] meshColours2 = new Color[cnt * 4];
                 int[] meshTriangles2 = new int[cnt * 6];
+                int[] quadTriangles = { 0, 1, 2, 2, 1, 3 };
 
                 float cntpos = 0;
 
@@ -1021,7 +1022,7 @@ public sealed class UIScrollViewer : UIControl
 
                     for (int i = 0; i < 6; ++i)
                     {
-                        meshTriangles2[n * 6 + i] = meshTriangles[i] + n * 4;
+                        meshTriangles2[n * 6 + i] = quadTriangles[i] + n * 4;
                     }
 
                     left += width * 2;
