@@ -15,6 +15,10 @@ public sealed class UIUniformGrid : UIPanel
     [SerializeField]
     protected int firstColumn;
 
+    private int computedRows;
+
+    private int computedColumns;
+
     //---------------------------------------------------------------------------------
     public int Rows
     {
@@ -94,7 +98,7 @@ public sealed class UIUniformGrid : UIPanel
     {
         UpdateComputedValues();
 
-        Size childConstraint = new Size(constraint.width / columns, constraint.height / rows);
+        Size childConstraint = new Size(constraint.width / computedColumns, constraint.height / computedRows);
         Size childDesiredSize = default(Size);
         float maxWidth = 0.0f;
         float maxHeight = 0.0f;
@@ -118,13 +122,13 @@ public sealed class UIUniformGrid : UIPanel
             }
         }
 
-        return new Size(maxWidth * columns, maxHeight * rows);
+        return new Size(maxWidth * computedColumns, maxHeight * computedRows);
     }
 
     //---------------------------------------------------------------------------------
     protected override Size ArrangeOverride(Size arrangeSize)
     {
-        Rect childRect = new Rect(0.0f, 0.0f, arrangeSize.width / columns, arrangeSize.height / rows);
+        Rect childRect = new Rect(0.0f, 0.0f, arrangeSize.width / computedColumns, arrangeSize.height / computedRows);
         float x = childRect.width;
         float right = arrangeSize.width - 1.0f;
         childRect.x += childRect.width * FirstColumn;
@@ -156,6 +160,9 @@ public sealed class UIUniformGrid : UIPanel
             FirstColumn = 0;
         }
 
+        computedRows = rows;
+        computedColumns = columns;
+
         if (rows == 0 || columns == 0)
         {
             int numVisibleElem = 0;
@@ -179,23 +186,23 @@ public sealed class UIUniformGrid : UIPanel
             {
                 if (columns > 0)
                 {
-                    rows = (numVisibleElem + FirstColumn + (columns - 1)) / columns;
+                    computedRows = (numVisibleElem + FirstColumn + (columns - 1)) / columns;
                 }
                 else
                 {
-                    rows = (int)(Math.Sqrt((double)numVisibleElem));
+                    computedRows = (int)(Math.Sqrt((double)numVisibleElem));
 
-                    if (rows * rows < numVisibleElem)
+                    if (computedRows * computedRows < numVisibleElem)
                     {
-                        ++rows;
+                        ++computedRows;
                     }
 
-                    columns = rows;
+                    computedColumns = computedRows;
                 }
             }
             else if (columns == 0)
             {
-                columns = (numVisibleElem + (rows - 1)) / rows;
+                computedColumns = (numVisibleElem + (rows - 1)) / rows;
             }
         }
     }
