@@ -485,15 +485,16 @@ public class UIViewport3D : UIDecorator
             if (renderMode == RenderModeType.Camera)
             {
                 viewCamera.gameObject.SetActive(viewCameraEnabled);
+                viewCamera.enabled = true;
 
-                if (!editorPreview)
+                if (!editorPreview || Application.isPlaying)
                 {
                     DestroyRenderObjects();
                 }
             }
             else
             {
-                viewCamera.gameObject.SetActive(false);
+                viewCamera.enabled = false;
                 CreateRenderObjects();
                 InvalidateMesh();
             }
