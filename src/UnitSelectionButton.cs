@@ -322,7 +322,7 @@ public class UnitSelectionButton : MonoBehaviour, ICardDragCanceller
 
 	public void On3DTouch( )
 	{
-		onCardThreeDTouched( Card.Id, this );
+		onCardThreeDTouched?.Invoke( Card.Id, this );
 	}
 
 	public void OnClick( )
