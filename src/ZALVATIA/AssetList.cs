@@ -97,7 +97,7 @@ namespace ZALVATIA
 				assetBundleNormalisedNameToAssetsMap.TryGetValue(normalisedName, out aiList);
 			}
 
-			return aiList[0];
+			return aiList != null ? aiList[0] : null;
 		}
 
 		/*
