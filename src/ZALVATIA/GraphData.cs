@@ -121,9 +121,9 @@ namespace ZALVATIA
                                 {
                                     if (va.ValueType.IsArray)
                                     {
-                                        Int32 numElements = (Int32)v;
+                                        Int32 numElements = (v is Int32) ? (Int32)v : 0;
                                         GraphVariable newGraphVariableInspector = Activator.CreateInstance(gType) as GraphVariable;
-                                        Array newArray = Array.CreateInstance(va.ValueType.GetElementType(), numElements);
+                                        Array newArray = (v is Int32) ? Array.CreateInstance(va.ValueType.GetElementType(), numElements) : null;
 
                                         for (Int32 j = 0; j < numElements; j++)
                                         {
@@ -200,8 +200,9 @@ namespace ZALVATIA
                                         {
                                             if (va.ValueType.IsArray)
                                             {
-                                                Int32 numElements = (Int32)va.GetValue(dataStream);
-                                                Array newArray = Array.CreateInstance(va.ValueType.GetElementType(), numElements);
+                                                object count = va.GetValue(dataStream);
+                                                Int32 numElements = (count is Int32) ? (Int32)count : 0;
+                                                Array newArray = (count is Int32) ? Array.CreateInstance(va.ValueType.GetElementType(), numElements) : null;
 
                                                 for (int k = 0; k < numElements; k++)
                                                 {
