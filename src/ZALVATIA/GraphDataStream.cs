@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading;
 using UnityEngine;
@@ -85,7 +86,7 @@ namespace ZALVATIA
 
         public object ConvertToValueObject(Type valueType, int propertyValue)
         {
-            if (dataStream != null)
+            if (dataStream != null || valueType == typeof(float) || valueType == typeof(int) || valueType == typeof(bool) || typeof(UnityEngine.Object).IsAssignableFrom(valueType) || valueType.IsArray)
             {
                 if (valueType == typeof(float))
                 {
@@ -181,7 +182,7 @@ namespace ZALVATIA
                         if (easeEvent != null)
                         {
                             float t = 0.0f;
-                            float.TryParse(components[1], out t);
+                            float.TryParse(components[1], NumberStyles.Float, CultureInfo.InvariantCulture, out t);
 
                             easeEvent.Name = components[0];
                             easeEvent.Time = t;
@@ -233,10 +234,10 @@ namespace ZALVATIA
                 {
                     string str = string.Empty;
 
-                    var fields = v.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public);
+                    var fields = v.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public);
                     for (int i = 0, count = fields.Length; i < count; ++i)
                     {
-                        str += ((float)fields[i].GetValue(propertyObject)).ToString("G9");
+                        str += ((float)fields[i].GetValue(propertyObject)).ToString("G9", CultureInfo.InvariantCulture);
                         if (i < count - 1)
                             str += ",";
                     }
@@ -277,7 +278,7 @@ namespace ZALVATIA
                 var floats = new float[substrs.Length];
                 for (int i = 0; i < substrs.Length; i++)
                 {
-                    floats[i] = float.Parse(substrs[i]);
+                    floats[i] = float.Parse(substrs[i], CultureInfo.InvariantCulture);
                 }
                 returnValue = AddValueToDataStream(floats);
                 return true;
