@@ -73,7 +73,8 @@ namespace ZALVATIA {
                 if (rhs == typeof(object))
                     return TypeCompatibility.FromObject;
 
-                return TypeCompatibility.Invalid;
+                if (!typeof(IEnumerable).IsAssignableFrom(lhs) || rhs == typeof(string))
+                    return TypeCompatibility.Invalid;
             }
             if (lhs.IsValueType && lhs.IsPrimitive) {
                 if ((rhs.IsValueType && rhs.IsPrimitive) || rhs == typeof(object))      // only compatible if rhs is derived from object (i.e. not an event)
