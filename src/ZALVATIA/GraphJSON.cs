@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 namespace ZALVATIA {
@@ -49,10 +50,14 @@ namespace ZALVATIA {
         public GraphJSON() {
         }
 
+        private static bool ParseFloat(string s, out float f) {
+            return float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out f);
+        }
+
         public object ConvertValueToObject(Type valueType, string v) {
             if (valueType == typeof(float)) {
                 float f;
-                if (float.TryParse(v, out f))
+                if (ParseFloat(v, out f))
                     return f;
             }
             else if (valueType == typeof(int)) {
@@ -70,7 +75,7 @@ namespace ZALVATIA {
                 var vComponents = v.Split(new char[] { ',' });
                 if (vComponents.Length == 2) {
                     var o = new Vector2();
-                    if (float.TryParse(vComponents[0], out o.x) && float.TryParse(vComponents[1], out o.y)) {
+                    if (ParseFloat(vComponents[0], out o.x) && ParseFloat(vComponents[1], out o.y)) {
                         return o;
                     }
                 }
@@ -79,7 +84,7 @@ namespace ZALVATIA {
                 var vComponents = v.Split(new char[] { ',' });
                 if (vComponents.Length == 3) {
                     var o = new Vector3();
-                    if (float.TryParse(vComponents[0], out o.x) && float.TryParse(vComponents[1], out o.y) && float.TryParse(vComponents[2], out o.z)) {
+                    if (ParseFloat(vComponents[0], out o.x) && ParseFloat(vComponents[1], out o.y) && ParseFloat(vComponents[2], out o.z)) {
                         return o;
                     }
                 }
@@ -88,7 +93,7 @@ namespace ZALVATIA {
                 var vComponents = v.Split(new char[] { ',' });
                 if (vComponents.Length == 4) {
                     var o = new Vector4();
-                    if (float.TryParse(vComponents[0], out o.x) && float.TryParse(vComponents[1], out o.y) && float.TryParse(vComponents[2], out o.z) && float.TryParse(vComponents[3], out o.w)) {
+                    if (ParseFloat(vComponents[0], out o.x) && ParseFloat(vComponents[1], out o.y) && ParseFloat(vComponents[2], out o.z) && ParseFloat(vComponents[3], out o.w)) {
                         return o;
                     }
                 }
@@ -97,7 +102,7 @@ namespace ZALVATIA {
                 var vComponents = v.Split(new char[] { ',' });
                 if (vComponents.Length == 4) {
                     var o = new Quaternion();
-                    if (float.TryParse(vComponents[0], out o.x) && float.TryParse(vComponents[1], out o.y) && float.TryParse(vComponents[2], out o.z) && float.TryParse(vComponents[3], out o.w)) {
+                    if (ParseFloat(vComponents[0], out o.x) && ParseFloat(vComponents[1], out o.y) && ParseFloat(vComponents[2], out o.z) && ParseFloat(vComponents[3], out o.w)) {
                         return o;
                     }
                 }
@@ -106,7 +111,7 @@ namespace ZALVATIA {
                 var vComponents = v.Split(new char[] { ',' });
                 if (vComponents.Length == 4) {
                     var o = new Color();
-                    if (float.TryParse(vComponents[0], out o.r) && float.TryParse(vComponents[1], out o.g) && float.TryParse(vComponents[2], out o.b) && float.TryParse(vComponents[3], out o.a)) {
+                    if (ParseFloat(vComponents[0], out o.r) && ParseFloat(vComponents[1], out o.g) && ParseFloat(vComponents[2], out o.b) && ParseFloat(vComponents[3], out o.a)) {
                         return o;
                     }
                 }
@@ -121,7 +126,7 @@ namespace ZALVATIA {
                     if (o != null) {
                         float t = 0.0f;
                         o.Name = components[0];
-                        if (float.TryParse(components[1], out t))
+                        if (ParseFloat(components[1], out t))
                             o.Time = t;
                         return o;
                     }
