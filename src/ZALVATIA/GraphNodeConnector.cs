@@ -322,7 +322,7 @@ namespace ZALVATIA
 
 			public override string ToString()
 			{
-				return string.Format("{0}, {1}", name, time.ToString());
+				return string.Format("{0}, {1}", name, time.ToString(System.Globalization.CultureInfo.InvariantCulture));
 			}
 			
 			private string name;
@@ -417,6 +417,8 @@ namespace ZALVATIA
 		public virtual void Initialise(string referenceName, string displayName, string toolTip)
 		{
 			this.referenceName = referenceName;
+			this.displayName = displayName;
+			this.toolTip = toolTip;
 		}
 		
 		public virtual void Reset()
