@@ -169,6 +169,11 @@ namespace ZALVATIA
 
             OwnerGraph.Controller.SubscribeOnCollisionStay (collision =>
                 {
+                    if (eventReceived == CollisionEventType.Begin || eventReceived == CollisionEventType.End)
+                    {
+                        return;
+                    }
+
                     this.collision = collision;
 
                     eventReceived = CollisionEventType.Update;
