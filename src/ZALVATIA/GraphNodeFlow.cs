@@ -88,6 +88,7 @@ namespace ZALVATIA
             }
             else
             {
+                currentIndex = inputConnectorStartIndex.Value;
                 nextNode = outputConnectorExecutionFlowComplete.GetExecutionTarget();
             }
 
@@ -256,6 +257,7 @@ namespace ZALVATIA
         {
             if (currentIndex >= outputConnectorExecutionSequence.Count)
             {
+                currentIndex = 0;
                 nextNode = null;
             }
             else
