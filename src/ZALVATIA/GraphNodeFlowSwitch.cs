@@ -131,7 +131,7 @@ namespace ZALVATIA
 
             for (int i = 0; i < outputConnectorExecutionFlowCase.Count; ++i)
             {
-                if (string.CompareOrdinal (outputConnectorExecutionFlowCase [i].DisplayName, switchValue.ToString()) == 0)
+                if (string.CompareOrdinal (outputConnectorExecutionFlowCase [i].DisplayName, switchValue.ToString() + " ▶") == 0)
                 {
                     nextNode = outputConnectorExecutionFlowCase [i].GetExecutionTarget();
                     return true;
