@@ -54,7 +54,7 @@ namespace ZALVATIA
             Enum switchValue = inputConnectorSwitch.Value;
             if (switchValue != null)
             {
-                string switchName = switchValue.ToString();
+                string switchName = switchValue.ToString() + " ▶";
                 for (int n = 0; n < outputConnectorExecutionFlowCase.Count; n++)
                 {
                     if (String.CompareOrdinal(outputConnectorExecutionFlowCase[n].DisplayName, switchName) == 0)
