@@ -85,7 +85,7 @@ namespace ZALVATIA
                     Type mType = methods[n].ReturnType;
                     if (mType.IsGenericType)
                     {
-                        if (mType.GetGenericTypeDefinition() == typeof(T))
+                        if (mType == typeof(T))
                             return methods[n];
                     }
                     else
