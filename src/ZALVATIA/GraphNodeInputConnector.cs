@@ -301,13 +301,17 @@ namespace ZALVATIA
 						System.Collections.Generic.List<System.Object> result = new System.Collections.Generic.List<System.Object>();
 						
 						IList sourceAsIList = outputConnector.Value as IList;
+						if (sourceAsIList == null)
+						{
+							return default(T);
+						}
 						
 						for (int i = 0; i < sourceAsIList.Count; i++)
 						{
 							result.Add(sourceAsIList[i]);
 						}
 						
-						return this.GenericType.IsArray ? (T)(object)result.ToArray() : (T)(object)result;
+						return ToCollection(result);
 					};
 					return true;
 				}
@@ -320,13 +324,17 @@ namespace ZALVATIA
 						System.Collections.Generic.List<object> result = new System.Collections.Generic.List<object>();
 						
 						Array arrayValue = outputConnector.Value as Array;
+						if (arrayValue == null)
+						{
+							return default(T);
+						}
 						
 						for (int i = 0; i < arrayValue.Length; i++)
 						{
 							result.Add(arrayValue.GetValue(i));
 						}
 						
-						return this.GenericType.IsArray ? (T)(object)result.ToArray() : (T)(object)result;
+						return ToCollection(result);
 					};
 					return true;
 				}
@@ -409,6 +417,30 @@ namespace ZALVATIA
 			}
 
 			return false;
+		}
+
+		private T ToCollection(IList source)
+		{
+			Type type = this.GenericType;
+			IList collection;
+			if (type.IsArray)
+			{
+				collection = System.Array.CreateInstance(type.GetElementType(), source.Count);
+				for (int i = 0; i < source.Count; i++)
+				{
+					collection[i] = source[i];
+				}
+			}
+			else
+			{
+				Type elementType = type.IsGenericType ? type.GetGenericArguments()[0] : typeof(object);
+				collection = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(elementType));
+				for (int i = 0; i < source.Count; i++)
+				{
+					collection.Add(source[i]);
+				}
+			}
+			return (T)(object)collection;
 		}
 
 		public override void UnBind()
