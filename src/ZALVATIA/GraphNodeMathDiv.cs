@@ -34,7 +34,8 @@ namespace ZALVATIA
 
         public override void Process()
         {
-            outputConnectorResult.Value = inputConnectorValue1.Value / inputConnectorValue2.Value;
+            int divisor = inputConnectorValue2.Value;
+            outputConnectorResult.Value = divisor != 0 ? inputConnectorValue1.Value / divisor : 0;
         }
     }
 }
