@@ -51,6 +51,10 @@ namespace ZALVATIA
       public override void Process()
       {
          base.Process();
+         if (inputConnectorReset.Value)
+         {
+            Reset();
+         }
          activeTime += graph.DeltaTime;
          outputConnectorActiveTime.Value = activeTime;
       }
