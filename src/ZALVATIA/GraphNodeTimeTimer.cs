@@ -181,7 +181,7 @@ namespace ZALVATIA
                            direction = DirectionType.Forwards;
                            if (loops > 0 && --loops == 0)
                            {
-                              time = minTime;
+                              time = inputConnectorStart.Value;
                               complete = true;
                            }
                         }
