@@ -195,13 +195,13 @@ namespace ZALVATIA
                 string strType = System.Enum.GetName(typeof(UIElementType), inputConnectorChildType.Value);
                 string name = inputConnectorChildName.Value;
 
-                System.Type type = System.Type.GetType(strType);
+                System.Type type = inputConnectorChildType.Value == UIElementType.None ? typeof(UIElement) : System.Type.GetType(strType);
                 if (type != null)
                 {
                     List<Component> childComponents = new List<Component>();
                     if (inputConnectorImmediateOnly.Value)
                     {
-                        childComponents.AddRange(parent.Children);
+                        childComponents.AddRange(parent.Children.Where(x => type.IsInstanceOfType(x)));
                     }
                     else
                     {
