@@ -158,7 +158,7 @@ namespace ZALVATIA
                                 float easeEventTime = easeEvent.Time * totalTime;
                                 if ((currentTime != previousTime) && (easeEventTime >= previousTime))
                                 {
-                                    if ((easeEventTime < currentTime) || ((easeEventTime == duration) && (currentTime == duration)))
+                                    if ((easeEventTime < currentTime) || ((easeEventTime == totalTime) && (currentTime == totalTime)))
                                     {
                                         outputConnectorEventFlow.RawValue.BroadcastEvent(inputConnectorEaseEvents[i].Value.Name, element, false, currentTime);
                                     }
