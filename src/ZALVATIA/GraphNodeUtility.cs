@@ -166,7 +166,7 @@ namespace ZALVATIA
 					{
 						int id = inputConnectorID.Value;
 
-						if (ContainsOutput(id) == true)
+						if ((ContainsOutput(id) == true) && (object.ReferenceEquals(outputs[id], output) == true))
 						{
 							outputs.Remove(id);
 						}
