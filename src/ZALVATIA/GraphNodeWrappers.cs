@@ -189,6 +189,8 @@ namespace ZALVATIA
             this.ownerNode.Processing = false;
             return value;
           }
+
+          this.ownerNode.Processing = false;
         }
 
         return default(U);
