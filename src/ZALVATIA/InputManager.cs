@@ -478,7 +478,7 @@ namespace ZALVATIA {
                 if (index < touchInformation.Count)
                     return touchInformation[index].TouchEnded;
                 else
-                    return true;
+                    return false;
             }
             else {
                 return Input.GetMouseButtonUp(index);
@@ -543,7 +543,7 @@ namespace ZALVATIA {
             }
             else {
                 if (index == 0)
-                    return (currMousePosition - lastMousePosition) / Time.deltaTime;
+                    return (currMousePosition - lastMousePosition) / Time.unscaledDeltaTime;
                 else
                     return Vector3.zero;
             }
