@@ -255,6 +255,8 @@ namespace ZALVATIA
 
 					BuildPrefabLinkDictionary();
 					
+					ApplyModifications();
+					
 					obj.SetActive(prefabObject.activeSelf);
 
 					if (IgnoreRepositionGOs == false)
@@ -793,7 +795,7 @@ namespace ZALVATIA
 					catch (System.Exception e)
 					{
 						DebugLog.Error( "PrefabLink Exception: Prefab: " + this.name + " / " + this.prefabLink.name + " : Property: " + propertyPath + "\n" + e.ToString() );
-						break;
+						continue;
 					}
 				} // End Field modifications
 				
@@ -824,6 +826,8 @@ namespace ZALVATIA
 					object parentInstance = null;
 					FieldInfo parentFieldInfo = null;
 					object parentArray = null;
+					System.Collections.IList parentList = null;
+					int parentListIndex = -1;
 					
 					string propertyPath = GetStringFromStringPool(modificationInfo.propertyPathReference);
 					
@@ -884,6 +888,7 @@ UnityEngine.Debug.Log ("Property:" + nestedPropertyInfo.Name);
 								}
 	
 								currentInstance = nestedPropertyInfo.GetValue(currentInstance, null);
+								parentList = null;
 							}
 							else
 							{
@@ -1012,6 +1017,9 @@ UnityEngine.Debug.Log ("Property:" + nestedPropertyInfo.Name);
 											{
 												nestedFieldInfo.SetValue(currentInstance, value);
 											
+												if (parentList != null)
+													parentList[parentListIndex] = currentInstance;
+												
 												if (parentPropertyInfo != null && parentInstance != null)
 												{
 													parentPropertyInfo.GetSetMethod().FastInvoke( parentInstance, new object[] { currentInstance } );
@@ -1032,6 +1040,8 @@ UnityEngine.Debug.Log ("Property:" + nestedPropertyInfo.Name);
 										if (arrayIndex >= 0)
 										{
 											currentInstance = nestedFieldInfo.GetValue(currentInstance);
+											parentList = currentInstance as System.Collections.IList;
+											parentListIndex = arrayIndex;
 											var collection = currentInstance as System.Collections.IEnumerable;
 											var enumerator = collection.GetEnumerator();
 											while (arrayIndex-- >= 0)
@@ -1042,7 +1052,11 @@ UnityEngine.Debug.Log ("Property:" + nestedPropertyInfo.Name);
 												Type elementType = currentInstance.GetType().GetElementType();
 												var elementTypeConstructor = elementType.GetConstructor(new Type[0] {});
 												if (elementTypeConstructor != null)
+												{
 													currentInstance = elementTypeConstructor.Invoke(new object[0] {});
+													if (parentList != null)
+														parentList[parentListIndex] = currentInstance;
+												}
 											}
 											else
 												currentInstance = enumerator.Current; // list may store null (in the case of different sized lists on subsequent additions/deletion); in which case use default constructor on next iteration (if it can)
@@ -1056,6 +1070,7 @@ UnityEngine.Debug.Log ("Property:" + nestedPropertyInfo.Name);
 										{
 											parentFieldInfo = nestedFieldInfo;
 											parentArray = currentInstance;
+											parentList = null;
 											
 											currentInstance = nestedFieldInfo.GetValue(currentInstance);
 										}
