@@ -1097,9 +1097,14 @@ namespace ZALVATIA
 					if (waitJumpIndex == -1)
 					{
 						TimeModifier timeModifier = TimeModifierExtensions.TimeModifier(this, timeModifierRef) as TimeModifier;
-						waitJumpIndex = cmdOffset;
-						waitInheritMethod = timeModifier.inheritMethod;
-						timeModifier.inheritMethod = TimeModifier.InheritMethods.Managed;
+						TimelineThreadAnimation jumpAnim = GetThreadAnimation(cbData.TimelineJump.GetComponent<TimelineThread>());
+						bool isForward = cbData.TimelineJump.jumpType == TimelineJump.JumpType.Forward;
+						waitJumpIndex = Array.FindIndex(cmdList, x => x.attrController == jumpAnim && x.isStartTime == isForward);
+						if (waitJumpIndex >= 0)
+						{
+							waitInheritMethod = timeModifier.inheritMethod;
+							timeModifier.inheritMethod = TimeModifier.InheritMethods.Managed;
+						}
 					}
 					return true;
 
