@@ -55,7 +55,7 @@ namespace ZALVATIA
 		/// </summary>
 		/// <returns><c>true</c> if this instance is of the specified event type; otherwise, <c>false</c>.</returns>
 		/// <param name="type">Type.</param>
-		public bool HasEvent(EventType type)
+		public bool HasEvent(EventTypes type)
 		{
 			return ((eventType & (EventTypesMask)(1<<(int)type)) != 0);
 		}
