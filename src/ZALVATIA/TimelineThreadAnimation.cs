@@ -16,7 +16,7 @@ namespace ZALVATIA
 
 		public TimelineThreadAnimation DeepClone(TimelineThread threadComponent) {
 			TimelineThreadAnimation clone = new TimelineThreadAnimation();
-			clone.threadComponent = this.threadComponent;
+			clone.threadComponent = threadComponent;
             clone.threadID = this.threadID;
             clone.startTime = this.startTime;
             clone.endTime = this.endTime;
