@@ -221,6 +221,8 @@ namespace ZALVATIA
 				{
 					meshInfo.Remove (removeList[i]);
 				}
+
+				removeList.Clear ();
 			}
 		}
 
