@@ -463,12 +463,12 @@ namespace Zeus
 
         int TroopHash(int id, int level, bool isBlueDeck)
         {
-            return ("troop" + id + level + (isBlueDeck ? 1 : 0)).GetHashCode();
+            return ("troop" + id + ":" + level + ":" + (isBlueDeck ? 1 : 0)).GetHashCode();
         }
 
         int SpellHash(int id, int level, bool isBlueDeck)
         {
-            return ("spell" + id + level + (isBlueDeck ? 1 : 0)).GetHashCode();
+            return ("spell" + id + ":" + level + ":" + (isBlueDeck ? 1 : 0)).GetHashCode();
         }
 
         void PreloadTroop(IDesignDataLite designData, UnitData unitData, int level, bool isBlueDeck)
