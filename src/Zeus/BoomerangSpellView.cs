@@ -77,16 +77,19 @@ namespace Zeus
 
             CountDuration();
 
-            if (ThrowEffectPrefab != null && ellapsedDuration > ChargeDuration && !playedThrowEffect)
+            if (ellapsedDuration > ChargeDuration && !playedThrowEffect)
             {
                 playedThrowEffect = true;
 
                 //Reset Duration
                 ellapsedDuration = 0.0f;
 
-                var throwEffect = Instantiate(ThrowEffectPrefab);
-                throwEffect.transform.SetParent(transform);
-                throwEffect.transform.position = Weapon.transform.position;
+                if (ThrowEffectPrefab != null)
+                {
+                    var throwEffect = Instantiate(ThrowEffectPrefab);
+                    throwEffect.transform.SetParent(transform);
+                    throwEffect.transform.position = Weapon.transform.position;
+                }
                 
                 ToggleChildParticles(boomerang.trail.gameObject, true);
             }
@@ -113,7 +116,7 @@ namespace Zeus
                 }
             }
 
-            if (ellapsedDuration >= turnTime && t >= 1.0f)
+            if (ellapsedDuration > turnTime && t >= 1.0f)
             {
                 var catchEffect = Instantiate(CatchEffectPrefab);
                 catchEffect.transform.SetParent(transform);
@@ -128,11 +131,11 @@ namespace Zeus
 
                 NotifyEffectEnded(this);
             }
-            else if (t >= 1.0f && TurnEffectPrefab != null && !shownTurnEffect)
+            else if ((t >= 1.0f || ellapsedDuration > turnTime) && TurnEffectPrefab != null && !shownTurnEffect)
             {
                 var turnEffect = Instantiate(TurnEffectPrefab);
                 turnEffect.transform.SetParent(transform);
-                turnEffect.transform.position = GetPositionAtTimeT(t, boomerang.origin, boomerang.target);
+                turnEffect.transform.position = boomerang.target;
                 shownTurnEffect = true;
                 TriggerImpactEffect();
             }
