@@ -695,6 +695,13 @@ namespace Zeus {
 		}
 
 		private void RegisterCallbacks() {
+			gameplayUI.onCardSelected          -= OnCardSelected;
+			gameplayUI.onCardDragBegun         -= OnCardDragBegun;
+			gameplayUI.onInteractiveCardDragBegun -= OnInteractiveCardDragBegun;
+			gameplayUI.onCardCancelled         -= OnCardCancelled;
+			gameplayUI.onCardDeselected        -= OnCardDeselected;
+			gameplayUI.onTauntTriggered        -= OnTauntTriggered;
+
 			gameplayUI.onCardSelected          += OnCardSelected;
 			gameplayUI.onCardDragBegun         += OnCardDragBegun;
 			gameplayUI.onInteractiveCardDragBegun += OnInteractiveCardDragBegun;
