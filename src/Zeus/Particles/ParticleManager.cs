@@ -18,7 +18,7 @@ namespace Zeus.Particles
             for (int i = 0; i < activeParticleSystems.Count; i++)
             {
                 ParticleSystemGroup ps = activeParticleSystems[i];
-                if (!ps.IsAlive())
+                if (ps == null || !ps.IsAlive())
                 {
                     inactiveSystems.Add(ps);
                 }
