@@ -173,7 +173,8 @@ namespace Zeus
             {
                 foreach (var theParticleSystem in heroView.GetComponentsInChildren<ParticleSystem>())
                 {
-                    theParticleSystem.Play();
+                    if (theParticleSystem.isPaused)
+                        theParticleSystem.Play();
                 }
             }
         }
