@@ -411,7 +411,7 @@ namespace Zeus
                     continue;
                 var particles = obj.GetComponentsInChildren<ParticleSystem>();
                 foreach (var particle in particles)
-                    particle.Pause();
+                    if (particle.isPlaying) particle.Pause();
             }
         }
         public void ResumeVFXes()
@@ -428,7 +428,7 @@ namespace Zeus
                     continue;
                 var particles = obj.GetComponentsInChildren<ParticleSystem>();
                 foreach (var particle in particles)
-                    particle.Play();
+                    if (particle.isPaused) particle.Play();
             }
         }
     }
