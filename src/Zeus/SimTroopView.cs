@@ -340,6 +340,11 @@ namespace Zeus
 
             beingSpawnedByOtherCombatant = false;
 
+            Transform animTran = spriteAnimator.gameObject.transform;
+            Vector3 euler = animTran.localEulerAngles;
+            euler.z = initialOrientation;
+            animTran.localEulerAngles = euler;
+
             PlaySpawnEffect();
 
             Move();
@@ -562,7 +567,7 @@ namespace Zeus
             this.cameraTransform = cameraTransform;
             this.viewGetter = viewGetter;
 
-            CreateMoveEffect(IsOwnedByPlayer);
+            CreateMoveEffect(isOwnedByPlayer);
 
             troop.onPounceEnded += OnPounceEnded;
 
@@ -1003,14 +1008,18 @@ namespace Zeus
                 case ModelSet.CastleCreeps2D:
                     if (isDamageBoosted)
                     {
-                        var boostedAnimID = HasChargeAnimation() ? "ChargeAttack" : "Firefight";
+                        var boostedAnimID = spriteAnimator != null && HasChargeAnimation() ? "ChargeAttack" : "Firefight";
                         if (useFirefightAngle)
                         {
                             PlayAnimation2DBasedOnLookVector(boostedAnimID, keepTimeOfPrevious, false);
                         }
-                        else
+                        else if (spriteAnimator != null)
                         {
                             spriteAnimator.Play(boostedAnimID, true);
+                        }
+                        else if (animator != null)
+                        {
+                            animator.Play(boostedAnimID);
                         }
                     }
                     else if (useFirefightAngle)
