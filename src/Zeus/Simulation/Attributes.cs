@@ -75,7 +75,7 @@ namespace Zeus.Simulation
                 }
                 return null;
             }
-            if (propertyType.Equals(typeof(Enum)))
+            if (propertyType.IsEnum && propertyType.IsInstanceOfType(defaultValue))
             {
                 return defaultValue;
             }
