@@ -23,7 +23,7 @@ namespace Zeus.Simulation
         {
             values[(int)reference] = value;
             var val = 0.0f;
-            foreach (int v in values)
+            foreach (float v in values)
                 val += v;
 
             Value = val;
