@@ -142,7 +142,8 @@ namespace Zeus.Simulation
                         {
                             logger.InfoFormat(
                                 "The target combatant died, stop spreading the lightning.");
-                            return true; // lightning stops spreading if the target dies
+                            currentTarget = null;
+                            return false; // lightning stops spreading if the target dies
                         }
                         startPosition = oldTargetComb.position;
                         curSize = oldTargetComb.GetCombatantData().Radius;
