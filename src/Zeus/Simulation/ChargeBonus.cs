@@ -88,6 +88,7 @@ namespace Zeus.Simulation
             if (!hasBonusBeenSent)
             {
                 hasBonusBeenSent = true;
+                damageTakenWhileCharging = 0;
                 Sync(listener);
             }
         }
