@@ -47,6 +47,11 @@ namespace Zeus.Simulation.Collision
                             int otherColliderId = otherCp.Key;
                             CollisionBody otherColliderBody = otherCp.Value;
 
+                            if (!otherColliderBody.IsEnabled)
+                            {
+                                continue;
+                            }
+
                             CollisionSolver.CollisionInfo result;
                             if (Collides(thisColliderBody, otherColliderBody, out result))
                             {
