@@ -212,11 +212,22 @@ namespace Zeus.Simulation.Collision
                 return true;
             }
 
-            // Circle is fully within the rectangle
-            if (r.Contains(c.Centre()))
+            // Circle is fully within the rectangle, or the rectangle is fully within the circle
+            if (r.Contains(c.Centre()) || (topLeft - c.Centre()).Magnitude() <= c.Radius)
             {
-                collision.Normal = c.Centre() - r.Centre();
-                collision.Overlap = 1;
+                GridVector delta = c.Centre() - r.Centre();
+                float overlapX = r.HalfExtents.x + c.Radius - Math.Abs(delta.x);
+                float overlapY = r.HalfExtents.y + c.Radius - Math.Abs(delta.y);
+                if (overlapX < overlapY)
+                {
+                    collision.Normal = delta.x < 0 ? GridVector.left : GridVector.right;
+                    collision.Overlap = overlapX;
+                }
+                else
+                {
+                    collision.Normal = delta.y < 0 ? GridVector.down : GridVector.up;
+                    collision.Overlap = overlapY;
+                }
                 return true;
             }
 
