@@ -183,7 +183,9 @@ namespace Zeus.Simulation
 				tmpMissile.RecoilBlast = recoilData;
 
 				state.AllMissiles[tmpMissile.Id] = tmpMissile;
-				listener.OnMissileLaunched(tmpMissile, combatant);
+				if (listener != null) {
+					listener.OnMissileLaunched(tmpMissile, combatant);
+				}
 
 				combatant.SyncCombat.NotifyAttacking ();
 
