@@ -69,7 +69,10 @@ namespace Zeus.Simulation
 
             foreach (var deadObstacle in deadObstacles)
             {
+                SimObstacle obstacle = state.AllCastles[deadObstacle];
                 state.AllCastles.Remove(deadObstacle);
+                state.RemoveSolidBodyCombatant(obstacle);
+                OnObstacleDeath(obstacle, state, listener, null);
             }
         }
 
