@@ -30,6 +30,7 @@ namespace Zeus.Simulation
 		public object Clone()
 		{
 			CreateCardCurrency instance = new CreateCardCurrency(this.combatant, this.data);
+			instance.ticksLeft = this.ticksLeft;
 			return instance;
 		}
 	}
