@@ -89,7 +89,9 @@ namespace Zeus.Simulation
 			isCasting = true;
 			castingLeft = data.CastTime;
 			logger.Debug ("Tick Freeze cast started: " + data.CastTime);
-			listener.ShowFreezeCast (combatant.id, data.CastTime);
+			if (listener != null) {
+				listener.ShowFreezeCast (combatant.id, data.CastTime);
+			}
 		}
 
 		void TickCasting (ZeusGameState state, ICombatEventListener listener)
