@@ -55,7 +55,10 @@ namespace Zeus.Simulation
                 if (!summonFinished)
                 {
                     summonFinished = true;
-                    listener.ShowGroundEffect(ID, Faction, TargetPosition, data.RangeEllipse, data.EffectLength, spellId, cost);
+                    if (listener != null)
+                    {
+                        listener.ShowGroundEffect(ID, Faction, TargetPosition, data.RangeEllipse, data.EffectLength, spellId, cost);
+                    }
                 }
                 return TickEffect(simulation, listener);
             }
