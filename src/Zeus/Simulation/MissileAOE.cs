@@ -68,7 +68,7 @@ namespace Zeus.Simulation
                 TargetPosition = target.position;
             }
 
-            if (RecoilBlast != null)
+            if (RecoilBlast != null && millisPassed == 0)
             {
                 SimCombatant source = state.getCombatantByID(combatantId);
                 if (source != null)
