@@ -128,6 +128,8 @@ namespace Zeus.Simulation.Navigation
                     x = (width * position.x) / mappingScaleX,
                     y = (height * position.y) / mappingScaleY
                 };
+                if (testPosition.x < 0 || testPosition.x >= width)
+                    return true;
                 return heatMap[GridVectorToMapIndex(testPosition)] == Blocked;                
             }
             catch (IndexOutOfRangeException)
