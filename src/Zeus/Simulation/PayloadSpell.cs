@@ -58,8 +58,6 @@ namespace Zeus.Simulation
             
             ResolveSpellDamage(gameState, listener);
             SpawnDependantUnit(simulation);
-            
-            listener.OnTargetedSpellApplied(ID);
 
             return true;
         }
