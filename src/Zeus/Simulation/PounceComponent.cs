@@ -104,8 +104,11 @@ namespace Zeus.Simulation
                     if (pounceTarget != null)
 			        {
                         pounceTargetPosition = CalculateTargetPosition(pounceTarget);
-                        listener.UpdatePounceTargetPosition(combatant.id, pounceTargetPosition);
-                        listener.OnCombatantUpdateTarget(combatant.id, pounceStartPosition, pounceTargetId);
+                        if (listener != null)
+                        {
+                            listener.UpdatePounceTargetPosition(combatant.id, pounceTargetPosition);
+                            listener.OnCombatantUpdateTarget(combatant.id, pounceStartPosition, pounceTargetId);
+                        }
 			        }
 
 			        launched = true;
