@@ -715,7 +715,7 @@ namespace Zeus.UI
             TextMeshProUGUI scoreText = isFriendly ? enemyScore : friendScore;
 
             GameTimerUI gameTimer = GetComponent<GameTimerUI>();
-            gameTimer.UpdatePlayerScore(isFriendly, score);
+            gameTimer.UpdatePlayerScore(!isFriendly, score);
 
             DOTween.Punch(() => target.localScale, x => target.localScale = x, Vector3.one, 0.4f, 2, 1.0f)
                 .SetDelay(afterDelay)
@@ -1146,6 +1146,11 @@ namespace Zeus.UI
                 }
 
                 var newButton = interactiveCards.button.GetComponent<UnitSelectionButton>();
+                newButton.onCardSelected -= OnInteractiveCardSelected;
+                newButton.onCardThreeDTouched -= OnInteractiveCardThreeDTouched;
+                newButton.onCardDragBegun -= OnInteractiveCardDragBegun;
+                newButton.onCardCancelled -= OnCardCancelled;
+                newButton.onCardDeselected -= OnCardDeselected;
                 newButton.onCardSelected += OnInteractiveCardSelected;
                 newButton.onCardThreeDTouched += OnInteractiveCardThreeDTouched;
                 newButton.onCardDragBegun += OnInteractiveCardDragBegun;
