@@ -115,8 +115,11 @@ namespace ZeusServer.GameServer.Bot
                 averagedDisplacement.y += delta.y;
             }
 
-            averagedDisplacement.x /= sampleSize;
-            averagedDisplacement.y /= sampleSize;
+            if (sampleSize > 0)
+            {
+                averagedDisplacement.x /= sampleSize;
+                averagedDisplacement.y /= sampleSize;
+            }
 
             averagedDisplacement.x = (ticks * averagedDisplacement.x) + centroid.x;
             averagedDisplacement.y = (ticks * averagedDisplacement.y) + centroid.y;
