@@ -464,11 +464,11 @@ namespace ZeusServer.GameServer.Sockets
 
             if (faction == Faction.Player1)
             {
-                playerAAverageElixir = ((float)totalCost / (float)playerCardIds.Count) - 2;
+                playerAAverageElixir = ((float)totalCost / (float)(playerCardIds.Count - 2));
             }
             else
             {
-                playerBAverageElixir = (((float)totalCost / (float)playerCardIds.Count)) - 2;
+                playerBAverageElixir = (((float)totalCost / (float)(playerCardIds.Count - 2)));
             }
             return cardLevelIdArrary;
         }
