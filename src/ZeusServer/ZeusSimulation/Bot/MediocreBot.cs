@@ -123,7 +123,7 @@ namespace ZeusServer.ZeusSimulation.Bot
             foreach (CardReference card in units)
             {
                 int cost = card.data.Cost;
-                if (cost >= countMana)
+                if (cost > countMana)
                 {
                     continue; // Not enough mana
                 }
@@ -246,6 +246,7 @@ namespace ZeusServer.ZeusSimulation.Bot
                 {
                     if (tower.Hitpoints.GetCurrentHealth() < lowestHP)
                     {
+                        lowestHP = tower.Hitpoints.GetCurrentHealth();
                         mostToLoseTower = tower;
                     }
                 }
