@@ -34,7 +34,7 @@ namespace ZeusServer.ZeusSimulation.Bot
             foreach(var card in orderdByRandom)
             {
                 var cost = card.data.Cost;
-                if (cost < currentMana)
+                if (cost <= currentMana)
                 {
                     var spawnPoint = FindClosestEnemyUnit(gameState);
                     spawnPoint.x = getXSpawn(gameState);
