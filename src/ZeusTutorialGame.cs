@@ -94,7 +94,7 @@ public class ZeusTutorialGame : AZeusGame
 	private void TryReadPayload(MemoryStream bufferStream)
 	{
 		int num = (int)Math.Min((long)bufferStream.Capacity - bufferStream.Position, (long)this.payloadStream.Capacity - this.payloadStream.Position);
-		this.payloadStream.Write(bufferStream.ToArray(), 4, num);
+		this.payloadStream.Write(bufferStream.ToArray(), (int)bufferStream.Position, num);
 		bufferStream.Position += num;
 		if (this.payloadStream.Length == (long)this.payloadStream.Capacity)
 		{
