@@ -55,6 +55,16 @@ namespace Game.Tests
             Assert.Throws<ArgumentException>(() => Analytics.Instance.Send(AnalyticsEvents.Funnel.FunnelTrigger(FunnelEvents.Game5Won)));
         }
 
+        /// <summary>A pause stores the session's end to the second: the session account's times and length come from it.</summary>
+        [Fact]
+        public void APauseStoresTheSessionsEndToTheSecond()
+        {
+            Analytics.Instance.OnApplicationPause(true);
+            double now = (DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds;
+            Analytics.Instance.OnApplicationPause(false);
+            Assert.InRange(PlayerPrefs.GetInt("Analytics::SessionEnd"), now - 2, now + 1);
+        }
+
         /// <summary>Sends a request and runs frames until it is answered.</summary>
         private static void Answered(Action<ServerDataManager.ServerResponseDel> send)
         {
