@@ -102,6 +102,32 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void GraphSwitchTakesTheCaseOfItsValue()
+        {
+            Listen("engine.two");
+            Listen("engine.default");
+            var holder = Kept(new GameObject("EngineTestSwitchGraph"));
+            try
+            {
+                // OnEnable -> Switch on 2: case 2 broadcasts "two", the default "default"
+                holder.AddComponent<GraphController>().SetGraph(GraphJSON.ConstructGraphFromJSON(@"{ ""objects"": [], ""variables"": [], ""groups"": [], ""nodes"": [
+                    { ""id"": 1, ""t"": ""GraphNodeEventOnEnable"", ""d"": [], ""c"": [ { ""oC"": ""EX"", ""tID"": 2, ""tC"": ""EX"" } ] },
+                    { ""id"": 2, ""t"": ""GraphNodeFlowSwitchInt"", ""d"": [ { ""iC"": ""SWT"", ""v"": ""2"" } ],
+                      ""c"": [ { ""oC"": ""EX2"", ""tID"": 3, ""tC"": ""EX"" }, { ""oC"": ""DEF"", ""tID"": 4, ""tC"": ""EX"" } ] },
+                    { ""id"": 3, ""t"": ""GraphNodeEventBroadcast"", ""d"": [ { ""iC"": ""EV"", ""v"": ""engine.two"" } ], ""c"": [] },
+                    { ""id"": 4, ""t"": ""GraphNodeEventBroadcast"", ""d"": [ { ""iC"": ""EV"", ""v"": ""engine.default"" } ], ""c"": [] } ] }"));
+                Frames(1);
+                Assert.Equal(1, heard["engine.two"]);
+                Assert.Equal(0, heard["engine.default"]);
+            }
+            finally
+            {
+                UnityEngine.Object.Destroy(holder);
+                Frames(1);
+            }
+        }
+
+        [Fact]
         public void TimeModifierScalesTheGraphsTime()
         {
             Listen("engine.later");
