@@ -128,6 +128,35 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void GraphReadsItsNumbersAlikeUnderACommaCulture()
+        {
+            Listen("engine.later");
+            var holder = Kept(new GameObject("EngineTestCultureGraph"));
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                // OnEnable -> Yield 0.25 s -> broadcast "later", read where a comma separates decimals
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                Graph graph = GraphJSON.ConstructGraphFromJSON(@"{ ""objects"": [], ""variables"": [], ""groups"": [], ""nodes"": [
+                    { ""id"": 1, ""t"": ""GraphNodeEventOnEnable"", ""d"": [], ""c"": [ { ""oC"": ""EX"", ""tID"": 2, ""tC"": ""EX"" } ] },
+                    { ""id"": 2, ""t"": ""GraphNodeFlowYield"", ""d"": [ { ""iC"": ""TM"", ""v"": ""0.25"" } ], ""c"": [ { ""oC"": ""EX"", ""tID"": 3, ""tC"": ""EX"" } ] },
+                    { ""id"": 3, ""t"": ""GraphNodeEventBroadcast"", ""d"": [ { ""iC"": ""EV"", ""v"": ""engine.later"" } ], ""c"": [] } ] }");
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+                holder.AddComponent<GraphController>().SetGraph(graph);
+                Frames(5);
+                Assert.Equal(0, heard["engine.later"]);
+                Frames(6);
+                Assert.Equal(1, heard["engine.later"]);         // after 0.25 s, not 25 s
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+                UnityEngine.Object.Destroy(holder);
+                Frames(1);
+            }
+        }
+
+        [Fact]
         public void TimeModifierScalesTheGraphsTime()
         {
             Listen("engine.later");
