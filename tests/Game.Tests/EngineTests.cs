@@ -333,6 +333,34 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AutoGridMakesRoomForCellsShownLater()
+        {
+            UIRoot root = Laid(out UIDockPanel dock, out UIButton button);
+            try
+            {
+                Transform grid = dock.transform.Find("Fill");
+                var cells = new UICanvas[4];
+                for (int i = 0; i < cells.Length; i++)
+                {
+                    cells[i] = Add<UICanvas>(grid, "Cell" + i);
+                    cells[i].Visibility = i == 0 ? UIElement.VisibilityType.Visible : UIElement.VisibilityType.Collapsed;
+                }
+                root.ForceUpdate();                             // one cell: a 1 x 1 grid
+                for (int i = 1; i < cells.Length; i++)
+                {
+                    cells[i].Visibility = UIElement.VisibilityType.Visible;
+                }
+                root.ForceUpdate();                             // four cells: 2 x 2
+                float height = Placed(dock, "Fill").height;
+                Assert.Equal(new Rect(540, height / 2, 540, height / 2), cells[3].FinalRect);
+            }
+            finally
+            {
+                Destroy(root);
+            }
+        }
+
+        [Fact]
         public void TapReachesTheControlUnderIt()
         {
             UIRoot root = Laid(out UIDockPanel dock, out UIButton button);
