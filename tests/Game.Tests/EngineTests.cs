@@ -333,6 +333,35 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void CanvasOffsetsScaleWithTheDefinitionFromEveryEdge()
+        {
+            UIRoot root = Laid(out UIDockPanel dock, out UIButton button);
+            try
+            {
+                Transform left = dock.transform.Find("Left");
+                var fromTopLeft = Add<UICanvas>(left, "TopLeft");
+                var fromBottomRight = Add<UICanvas>(left, "BottomRight");
+                foreach (UICanvas box in new[] { fromTopLeft, fromBottomRight })
+                {
+                    box.Width = 20;
+                    box.Height = 10;
+                    box.OffsetX = 10;
+                    box.OffsetY = 5;
+                }
+                fromBottomRight.HorizontalOffset = UIElement.OffsetType.Right;
+                fromBottomRight.VerticalOffset = UIElement.OffsetType.Bottom;
+                root.ForceUpdate();
+                float height = Placed(dock, "Left").height;
+                Assert.Equal(new Rect(20, 10, 40, 20), fromTopLeft.FinalRect);                 // all twice the given at HD
+                Assert.Equal(new Rect(140, height - 30, 40, 20), fromBottomRight.FinalRect);
+            }
+            finally
+            {
+                Destroy(root);
+            }
+        }
+
+        [Fact]
         public void AutoGridMakesRoomForCellsShownLater()
         {
             UIRoot root = Laid(out UIDockPanel dock, out UIButton button);
