@@ -333,6 +333,27 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AlignmentChangedAfterLayoutMovesTheElement()
+        {
+            UIRoot root = Laid(out UIDockPanel dock, out UIButton button);
+            try
+            {
+                var line = dock.transform.Find("Top/Line1").GetComponent<UIElement>();
+                line.Width = 100;
+                line.HorizontalAlignment = UIElement.HorizontalAlignmentType.Left;
+                root.ForceUpdate();
+                Assert.Equal(0f, line.RenderOffset.x);
+                line.HorizontalAlignment = UIElement.HorizontalAlignmentType.Right;
+                root.ForceUpdate();
+                Assert.Equal(1080f, line.RenderOffset.x);                                      // 1280 - 200 at HD
+            }
+            finally
+            {
+                Destroy(root);
+            }
+        }
+
+        [Fact]
         public void CanvasOffsetsScaleWithTheDefinitionFromEveryEdge()
         {
             UIRoot root = Laid(out UIDockPanel dock, out UIButton button);
