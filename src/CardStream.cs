@@ -63,6 +63,6 @@ public class CardStream : MonoBehaviour
         go.GetComponent<RectTransform>().GetWorldCorners(corners);
         float width = corners[3].x - corners[0].x;
         float height = corners[1].y - corners[0].y;
-        return new Vector3(go.transform.position.x + width/2, go.transform.position.y + height/2, go.transform.position.z); 
+        return new Vector3(corners[0].x + width/2, corners[0].y + height/2, go.transform.position.z); 
     }
 }
