@@ -95,6 +95,26 @@ namespace Game.Tests
             Assert.Equal(nearest.id, attacker.Targeting.NavigationTargetID);
         }
 
+        [Fact]
+        public void ChargingTroopWalksAtItsSpeedPlusAFractionalChargeBonus()
+        {
+            // a swordsman (speed 3) that charges from its first tick with a speed bonus of 1.5
+            var match = Started(json =>
+            {
+                JSON level = Design.Entry(json, "troops", Swordsman).ToArray<JSON>("levels")[0];
+                level["bonus"] = "Zeus.Simulation.ChargeBonus";
+                level["chargeBonusData"] = new JSON { serialized = "{\"timeUntilCharge\": 0, \"speedBonus\": 1.5}" };
+                Design.Entry(json, "troops", Swordsman)["initialTimeDelay"] = 0;
+            });
+            SimTroop swordsman = Spawn(match, Faction.Player1, Swordsman, new GridVector(250, 300));
+            match.Simulation.Simulate();
+            match.Simulation.Simulate();
+
+            GridVector before = swordsman.position;
+            match.Simulation.Simulate();
+            Assert.Equal(4.5f, swordsman.position.Distance(before), 3);
+        }
+
         // ---- 3. Collision -------------------------------------------------------------------------------------
 
         [Fact]
