@@ -181,6 +181,43 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void RangedAttackWithARecoilBlastBlastsOncePerShot()
+        {
+            // archers whose arrow is an area missile with a recoil blast at the archer
+            var match = Started(json =>
+            {
+                JSON level = Design.Entry(json, "troops", Archer).ToArray<JSON>("levels")[0];
+                ((JSON)level["missileData"])["missileType"] = "Zeus.Simulation.MissileAOE";
+                level["recoilBlastData"] = new JSON { serialized = "{\"radius\": \"10,10\"}" };
+                Design.Entry(json, "troops", Archer)["initialTimeDelay"] = 0;
+            });
+            int blasts = 0;
+            match.SimulationHandler.onSerialisedData += (code, buffer) =>
+            {
+                if (code == EventCode.Blast)
+                {
+                    blasts++;
+                }
+            };
+            ZeusGameState state = match.GetGameState();
+            SimTroop archer = Spawn(match, Faction.Player1, Archer, new GridVector(250, 240));
+            Spawn(match, Faction.Player2, Swordsman, new GridVector(350, 240));
+
+            // until the archer's first arrow has flown and landed
+            for (int tick = 0; tick < 300 && !state.AllMissiles.Values.Any(m => m.Firer == archer); tick++)
+            {
+                match.Simulation.Simulate();
+            }
+            Assert.Contains(state.AllMissiles.Values, m => m.Firer == archer);
+            while (state.AllMissiles.Values.Any(m => m.Firer == archer))
+            {
+                match.Simulation.Simulate();
+            }
+
+            Assert.Equal(1, blasts);
+        }
+
+        [Fact]
         public void DestroyedTowerTakesAHealthPointOffItsOwner()
         {
             var match = Started();
