@@ -181,6 +181,42 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ChainLightningBeamEndsWhenTheUnitItLastHitDies()
+        {
+            // spell 1 made a chain lightning whose beams outlive its spread period
+            var match = Started(json =>
+            {
+                JSON level = Design.Entry(json, "spells", 1).ToArray<JSON>("levels")[0];
+                level["spellEffect"] = "Zeus.Simulation.ChainLightningSpell";
+                level["chainLightningEffect"] = new JSON { serialized = "{\"spreadPeriodTicks\": 2, \"beamLifetime\": 10, \"maxHops\": 3}" };
+            });
+            var beamEnds = new List<EndLightningBeam>();
+            match.SimulationHandler.onSerialisedData += (code, buffer) =>
+            {
+                if (code == EventCode.EndLightningBeam)
+                {
+                    beamEnds.Add(EndLightningBeam.GetRootAsEndLightningBeam(new ByteBuffer(buffer)));
+                }
+            };
+            ZeusGameState state = match.GetGameState();
+            SimTroop caster = Spawn(match, Faction.Player1, Swordsman, new GridVector(250, 240));
+            SimTroop victim = Spawn(match, Faction.Player2, Swordsman, new GridVector(280, 240));
+            match.Simulation.CastCombatantSpell(Faction.Player1, 1, 0, caster, victim, 0);
+            match.Simulation.Simulate();                                                       // the beam caster -> victim
+
+            victim.Hitpoints.TakeDamage(state, match.SimulationHandler, victim.Hitpoints.GetMaxHealth());
+            for (int tick = 0; tick < 20; tick++)
+            {
+                match.Simulation.Simulate();
+            }
+
+            EndLightningBeam end = Assert.Single(beamEnds);
+            Assert.Equal(caster.id, end.SrcId);
+            Assert.Equal(victim.id, end.TargetId);
+            Assert.Empty(state.AllTargetedSpells);
+        }
+
+        [Fact]
         public void RangedAttackWithARecoilBlastBlastsOncePerShot()
         {
             // archers whose arrow is an area missile with a recoil blast at the archer
