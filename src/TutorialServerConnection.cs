@@ -142,7 +142,7 @@ public class TutorialServerConnection : ServerConnection
     protected override void TryReadPayload(MemoryStream bufferStream)
     {
         var bytesToCopy = (int)Math.Min(bufferStream.Capacity - bufferStream.Position, payloadStream.Capacity - payloadStream.Position);
-        payloadStream.Write(bufferStream.ToArray(), MessageHeaderSizeInBytes, bytesToCopy);
+        payloadStream.Write(bufferStream.ToArray(), (int)bufferStream.Position, bytesToCopy);
         bufferStream.Position += bytesToCopy;
 
         if (payloadStream.Length == payloadStream.Capacity)
