@@ -125,13 +125,16 @@ public class TutorialStepGameplay2 : GameplayTutorialStep
 
 				if (button != null)
 				{
-					button.onClick.AddListener(() =>
+					UnityEngine.Events.UnityAction onBattleClicked = null;
+					onBattleClicked = () =>
 					{
+						button.onClick.RemoveListener(onBattleClicked);
 						finished = true;
 						Analytics.Instance.SendFunnelEvent(AnalyticsEvents.Funnel.
 							FunnelTrigger(FunnelEvents.Game2BattlePressed));
 						button.interactable = false;
-					});
+					};
+					button.onClick.AddListener(onBattleClicked);
 					button.interactable = true;
 					pointerInstance.ScaleTo(TutorialPointer.CommonScales.Frontend);
 					pointerInstance.StartTapAnimation(button.transform, TutorialPointer.States.UpRight,
