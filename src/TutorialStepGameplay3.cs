@@ -151,11 +151,14 @@ public class TutorialStepGameplay3 : GameplayTutorialStep, IUnitSnappingTutorial
 
         yield return new WaitForSeconds(1f);
         // Hook into the button to make it invisible and continue the tutorial.
-        button.onClick.AddListener(() => {
+        UnityEngine.Events.UnityAction onBattleClicked = null;
+        onBattleClicked = () => {
+            button.onClick.RemoveListener(onBattleClicked);
             Analytics.Instance.SendFunnelEvent(AnalyticsEvents.Funnel.FunnelTrigger(FunnelEvents.Game3BattlePressed));
             finished = true;
             button.interactable = false;
-        });
+        };
+        button.onClick.AddListener(onBattleClicked);
 
         if (pointerInstance == null) {
             pointerInstance = Instantiate(pointerPrefab);
