@@ -101,5 +101,20 @@ namespace Game.Tests
             ui.OpenFromNavbar(UIManager.HomeScreenName);
             Assert.True(FrontendTests.ShownAlone(ui, UIManager.HomeScreenName), "home again");
         }
+
+        [Fact]
+        public void RefusedCashInClosesItsPopup()
+        {
+            // A cash-in popup (launched as the missed popups launch it) for a season not over: the backend refuses it,
+            // and the popup, with no chest to open, goes.
+            Answered();
+            SeasonCashInPopupController popup = SeasonCashInPopupController.Launch();
+            PopupManager.LaunchPopup(popup);
+            popup.OnCashInButtonPressed();
+            Answered();
+            Assert.Equal("seasonNotOver", MonoSingletonAuto<ServerDataManager>.Instance.GetErrorString());
+            Assert.True(BootTests.Pump(() => popup == null), "the popup goes");
+            PopupManager.Instance.CloseAllPopups();
+        }
     }
 }
