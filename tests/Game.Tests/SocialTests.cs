@@ -133,5 +133,60 @@ namespace Game.Tests
             ui.OpenFromNavbar(UIManager.HomeScreenName);
             Assert.True(BootTests.Pump(() => ui.currentScreen == UIManager.HomeScreenName && !ui.isLoadingScreen()), "home again");
         }
+
+        /// <summary>A new player (a device of its own) becomes a friend and sends gold; gives its code.</summary>
+        private string FriendSendingGold(string device)
+        {
+            uid = string.Empty;
+            Other("login", "1", device);
+            string code = (string)Other("getProfile")["Profile"]["AdminID"];
+            bool? added = null;
+            Profile.RequestAddFriend(code, error => added = error);
+            Assert.True(BootTests.Pump(() => added.HasValue), "the request is sent");
+            JsonNode request = Other("postBox")["Messages"].AsArray().Single(m => (int)m["MsgType"] == (int)MetaMessageType.MsgTypeFriendRequestAccept);
+            Other("respondToFriendRequest", (string)request["InternalID"]);
+            Other("sendGold", Profile.AdminID());
+            return code;
+        }
+
+        /// <summary>Two new friends' gifts on the social screen's gifts tab; one is accepted (its row's button).</summary>
+        private global::UI.Screens.GiftsUI AcceptOneOfTwoGifts(string[] friends, out global::UI.Screens.FriendlyGift[] rows)
+        {
+            FriendsManager.Instance.GetFriends(null);
+            Assert.True(BootTests.Pump(() => friends.All(code => FriendsManager.Instance.GetFriend(code)?.friendType == FriendType.FRIEND)), "they are friends");
+            ui.OpenFromNavbar("SocialTabs/FriendsScreenRoot");
+            Assert.True(BootTests.Pump(() => ui.currentScreen == "SocialTabs/FriendsScreenRoot" && !ui.isLoadingScreen() && Object.FindObjectOfType<global::UI.Screens.GiftsUI>() != null), "the gifts tab is shown");
+            var gifts = Object.FindObjectOfType<global::UI.Screens.GiftsUI>();
+            Assert.True(BootTests.Pump(() => gifts.GetComponentsInChildren<global::UI.Screens.FriendlyGift>().Length == 2), "both gifts are listed");
+            rows = gifts.GetComponentsInChildren<global::UI.Screens.FriendlyGift>();
+            gifts.OnAcceptFriendGift(rows[0]);
+            global::UI.Screens.FriendlyGift accepted = rows[0];
+            Assert.True(BootTests.Pump(() => accepted == null && MonoSingletonAuto<ServerDataManager>.Instance.RequestsInQueue() == 0), "the gift is accepted");
+            BootTests.Pump(() => false, 1);
+            return gifts;
+        }
+
+        private void RemoveFriends(string[] friends)
+        {
+            foreach (string code in friends)
+            {
+                bool? removed = null;
+                Profile.RequestRemoveFriend(code, error => removed = error);
+                Assert.True(BootTests.Pump(() => removed.HasValue && FriendsManager.Instance.GetFriend(code) == null), "the friend is removed");
+            }
+            ui.OpenFromNavbar(UIManager.HomeScreenName);
+            Assert.True(BootTests.Pump(() => ui.currentScreen == UIManager.HomeScreenName && !ui.isLoadingScreen()), "home again");
+        }
+
+        [Fact]
+        public void AcceptingOneOfTwoGiftsListsTheOtherOnce()
+        {
+            string[] friends = { FriendSendingGold("gift-device-1"), FriendSendingGold("gift-device-2") };
+            var gifts = AcceptOneOfTwoGifts(friends, out global::UI.Screens.FriendlyGift[] rows);
+            global::UI.Screens.FriendlyGift[] left = gifts.GetComponentsInChildren<global::UI.Screens.FriendlyGift>();
+            Assert.Single(left);
+            Assert.Equal(rows[1].GetGift().senderID, left[0].GetGift().senderID);
+            RemoveFriends(friends);
+        }
     }
 }
