@@ -188,5 +188,16 @@ namespace Game.Tests
             Assert.Equal(rows[1].GetGift().senderID, left[0].GetGift().senderID);
             RemoveFriends(friends);
         }
+
+        [Fact]
+        public void AcceptingOneOfTwoGiftsStreamsItsGoldOnly()
+        {
+            string[] friends = { FriendSendingGold("gift-device-3"), FriendSendingGold("gift-device-4") };
+            long gold = Profile.Gold();
+            AcceptOneOfTwoGifts(friends, out global::UI.Screens.FriendlyGift[] rows);
+            Assert.Equal(gold + rows[0].GetGift().cardCount, Profile.Gold());
+            Assert.Equal(LocalisationManager.Instance.FormatIntToString(Profile.Gold()), GlobalMenuController.Instance.GoldValue.text);
+            RemoveFriends(friends);
+        }
     }
 }
