@@ -46,7 +46,7 @@ namespace ZeusServer.ZeusSimulation.Bot
             {
                 float cost = card.data.Cost;
                 
-                if (cost >= mana) 
+                if (cost > mana) 
                 {
                     continue;
                 }
