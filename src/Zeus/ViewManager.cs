@@ -644,6 +644,9 @@ namespace Zeus {
 		}
 
 		public void SetUpLane(Action<Vector3> onLaneSelected, Action<Vector3, int, UnitSelectionButton.AbilityType> onLaneDraggedOnto, Action<Lane, UnityEngine.EventSystems.PointerEventData> onLaneInitialTouch) {
+			inputLane.onSelected -= onLaneSelected;
+			inputLane.onDraggedOnto -= onLaneDraggedOnto;
+			inputLane.onLaneInitialTouch -= onLaneInitialTouch;
 			inputLane.onSelected += onLaneSelected;
 			inputLane.onDraggedOnto += onLaneDraggedOnto;
 			inputLane.onLaneInitialTouch += onLaneInitialTouch;
