@@ -11,6 +11,37 @@ namespace Game.Tests
     public class MatchTests
     {
         /// <summary>
+        /// Each card costs the whole of the maximum mana, which both bots hold from the start: each plays one.
+        /// </summary>
+        [Fact]
+        public void BotsPlayACardThatCostsAllTheirMana()
+        {
+            var design = Design.Load(json =>
+            {
+                JSON game = Design.Entry(json, "games", 0);
+                game["startingCardCurrency"] = 10;
+                game["cardCurrencyGrowth"] = 0;
+                foreach (JSON card in json.ToArray<JSON>("cards"))
+                {
+                    card["cost"] = 10;
+                }
+            });
+            var match = new Match(design);
+            match.InsertBot(new SimpleBot(match, Faction.Player1));
+            match.InsertBot(new LooserBot(match, Faction.Player2));
+            match.Start();
+
+            ZeusGameState world = match.GetGameState();
+            for (int tick = 0; tick < 30; tick++)
+            {
+                match.RunSimulation(AZeusGame.RunBehaviour.Sleep);
+            }
+
+            Assert.True(world.GetFaction(Faction.Player1).CardCurrency < 10, "the simple bot played a card");
+            Assert.True(world.GetFaction(Faction.Player2).CardCurrency < 10, "the looser bot played a card");
+        }
+
+        /// <summary>
         /// Two server bots play the shipped decks on AZeusGame, at the game's own pace, until game over; the test's
         /// design data only makes the match short (a 10 s game with 20 s of overtime, where the first tower that
         /// falls decides it).
