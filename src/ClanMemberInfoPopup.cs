@@ -186,15 +186,15 @@ public class ClanMemberInfoPopup : AbstractPopupController
 	{
 		LeaveButton.gameObject.SetActive(false);
 		EditButton.gameObject.SetActive(false);
-		bool flag = ClansManager.IsInAClan();
+		bool isInAClan = ClansManager.IsInAClan();
 		ApplyButton.gameObject.SetActive(false);
 		JoinButton.gameObject.SetActive(false);
-		if (Clan.Access == MetaCartel.Accessibility.Open && !flag)
+		if (Clan.Access == MetaCartel.Accessibility.Open && !isInAClan)
 		{
 			JoinButton.gameObject.SetActive(true);
 			return;
 		}
-		if (!flag)
+		if (!isInAClan)
 		{
 			ApplyButton.gameObject.SetActive(true);
 		}

@@ -11,8 +11,8 @@ public class NewsButtonController : MonoBehaviour {
         if (notificationBadge != null)
         {
 			bool hasTutorial = Tutorial.TutorialController.TutorialNotComplete(MonoSingletonAuto<ProfileManager>.Instance.GetProfile());
-			bool flag = !hasTutorial & MonoSingletonAuto<NewsManager>.Instance.NewNewsWaiting();
-			notificationBadge.SetActive(flag);
+			bool showBadge = !hasTutorial & MonoSingletonAuto<NewsManager>.Instance.NewNewsWaiting();
+			notificationBadge.SetActive(showBadge);
         }
 
 		MonoSingletonAuto<NewsManager>.Instance.RegisterButtonController(this);        

@@ -78,10 +78,10 @@ namespace UI.Screens
 					continue;
 				}
 				FriendLeaderboardItem friendLeaderboardItem = UnityEngine.Object.Instantiate(friendLeaderboardItemTemplate);
-				bool flag = friend.adminID.Equals(playerAdminID);
-				friendLeaderboardItem.Init(new LeaderboardUIEntry(friendLeaderboardItem.gameObject, num++, friend.name, friend.avatar, friend.adminID, friend.trophies, flag));
+				bool isPlayer = friend.adminID.Equals(playerAdminID);
+				friendLeaderboardItem.Init(new LeaderboardUIEntry(friendLeaderboardItem.gameObject, num++, friend.name, friend.avatar, friend.adminID, friend.trophies, isPlayer));
 				list.Add(friendLeaderboardItem.gameObject);
-				if (flag)
+				if (isPlayer)
 				{
 					playerEntry = friendLeaderboardItem.gameObject;
 				}

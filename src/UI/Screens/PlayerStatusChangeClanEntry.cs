@@ -48,17 +48,17 @@ namespace UI.Screens
 				break;
 			case CartelMessageType.CartelMessagePromotion:
 			{
-				int result2 = 1;
-				bool flag2 = int.TryParse((string)msg.Strs[1], out result2);
-				Text.text = LocalisationManager.Instance.LookupString("social.clans.promotion", msg.Name, LocalisationManager.Instance.LookupString("social.clans.rank." + (MetaCartelRank)result2));
+				int rank = 1;
+				int.TryParse((string)msg.Strs[1], out rank);
+				Text.text = LocalisationManager.Instance.LookupString("social.clans.promotion", msg.Name, LocalisationManager.Instance.LookupString("social.clans.rank." + (MetaCartelRank)rank));
 				InitPromoted();
 				break;
 			}
 			case CartelMessageType.CartelMessageDemotion:
 			{
-				int result = 1;
-				bool flag = int.TryParse((string)msg.Strs[1], out result);
-				Text.text = LocalisationManager.Instance.LookupString("social.clans.demotion", msg.Name, LocalisationManager.Instance.LookupString("social.clans.rank." + (MetaCartelRank)result));
+				int rank = 1;
+				int.TryParse((string)msg.Strs[1], out rank);
+				Text.text = LocalisationManager.Instance.LookupString("social.clans.demotion", msg.Name, LocalisationManager.Instance.LookupString("social.clans.rank." + (MetaCartelRank)rank));
 				InitDemoted();
 				break;
 			}

@@ -59,22 +59,19 @@ namespace Zeus.UI
 			base.SetupScreen(state, uiManager);
 			this.offerActive = true;
 			global::MetaCard metaCard = ProfileManager.Instance.CardByFriendlyID("offer", "offerStarterBundle");
-			bool flag = metaCard == null;
-			if (flag)
+			if (metaCard == null)
 			{
 				this.offerActive = false;
 			}
 			else
 			{
-				bool flag2 = metaCard.Value > 0L;
-				if (flag2)
+				if (metaCard.Value > 0L)
 				{
 					this.offerActive = false;
 				}
 				else
 				{
-					bool flag3 = metaCard.TimeStamps[0].IsInThePast();
-					if (flag3)
+					if (metaCard.TimeStamps[0].IsInThePast())
 					{
 						this.offerActive = false;
 					}
@@ -82,15 +79,13 @@ namespace Zeus.UI
 			}
 			foreach (StoreContentCategory metaStoreContent in StoreContentManager.Instance.GetActiveCategories())
 			{
-				bool flag4 = metaStoreContent.CategoryName == "offer" && !this.offerActive;
-				if (!flag4)
+				if (!(metaStoreContent.CategoryName == "offer" && !this.offerActive))
 				{
 					this.RenderCategory(metaStoreContent);
 				}
 			}
 			OfferTimer componentInChildren = base.GetComponentInChildren<OfferTimer>();
-			bool flag5 = componentInChildren != null;
-			if (flag5)
+			if (componentInChildren != null)
 			{
 				componentInChildren.initialise(metaCard.TimeStamps[0].Time());
 			}
@@ -99,35 +94,30 @@ namespace Zeus.UI
 
 		public void Update()
 		{
-			bool flag = this.offerActive;
+			bool wasOfferActive = this.offerActive;
 			global::MetaCard metaCard = ProfileManager.Instance.CardByFriendlyID("offer", "offerStarterBundle");
-			bool flag2 = metaCard == null;
-			if (flag2)
+			if (metaCard == null)
 			{
 				this.offerActive = false;
 			}
 			else
 			{
-				bool flag3 = metaCard.Value > 0L;
-				if (flag3)
+				if (metaCard.Value > 0L)
 				{
 					this.offerActive = false;
 				}
 				else
 				{
-					bool flag4 = metaCard.TimeStamps[0].IsInThePast();
-					if (flag4)
+					if (metaCard.TimeStamps[0].IsInThePast())
 					{
 						this.offerActive = false;
 					}
 				}
 			}
-			bool flag5 = flag != this.offerActive;
-			if (flag5)
+			if (wasOfferActive != this.offerActive)
 			{
 				GameObject gameObject = GameObject.Find("SpecialOffers(Clone)");
-				bool flag6 = gameObject != null;
-				if (flag6)
+				if (gameObject != null)
 				{
 					UnityEngine.Object.Destroy(gameObject);
 				}
@@ -151,9 +141,9 @@ namespace Zeus.UI
 			BlackMarketManager.Instance.bmBonusItemUpdateEvent -= new EventHandler<BMClaimBonusEventArgs>(this.OnBlackMarketUpdate);
 			BlackMarketManager.Instance.marketRefreshedEvent -= new EventHandler(this.OnMarketRefreshed);
 			BlackMarketManager.Instance.SetCallbacks(null, null);
-			float num = Time.realtimeSinceStartup - this.StartTime;
+			float timeInStore = Time.realtimeSinceStartup - this.StartTime;
 			interaction_context = (string.IsNullOrEmpty(StoreUI.interaction_context) ? "navBar" : StoreUI.interaction_context);
-			Analytics.Instance.Send(AnalyticsEvents.Standard.StoreInteraction("store", num, (this.Outcome.Count > 0) ? this.Outcome.ToArray<string>() : new string[]
+			Analytics.Instance.Send(AnalyticsEvents.Standard.StoreInteraction("store", timeInStore, (this.Outcome.Count > 0) ? this.Outcome.ToArray<string>() : new string[]
 			{
 				"no_purchase"
 			}, interaction_context, BlackMarketManager.Instance.Analytics.BlackMarketSeen), null);
@@ -164,33 +154,29 @@ namespace Zeus.UI
 		private void RenderBlackMarket(bool marketRefresh)
 		{
 			BlackMarketData blackMarketData = BlackMarketManager.Instance.BlackMarketData;
-			bool flag = blackMarketData == null || blackMarketData.Offers == null;
-			if (!flag)
+			if (!(blackMarketData == null || blackMarketData.Offers == null))
 			{
 				this.blackMarketRenderer = this.contents["blackmarket"].gameObject.GetComponent<BlackMarketRenderer>();
 				foreach (global::BlackMarketOffer blackMarketOffer in blackMarketData.Offers)
 				{
-					bool flag2 = blackMarketOffer.Cost <= 0;
-					string text = flag2 ? "BlackMarketItemFree" : "BlackMarketItem";
-					global::BlackMarketItem blackMarketItem = Resources.Load<global::BlackMarketItem>("StoreAssets/Prefabs/BlackMarket/" + text + blackMarketOffer.Display.Style);
-					bool flag3 = blackMarketItem == null;
-					if (flag3)
+					bool isFree = blackMarketOffer.Cost <= 0;
+					string itemPrefabName = isFree ? "BlackMarketItemFree" : "BlackMarketItem";
+					global::BlackMarketItem blackMarketItem = Resources.Load<global::BlackMarketItem>("StoreAssets/Prefabs/BlackMarket/" + itemPrefabName + blackMarketOffer.Display.Style);
+					if (blackMarketItem == null)
 					{
-						StoreUI.logger.ErrorFormat("Prefab for the black market item name={0} style={1} does not exist, check design on the metagame server !", text, blackMarketOffer.Display.Style);
+						StoreUI.logger.ErrorFormat("Prefab for the black market item name={0} style={1} does not exist, check design on the metagame server !", itemPrefabName, blackMarketOffer.Display.Style);
 						return;
 					}
-					global::BlackMarketItem blackMarketItem2 = UnityEngine.Object.Instantiate<global::BlackMarketItem>(blackMarketItem);
-					blackMarketItem2.Init(blackMarketOffer, this.cardSprites, new Action<string>(this.ScrollToCategory), blackMarketData.BonusItem.Claimed);
-					bool flag4 = marketRefresh && !flag2;
-					if (flag4)
+					global::BlackMarketItem blackMarketItemInstance = UnityEngine.Object.Instantiate<global::BlackMarketItem>(blackMarketItem);
+					blackMarketItemInstance.Init(blackMarketOffer, this.cardSprites, new Action<string>(this.ScrollToCategory), blackMarketData.BonusItem.Claimed);
+					if (marketRefresh && !isFree)
 					{
-						blackMarketItem2.PlayHiddenAnimation();
+						blackMarketItemInstance.PlayHiddenAnimation();
 					}
-					this.blackMarketRenderer.AddItem(blackMarketOffer.SlotId, blackMarketItem2.gameObject);
+					this.blackMarketRenderer.AddItem(blackMarketOffer.SlotId, blackMarketItemInstance.gameObject);
 				}
 				global::BonusItem bonusItem = Resources.Load<global::BonusItem>("StoreAssets/Prefabs/BlackMarket/BlackMarketBonusItem" + blackMarketData.BonusItem.Display.Style);
-				bool flag5 = bonusItem == null;
-				if (flag5)
+				if (bonusItem == null)
 				{
 					StoreUI.logger.ErrorFormat("Prefab for the bonus black market item with style={0} does not exist, check design on the metagame server !", new object[]
 					{
@@ -199,16 +185,14 @@ namespace Zeus.UI
 				}
 				else
 				{
-					global::BonusItem bonusItem2 = UnityEngine.Object.Instantiate<global::BonusItem>(bonusItem);
-					bonusItem2.Init(blackMarketData.BonusItem, this.cardSprites);
-					this.blackMarketRenderer.AddItem(blackMarketData.BonusItem.SlotId, bonusItem2.gameObject);
-					bool flag6 = marketRefresh;
-					if (flag6)
+					global::BonusItem bonusItemInstance = UnityEngine.Object.Instantiate<global::BonusItem>(bonusItem);
+					bonusItemInstance.Init(blackMarketData.BonusItem, this.cardSprites);
+					this.blackMarketRenderer.AddItem(blackMarketData.BonusItem.SlotId, bonusItemInstance.gameObject);
+					if (marketRefresh)
 					{
 						this.blackMarketRenderer.PlayRefreshAnimation();
 					}
-					bool flag7 = !marketRefresh;
-					if (flag7)
+					if (!marketRefresh)
 					{
 						BlackMarketManager.Instance.bmItemUpdateEvent += new EventHandler<BMUpdateEventArgs>(this.OnBlackMarketUpdate);
 						BlackMarketManager.Instance.bmBonusItemUpdateEvent += new EventHandler<BMClaimBonusEventArgs>(this.OnBlackMarketUpdate);
@@ -221,8 +205,7 @@ namespace Zeus.UI
 
 		private void OnBlackMarketUpdate(object sender, BMUpdateEventArgs args)
 		{
-			bool flag = base.gameObject != null;
-			if (flag)
+			if (base.gameObject != null)
 			{
 				this.blackMarketRenderer.UpdateItems(args.update);
 			}
@@ -230,8 +213,7 @@ namespace Zeus.UI
 
 		private void OnBlackMarketUpdate(object sender, BMClaimBonusEventArgs args)
 		{
-			bool flag = base.gameObject != null;
-			if (flag)
+			if (base.gameObject != null)
 			{
 				this.blackMarketRenderer.UpdateItems(args.update);
 			}
@@ -239,8 +221,7 @@ namespace Zeus.UI
 
 		private void OnMarketRefreshed(object sender, EventArgs args)
 		{
-			bool flag = base.gameObject != null;
-			if (flag)
+			if (base.gameObject != null)
 			{
 				global::MonoSingleton<GlobalMenuController>.Instance.UpdateBackendControlledData();
 				Action callback = delegate()
@@ -255,8 +236,7 @@ namespace Zeus.UI
 
 		private void LogBlackMarketItem(string item)
 		{
-			bool flag = base.gameObject != null;
-			if (flag)
+			if (base.gameObject != null)
 			{
 				this.Outcome.Add(item);
 			}
@@ -266,30 +246,27 @@ namespace Zeus.UI
 		{
 			global::CategoryRenderer categoryRenderer = Resources.Load<global::CategoryRenderer>("StoreAssets/Prefabs/Category/" + category.CategoryStyle);
 			GameObject gameObject = Resources.Load<GameObject>("StoreAssets/Prefabs/Item/Placeholder");
-			bool flag = categoryRenderer == null;
-			if (flag)
+			if (categoryRenderer == null)
 			{
 				Debug.LogError(string.Format("Couldn't find template {0} for category {1}", category.CategoryStyle, category.CategoryName));
 			}
 			else
 			{
-				global::CategoryRenderer categoryRenderer2 = UnityEngine.Object.Instantiate<global::CategoryRenderer>(categoryRenderer);
-				categoryRenderer2.transform.SetParent(this.StoreRoot, false);
-				categoryRenderer2.name = category.CategoryName.ToLower();
-				this.contents.Add(category.CategoryName.ToLower(), categoryRenderer2.transform as RectTransform);
-				bool flag2 = category.CategoryName.ToLower().Equals("blackmarket");
-				if (!flag2)
+				global::CategoryRenderer categoryRendererInstance = UnityEngine.Object.Instantiate<global::CategoryRenderer>(categoryRenderer);
+				categoryRendererInstance.transform.SetParent(this.StoreRoot, false);
+				categoryRendererInstance.name = category.CategoryName.ToLower();
+				this.contents.Add(category.CategoryName.ToLower(), categoryRendererInstance.transform as RectTransform);
+				if (!category.CategoryName.ToLower().Equals("blackmarket"))
 				{
 					foreach (StoreContentItem item in category.Content)
 					{
-						Transform item2 = this.RenderItem(item);
-						categoryRenderer2.AttachItem(item2);
+						Transform itemTransform = this.RenderItem(item);
+						categoryRendererInstance.AttachItem(itemTransform);
 					}
 				}
 				else
 				{
-					bool flag3 = global::BlackMarketManager.Instance.BlackMarketOutOfDate();
-					if (flag3)
+					if (global::BlackMarketManager.Instance.BlackMarketOutOfDate())
 					{
 						this.RenderBlackMarket(false);
 						Action onRefreshData = delegate()
@@ -311,31 +288,28 @@ namespace Zeus.UI
 						this.ScrollToCategory("blackmarket");
 					}
 				}
-				categoryRenderer2.SetHeader(category.LocalisationKey, category.CategoryName);
-				categoryRenderer2.Render();
+				categoryRendererInstance.SetHeader(category.LocalisationKey, category.CategoryName);
+				categoryRendererInstance.Render();
 			}
 		}
 
 		private Transform RenderItem(StoreContentItem item)
 		{
 			global::ItemRenderer itemRenderer = Resources.Load<global::ItemRenderer>("StoreAssets/Prefabs/Item/" + item.Style);
-			bool flag = itemRenderer == null;
-			if (flag)
+			if (itemRenderer == null)
 			{
 				throw new Exception(string.Format("Couldn't find template {0} for category {1}", item.Style, item.Name));
 			}
-			global::ItemRenderer itemRenderer2 = UnityEngine.Object.Instantiate<global::ItemRenderer>(itemRenderer);
-			itemRenderer2.ProcessData(item);
-			itemRenderer2.OnPurchaseItem += this.ItemPurchasedPressed;
-			bool flag2 = item.Style == "ChestItem" && !string.IsNullOrEmpty(item.pfxName);
-			if (flag2)
+			global::ItemRenderer itemRendererInstance = UnityEngine.Object.Instantiate<global::ItemRenderer>(itemRenderer);
+			itemRendererInstance.ProcessData(item);
+			itemRendererInstance.OnPurchaseItem += this.ItemPurchasedPressed;
+			if (item.Style == "ChestItem" && !string.IsNullOrEmpty(item.pfxName))
 			{
 				GameObject gameObject = Resources.Load<GameObject>("StoreAssets/Prefabs/Pfx/" + item.pfxName);
-				bool flag3 = gameObject != null;
-				if (flag3)
+				if (gameObject != null)
 				{
-					GameObject gameObject2 = UnityEngine.Object.Instantiate<GameObject>(gameObject, itemRenderer2.gameObject.transform);
-					ParticleSystem[] componentsInChildren = gameObject2.GetComponentsInChildren<ParticleSystem>();
+					GameObject pfxInstance = UnityEngine.Object.Instantiate<GameObject>(gameObject, itemRendererInstance.gameObject.transform);
+					ParticleSystem[] componentsInChildren = pfxInstance.GetComponentsInChildren<ParticleSystem>();
 					foreach (ParticleSystem particleSystem in componentsInChildren)
 					{
 						Renderer component = particleSystem.GetComponent<Renderer>();
@@ -343,7 +317,7 @@ namespace Zeus.UI
 					}
 				}
 			}
-			return itemRenderer2.transform;
+			return itemRendererInstance.transform;
 		}
 
 		private void ItemPurchasedPressed(StoreContentItem item)
@@ -366,27 +340,25 @@ namespace Zeus.UI
 				else
 				{
 					global::PurchaseItem purchaseItem = MonoSingletonAuto<MetaPurchaseManager>.Instance.GetPurchaseItem(item.PurchaseID);
-					bool flag = purchaseItem.context == "coins";
-					if (flag)
+					if (purchaseItem.context == "coins")
 					{
-						string text = LocalisationManager.Instance.LookupString(item.Name, new object[0]);
-						string text2 = purchaseItem.CanBuyWithGems ? ("<sprite name=\"IconCurrencyHard\">" + LocalisationManager.Instance.FormatIntToString(purchaseItem.GemCost, false)) : ("<sprite name=\"IconCurrencySoft\">" + LocalisationManager.Instance.FormatIntToString(purchaseItem.GoldCost, false));
-						bool flag2 = (purchaseItem.CanBuyWithGems && (long)purchaseItem.GemCost > ProfileManager.Instance.Gems()) || (purchaseItem.CanBuyWithGold && (long)purchaseItem.GoldCost > ProfileManager.Instance.Gold());
-						if (flag2)
+						string title = LocalisationManager.Instance.LookupString(item.Name, new object[0]);
+						string cost = purchaseItem.CanBuyWithGems ? ("<sprite name=\"IconCurrencyHard\">" + LocalisationManager.Instance.FormatIntToString(purchaseItem.GemCost, false)) : ("<sprite name=\"IconCurrencySoft\">" + LocalisationManager.Instance.FormatIntToString(purchaseItem.GoldCost, false));
+						if ((purchaseItem.CanBuyWithGems && (long)purchaseItem.GemCost > ProfileManager.Instance.Gems()) || (purchaseItem.CanBuyWithGold && (long)purchaseItem.GoldCost > ProfileManager.Instance.Gold()))
 						{
-							text2 = "<color=white>" + text2;
+							cost = "<color=white>" + cost;
 						}
 						string fileName = Path.GetFileName(item.Image);
-						ItemPurchasePopup itemPurchasePopup = ItemPurchasePopup.LaunchPurchasePopup(text, text2, fileName);
+						ItemPurchasePopup itemPurchasePopup = ItemPurchasePopup.LaunchPurchasePopup(title, cost, fileName);
 						itemPurchasePopup.SetPrimaryButtonAction(delegate
 						{
 							this.ItemPurchased(item);
 						});
-						string[] array = purchaseItem.items[0].Split(new char[]
+						string[] itemParts = purchaseItem.items[0].Split(new char[]
 						{
 							':'
 						});
-						itemPurchasePopup.ShowQuantity(array[1]);
+						itemPurchasePopup.ShowQuantity(itemParts[1]);
 						PopupManager.LaunchPopup(itemPurchasePopup, false);
 					}
 					else
@@ -397,14 +369,14 @@ namespace Zeus.UI
 			}
 			else
 			{
-				global::PurchaseItem purchaseItem2 = MonoSingletonAuto<MetaPurchaseManager>.Instance.GetPurchaseItem(item.PurchaseID);
+				global::PurchaseItem chestPurchaseItem = MonoSingletonAuto<MetaPurchaseManager>.Instance.GetPurchaseItem(item.PurchaseID);
 				string fidString = string.Format(item.itemFID, ProfileManager.Instance.GetProfile().PlayerRank);
 				ChestPurchasePopup chestPurchasePopup = ChestPurchasePopup.Launch(fidString);
-				int num = purchaseItem2.CanBuyWithGems ? purchaseItem2.GemCost : purchaseItem2.GoldCost;
-				long num2 = purchaseItem2.CanBuyWithGems ? ProfileManager.Instance.Gems() : ProfileManager.Instance.Gold();
-				string text3 = (num2 < (long)num) ? "<color=white>" : string.Empty;
-				text3 += (purchaseItem2.CanBuyWithGems ? ("<sprite name=\"IconCurrencyHard\"> " + purchaseItem2.GemCost) : ("<sprite name=\"IconCurrencySoft\"> " + purchaseItem2.GoldCost));
-				chestPurchasePopup.SetCost(text3);
+				int cost = chestPurchaseItem.CanBuyWithGems ? chestPurchaseItem.GemCost : chestPurchaseItem.GoldCost;
+				long balance = chestPurchaseItem.CanBuyWithGems ? ProfileManager.Instance.Gems() : ProfileManager.Instance.Gold();
+				string costText = (balance < (long)cost) ? "<color=white>" : string.Empty;
+				costText += (chestPurchaseItem.CanBuyWithGems ? ("<sprite name=\"IconCurrencyHard\"> " + chestPurchaseItem.GemCost) : ("<sprite name=\"IconCurrencySoft\"> " + chestPurchaseItem.GoldCost));
+				chestPurchasePopup.SetCost(costText);
 				chestPurchasePopup.SetButtonCallback(delegate
 				{
 					this.ItemPurchased(item);
@@ -415,21 +387,18 @@ namespace Zeus.UI
 
 		private void ItemPurchased(StoreContentItem item)
 		{
-			bool flag = this.waitingOnPurchase;
-			if (!flag)
+			if (!this.waitingOnPurchase)
 			{
 				this.waitingOnPurchase = true;
 				long cachedGoldNumber = ProfileManager.Instance.Gold();
 				long cachedGemNumber = ProfileManager.Instance.Gems();
-				bool flag2 = !string.IsNullOrEmpty(item.IapID);
-				if (flag2)
+				if (!string.IsNullOrEmpty(item.IapID))
 				{
 					this.IAPPurchaseHandler(item, cachedGemNumber);
 				}
 				else
 				{
-					bool flag3 = !string.IsNullOrEmpty(item.PurchaseID);
-					if (flag3)
+					if (!string.IsNullOrEmpty(item.PurchaseID))
 					{
 						this.MetaPurchaseHandler(item, cachedGoldNumber);
 					}
@@ -445,8 +414,7 @@ namespace Zeus.UI
 		public void SnapToCategory(string categoryName)
 		{
 			string key = categoryName.ToLower();
-			bool flag = this.contents.ContainsKey(key);
-			if (flag)
+			if (this.contents.ContainsKey(key))
 			{
 				this.SnapTo(this.contents[key]);
 			}
@@ -458,12 +426,10 @@ namespace Zeus.UI
 
 		public void ScrollToCategory(string categoryName)
 		{
-			bool flag = base.gameObject == null;
-			if (!flag)
+			if (!(base.gameObject == null))
 			{
 				string key = categoryName.ToLower();
-				bool flag2 = this.contents.ContainsKey(key);
-				if (flag2)
+				if (this.contents.ContainsKey(key))
 				{
 					base.StartCoroutine(this.ScrollTo(this.contents[key], 0.5f, 16f));
 				}
@@ -494,8 +460,7 @@ namespace Zeus.UI
 			{
 				timer += Time.deltaTime;
 				this.StoreRoot.anchoredPosition = Vector2.Lerp(startPosition, targetPosition, timer / transitionTime);
-				bool flag = timer > transitionTime;
-				if (flag)
+				if (timer > transitionTime)
 				{
 					break;
 				}
@@ -531,8 +496,7 @@ namespace Zeus.UI
 		{
 			base.HandleDeepLink(dlParams);
 			string key = dlParams.PathAndQuery.Remove(0, 1);
-			bool flag = this.contents.ContainsKey(key);
-			if (flag)
+			if (this.contents.ContainsKey(key))
 			{
 				this.ScrollToCategory(key);
 			}
@@ -546,8 +510,7 @@ namespace Zeus.UI
 		{
 			List<global::IAPManager.IapItem> iapItems = MonoSingletonAuto<IAPManager>.Instance.IapItems;
 			global::IAPManager.IapItem iapItem = iapItems.Find((global::IAPManager.IapItem x) => x.ProductId == item.IapID);
-			bool flag = iapItem != null;
-			if (flag)
+			if (iapItem != null)
 			{
 				global::OfferManager.OfferData offer = MonoSingletonAuto<OfferManager>.Instance.GetOfferByIAP(iapItem.ProductId);
 				MonoSingletonAuto<PurchaseManager>.Instance.RequestPurchase(offer.friendlyID, iapItem, delegate(PurchaseManager.PurchaseErrorCodes errorCode, string errorText)
@@ -556,8 +519,7 @@ namespace Zeus.UI
 				}, delegate(bool serverError, bool isGracefullError)
 				{
 					StoreUI.UpdateLabels();
-					bool flag2 = this.waitingOnChest;
-					if (flag2)
+					if (this.waitingOnChest)
 					{
 						this.OpenChest(item);
 						this.waitingOnChest = false;
@@ -618,12 +580,11 @@ namespace Zeus.UI
 
 		private void MetaPurchaseHandler(StoreContentItem item, long cachedCoinNumber)
 		{
-			bool flag = MonoSingletonAuto<MetaPurchaseManager>.Instance.RequestPurchase(item.PurchaseID, delegate(bool error)
+			bool purchaseRequested = MonoSingletonAuto<MetaPurchaseManager>.Instance.RequestPurchase(item.PurchaseID, delegate(bool error)
 			{
 				this.MetaPurcahsePostPurchaseHandler(error, item, cachedCoinNumber);
 			});
-			bool flag2 = !flag;
-			if (flag2)
+			if (!purchaseRequested)
 			{
 				this.MetaPurchaseFailure(item);
 			}
@@ -631,8 +592,7 @@ namespace Zeus.UI
 
 		private void MetaPurcahsePostPurchaseHandler(bool error, StoreContentItem item, long cachedCoinNumber)
 		{
-			bool flag = !error;
-			if (flag)
+			if (!error)
 			{
 				this.Outcome.Add("meta_purchase_made");
 				Action action = (Action)this.state.FetchHandler(UIState.EventKeys.UpdateBackendData);
@@ -641,23 +601,20 @@ namespace Zeus.UI
 					action();
 				}
 				global::PurchaseItem purchaseItem = MonoSingletonAuto<MetaPurchaseManager>.Instance.GetPurchaseItem(item.PurchaseID);
-				bool flag2 = purchaseItem.context == "chests";
-				if (flag2)
+				if (purchaseItem.context == "chests")
 				{
 					this.OpenChest(item);
 				}
 				else
 				{
-					bool flag3 = purchaseItem.context == "coins";
-					if (flag3)
+					if (purchaseItem.context == "coins")
 					{
 						int currencyAmount = 0;
 						string[] array = purchaseItem.items[0].Split(new char[]
 						{
 							':'
 						});
-						bool flag4 = array.Length > 1;
-						if (flag4)
+						if (array.Length > 1)
 						{
 							currencyAmount = int.Parse(array[1]);
 						}
@@ -677,30 +634,28 @@ namespace Zeus.UI
 
 		private void MetaPurchaseFailure(StoreContentItem item)
 		{
-			bool flag = true;
 			global::PurchaseItem purchaseItem = MonoSingletonAuto<MetaPurchaseManager>.Instance.GetPurchaseItem(item.PurchaseID);
-			bool flag2 = purchaseItem == null;
-			if (flag2)
+			if (purchaseItem == null)
 			{
 				Debug.Log("Can't find item with purchase id: " + item.PurchaseID);
 				return;
 			}
 			else
 			{
-				string text = string.Empty;
-				string text2 = string.Empty;
+				string title = string.Empty;
+				string description = string.Empty;
 				bool canBuyWithGold = purchaseItem.CanBuyWithGold;
 				if (!canBuyWithGold)
 				{
-					text = LocalisationManager.Instance.LookupString("store.popup.notEnoughGems.title", new object[0]);
-					text2 = LocalisationManager.Instance.LookupString("store.popup.notEnoughGems.desc", new object[0]);
+					title = LocalisationManager.Instance.LookupString("store.popup.notEnoughGems.title", new object[0]);
+					description = LocalisationManager.Instance.LookupString("store.popup.notEnoughGems.desc", new object[0]);
 				}
-				else if (canBuyWithGold == flag)
+				else if (canBuyWithGold)
 				{
-					text = LocalisationManager.Instance.LookupString("store.popup.notEnoughGold.title", new object[0]);
-					text2 = LocalisationManager.Instance.LookupString("store.popup.notEnoughGold.desc", new object[0]);
+					title = LocalisationManager.Instance.LookupString("store.popup.notEnoughGold.title", new object[0]);
+					description = LocalisationManager.Instance.LookupString("store.popup.notEnoughGold.desc", new object[0]);
 				}
-				GenericPopup genericPopup = GenericPopup.LaunchTwoButtonPopup(text, text2, LocalisationManager.Instance.LookupString("store.popup.notEnough.button", new object[0]), "Cancel");
+				GenericPopup genericPopup = GenericPopup.LaunchTwoButtonPopup(title, description, LocalisationManager.Instance.LookupString("store.popup.notEnough.button", new object[0]), "Cancel");
 				genericPopup.SetPrimaryButtonAction(delegate
 				{
 					bool canBuyWithGold2 = purchaseItem.CanBuyWithGold;
