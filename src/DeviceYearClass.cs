@@ -36,47 +36,47 @@ public class DeviceYearClass : MonoSingletonAuto<DeviceYearClass>
 
   private static int GetNumCoresYear()
   {
-    int num = SystemInfo.processorCount;
-    if (num < 1)
+    int processorCount = SystemInfo.processorCount;
+    if (processorCount < 1)
       return CLASS_UNKNOWN;
-    if (num == 1)
+    if (processorCount == 1)
       return CLASS_2008;
-    return num <= 3 ? CLASS_2011 : CLASS_2012;
+    return processorCount <= 3 ? CLASS_2011 : CLASS_2012;
   }
 
   private static int GetClockSpeedYear()
   {
-    long num = (long) SystemInfo.processorFrequency;
-    if (num == 0L)
+    long frequency = (long) SystemInfo.processorFrequency;
+    if (frequency == 0L)
       return CLASS_UNKNOWN;
-    if (num <= 528L)
+    if (frequency <= 528L)
       return CLASS_2008;
-    if (num <= 620L)
+    if (frequency <= 620L)
       return CLASS_2009;
-    if (num <= 1020L)
+    if (frequency <= 1020L)
       return CLASS_2010;
-    if (num <= 1220L)
+    if (frequency <= 1220L)
       return CLASS_2011;
-    if (num <= 1520L)
+    if (frequency <= 1520L)
       return CLASS_2012;
-    return num <= 2020L ? CLASS_2013 : CLASS_2014;
+    return frequency <= 2020L ? CLASS_2013 : CLASS_2014;
   }
 
   private static int GetRamYear()
   {
-    long num = (long) SystemInfo.systemMemorySize;
-    if (num <= 0L)
+    long memorySize = (long) SystemInfo.systemMemorySize;
+    if (memorySize <= 0L)
       return CLASS_UNKNOWN;
-    if (num <= 192L)
+    if (memorySize <= 192L)
       return CLASS_2008;
-    if (num <= 290L)
+    if (memorySize <= 290L)
       return CLASS_2009;
-    if (num <= 512L)
+    if (memorySize <= 512L)
       return CLASS_2010;
-    if (num <= 1024L)
+    if (memorySize <= 1024L)
       return CLASS_2011;
-    if (num <= 1536L)
+    if (memorySize <= 1536L)
       return CLASS_2012;
-    return num <= 2048L ? CLASS_2013 : CLASS_2014;
+    return memorySize <= 2048L ? CLASS_2013 : CLASS_2014;
   }
 }

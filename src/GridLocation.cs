@@ -131,11 +131,11 @@ public struct GridLocation
 	public static GridLocation Parse(string location)
 	{
 		GridLocation result = new GridLocation(0, 0);
-		string[] array = location.Split(new char[1] { ':' }, System.StringSplitOptions.RemoveEmptyEntries);
-		if (array.Length == 2)
+		string[] parts = location.Split(new char[1] { ':' }, System.StringSplitOptions.RemoveEmptyEntries);
+		if (parts.Length == 2)
 		{
-			int.TryParse(array[0], out result.row);
-			int.TryParse(array[1], out result.column);
+			int.TryParse(parts[0], out result.row);
+			int.TryParse(parts[1], out result.column);
 		}
 		return result;
 	}
@@ -150,8 +150,8 @@ public struct GridLocation
 			list.Add(rhs);
 			GridLocation neighbour = rhs.GetNeighbour(segment + 2);
 			GridLocation neighbour2 = rhs.GetNeighbour(segment - 2);
-			int num = Mathf.FloorToInt((float)i / 2f);
-			for (int j = 0; j < num; j++)
+			int sideCount = Mathf.FloorToInt((float)i / 2f);
+			for (int j = 0; j < sideCount; j++)
 			{
 				list.Add(neighbour);
 				list.Add(neighbour2);

@@ -6,15 +6,15 @@ public abstract class MetaABTest
 
 	public int GetIndex(int length, float rand)
 	{
-		int num = (int)Mathf.Floor((float)length * rand / 100f);
-		if (num < 0)
+		int index = (int)Mathf.Floor((float)length * rand / 100f);
+		if (index < 0)
 		{
-			num = 0;
+			index = 0;
 		}
-		if (num >= length)
+		if (index >= length)
 		{
-			num = length - 1;
+			index = length - 1;
 		}
-		return num;
+		return index;
 	}
 }
