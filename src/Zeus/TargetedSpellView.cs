@@ -75,8 +75,8 @@ namespace Zeus
             transform.position = DestinationPosition;
         }
 
-        /// <summary>Called when the server applies the spell: its impact. The base plays the impact and ends the effect
-        /// after its delay; subclasses that fly their own projectiles end it themselves.</summary>
+        /// <summary>Called when the server applies the spell: its impact. The base ends the effect after its delay;
+        /// subclasses play their impact (TriggerImpactEffect), and those that fly their own projectiles end it themselves.</summary>
         public virtual void TriggerEffect()
         {
             if (effectTriggered)
