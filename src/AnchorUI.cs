@@ -47,12 +47,12 @@ public class AnchorUI : UIBehaviour
 			this.anchorTo = (base.transform.parent as RectTransform);
 		}
 		Vector3 position = this.rectTransform.position;
-		Vector3[] array = new Vector3[4];
-		this.anchorTo.GetWorldCorners(array);
-		float num = array[2].x - array[0].x;
-		float num2 = array[2].y - array[0].y;
-		position.x = array[0].x + num * this.anchorNormPosition.x;
-		position.y = array[0].y + num2 * this.anchorNormPosition.y;
+		Vector3[] corners = new Vector3[4];
+		this.anchorTo.GetWorldCorners(corners);
+		float width = corners[2].x - corners[0].x;
+		float height = corners[2].y - corners[0].y;
+		position.x = corners[0].x + width * this.anchorNormPosition.x;
+		position.y = corners[0].y + height * this.anchorNormPosition.y;
 		this.rectTransform.position = position;
 	}
 }

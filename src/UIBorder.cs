@@ -721,7 +721,7 @@ public sealed class UIBorder : UIDecorator, IAtlas
 			this.meshRenderer.lightProbeUsage = LightProbeUsage.Off;
 			this.meshRenderer.reflectionProbeUsage = ReflectionProbeUsage.Off;
 		}
-		bool flag = true;
+		bool replaceMaterial = true;
 		if (this.resolvedAtlas == null)
 		{
 			if (this.sprite != null && this.sprite.atlas != null)
@@ -742,17 +742,17 @@ public sealed class UIBorder : UIDecorator, IAtlas
 			case BorderType.Solid:
 				if (!UIMaterialManager.ShouldBatch(this.batchingGroup))
 				{
-					bool flag2 = this.colour.a == 1f && this.vertexColour.a == 1f;
-					if (flag2)
+					bool isOpaque = this.colour.a == 1f && this.vertexColour.a == 1f;
+					if (isOpaque)
 					{
 						if (this.sharedMaterial.shader.name == "EPS/GUI/DiffuseSolid")
 						{
-							flag = false;
+							replaceMaterial = false;
 						}
 					}
 					else if (this.sharedMaterial.shader.name == "EPS/GUI/TransparentSolid")
 					{
-						flag = false;
+						replaceMaterial = false;
 					}
 				}
 				break;
@@ -766,7 +766,7 @@ public sealed class UIBorder : UIDecorator, IAtlas
 						int textureResourceID2 = (!activeMaterial.mainTexture) ? 0 : activeMaterial.mainTexture.GetInstanceID();
 						if (UIMaterialManager.GetCachedMaterialID(this.sharedMaterial, this.batchingGroup, this.colour, textureResourceID) == UIMaterialManager.GetCachedMaterialID(activeMaterial, this.batchingGroup, this.colour, textureResourceID2))
 						{
-							flag = false;
+							replaceMaterial = false;
 						}
 					}
 				}
@@ -778,12 +778,12 @@ public sealed class UIBorder : UIDecorator, IAtlas
 					int textureResourceID4 = (!this.imageMaterial.mainTexture) ? 0 : this.imageMaterial.mainTexture.GetInstanceID();
 					if (UIMaterialManager.GetCachedMaterialID(this.sharedMaterial, this.batchingGroup, this.colour, textureResourceID3) == UIMaterialManager.GetCachedMaterialID(this.imageMaterial, this.batchingGroup, this.colour, textureResourceID4))
 					{
-						flag = false;
+						replaceMaterial = false;
 					}
 				}
 				break;
 			}
-			if (flag)
+			if (replaceMaterial)
 			{
 				if (UIMaterialManager.ShouldBatch(this.batchingGroup))
 				{
@@ -800,7 +800,7 @@ public sealed class UIBorder : UIDecorator, IAtlas
 				this.sharedMaterial = null;
 			}
 		}
-		if (flag)
+		if (replaceMaterial)
 		{
 			if (this.sprite != null && this.sprite.atlas != null)
 			{

@@ -85,17 +85,17 @@ public class ZeusTutorialGame : AZeusGame
 		}
 		this.headerStream.Position = 0L;
 		BinaryReader binaryReader = new BinaryReader(this.headerStream);
-		ushort num = binaryReader.ReadUInt16();
-		this.payloadStream = new MemoryStream((int)num);
+		ushort payloadLength = binaryReader.ReadUInt16();
+		this.payloadStream = new MemoryStream(payloadLength);
 		this.currentMessageID = binaryReader.ReadUInt16();
 		this.headerStream.Position = 0L;
 	}
 
 	private void TryReadPayload(MemoryStream bufferStream)
 	{
-		int num = (int)Math.Min((long)bufferStream.Capacity - bufferStream.Position, (long)this.payloadStream.Capacity - this.payloadStream.Position);
-		this.payloadStream.Write(bufferStream.ToArray(), (int)bufferStream.Position, num);
-		bufferStream.Position += num;
+		int byteCount = (int)Math.Min((long)bufferStream.Capacity - bufferStream.Position, (long)this.payloadStream.Capacity - this.payloadStream.Position);
+		this.payloadStream.Write(bufferStream.ToArray(), (int)bufferStream.Position, byteCount);
+		bufferStream.Position += byteCount;
 		if (this.payloadStream.Length == (long)this.payloadStream.Capacity)
 		{
 			this.payloadStream.Position = 0L;
@@ -197,40 +197,40 @@ public class ZeusTutorialGame : AZeusGame
 	private void HandleTutorialShowTauntGoblins()
 	{
 		UnitData databaseEntry = this.designData.GetDatabaseEntry<UnitData>(37);
-		GridVector[] array = new GridVector[]
+		GridVector[] positions = new GridVector[]
 		{
 			new GridVector(600f, 240f),
 			new GridVector(675f, 240f),
 			new GridVector(640f, 240f),
 			new GridVector(550f, 240f)
 		};
-		int[] array2 = new int[]
+		int[] quantities = new int[]
 		{
 			7,
 			5,
 			6,
 			7
 		};
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < positions.Length; i++)
 		{
-			GridVector atTargetPosition = array[i];
-			this.simulation.SpawnTroops(Faction.Player2, 0, databaseEntry, array2[i], atTargetPosition, 0, 0, PlacementType.Anywhere);
+			GridVector atTargetPosition = positions[i];
+			this.simulation.SpawnTroops(Faction.Player2, 0, databaseEntry, quantities[i], atTargetPosition, 0, 0, PlacementType.Anywhere);
 		}
 	}
 
 	private void HandleTutorialSpawnGoblins()
 	{
 		UnitData databaseEntry = this.designData.GetDatabaseEntry<UnitData>(0);
-		GridVector[] array = new GridVector[]
+		GridVector[] positions = new GridVector[]
 		{
 			new GridVector(730f, 360f),
 			new GridVector(730f, 400f),
 			new GridVector(770f, 360f),
 			new GridVector(770f, 400f)
 		};
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < positions.Length; i++)
 		{
-			GridVector atTargetPosition = array[i];
+			GridVector atTargetPosition = positions[i];
 			databaseEntry.ShowSpawnClock = false;
 			this.simulation.SpawnTroops(Faction.Player2, 0, databaseEntry, 1, atTargetPosition, 0, 0, PlacementType.Anywhere);
 		}
@@ -239,16 +239,16 @@ public class ZeusTutorialGame : AZeusGame
 	private void HandleTutorialSpawnGoblins2()
 	{
 		UnitData databaseEntry = this.designData.GetDatabaseEntry<UnitData>(0);
-		GridVector[] array = new GridVector[]
+		GridVector[] positions = new GridVector[]
 		{
 			new GridVector(550f, 340f),
 			new GridVector(550f, 420f),
 			new GridVector(600f, 340f),
 			new GridVector(600f, 420f)
 		};
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < positions.Length; i++)
 		{
-			GridVector atTargetPosition = array[i];
+			GridVector atTargetPosition = positions[i];
 			databaseEntry.ShowSpawnClock = false;
 			this.simulation.SpawnTroops(Faction.Player2, 0, databaseEntry, 1, atTargetPosition, 0, 0, PlacementType.Anywhere);
 		}
@@ -265,18 +265,18 @@ public class ZeusTutorialGame : AZeusGame
 	private void HandleTutorialShowTauntGoblins2()
 	{
 		UnitData databaseEntry = this.designData.GetDatabaseEntry<UnitData>(37);
-		GridVector[] array = new GridVector[]
+		GridVector[] positions = new GridVector[]
 		{
 			new GridVector(600f, 380f)
 		};
-		int[] array2 = new int[]
+		int[] quantities = new int[]
 		{
 			5
 		};
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < positions.Length; i++)
 		{
-			GridVector atTargetPosition = array[i];
-			this.simulation.SpawnTroops(Faction.Player2, 0, databaseEntry, array2[i], atTargetPosition, 0, 0, PlacementType.Anywhere);
+			GridVector atTargetPosition = positions[i];
+			this.simulation.SpawnTroops(Faction.Player2, 0, databaseEntry, quantities[i], atTargetPosition, 0, 0, PlacementType.Anywhere);
 		}
 	}
 
@@ -414,13 +414,13 @@ public class ZeusTutorialGame : AZeusGame
 			AssignPlayerRequest rootAsAssignPlayerRequest = AssignPlayerRequest.GetRootAsAssignPlayerRequest(buffer);
 			Faction player = Faction.Player1;
 			int deckLength = rootAsAssignPlayerRequest.DeckLength;
-			int[] array = new int[deckLength];
-			int[] array2 = new int[rootAsAssignPlayerRequest.DeckLength];
-			for (int i = 0; i < array.Length; i++)
+			int[] deckIds = new int[deckLength];
+			int[] deckLevels = new int[rootAsAssignPlayerRequest.DeckLength];
+			for (int i = 0; i < deckIds.Length; i++)
 			{
 				Zeus.Messaging.CardData deck = rootAsAssignPlayerRequest.GetDeck(i);
-				array[i] = deck.Id;
-				array2[i] = deck.Level;
+				deckIds[i] = deck.Id;
+				deckLevels[i] = deck.Level;
 			}
 			int heroID = rootAsAssignPlayerRequest.HeroID;
 			int heroLevel = rootAsAssignPlayerRequest.HeroLevel;
@@ -429,7 +429,7 @@ public class ZeusTutorialGame : AZeusGame
 			int backTowerID = rootAsAssignPlayerRequest.BackTowerID;
 			int backTowerLevel = rootAsAssignPlayerRequest.BackTowerLevel;
 			this.SendAssignPlayerResponse((int)player);
-			this.SetPlayerDeck(player, array, array2, heroID, heroLevel, frontTowerID, frontTowerLevel, backTowerID, backTowerLevel);
+			this.SetPlayerDeck(player, deckIds, deckLevels, heroID, heroLevel, frontTowerID, frontTowerLevel, backTowerID, backTowerLevel);
 			byte[] payload = this.CreatePreloadMessagePayload(false);
 			this.TrySend(3, payload);
 		}
@@ -451,8 +451,7 @@ public class ZeusTutorialGame : AZeusGame
 		{
 			HeroPowerRequest rootAsHeroPowerRequest = HeroPowerRequest.GetRootAsHeroPowerRequest(buffer);
 			Zeus.Messaging.GridVector targetPosition = rootAsHeroPowerRequest.GetTargetPosition(new Zeus.Messaging.GridVector());
-			bool flag = this.RequestHeroPower(Faction.Player1, new Zeus.Simulation.GridVector(targetPosition.X, targetPosition.Y));
-			if (flag)
+			if (this.RequestHeroPower(Faction.Player1, new Zeus.Simulation.GridVector(targetPosition.X, targetPosition.Y)))
 			{
 				TutorialController.Instance.MessageStep("HeroPowerPlayed");
 			}
@@ -471,8 +470,8 @@ public class ZeusTutorialGame : AZeusGame
 		AssignPlayerResponse.AddPlayerID(flatBufferBuilder, zeusID);
 		Offset<AssignPlayerResponse> offset = AssignPlayerResponse.EndAssignPlayerResponse(flatBufferBuilder);
 		AssignPlayerResponse.FinishAssignPlayerResponseBuffer(flatBufferBuilder, offset);
-		byte[] array = flatBufferBuilder.SizedByteArray();
-		this.TrySend(1, array);
+		byte[] payload = flatBufferBuilder.SizedByteArray();
+		this.TrySend(1, payload);
 	}
 
 	public override void UpdatePlayerDeck(Faction faction)
@@ -497,8 +496,8 @@ public class ZeusTutorialGame : AZeusGame
 			Zeus.Messaging.UpdatePlayerDeck.AddNext(flatBufferBuilder, offset);
 			Offset<Zeus.Messaging.UpdatePlayerDeck> offset2 = Zeus.Messaging.UpdatePlayerDeck.EndUpdatePlayerDeck(flatBufferBuilder);
 			Zeus.Messaging.UpdatePlayerDeck.FinishUpdatePlayerDeckBuffer(flatBufferBuilder, offset2);
-			byte[] array = flatBufferBuilder.SizedByteArray();
-			this.TrySend(40, array);
+			byte[] payload = flatBufferBuilder.SizedByteArray();
+			this.TrySend(40, payload);
 		}
 	}
 
@@ -515,13 +514,12 @@ public class ZeusTutorialGame : AZeusGame
 			"b)",
 			BitConverter.ToString(payload)
 		}));
-		byte[] array = payload;
-		byte[] buffer = new byte[array.Length + 4];
+		byte[] buffer = new byte[payload.Length + 4];
 		MemoryStream output = new MemoryStream(buffer);
 		BinaryWriter binaryWriter = new BinaryWriter(output);
-		binaryWriter.Write((ushort)array.Length);
+		binaryWriter.Write((ushort)payload.Length);
 		binaryWriter.Write((ushort)messageID);
-		binaryWriter.Write(array);
+		binaryWriter.Write(payload);
 		this.connection.Consume(output);
 	}
 }

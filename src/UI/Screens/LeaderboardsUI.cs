@@ -214,20 +214,20 @@ namespace UI.Screens
 			}
 			if (lBPersonal.OurPosition + 1 > lBPersonal.TopN.Length)
 			{
-				int num = lBPersonal.OurPosition + 1 - lBPersonal.AroundUs.Length / 2;
+				int rank = lBPersonal.OurPosition + 1 - lBPersonal.AroundUs.Length / 2;
 				BlankLeaderboardItem blankLeaderboardItem = Object.Instantiate(BlankLeaderBoardItemTemplate);
-				blankLeaderboardItem.Init(num - lBPersonal.TopN.Length);
+				blankLeaderboardItem.Init(rank - lBPersonal.TopN.Length);
 				list.Add(blankLeaderboardItem.gameObject);
 				for (int j = 0; j < lBPersonal.AroundUs.Length; j++)
 				{
 					GlobalLeaderboardItem globalLeaderboardItem2 = Object.Instantiate(GlobalLeaderBoardItemTemplate);
-					globalLeaderboardItem2.Init(new LeaderboardUIEntry(globalLeaderboardItem2.gameObject, num, lBPersonal.AroundUs[j].Name, (lBPersonal.AroundUs[j].Avatar != null) ? lBPersonal.AroundUs[j].Avatar.ToString() : null, lBPersonal.AroundUs[j].ProfileID, lBPersonal.AroundUs[j].Value, num == lBPersonal.OurPosition + 1));
+					globalLeaderboardItem2.Init(new LeaderboardUIEntry(globalLeaderboardItem2.gameObject, rank, lBPersonal.AroundUs[j].Name, (lBPersonal.AroundUs[j].Avatar != null) ? lBPersonal.AroundUs[j].Avatar.ToString() : null, lBPersonal.AroundUs[j].ProfileID, lBPersonal.AroundUs[j].Value, rank == lBPersonal.OurPosition + 1));
 					list.Add(globalLeaderboardItem2.gameObject);
-					if (num == lBPersonal.OurPosition + 1)
+					if (rank == lBPersonal.OurPosition + 1)
 					{
 						playerEntry = globalLeaderboardItem2.gameObject;
 					}
-					num++;
+					rank++;
 				}
 			}
 			return list;
@@ -309,9 +309,9 @@ namespace UI.Screens
 					list.Add(item.gameObject);
 				}
 			}
-			foreach (GameObject item2 in list)
+			foreach (GameObject entry in list)
 			{
-				UnityEngine.Object.Destroy(item2);
+				UnityEngine.Object.Destroy(entry);
 			}
 		}
 
