@@ -113,61 +113,61 @@ public class ZeusTutorialGame : AZeusGame
 			ZeusTutorialGame.Logger.Debug("<<<< [" + RuntimeHelpers.GetHashCode(this) + "] " + messageID + " (" + buffer.Data.Length + "b)" + BitConverter.ToString(buffer.Data));
 			switch (messageID)
 			{
-			case 1:
+			case EventCode.AssignPlayer:
 				this.HandleAssignPlayer(buffer);
 				break;
-			case 12:
+			case EventCode.PauseGameplay:
 				this.HandlePauseGameplay(buffer);
 				break;
-			case 13:
+			case EventCode.ResumeGameplay:
 				this.HandleResumeGameplay(buffer);
 				break;
-			case 18:
+			case EventCode.TutorialSetupGame3DeckOrder:
 				this.HandleTutorialSetupGame3DeckOrder();
 				break;
-			case 19:
+			case EventCode.TutorialSetupGame4DeckOrder:
 				this.HandleTutorialSetupGame4DeckOrder();
 				break;
-			case 20:
+			case EventCode.TutorialSpawnGoblins:
 				this.HandleTutorialSpawnGoblins();
 				break;
-			case 23:
+			case EventCode.TutorialSetupGame5DeckOrder:
 				this.HandleTutorialSetupGame5DeckOrder();
 				break;
-			case 45:
+			case EventCode.PlayCard:
 				this.HandlePlayCard(buffer);
 				break;
-			case 28:
+			case EventCode.TutorialKillOwnTroops:
 				this.HandleTutorialKillOwnUnits();
 				break;
-			case 42:
+			case EventCode.TutorialSpawnGoblins2:
 				this.HandleTutorialSpawnGoblins2();
 				break;
-			case 43:
+			case EventCode.RequestHeroPower:
 				this.HandleRequestHeroPower(buffer);
 				break;
-			case 46:
+			case EventCode.PreLoadComplete:
 				this.HandlePreloadComplete();
 				break;
-			case 62:
+			case EventCode.TutorialFullyChargeHeroPower:
 				this.HandleTutorialFullyChargeHeroPower();
 				break;
-			case 63:
+			case EventCode.TutorialStartTimer:
 				this.HandleTutorialStartTimer();
 				break;
-			case 65:
+			case EventCode.TutorialBotUsesHeroPower:
 				this.HandleTutorialBotUsesHeroPower();
 				break;
-			case 67:
+			case EventCode.TutorialShowTauntGoblins:
 				this.HandleTutorialShowTauntGoblins();
 				break;
-			case 82:
+			case EventCode.TutorialElixirMultipler:
 				this.HandleTutorialElixirMultiplier(buffer);
 				break;
-			case 83:
+			case EventCode.TutorialKillRemainingTaunters:
 				this.HandleKillRemainingTaunters();
 				break;
-			case 84:
+			case EventCode.TutorialShowTauntGoblins2:
 				this.HandleTutorialShowTauntGoblins2();
 				break;
 			default:
@@ -184,7 +184,7 @@ public class ZeusTutorialGame : AZeusGame
 	private void HandleTutorialStartTimer()
 	{
 		this.EnableTimeLimit();
-		this.TrySend(63, new byte[0]);
+		this.TrySend(EventCode.TutorialStartTimer, new byte[0]);
 	}
 
 	private void HandleTutorialBotUsesHeroPower()
@@ -403,7 +403,7 @@ public class ZeusTutorialGame : AZeusGame
 		GameplayTutorialStep gameplayTutorialStep = tutorialStep as GameplayTutorialStep;
 		bool freeRespownHeroAbility = gameplayTutorialStep == null || !gameplayTutorialStep.suspendHeroCards;
 		base.SyncAndStart(freeRespownHeroAbility);
-		this.TrySend(25, new byte[0]);
+		this.TrySend(EventCode.SyncAndStart, new byte[0]);
 		TutorialController.Instance.MessageStep("GameStarted");
 	}
 
@@ -431,7 +431,7 @@ public class ZeusTutorialGame : AZeusGame
 			this.SendAssignPlayerResponse((int)player);
 			this.SetPlayerDeck(player, deckIds, deckLevels, heroID, heroLevel, frontTowerID, frontTowerLevel, backTowerID, backTowerLevel);
 			byte[] payload = this.CreatePreloadMessagePayload(false);
-			this.TrySend(3, payload);
+			this.TrySend(EventCode.PreloadData, payload);
 		}
 	}
 
@@ -457,7 +457,7 @@ public class ZeusTutorialGame : AZeusGame
 			}
 			else
 			{
-				this.TrySend(64, new byte[0]);
+				this.TrySend(EventCode.InvalidHeroPowerRequest, new byte[0]);
 			}
 		}
 	}
@@ -471,7 +471,7 @@ public class ZeusTutorialGame : AZeusGame
 		Offset<AssignPlayerResponse> offset = AssignPlayerResponse.EndAssignPlayerResponse(flatBufferBuilder);
 		AssignPlayerResponse.FinishAssignPlayerResponseBuffer(flatBufferBuilder, offset);
 		byte[] payload = flatBufferBuilder.SizedByteArray();
-		this.TrySend(1, payload);
+		this.TrySend(EventCode.AssignPlayer, payload);
 	}
 
 	public override void UpdatePlayerDeck(Faction faction)
@@ -497,7 +497,7 @@ public class ZeusTutorialGame : AZeusGame
 			Offset<Zeus.Messaging.UpdatePlayerDeck> offset2 = Zeus.Messaging.UpdatePlayerDeck.EndUpdatePlayerDeck(flatBufferBuilder);
 			Zeus.Messaging.UpdatePlayerDeck.FinishUpdatePlayerDeckBuffer(flatBufferBuilder, offset2);
 			byte[] payload = flatBufferBuilder.SizedByteArray();
-			this.TrySend(40, payload);
+			this.TrySend(EventCode.UpdatePlayerDeck, payload);
 		}
 	}
 
