@@ -125,10 +125,10 @@ public class ClanMemberInfoPopup : AbstractPopupController
 
 	private void UpdateActivityStatus()
 	{
-		MetaID[] array = (from m in MonoSingletonAuto<ProfileManager>.Instance.GetCartelMembers(true)
+		MetaID[] memberIDs = (from m in MonoSingletonAuto<ProfileManager>.Instance.GetCartelMembers(true)
 			select m.ProfileID).ToArray();
-		int num = FriendsManager.Instance.CountActivePlayers(array);
-		MembersOnline.text = LocalisationManager.Instance.LookupString("social.clans.info.online", num, array.Length);
+		int onlineCount = FriendsManager.Instance.CountActivePlayers(memberIDs);
+		MembersOnline.text = LocalisationManager.Instance.LookupString("social.clans.info.online", onlineCount, memberIDs.Length);
 	}
 
 	public void Setup()
@@ -324,7 +324,7 @@ public class ClanMemberInfoPopup : AbstractPopupController
 	{
 		MetaCartelRank clanRank = ClansManager.Instance.GetClanRank(Clan);
 		bool canEdit = ClansManager.Instance.CanEditRanks(clanRank);
-		long num = 0L;
+		long donationTotal = 0L;
 		foreach (MetaCartelMember item in from x in MonoSingletonAuto<ProfileManager>.Instance.GetCartelMembers(ownClan)
 			orderby x.TroopDonations descending, x.Rank descending
 			select x)
@@ -337,9 +337,9 @@ public class ClanMemberInfoPopup : AbstractPopupController
 			clanInfoEntry.Init(item, (int)item.TroopDonations, canEdit, this, ownClan, Clan);
 			clanInfoEntry.gameObject.SetActive(value: true);
 			clanInfoEntry.transform.SetParent(ContentScroll.gameObject.transform, worldPositionStays: false);
-			num += item.TroopDonations;
+			donationTotal += item.TroopDonations;
 		}
-		DonationTotal.text = LocalisationManager.Instance.FormatIntToString(num);
+		DonationTotal.text = LocalisationManager.Instance.FormatIntToString(donationTotal);
 	}
 
 	private void LoadData(ServerDataManager.ServerResponseDel del)
@@ -421,9 +421,9 @@ public class ClanMemberInfoPopup : AbstractPopupController
 					list.Add(item.gameObject);
 				}
 			}
-			foreach (GameObject item2 in list)
+			foreach (GameObject entry in list)
 			{
-				UnityEngine.Object.Destroy(item2);
+				UnityEngine.Object.Destroy(entry);
 			}
 		}
 		catch (Exception)

@@ -190,8 +190,7 @@ public class IngameNotificationsManager : MonoSingletonAuto<IngameNotificationsM
 				}
 			});
 		}
-		ResponseIngameNotification[] array = Notifications;
-		foreach (ResponseIngameNotification responseIngameNotification in array)
+		foreach (ResponseIngameNotification responseIngameNotification in Notifications)
 		{
 			shownMessages.Add(responseIngameNotification.InternalID);
 		}

@@ -6,11 +6,11 @@ public class MetaABTestBool : MetaABTest
 
 	public MetaABTestBool(string val)
 	{
-		string[] array = val.Split('?');
-		data = new bool[array.Length];
-		for (int i = 0; i < array.Length; i++)
+		string[] values = val.Split('?');
+		data = new bool[values.Length];
+		for (int i = 0; i < values.Length; i++)
 		{
-			data[i] = bool.Parse(array[i]);
+			data[i] = bool.Parse(values[i]);
 		}
 	}
 

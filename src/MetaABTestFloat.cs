@@ -9,11 +9,11 @@ public class MetaABTestFloat : MetaABTest
 
 	public MetaABTestFloat(string val)
 	{
-		string[] array = val.Split('?');
-		data = new Efloat[array.Length];
-		for (int i = 0; i < array.Length; i++)
+		string[] values = val.Split('?');
+		data = new Efloat[values.Length];
+		for (int i = 0; i < values.Length; i++)
 		{
-			data[i] = float.Parse(array[i], CultureInfo.InvariantCulture);
+			data[i] = float.Parse(values[i], CultureInfo.InvariantCulture);
 		}
 	}
 

@@ -6,11 +6,11 @@ public class MetaABTestInt : MetaABTest
 
 	public MetaABTestInt(string val)
 	{
-		string[] array = val.Split('?');
-		data = new int[array.Length];
-		for (int i = 0; i < array.Length; i++)
+		string[] values = val.Split('?');
+		data = new int[values.Length];
+		for (int i = 0; i < values.Length; i++)
 		{
-			data[i] = int.Parse(array[i]);
+			data[i] = int.Parse(values[i]);
 		}
 	}
 

@@ -257,8 +257,8 @@ public class StoreContentManager
                     category.AvailabilityEnds =
                         new DateTime(1970, 1, 1, 0, 0, 0, 0).AddSeconds(available_til);
 
-                    JSON[] array = categoryJson.ToArray<JSON>("items");
-                    category.Content = new List<StoreContentItem>(array.Length);
+                    JSON[] itemsJson = categoryJson.ToArray<JSON>("items");
+                    category.Content = new List<StoreContentItem>(itemsJson.Length);
                     category.LocalisationKey = categoryJson["localisationKey"] as string;
                     category.StoreTestGroups = categoryJson.ToArray<int>("StoreTestGroups");
                     if (category.StoreTestGroups.Length == 0)
@@ -266,7 +266,7 @@ public class StoreContentManager
                         category.StoreTestGroups = null;
                     }
                     
-                    foreach (JSON itemJson in array)
+                    foreach (JSON itemJson in itemsJson)
                     {
                         StoreContentItem item = new StoreContentItem();
                         item.Name = itemJson["name"] as string;

@@ -70,7 +70,7 @@ namespace UI.Screens
 		private List<GameObject> ToLeaderboardEntries(List<FriendsEntry> friends, string playerAdminID)
 		{
 			List<GameObject> list = new List<GameObject>();
-			int num = 1;
+			int rank = 1;
 			foreach (FriendsEntry friend in friends)
 			{
 				if (!EPSFacebookManager.IsLoggedIn() && friend.friendType == FriendType.FACEBOOK)
@@ -79,7 +79,7 @@ namespace UI.Screens
 				}
 				FriendLeaderboardItem friendLeaderboardItem = UnityEngine.Object.Instantiate(friendLeaderboardItemTemplate);
 				bool isPlayer = friend.adminID.Equals(playerAdminID);
-				friendLeaderboardItem.Init(new LeaderboardUIEntry(friendLeaderboardItem.gameObject, num++, friend.name, friend.avatar, friend.adminID, friend.trophies, isPlayer));
+				friendLeaderboardItem.Init(new LeaderboardUIEntry(friendLeaderboardItem.gameObject, rank++, friend.name, friend.avatar, friend.adminID, friend.trophies, isPlayer));
 				list.Add(friendLeaderboardItem.gameObject);
 				if (isPlayer)
 				{
@@ -100,9 +100,9 @@ namespace UI.Screens
 					list.Add(item.gameObject);
 				}
 			}
-			foreach (GameObject item2 in list)
+			foreach (GameObject entry in list)
 			{
-				UnityEngine.Object.Destroy(item2);
+				UnityEngine.Object.Destroy(entry);
 			}
 		}
 

@@ -699,8 +699,8 @@ namespace Zeus.UI
 
 		private static void UpdateLabels()
 		{
-			global::ItemRenderer[] array = UnityEngine.Object.FindObjectsOfType<global::ItemRenderer>();
-			foreach (global::ItemRenderer itemRenderer in array)
+			global::ItemRenderer[] itemRenderers = UnityEngine.Object.FindObjectsOfType<global::ItemRenderer>();
+			foreach (global::ItemRenderer itemRenderer in itemRenderers)
 			{
 				itemRenderer.UpdateLabels();
 			}
