@@ -184,8 +184,8 @@ public class AchievementEntityController : MonoBehaviour
         if (parentPopup != null)
         {
             parentPopup.CloseButton.interactable = false;
+            parentPopup.SetScroll(false);
         }
-        parentPopup.SetScroll(false);
 
         if (rewardType == RewardType.CurrencySoft)
         {
@@ -206,17 +206,17 @@ public class AchievementEntityController : MonoBehaviour
                 {
                     case 0:
                         oldparent = MedalIcons[0].transform.parent;
-                        MedalIcons[0].transform.parent = parentPopup.transform;
+                        MedalIcons[0].transform.parent = parentPopup != null ? parentPopup.transform : oldparent;
                         animator.SetTrigger("Bronze");
                         break;
                     case 1:
                         oldparent = MedalIcons[0].transform.parent;
-                        MedalIcons[1].transform.parent = parentPopup.transform;
+                        MedalIcons[1].transform.parent = parentPopup != null ? parentPopup.transform : oldparent;
                         animator.SetTrigger("Silver");
                         break;
                     case 2:
                         oldparent = MedalIcons[0].transform.parent;
-                        MedalIcons[2].transform.parent = parentPopup.transform;
+                        MedalIcons[2].transform.parent = parentPopup != null ? parentPopup.transform : oldparent;
                         animator.SetTrigger("Gold");
                         break;
                     default:
@@ -260,8 +260,8 @@ public class AchievementEntityController : MonoBehaviour
             if (parentPopup != null)
             {
                 parentPopup.CloseButton.interactable = true;
+                parentPopup.SetScroll(true);
             }
-            parentPopup.SetScroll(true);
         });
     }
 

@@ -173,6 +173,8 @@ namespace ZALVATIA {
                     var variablesManager = _graph.VariableManager;
                     if (variablesManager != null) {
                         for (int i = 0; i < graphJSON.variables.Count; ++i) {
+                            if (graphJSON.variables[i].v == null)
+                                continue;                           // the engine's serializer reads no object-typed value: the variable nodes register theirs
                             Type genericClass = typeof(GraphVariable<>).MakeGenericType(new Type[] { graphJSON.variables[i].v.GetType() });
                             var instance = Activator.CreateInstance(genericClass) as GraphVariable;
                             if (instance != null) {

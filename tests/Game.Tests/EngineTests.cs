@@ -58,8 +58,9 @@ namespace Game.Tests
         // ---- graph scripting ------------------------------------------------------------------------------------
 
         // OnEnable -> For Loop 1..3, its body a Branch on index > 1 broadcasting "above"; when done Yield 0.25 s and
-        // broadcast "later". Update -> Yield 0.25 s -> broadcast "tick". Node types by their short names.
-        private const string FlowGraph = @"{ ""objects"": [], ""variables"": [], ""groups"": [], ""nodes"": [
+        // broadcast "later". Update -> Yield 0.25 s -> broadcast "tick". Node types by their short names. A variable
+        // listed with its value, which the engine's serializer does not read.
+        private const string FlowGraph = @"{ ""objects"": [], ""variables"": [ { ""n"": ""count"", ""v"": 3 } ], ""groups"": [], ""nodes"": [
             { ""id"": 1, ""t"": ""GraphNodeEventOnEnable"", ""d"": [], ""c"": [ { ""oC"": ""EX"", ""tID"": 2, ""tC"": ""EX"" } ] },
             { ""id"": 2, ""t"": ""GraphNodeFlowForLoop"", ""d"": [ { ""iC"": ""SI"", ""v"": ""1"" }, { ""iC"": ""EI"", ""v"": ""3"" } ],
               ""c"": [ { ""oC"": ""EXL"", ""tID"": 3, ""tC"": ""EX"" }, { ""oC"": ""EXC"", ""tID"": 6, ""tC"": ""EX"" }, { ""oC"": ""CI"", ""tID"": 4, ""tC"": ""INA"" } ] },

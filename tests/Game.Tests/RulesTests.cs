@@ -254,6 +254,30 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AreaMissileSpawnsTheTroopCountItIsGiven()
+        {
+            // archers whose arrow is an area missile leaving two swordsmen where it lands
+            var match = Started(json =>
+            {
+                var missile = (JSON)Design.Entry(json, "troops", Archer).ToArray<JSON>("levels")[0]["missileData"];
+                missile["missileType"] = "Zeus.Simulation.MissileAOE";
+                missile["spawnTroopID"] = Swordsman;
+                missile["troopCount"] = 2;
+                Design.Entry(json, "troops", Archer)["initialTimeDelay"] = 0;
+            });
+            ZeusGameState state = match.GetGameState();
+            SimTroop archer = Spawn(match, Faction.Player1, Archer, new GridVector(250, 240));
+            Spawn(match, Faction.Player2, Swordsman, new GridVector(350, 240));
+
+            for (int tick = 0; tick < 300 && Troops(match, Faction.Player1).Count == 1; tick++)
+            {
+                match.Simulation.Simulate();
+            }
+
+            Assert.Equal(2, Troops(match, Faction.Player1).Count(t => t != archer));
+        }
+
+        [Fact]
         public void DestroyedTowerTakesAHealthPointOffItsOwner()
         {
             var match = Started();

@@ -111,9 +111,9 @@ namespace Zeus.Simulation
             if (config.SpawnTroopID > 0)
             {
                 ZeusGameState.SpawnTroopInfo troopInfo;
-                troopInfo.Count = 1;
+                troopInfo.Count = config.SpawnTroopCount;
                 troopInfo.Id = config.SpawnTroopID;
-                troopInfo.Level = level;
+                troopInfo.Level = config.SpawnTroopLevel;
                 troopInfo.Faction = Faction;
                 troopInfo.Position = TargetPosition.WithRandomOffset(10f, 10f);
                 troopInfo.SourceId = combatantId;
